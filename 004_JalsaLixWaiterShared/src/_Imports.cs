@@ -13,8 +13,6 @@ global using Microsoft.JSInterop;
 global using MudBlazor;
 global using QRCoder;
 global using StandardPure;
-global using JalsaLix.ApiContracts.Reservations;
-global using JalsaLix.ApiContracts.Sales;
 global using JalsaLix.Waiter.Shared.Components.Pos.Till;
 global using JalsaLix.Waiter.Shared.Layout;
 global using JalsaLix.Waiter.Shared.Services;

@@ -1,5 +1,5 @@
 using JalsaLix.Waiter.Shared.Services;
-using JalsaLix.Waiter.Shared.Services.ReportExport;
+using static JalsaLix.Waiter.Shared.Services.ReportExport;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

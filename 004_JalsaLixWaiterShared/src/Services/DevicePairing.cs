@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using JalsaLix.ApiContracts;
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 
 namespace JalsaLix.Waiter.Shared.Services;
 

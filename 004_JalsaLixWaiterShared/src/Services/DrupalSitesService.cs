@@ -2,7 +2,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using JalsaLix.ApiContracts.Drupal;
+using static JalsaLix.ApiContracts.Drupal;
 
 namespace JalsaLix.Waiter.Shared.Services;
 

@@ -1,4 +1,4 @@
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 
 namespace JalsaLix.Waiter.Shared.Services;
 

@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using JalsaLix.Waiter.Shared.StateContainer;
 using JalsaLix.ApiContracts;
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 
 namespace JalsaLix.Waiter.Shared.Services;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Services;
 

@@ -1,4 +1,4 @@
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;

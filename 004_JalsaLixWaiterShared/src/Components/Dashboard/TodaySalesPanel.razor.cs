@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using JalsaLix.ApiContracts.MobileReports; // Eods_Api
+using static JalsaLix.ApiContracts.MobileReports; // Eods_Api
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;

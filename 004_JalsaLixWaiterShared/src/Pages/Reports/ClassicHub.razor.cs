@@ -1,5 +1,5 @@
 using System.Threading;
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 using JalsaLix.Waiter.Shared.Layout;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;

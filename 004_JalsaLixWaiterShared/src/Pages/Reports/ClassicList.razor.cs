@@ -1,6 +1,6 @@
 namespace JalsaLix.Waiter.Shared.Pages.Reports;
 
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 using JalsaLix.Waiter.Shared.Components;
 using JalsaLix.Waiter.Shared.Layout;
 using JalsaLix.Waiter.Shared.Services;

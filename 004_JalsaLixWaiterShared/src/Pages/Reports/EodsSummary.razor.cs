@@ -1,4 +1,4 @@
-using JalsaLix.ApiContracts.MobileReports;
+using static JalsaLix.ApiContracts.MobileReports;
 using JalsaLix.Waiter.Shared.Components;
 using JalsaLix.Waiter.Shared.Layout;
 using JalsaLix.Waiter.Shared.Services;
