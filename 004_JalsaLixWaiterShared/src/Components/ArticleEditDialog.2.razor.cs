@@ -31,7 +31,7 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
     /// <summary>Returns the master's prices with their named <see cref="PriceLevel_Api"/> levels, per site.</summary>
     [Inject] private Func<int?, Task<PivotLoad<PivotPriceLine>>>? LoadPrices { get; set; }
     [Inject] private Func<int?, int?, Task<Result>>? AdjustPrices { get; set; }
-    [CascadingParameter] private MudDialogInstance MudDialog { get; set; } = null!;
+    [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = null!;
     [Parameter] public int? ArticleId { get; set; }
     /// <summary>The group the article is created in, for a new article.</summary>
     [Parameter] public int? GroupId { get; set; }

@@ -46,7 +46,6 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
     private bool _extendedLoaded;
     private Article_Api? _full;
     private string? _loadError;
-    private bool _busy;
     private string? _error;
     private string? _pluNote, _barcodeNote;
     private int _pluCheck, _barcodeCheck;
@@ -65,7 +64,7 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
     /// <summary>
     /// Fixed at 11 slots, so any index into it must stay between 0 and 10.
     /// </summary>
-    private string[] _saved = new string[11];
+    private string[] _savedSlots = new string[11];
 
     // Level type codes.
     private const int LevelTypeModifier = 90;
@@ -73,7 +72,6 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
 
     private string? _headShown;
     private ElementReference _head;
-    private MudTextField<string>? _nameField;
 
     // ESC-to-close via JS.
     private IJSObjectReference? _escModule;

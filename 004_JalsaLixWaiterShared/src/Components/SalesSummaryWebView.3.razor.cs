@@ -11,13 +11,8 @@ public partial class SalesSummaryWebView : ComponentBase
 	/// One label/value row of the summary; Strong marks a row to be shown with emphasis.
 	/// </summary>
 	private sealed record KvLine(string Label, decimal Value, bool Strong = false);
-	private sealed record DiscountTotal(string Discount, decimal Total);
 	/// <summary>
 	/// Labels holds the x-axis categories that each series' values line up with.
 	/// </summary>
 	private sealed record BarData(string[] Labels, List<ChartSeries<double>> Series, BarChartOptions Options);
-	/// <summary>
-	/// Day is nullable, so a void row may have no date.
-	/// </summary>
-	private sealed record VoidRow(string Employee, DateTime? Day, string Item, string Reason, string Status, string Manager, int Qty, decimal Total);
 }
