@@ -268,15 +268,6 @@ namespace JalsaLix.Waiter.Shared.Models;
         public SectionCheck CheckSections() => SectionCheck.Of(SectionReads);
     }
 
-    // What one section's raw body could be made into.
-    //
-    //   Missing     - the report does not carry it.
-    //   NoData      - carried but empty.
-    //   Ok          - the body parsed.
-    //   Unparseable - the body is refused: it does not decode, or it was sent
-    //                 in a format this app does not read.
-    public enum SectionReadState { Missing, NoData, Ok, Unparseable }
-
     // One section's read outcome, for one requested row type.
 public sealed record SectionRead(string Name, Type RowType, SectionReadState State, string? Error = null);
 

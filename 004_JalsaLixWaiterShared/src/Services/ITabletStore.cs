@@ -11,9 +11,10 @@ public interface ITabletStore
     bool Supported { get; }
     string DeviceName { get; }
     /// <summary>
-    /// Afterwards check LastReadFailed to tell an unreadable pairing from no pairing at all.
+    /// Null means no pairing was loaded. Afterwards check LastReadFailed to tell an unreadable
+    /// pairing from no pairing at all.
     /// </summary>
-    Task<TabletConfig> LoadAsync();
+    Task<TabletConfig?> LoadAsync();
 
     /// <summary>True when the last LoadAsync could read nothing because the device's copy of the pairing could not be read, rather than because there is none.</summary>
     bool LastReadFailed { get; }
