@@ -3,6 +3,9 @@ namespace JalsaLix.Waiter.Shared.Components;
 /// <summary>What a saved spoken form does when spoken.</summary>
 public enum VoiceKind
 {
+    /// <summary>Nothing to act on.</summary>
+    None,
+
     /// <summary>Go to a place on the report.</summary>
     GoTo,
 

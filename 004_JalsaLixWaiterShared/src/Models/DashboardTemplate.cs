@@ -16,7 +16,9 @@ public sealed record DashboardTemplate(
     // If true, live-sales and print-queue panels are seeded with the given stores.
     bool AllStores = false,
     // If true, the preview step is skipped.
-    bool SkipPreview = false)
+    bool SkipPreview = false,
+    // If true, the tab starts with no panels at all.
+    bool Empty = false)
 {
     /// <summary>
     /// Parses the JSON into a fresh editable layout with a new ID + the chosen name.

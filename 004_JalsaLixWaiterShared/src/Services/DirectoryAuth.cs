@@ -2,7 +2,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text.Json;
-using JalsaLix.ApiContracts.Pos;
+using JalsaLix.ApiContracts;
 
 namespace JalsaLix.Waiter.Shared.Services;
 

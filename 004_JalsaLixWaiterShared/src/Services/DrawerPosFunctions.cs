@@ -1,4 +1,4 @@
-using JalsaLix.ApiContracts.Waiter;
+using JalsaLix.ApiContracts;
 using JalsaLix.Waiter.Shared.Components.Pos;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;

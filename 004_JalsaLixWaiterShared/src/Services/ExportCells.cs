@@ -185,7 +185,7 @@ public static class SectionExport
     {
         var cells = new ExportCell[columns.Count];
         for (int i = 0; i < columns.Count; i++) cells[i] = Cell(columns[i], x, culture);
-        return new(strong?.Invoke(x) == true ? ExportRowKind.Emphasized : ExportRowKind.Data, cells);
+        return new(strong?.Invoke(x) == true ? ExportRowKind.Strong : ExportRowKind.Data, cells);
     }
 
     /// <summary>One section cell: the column's typed <c>Value</c> when set; otherwise its

@@ -12,5 +12,5 @@ public sealed record HubEntry(
     string? Icon = null,
     string? Desc = null,
     BackOfficeCap Cap = BackOfficeCap.None,
-    string? Why = null,
-    bool RowStart = false);
+    string? Note = null,
+    bool Grouped = false);

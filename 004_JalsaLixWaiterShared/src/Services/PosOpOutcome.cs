@@ -8,13 +8,15 @@ namespace JalsaLix.Waiter.Shared.Services;
 public enum PosOpOutcome
 {
     /// <summary>Applied on the POS.</summary>
-    Ok,
+    Done,
     /// <summary>Recognised as already applied.</summary>
     Replayed,
     /// <summary>The POS ran the op and said no.</summary>
     Refused,
     /// <summary>Nothing was sent this time.</summary>
     NotSent,
+    /// <summary>Nothing needed doing: the order already was as the op would leave it.</summary>
+    NoOp,
     /// <summary>The order had moved elsewhere.</summary>
     Moved,
     /// <summary>The POS could not be reached.</summary>

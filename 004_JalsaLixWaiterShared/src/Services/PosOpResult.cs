@@ -20,14 +20,14 @@ public sealed record PosOpResult(
     /// service replayed its earlier confirmed answer.
     /// </summary>
     public bool Landed =>
-        Outcome is PosOpOutcome.Local or PosOpOutcome.Replayed;
+        Outcome is PosOpOutcome.Done or PosOpOutcome.Replayed;
 
     /// <summary>
     /// THIS result is itself an answer from the POS: a landed verdict,
     /// or Refused (an HTTP answer whose body failed to parse).
     /// </summary>
     public bool Answered =>
-        Outcome is PosOpOutcome.Local or PosOpOutcome.Replayed
+        Outcome is PosOpOutcome.Done or PosOpOutcome.Replayed
             or PosOpOutcome.Refused;
 
     /// <summary>

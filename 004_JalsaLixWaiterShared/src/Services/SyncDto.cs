@@ -261,7 +261,7 @@ public static class VenueTime
 
 
     /// <summary>venue time, <paramref name="empty"/> when unset - what every page wanted writing around it the same way, so it is asked once.</summary>
-    public static string Fmt(ulong? unixSeconds, string format = "g", string empty = "") =>
+    public static string Fmt(this ulong? unixSeconds, string format = "g", string empty = "") =>
         FromUnix(unixSeconds)?.ToString(format) ?? empty;
 
 

@@ -165,7 +165,7 @@ public sealed class TabContents
             p => !p.Visible
                 && p.Type == type)
             ?? new DashboardPanel
-                { Type = type, Size = type == DashboardPanelType.LiveSales ? PanelSize.Half : PanelSize.Third };
+                { Type = type, Size = type == DashboardPanelType.LiveSales ? PanelSize.Normal : PanelSize.Compact };
         // A cross-site panel with neither a site group nor sites of its own starts on the stores
         // selected now.
         if (IsCrossSite(type) && string.IsNullOrWhiteSpace(panel.SiteGroupId) &&
