@@ -127,8 +127,7 @@ namespace StandardPure
 
         public static void AddRangeExt<T>(this IList<T> list, IEnumerable<T> items)
         {
-            // An empty target list is also left unchanged, not only a null one.
-            if (list.IsNOE() || items.IsNOE())
+            if (list == null || items.IsNOE())
             {
                 return;
             }

@@ -98,23 +98,13 @@ public class LinqHelperTests
     [Fact]
     public void AddRangeExt_AddsToListsAndOtherILists_AndIgnoresNulls()
     {
-        var list = new List<int> { 1 };
+        var list = new List<int>();
         list.AddRangeExt(new[] { 2, 3 });
         IList<int> coll = new Collection<int> { 1 };
         coll.AddRangeExt(new[] { 2 });
         coll.AddRangeExt(null);
-        Assert.Equal(new[] { 1, 2, 3 }, list);
+        Assert.Equal(new[] { 2, 3 }, list);
         Assert.Equal(new[] { 1, 2 }, coll);
-    }
-
-    // SUSPECTED SLIP (002_StandardPure/src/LinqHelper.cs:131): the guard uses list.IsNOE(), so an
-    // empty target list never receives the items; the intended guard is list == null.
-    [Fact(Skip = "Suspected slip in LinqHelper.AddRangeExt: an empty target list stays empty")]
-    public void AddRangeExt_FillsAnEmptyList()
-    {
-        var list = new List<int>();
-        list.AddRangeExt(new[] { 1, 2 });
-        Assert.Equal(new[] { 1, 2 }, list);
     }
 
     [Fact]
