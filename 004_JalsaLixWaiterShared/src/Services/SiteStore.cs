@@ -15,7 +15,6 @@ public sealed class SiteStore
     private readonly IAppStorage _storage;
     private List<Site>? _sites;
     private Site? _selected;
-    private bool _selectedRead;
 
     public SiteStore(IAppStorage storage) => _storage = storage;
 
@@ -34,13 +33,9 @@ public sealed class SiteStore
     /// <summary>The site the app works with, or null before one was chosen.</summary>
     public Site? GetSelected()
     {
-        if (!_selectedRead)
-        {
-            // Read once: a site chosen in an earlier run, as long as it is still known.
-            _selectedRead = true;
-            var id = _storage.GetString(SelectedKey);
-            if (!string.IsNullOrEmpty(id)) _selected = GetById(id);
-        }
+        // Until one is applied in this run: the site chosen in an earlier run, once it is known
+        // (the list may be imported after the first look).
+        if (_selected is null && _storage.GetString(SelectedKey) is { Length: > 0 } id) _selected = GetById(id);
         return _selected;
     }
 
@@ -76,7 +71,6 @@ public sealed class SiteStore
     /// is (a browser tablet reached over the internet, say).</summary>
     public void ApplyTransient(Site site, JalsaLixApi api)
     {
-        _selectedRead = true;
         _selected = site;
         api.BaseUrl = site.ReportsBaseUrl;
     }
