@@ -72,7 +72,7 @@ public sealed class SiteStore
     public void ApplyTransient(Site site, JalsaLixApi api)
     {
         _selected = site;
-        api.BaseUrl = site.ReportsBaseUrl;
+        api.UseBaseUrl(site.ReportsBaseUrl);
     }
 
     private List<Site> Sites

@@ -12,9 +12,9 @@ public sealed class WaiterSession
     private readonly JalsaLixApi _api;
     private LoginResponse_Api? _login;
     private bool _tablet;
-    // The pass a screen entry was granted, used instead of the sign-in's own token until the
+    // The pass a screen entry was granted, used instead of the token before it until the
     // operator signs out.
-    private (string Screen, string Token)? _pass;
+    private (string Screen, string? Before)? _pass;
 
     public WaiterSession(JalsaLixApi api) => _api = api;
 
@@ -91,12 +91,13 @@ public sealed class WaiterSession
 
     /// <summary>
     /// Signs this tablet in as its terminal at the service the API points at. On success the
-    /// session and the API carry the terminal's sign-in; on failure the error is the service's
-    /// own wording (for example "Invalid terminal id or secret.").
+    /// session and the API carry the terminal's sign-in (the API renews it when the service turns
+    /// the token down); on failure the error is the service's own wording (for example "Invalid
+    /// terminal id or secret.").
     /// </summary>
     public async Task<ApiResult<WaiterUser>> TabletSignInAsync(Guid crId, string secret)
     {
-        var r = await _api.TerminalLoginAtAsync(_api.EffectiveBaseUrl, crId, secret, default);
+        var r = await _api.TerminalSignInAsync(crId, secret);
         if (!r.Success || r.Value is null)
             return ApiResult<WaiterUser>.Fail(r.Error ?? "The site service did not answer.", r.HttpStatus);
         if (r.Value.IsError || string.IsNullOrEmpty(r.Value.Token))
@@ -111,7 +112,8 @@ public sealed class WaiterSession
     /// </summary>
     public void BeginScreenEntry(string screen, string token)
     {
-        _pass = (screen, token);
+        // A second entry keeps the token from before the first, so signing out goes back to it.
+        _pass = (screen, _pass is { } earlier ? earlier.Before : _api.BearerToken);
         _api.BearerToken = token;
     }
 
@@ -129,10 +131,11 @@ public sealed class WaiterSession
     {
         var changed = Operator is not null || _pass is not null;
         Operator = null;
-        if (_pass is not null)
+        _api.OperatorUserId = null;
+        if (_pass is { } pass)
         {
             _pass = null;
-            _api.BearerToken = _login?.Token;
+            _api.BearerToken = pass.Before;
         }
         if (changed) OperatorChanged?.Invoke();
     }
@@ -148,7 +151,7 @@ public sealed class WaiterSession
         _pass = null;
         Current = null;
         Operator = null;
-        _api.BearerToken = null;
+        _api.SignOut();
         VenueTime.Reset();
         if (hadOperator) OperatorChanged?.Invoke();
         if (wasDemo) DemoChanged?.Invoke();
@@ -163,7 +166,6 @@ public sealed class WaiterSession
         _pass = null;
         Operator = null;
         Current = new WaiterUser(login.UserId, login.UserName, login.UserNr);
-        _api.BearerToken = login.Token;
         // The venue's own clock, so times read as the venue's wall clock wherever this device is.
         VenueTime.Set(login.VenueTimeZoneRules, login.VenueTimeZoneId, login.VenueUtcOffsetMin);
         if (hadOperator) OperatorChanged?.Invoke();
