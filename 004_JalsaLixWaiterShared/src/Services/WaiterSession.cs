@@ -61,7 +61,6 @@ public sealed class WaiterSession
     public bool CanEnterBackOffice => Granted(_login?.CanEnterBackOffice);
     public bool CanEnterPos => Granted(_login?.CanEnterPos);
     public bool CanViewReports => Granted(_login?.CanViewReports);
-    public bool CanEditReports => Granted(_login?.CanEditReports);
     public bool CanAccessStoreSettings => Granted(_login?.CanAccessStoreSettings);
     public bool CanAccessSupportSettings => Granted(_login?.CanAccessSupportSettings);
     public bool CanAccessCustomers => Granted(_login?.CanAccessCustomers);
@@ -71,8 +70,6 @@ public sealed class WaiterSession
     public bool CanAccessPayments => Granted(_login?.CanAccessPayments);
     public bool CanAccessGratuity => Granted(_login?.CanAccessGratuity);
     public bool CanAccessTaxes => Granted(_login?.CanAccessTaxes);
-    public bool CanAccessImages => Granted(_login?.CanAccessImages);
-    public bool CanAccessUsers => Granted(_login?.CanAccessUsers);
     public bool CanAccessPosTerminals => Granted(_login?.CanAccessPosTerminals);
     public bool CanAccessMenuExpert => Granted(_login?.CanAccessMenuExpert);
     public bool CanStartAnyDesk => Granted(_login?.CanStartAnyDesk);
