@@ -12,9 +12,10 @@ public sealed class WaiterSession
     private readonly JalsaLixApi _api;
     private LoginResponse_Api? _login;
     private bool _tablet;
-    // The pass a screen entry was granted, used instead of the token before it until the
+    // While a screen entry's pass is in use: the token from before it, put back when the
     // operator signs out.
-    private (string Screen, string? Before)? _pass;
+    private bool _inPass;
+    private string? _beforePass;
 
     public WaiterSession(JalsaLixApi api) => _api = api;
 
@@ -110,7 +111,8 @@ public sealed class WaiterSession
     public void BeginScreenEntry(string screen, string token)
     {
         // A second entry keeps the token from before the first, so signing out goes back to it.
-        _pass = (screen, _pass is { } earlier ? earlier.Before : _api.BearerToken);
+        if (!_inPass) _beforePass = _api.BearerToken;
+        _inPass = true;
         _api.BearerToken = token;
     }
 
@@ -126,13 +128,13 @@ public sealed class WaiterSession
     /// sign-in's token.</summary>
     public void OperatorLogout()
     {
-        var changed = Operator is not null || _pass is not null;
+        var changed = Operator is not null || _inPass;
         Operator = null;
         _api.OperatorUserId = null;
-        if (_pass is { } pass)
+        if (_inPass)
         {
-            _pass = null;
-            _api.BearerToken = pass.Before;
+            _inPass = false;
+            _api.BearerToken = _beforePass;
         }
         if (changed) OperatorChanged?.Invoke();
     }
@@ -145,7 +147,7 @@ public sealed class WaiterSession
         var wasDemo = Demo;
         _login = null;
         _tablet = false;
-        _pass = null;
+        _inPass = false;
         Current = null;
         Operator = null;
         _api.SignOut();
@@ -160,7 +162,7 @@ public sealed class WaiterSession
         var wasDemo = Demo;
         _login = login;
         _tablet = tablet;
-        _pass = null;
+        _inPass = false;
         Operator = null;
         Current = new WaiterUser(login.UserId, login.UserName, login.UserNr);
         // The venue's own clock, so times read as the venue's wall clock wherever this device is.
