@@ -928,10 +928,9 @@ public partial class JalsaLixApi
             return ApiResult<CustomReportResponse>.Fail(sent.Error ?? "The report could not be made.", sent.HttpStatus);
 
         int? queued = null;
-        // Without a job_id the answer is the report itself.
-        var fetched = string.IsNullOrEmpty(reply.job_id);
         var first = true;
-        while (!fetched)
+        // Without a job_id the answer is the report itself.
+        while (!string.IsNullOrEmpty(reply.job_id))
         {
             // A job that failed, was cancelled or refused ends here with the service's reason.
             if (reply.state is not (ReportJobStates.Queued or ReportJobStates.Running or ReportJobStates.Done))
@@ -944,24 +943,25 @@ public partial class JalsaLixApi
             // A job already done when it was handed out is fetched at once.
             if (!first || reply.state != ReportJobStates.Done) await Task.Delay(ReportPollDelay, ct);
             first = false;
-            var jobId = reply.job_id!;
-            var (status, text) = await SendRawAsync(HttpMethod.Get,
-                EffectiveBaseUrl.TrimEnd('/') + "/report-jobs/" + Uri.EscapeDataString(jobId), null, BearerToken, ct);
-            var notReady = status == ReportJobResultCodes.NotReady;
-            var polled = Answer<ReportReply>(notReady ? 200 : status, text,
-                "No answer from the POS while the report was being made.");
-            if (!polled.Success || polled.Value is not { } next)
-                return ApiResult<CustomReportResponse>.Fail(
-                    status == ReportJobResultCodes.NotFound ? "The report is no longer there - run it again." : polled.Error!,
-                    polled.HttpStatus);
-            // 409 carries the job's status only; the job goes on under the same id.
-            if (notReady)
+            var (jobId, state) = (reply.job_id, reply.state);
+            var (status, next) = await GetReportJobAsync(jobId, ct);
+            if (status == ReportJobResultCodes.NotReady)
             {
-                next.job_id ??= jobId;
-                next.state ??= reply.state;
+                // Not finished: the body, when it can be read, is the job's status.
+                reply = next ?? new ReportReply();
+                reply.job_id = jobId;
+                reply.state ??= state;
+                continue;
             }
-            fetched = !notReady;
+            if (status != 200 || next is null)
+                return ApiResult<CustomReportResponse>.Fail(status switch
+                {
+                    null => "No answer from the POS while the report was being made.",
+                    ReportJobResultCodes.NotFound => "The report is no longer there - run it again.",
+                    _ => next?.Message ?? $"The report could not be fetched (HTTP {status})."
+                }, status);
             reply = next;
+            break;
         }
 
         reply.RequestedSections = request.IncludeSections;
@@ -1234,7 +1234,7 @@ public partial class JalsaLixApi
     {
         try
         {
-            var r = await PostOrderOpsAsync<object, OperatorTokenRenew_Api>("RenewOperatorToken", null);
+            var r = await PostOrderOpsAsync<object, OperatorTokenRenew_Api>("RenewOperatorToken", null, CancellationToken.None);
             if (r.Success && r.Value is { IsError: false, token: { Length: > 0 } token } renewed)
             {
                 BearerToken = token;
@@ -1247,62 +1247,29 @@ public partial class JalsaLixApi
         }
     }
 
-    // ---------- Calls to an explicit address ----------
-
     /// <summary>
-    /// POST {baseUrl}/{op} with a JSON body and the given token (or none), for the calls made
-    /// before or beside the selected site.
+    /// GET "/report-jobs/{id}" at the selected service. Its 409 body is the job's status, which the
+    /// common call path would drop, so this one reads the body whatever the status; the status is
+    /// null when no answer came.
     /// </summary>
-    private async Task<ApiResult<TResp>> PostAtAsync<TReq, TResp>(
-        string baseUrl, string op, TReq body, string? token, CancellationToken ct)
+    private async Task<(int? Status, ReportReply? Reply)> GetReportJobAsync(string jobId, CancellationToken ct)
     {
-        var (status, text) = await SendRawAsync(HttpMethod.Post, baseUrl.TrimEnd('/') + "/" + op,
-            JsonContent.Create(body, options: JsonOptions), token, ct);
-        return Answer<TResp>(status, text, "No answer from " + baseUrl + ".");
-    }
-
-    /// <summary>
-    /// One request; the status is null when no answer came (network failure or timeout). A
-    /// cancellation by the caller is thrown, not turned into a missing answer.
-    /// </summary>
-    private async Task<(int? Status, string? Text)> SendRawAsync(
-        HttpMethod method, string url, HttpContent? content, string? token, CancellationToken ct)
-    {
-        using var request = new HttpRequestMessage(method, url) { Content = content };
-        if (!string.IsNullOrEmpty(token))
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        if (EffectiveBaseUrl is not { } at) return (null, null);
+        using var request = new HttpRequestMessage(HttpMethod.Get, $"{at.TrimEnd('/')}/report-jobs/{Uri.EscapeDataString(jobId)}");
+        if (!string.IsNullOrEmpty(BearerToken))
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", BearerToken);
         try
         {
             using var response = await _http.SendAsync(request, ct);
-            return ((int)response.StatusCode, await response.Content.ReadAsStringAsync(ct));
+            var text = await response.Content.ReadAsStringAsync(ct);
+            ReportReply? reply = null;
+            try { reply = JsonSerializer.Deserialize<ReportReply>(text, JsonOptions); }
+            catch (JsonException) { }
+            return ((int)response.StatusCode, reply);
         }
-        catch (Exception ex) when (ex is HttpRequestException
-                                   || (ex is OperationCanceledException && !ct.IsCancellationRequested))
+        catch (Exception ex) when (ex is HttpRequestException || (ex is OperationCanceledException && !ct.IsCancellationRequested))
         {
             return (null, null);
         }
-    }
-
-    /// <summary>
-    /// A 2xx body read as T; any other status fails with the server's Message when its body has
-    /// one.
-    /// </summary>
-    private ApiResult<T> Answer<T>(int? status, string? text, string noAnswer)
-    {
-        if (status is not { } code) return ApiResult<T>.Fail(noAnswer);
-        string? message = null;
-        try
-        {
-            if (code is >= 200 and < 300)
-                return JsonSerializer.Deserialize<T>(text!, JsonOptions) is { } value
-                    ? ApiResult<T>.Ok(value)
-                    : ApiResult<T>.Fail("The service gave an empty answer.", code);
-            message = JsonSerializer.Deserialize<BaseApiResponse>(text!, JsonOptions)?.Message;
-        }
-        catch (JsonException)
-        {
-            if (code is >= 200 and < 300) return ApiResult<T>.Fail("The service's answer could not be read.", code);
-        }
-        return ApiResult<T>.Fail(string.IsNullOrWhiteSpace(message) ? $"The service answered {code}." : message, code);
     }
 }
