@@ -4,7 +4,6 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
-using JalsaLix.Waiter.Shared.StateContainer;
 using JalsaLix.ApiContracts;
 using static JalsaLix.ApiContracts.MobileReports;
 
