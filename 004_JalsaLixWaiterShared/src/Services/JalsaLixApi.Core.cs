@@ -203,41 +203,30 @@ public partial class JalsaLixApi
         if (EffectiveBaseUrl is not { } at) return ApiResult<TResp>.Fail(NoSiteError);
         var json = JsonSerializer.Serialize(body, JsonOptions);
         var token = BearerToken;
-        var res = await SendAsync<TResp>(HttpMethod.Post, $"{at}/{op}", json, token, ct);
+        var res = await SendAsync<TResp>($"{at}/{op}", json, token, ct);
         if (res.HttpStatus == 401 && await SignInAgainAsync(token, ct))
-            res = await SendAsync<TResp>(HttpMethod.Post, $"{at}/{op}", json, BearerToken, ct);
+            res = await SendAsync<TResp>($"{at}/{op}", json, BearerToken, ct);
         return res;
     }
 
     /// <summary>One operation at an explicit service base with an explicit token (pairing, terminal sign-in, unpairing).</summary>
     private Task<ApiResult<TResp>> PostAtAsync<TReq, TResp>(string baseUrl, string op, TReq body, string? token, CancellationToken ct)
-        => SendAsync<TResp>(HttpMethod.Post, $"{baseUrl.TrimEnd('/')}/{op}", JsonSerializer.Serialize(body, JsonOptions), token, ct);
-
-    /// <summary>A GET at the selected service, for the paths a contract names that way (e.g. <c>report-jobs/{id}</c>).</summary>
-    private async Task<ApiResult<TResp>> GetAsync<TResp>(string path, CancellationToken ct)
-    {
-        if (EffectiveBaseUrl is not { } at) return ApiResult<TResp>.Fail(NoSiteError);
-        var token = BearerToken;
-        var res = await SendAsync<TResp>(HttpMethod.Get, $"{at}/{path}", null, token, ct);
-        if (res.HttpStatus == 401 && await SignInAgainAsync(token, ct))
-            res = await SendAsync<TResp>(HttpMethod.Get, $"{at}/{path}", null, BearerToken, ct);
-        return res;
-    }
+        => SendAsync<TResp>($"{baseUrl.TrimEnd('/')}/{op}", JsonSerializer.Serialize(body, JsonOptions), token, ct);
 
     /// <summary>
     /// Sends under the flow's <see cref="PosSendPolicy"/>, if any: each attempt is capped, and a
     /// lost answer is sent again only when the call is replay-safe.
     /// </summary>
-    private async Task<ApiResult<TResp>> SendAsync<TResp>(HttpMethod method, string url, string? json, string? token, CancellationToken ct)
+    private async Task<ApiResult<TResp>> SendAsync<TResp>(string url, string json, string? token, CancellationToken ct)
     {
-        if (_sendPolicy.Value is not { } policy) return await SendOnceAsync<TResp>(method, url, json, token, null, ct);
+        if (_sendPolicy.Value is not { } policy) return await SendOnceAsync<TResp>(url, json, token, null, ct);
         for (var attempt = 0; ; attempt++)
         {
             policy.SendCap = attempt == 0 ? policy.FirstSendCap : policy.RetrySendCap;
             var watch = Stopwatch.StartNew();
             ApiResult<TResp> res;
             using (policy.WatchSlowSend())
-                res = await SendOnceAsync<TResp>(method, url, json, token, policy.SendCap, ct);
+                res = await SendOnceAsync<TResp>(url, json, token, policy.SendCap, ct);
             policy.NoteSent(attempt, res.Success, res.HttpStatus, watch.ElapsedMilliseconds);
             if (!policy.ReplaySafe || attempt >= policy.MaxRetries
                 || !PosSendPolicy.IsUnknownOutcome(res.Success, res.HttpStatus)
@@ -247,11 +236,11 @@ public partial class JalsaLixApi
     }
 
     /// <summary>
-    /// One HTTP exchange. The caller's cancel throws; a timeout is <see cref="PosSendPolicy.TimedOutStatus"/>
+    /// One POST. The caller's cancel throws; a timeout is <see cref="PosSendPolicy.TimedOutStatus"/>
     /// and, like a network failure, counts as no answer.
     /// </summary>
     private async Task<ApiResult<TResp>> SendOnceAsync<TResp>(
-        HttpMethod method, string url, string? json, string? token, TimeSpan? cap, CancellationToken ct)
+        string url, string json, string? token, TimeSpan? cap, CancellationToken ct)
     {
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(ct);
         if (cap is { } c) cts.CancelAfter(c);
@@ -259,8 +248,7 @@ public partial class JalsaLixApi
         string text;
         try
         {
-            using var request = new HttpRequestMessage(method, url);
-            if (json is not null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            using var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
             if (!string.IsNullOrEmpty(token)) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             using var response = await _http.SendAsync(request, cts.Token);
             status = (int)response.StatusCode;
