@@ -262,6 +262,25 @@ public partial class JalsaLixApi
         => PostEntityWriteAsync<ReportSet_Api, ReportSet_Api>("UpdateReportSet", x, ct);
 
     /// <summary>
+    /// The remote approval requests of this venue: the pending ones a manager must answer, and
+    /// the recent ones.
+    /// </summary>
+    public Task<ApiResult<GetAuthRequestsResponse_Api>> GetAuthRequestsAsync(CancellationToken ct = default)
+        => PostOrderOpsAsync<AuthRequestsListRequest_Api, GetAuthRequestsResponse_Api>(
+            "GetAuthRequests", new AuthRequestsListRequest_Api(), ct);
+
+    /// <summary>
+    /// Asks the service to allow a station task of the till host (e.g. exit_app); the first round
+    /// goes without a PIN, a later one with a manager's.
+    /// </summary>
+    public Task<ApiResult<TillAuthorizeResponse_Api>> TillAuthorizeAsync(
+        string action, string? overridePin, bool minimize, CancellationToken ct = default)
+        => PostOrderOpsAsync<TillAuthorizeRequest_Api, TillAuthorizeResponse_Api>(
+            "TillAuthorize",
+            new TillAuthorizeRequest_Api { action = action, override_pin = overridePin, minimize = minimize },
+            ct);
+
+    /// <summary>
     /// Asks to open a protected screen. The first round goes without credentials; later rounds
     /// carry a manager PIN, a request for remote approval, or the id of an approved request.
     /// </summary>
