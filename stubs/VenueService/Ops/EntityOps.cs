@@ -1,0 +1,363 @@
+using JalsaLix.ApiContracts;
+using R = VenueService.Rights;
+
+namespace VenueService;
+
+/// <summary>
+/// The back-office tables: each one registered to the generic handler with the operations the
+/// client sends, plus the reads and writes that are more than a table (articles, menus, moving
+/// items out of a department, customers' next number, employees, functions).
+/// </summary>
+public static class EntityOps
+{
+    public static void Map(OpRegistry ops)
+    {
+        EntityTables.Register<Discount_Api>(ops, "Discounts", "Discount", "LCUDR", R.Gratuity);
+        EntityTables.Register<Gratuity_Api>(ops, "Gratuities", "Gratuity", "LCUDR", R.Gratuity);
+        EntityTables.Register<DeleteCode_Api>(ops, "DeleteCodes", "DeleteCode", "LCUDR", R.Gratuity);
+        EntityTables.Register<RevenueCenter_Api>(ops, "RevenueCenters", "RevenueCenter", "LCUD", R.StoreSettings);
+        EntityTables.Register<Payment_Api>(ops, "Payments", "Payment", "LCUDR", R.Payments);
+        EntityTables.Register<Currency_Api>(ops, "Currencies", "Currency", "LCUD", R.Payments);
+        EntityTables.Register<Banknote_Api>(ops, "Banknotes", "Banknote", "LCUD", R.Payments);
+        EntityTables.Register<Company_Api>(ops, "Companies", "Company", "LCUD", R.Customers);
+        EntityTables.Register<Tax_Api>(ops, "Taxes", "Tax", "LCUD", R.Taxes, new EntityHooks<Tax_Api>
+        {
+            // One tax at most is the default new articles take.
+            Prepare = (c, t, _) =>
+            {
+                if (t.tax_is_default)
+                    foreach (var other in c.Store.Table<Tax_Api>().Of<Tax_Api>().Where(o => o.tax_id != t.tax_id)) other.tax_is_default = false;
+            },
+        });
+        EntityTables.Register<SecProfile_Api>(ops, "SecProfiles", "SecProfile", "LCUD", R.StoreSettings, new EntityHooks<SecProfile_Api>
+        {
+            Fill = (c, p) => p.secprofile_user_count = c.Store.Users.Count(u => u.secprofile_id == p.secprofile_id),
+        });
+        EntityTables.Register<OrderState_Api>(ops, "OrderStates", "OrderState", "LCUDR", R.FloorDesigner);
+        EntityTables.Register<PriceLevel_Api>(ops, "PriceLevels", "PriceLevel", "LR", R.FloorDesigner);
+        EntityTables.Register<KitchenNote_Api>(ops, "KitchenNotes", "KitchenNote", "LCUDR", R.FloorDesigner);
+        EntityTables.Register<LabelGroup_Api>(ops, "LabelGroups", "LabelGroup", "LCUDR", R.FloorDesigner);
+        EntityTables.Register<Floor_Api>(ops, "Floors", "Floor", "LCUDR", R.FloorDesigner);
+        EntityTables.Register<Desk_Api>(ops, "Desks", "Desk", "CUD", R.FloorDesigner, new EntityHooks<Desk_Api>
+        {
+            Check = (c, d) => d.desk_nr <= 0 ? (200, "A table needs a number above 0.")
+                : c.Store.Table<Desk_Api>().Of<Desk_Api>().Any(o => o.desk_nr == d.desk_nr && o.desk_id != d.desk_id)
+                    ? (409, $"Table {d.desk_nr} already exists.") : null,
+        });
+        EntityTables.Register<PrinterGroup_Api>(ops, "PrinterGroups", "PrinterGroup", "LCUDR", R.Items);
+        EntityTables.Register<Label_Api>(ops, "Labels", "Label", "LCUD", R.Items);
+        EntityTables.Register<Recipe_Api>(ops, "Recipes", "Recipe", "LCUD", R.Items);
+        EntityTables.Register<UserJob_Api>(ops, "UserJobs", "UserJob", "CUD", R.StoreSettings);
+        EntityTables.Register<ApiAuth_Api>(ops, "ApiAuths", "ApiAuth", "LGCUD", R.SupportSettings);
+        EntityTables.Register<Department_Api>(ops, "Departments", "Department", "LCU", R.Items, new EntityHooks<Department_Api>
+        {
+            Fill = (c, d) => d.department_item_count = c.Store.Table<Article_Api>().Of<Article_Api>().Count(a => a.article_department_id == d.department_id),
+        });
+        EntityTables.Register<Group_Api>(ops, "Groups", "Group", "L", R.Items, new EntityHooks<Group_Api>
+        {
+            Fill = (c, g) => g.group_item_count = c.Store.Table<Article_Api>().Of<Article_Api>().Count(a => a.article_group_id == g.group_id),
+        });
+        EntityTables.Register<ModifierTemplate_Api>(ops, "ModifierTemplates", "ModifierTemplate", "LGCD", R.Items, new EntityHooks<ModifierTemplate_Api>
+        {
+            Fill = (_, t) =>
+            {
+                t.modifier_template_step_count = t.modifier_template_steps?.Count ?? 0;
+                t.modifier_template_steps_display = string.Join(", ", t.modifier_template_steps?.Select(s => s.step_name) ?? []);
+            },
+        });
+        EntityTables.Register<Menu_Api>(ops, "Menus", "Menu", "CD", R.Items, MenuHooks);
+        EntityTables.Register<Customer_Api>(ops, "Customers", "Customer", "GCU", R.Customers, new EntityHooks<Customer_Api>
+        {
+            Check = (c, x) => x.customer_nr is { } nr && c.Store.Table<Customer_Api>().Of<Customer_Api>().Any(o => o.customer_nr == nr && o.customer_id != x.customer_id)
+                ? (409, $"Customer number {nr} is taken.") : null,
+            Prepare = (c, x, old) =>
+            {
+                x.customer_nr ??= NextCustomerNr(c.Store);
+                x.customer_created = old?.customer_created ?? (ulong)Wire.NowUnix;
+                x.customer_modified = (ulong)Wire.NowUnix;
+                x.customer_balance = old?.customer_balance ?? 0;
+            },
+        });
+        EntityTables.Register<Terminal_Api>(ops, "Terminals", "Terminal", "LCUD", R.Terminals, TerminalHooks);
+        EntityTables.Register<ReportSet_Api>(ops, "ReportSets", "ReportSet", "CU", R.ReportsEdit);
+
+        ops.Add("GetArticles", GetArticles);
+        ops.Add("BulkEditArticles", BulkEditArticles, R.Items, R.Write);
+        ops.Add("SendArticlesToMenu", SendArticlesToMenu, R.Items, R.Write);
+        ops.Add("GetMenus", c =>
+        {
+            var req = c.Body<MenuListRequest_Api>();
+            var page = EntityTables.List(c, req, MenuHooks, m => (req.menu_ctrlmode_filter is null || m.menu_ctrlmode == req.menu_ctrlmode_filter)
+                                                             && (req.menu_type_filter is null || m.menu_type == req.menu_type_filter));
+            if (req.menu_basic_only) page.Items.ForEach(m => m.menu_categories = null);
+            return Reply.Ok(page);
+        });
+        ops.Add("GetMenuDetail", c => EntityTables.Get(c, c.Body<EntityByIdRequest_Api>().Id, MenuHooks));
+        ops.Add("SetDefaultMenu", SetDefaultMenu, R.Items, R.Write);
+        ops.Add("GetMenuCategories", c => Reply.Ok(Listing.Page(
+            c.Store.Table<Menu_Api>().Of<Menu_Api>().SelectMany(m => (m.menu_categories ?? []).Select(k => new MenuCategory_Api
+            {
+                menucategory_id = k.category_id, menucategory_name = k.category_name, menucategory_menu_name = m.menu_name,
+            })), c.Body<EntityListRequest_Api>())));
+        ops.Add("DeleteDepartmentMoveItems", c =>
+        {
+            var req = c.Body<DepartmentDeleteRequest_Api>();
+            return DeleteMoving<Department_Api, Article_Api>(c, req.Id, req.move_to_id, nameof(Article_Api.article_department_id));
+        }, R.Items, R.Write);
+        ops.Add("DeleteGroupMoveItems", c =>
+        {
+            var req = c.Body<GroupDeleteRequest_Api>();
+            return DeleteMoving<Group_Api, Article_Api>(c, req.Id, req.move_to_id, nameof(Article_Api.article_group_id));
+        }, R.Items, R.Write);
+        ops.Add("DeleteSecProfileMoveUsers", DeleteSecProfileMoveUsers, R.StoreSettings, R.Write);
+        ops.Add("GetCustomerNextNr", c => Reply.Ok(new EntityResult_Api<Customer_Api> { Item = new Customer_Api { customer_nr = NextCustomerNr(c.Store), customer_is_active = true } }));
+        ops.Add("GetReportSets", c =>
+        {
+            var page = EntityTables.List<ReportSet_Api>(c, c.Body<EntityListRequest_Api>());
+            return Reply.Ok(new ReportSetsResult_Api { Items = page.Items, report_types = c.Store.ReportTypes, filter_types = c.Store.ReportFilterTypes });
+        }, R.Reports);
+        ops.Add("GetEmployees", c => Reply.Ok(Listing.Page(c.Store.Users.Where(u => u.is_active)
+            .Select(u => new EmployeeLookup_Api { employee_id = u.user_id, employee_name = u.user_name, employee_nr = u.user_nr }),
+            c.Body<EntityListRequest_Api>())));
+        ops.Add("GetFunctions", c => Reply.Ok(Listing.Page(c.Store.Functions.Select(Wire.Copy), c.Body<EntityListRequest_Api>())));
+    }
+
+    private static readonly EntityHooks<Menu_Api> MenuHooks = new()
+    {
+        Fill = (_, m) =>
+        {
+            m.menu_category_count = m.menu_categories?.Count ?? 0;
+            m.menu_categories_summary = string.Join(", ", m.menu_categories?.Select(k => k.category_name) ?? []);
+        },
+    };
+
+    private static readonly EntityHooks<Terminal_Api> TerminalHooks = new()
+    {
+        Check = (c, t) => t.terminal_nr <= 0 ? (200, "A terminal needs a number above 0.")
+            : c.Store.Table<Terminal_Api>().Of<Terminal_Api>().Any(o => o.terminal_nr == t.terminal_nr && o.terminal_id != t.terminal_id && !o.terminal_is_service)
+                ? (409, $"Number {t.terminal_nr} is already used by another terminal.") : null,
+        // Health, pairing and licence columns are the service's own and never taken from a write.
+        Prepare = (_, t, old) =>
+        {
+            t.terminal_type_name = VenueStore.TerminalTitle(t).Split(' ')[0];
+            t.terminal_till_paired = old?.terminal_till_paired ?? false;
+            t.terminal_hostname = old?.terminal_hostname;
+            t.terminal_hostip = old?.terminal_hostip;
+            t.terminal_appver = old?.terminal_appver;
+            t.terminal_last_login = old?.terminal_last_login;
+            t.terminal_till_platform = old?.terminal_till_platform;
+            t.terminal_is_service = old?.terminal_is_service ?? false;
+        },
+        Fill = (c, t) =>
+        {
+            t.terminal_is_current = c.Caller?.CrId == t.terminal_id || (c.Caller?.Kind == CallerKind.Terminal && c.Caller.UserId == t.terminal_id);
+            t.terminal_seen_ago_sec = t.terminal_last_login is { } seen ? Wire.NowUnix - (long)seen : null;
+            var licence = VenueStore.RefusedLicence(VenueStore.TerminalTitle(t));
+            t.terminal_license_valid = false;
+            t.terminal_licence_needed = true;
+            t.terminal_licence_state = licence.state;
+            t.terminal_licence_text = licence.text;
+            t.terminal_licence_grace_until = "";
+            t.terminal_nr_clash = false;
+        },
+        Deleted = (c, t) =>
+        {
+            c.Store.TerminalSecrets.Remove(t.terminal_id);
+            c.Store.PairingCodes.RemoveAll(p => p.CrId == t.terminal_id);
+            c.Store.SignOutTerminal(t.terminal_id);
+        },
+    };
+
+    public static int NextCustomerNr(VenueStore store)
+        => store.Table<Customer_Api>().Of<Customer_Api>().Select(c => c.customer_nr ?? 0).DefaultIfEmpty(0).Max() + 1;
+
+    /// <summary>Deletes a row of <typeparamref name="T"/> after moving what names it to <paramref name="to"/>.</summary>
+    private static Reply DeleteMoving<T, TItem>(OpCall call, Guid id, Guid? to, string property) where T : class
+    {
+        var table = call.Store.Table<T>();
+        if (table.Find(id) is not T row) return EntityTables.NotFound<T>();
+        var label = EntityTables.Label<T>();
+        if (to == id) return Reply.Error(new EntityResult_Api<T>(), $"Pick another {label} to move the items to.");
+        if (to is { } target && table.Find(target) is null) return Reply.Error(new EntityResult_Api<T>(), $"The {label} to move the items to does not exist.", 404);
+        var moved = to is { } t ? call.Store.Move<TItem>(property, id, t) : 0;
+        if (call.Store.Uses(id) is { Count: > 0 } uses)
+            return Reply.Refuse(409, $"{table.Meta.NameOf(row)} is still used by {string.Join(", ", uses)}: pick a {label} to move them to.");
+        table.Remove(id);
+        call.Store.Log(call.Caller, "Delete " + label, table.Meta.NameOf(row), moved > 0 ? $"{moved} moved to {call.Store.NameOf(to!.Value)}" : null);
+        return Reply.Ok(new EntityResult_Api<T> { Item = row, Message = moved > 0 ? $"{moved} items moved." : null });
+    }
+
+    private static Reply DeleteSecProfileMoveUsers(OpCall call)
+    {
+        var req = call.Body<SecProfileDeleteRequest_Api>();
+        var store = call.Store;
+        if (store.ProfileOf(req.Id) is not { } profile) return EntityTables.NotFound<SecProfile_Api>();
+        if (req.move_to_id is { } to)
+        {
+            if (to == req.Id || store.ProfileOf(to) is null)
+                return Reply.Error(new EntityResult_Api<SecProfile_Api>(), "Pick another existing profile to move the users to.");
+            foreach (var u in store.Users.Where(u => u.secprofile_id == req.Id)) u.secprofile_id = to;
+            foreach (var p in store.Permissions.Where(p => p.secprofile_id == req.Id)) p.secprofile_id = to;
+            store.Move<Discount_Api>(nameof(Discount_Api.discount_secprofile_id), req.Id, to);
+            store.Move<Payment_Api>(nameof(Payment_Api.payment_secprofile_id), req.Id, to);
+            store.Move<Menu_Api>(nameof(Menu_Api.menu_secprofile_id), req.Id, to);
+            store.Move<PriceLevel_Api>(nameof(PriceLevel_Api.pricelevel_secprofile_id), req.Id, to);
+            store.Move<ReportSet_Api>(nameof(ReportSet_Api.reportset_secprofile_id), req.Id, to);
+        }
+        if (store.Uses(req.Id) is { Count: > 0 } uses)
+            return Reply.Refuse(409, $"{profile.secprofile_name} is still used by {string.Join(", ", uses)}: pick a profile to move them to.");
+        store.Table<SecProfile_Api>().Remove(req.Id);
+        store.Log(call.Caller, "Delete sec profile", profile.secprofile_name);
+        return Reply.Ok(new EntityResult_Api<SecProfile_Api> { Item = profile });
+    }
+
+    private static Reply SetDefaultMenu(OpCall call)
+    {
+        var req = call.Body<MenuSetDefaultRequest_Api>();
+        var menus = call.Store.Table<Menu_Api>();
+        if (menus.Find(req.Id) is not Menu_Api menu) return EntityTables.NotFound<Menu_Api>();
+        foreach (var m in menus.Of<Menu_Api>()) m.menu_is_default = !req.unset && m.menu_id == req.Id || (req.unset ? m.menu_is_default && m.menu_id != req.Id : false);
+        call.Store.Log(call.Caller, req.unset ? "Clear default menu" : "Set default menu", menu.menu_name);
+        return Reply.Ok(new EntityResult_Api<Menu_Api> { Item = Wire.Copy(menu) });
+    }
+
+    private static Reply GetArticles(OpCall call)
+    {
+        var q = call.Body<ArticleListRequest_Api>();
+        bool Priced(Article_Api a) => q.PriceFrom is null && q.PriceTo is null && q.TaxId is null
+            || (a.article_prices ?? []).Any(p => (q.PriceLevelId is null || p.pricelevel_id == q.PriceLevelId)
+                                                && (q.TaxId is null || p.tax_id == q.TaxId)
+                                                && (q.PriceFrom is null || p.brutto >= q.PriceFrom)
+                                                && (q.PriceTo is null || p.brutto <= q.PriceTo));
+        var page = EntityTables.List<Article_Api>(call, q, where: a =>
+            (q.GroupId is null || a.article_group_id == q.GroupId)
+            && (q.DepartmentId is null || a.article_department_id == q.DepartmentId)
+            && (q.ModifierTemplateId is null || a.article_modifier_template_id == q.ModifierTemplateId)
+            && (q.PrinterGroupId is null || (a.article_dev_group_ids ?? []).Contains(q.PrinterGroupId.Value))
+            && (q.Plu is null || a.article_plu == q.Plu)
+            && (q.Barcode is null || a.article_barcode == q.Barcode)
+            && (q.IsStock is null || a.article_is_stock == q.IsStock)
+            && (q.IsScale is null || a.article_is_scale == q.IsScale)
+            && (q.IsOpenPrice is null || (a.article_prices ?? []).Any(p => p.is_open_price) == q.IsOpenPrice)
+            && Priced(a));
+        if (!q.IncludePrices) page.Items.ForEach(a => { a.article_prices = null; a.article_other_prices = null; });
+        return Reply.Ok(page);
+    }
+
+    /// <summary>
+    /// One change to many articles. Eat-in and takeaway taxes go on the prices of price levels of
+    /// type 0 (eat in) and 1 (takeaway) respectively.
+    /// </summary>
+    private static Reply BulkEditArticles(OpCall call)
+    {
+        var req = call.Body<ArticleBulkEditRequest_Api>();
+        var store = call.Store;
+        Guid? target = req.action switch
+        {
+            ArticleBulkEditRequest_Api.Actions.Department => req.department_id,
+            ArticleBulkEditRequest_Api.Actions.Group => req.group_id,
+            ArticleBulkEditRequest_Api.Actions.ModifierTemplate => req.modifier_template_id,
+            ArticleBulkEditRequest_Api.Actions.EatInTax or ArticleBulkEditRequest_Api.Actions.TakeawayTax => req.tax_id,
+            ArticleBulkEditRequest_Api.Actions.PrinterGroupSlot => req.dev_group_id,
+            _ => null,
+        };
+        Func<Article_Api, bool>? apply = req.action switch
+        {
+            ArticleBulkEditRequest_Api.Actions.Department when target is { } d => a => Set(a.article_department_id != d, () => a.article_department_id = d),
+            ArticleBulkEditRequest_Api.Actions.Group when target is { } g => a => Set(a.article_group_id != g, () => a.article_group_id = g),
+            ArticleBulkEditRequest_Api.Actions.ModifierTemplate => a => Set(a.article_modifier_template_id != target, () => a.article_modifier_template_id = target),
+            ArticleBulkEditRequest_Api.Actions.Scale when req.is_scale is { } s => a => Set(a.article_is_scale != s, () => a.article_is_scale = s),
+            ArticleBulkEditRequest_Api.Actions.PrinterGroups => a => Set(!(a.article_dev_group_ids ?? []).SequenceEqual(req.dev_group_ids ?? []),
+                () => a.article_dev_group_ids = [.. req.dev_group_ids ?? []]),
+            ArticleBulkEditRequest_Api.Actions.PrinterGroupSlot when req.slot is >= 0 => a =>
+            {
+                var ids = a.article_dev_group_ids ??= [];
+                var slot = req.slot!.Value;
+                if (target is null) return Set(slot < ids.Count, () => ids.RemoveAt(slot));
+                if (slot < ids.Count) return Set(ids[slot] != target, () => ids[slot] = target.Value);
+                ids.Add(target.Value);
+                return true;
+            },
+            ArticleBulkEditRequest_Api.Actions.EatInTax or ArticleBulkEditRequest_Api.Actions.TakeawayTax when target is { } tax => a =>
+            {
+                var type = req.action == ArticleBulkEditRequest_Api.Actions.EatInTax ? 0 : 1;
+                var rate = (store.Table<Tax_Api>().Find(tax) as Tax_Api)?.tax_rate;
+                var prices = (a.article_prices ?? []).Where(p => (store.Table<PriceLevel_Api>().Find(p.pricelevel_id) as PriceLevel_Api)?.pricelevel_type == type && p.tax_id != tax).ToList();
+                foreach (var p in prices) { p.tax_id = tax; p.tax_rate = rate; }
+                return prices.Count > 0;
+            },
+            _ => null,
+        };
+        if (apply is null) return Reply.Error(new EntityResult_Api<ArticleBulkResult_Api>(), $"The change \"{req.action}\" is unknown or misses its value.");
+        if (target is { } named && store.NameOf(named) is null) return Reply.Error(new EntityResult_Api<ArticleBulkResult_Api>(), "The chosen target does not exist.", 404);
+        var result = new ArticleBulkResult_Api { failed = [], target_name = target is { } tn ? store.NameOf(tn) : null };
+        var articles = store.Table<Article_Api>();
+        foreach (var id in req.article_ids ?? [])
+        {
+            if (articles.Find(id) is not Article_Api a) { result.failed.Add($"{id}: no such article"); continue; }
+            if (apply(a)) { articles.Meta.FillReferenceNames(a, store.NameOf); a.article_modified = (ulong)Wire.NowUnix; result.changed++; }
+            else result.skipped++;
+        }
+        store.Log(call.Caller, "Bulk edit articles", req.action, $"{result.changed} changed");
+        return Reply.Ok(new EntityResult_Api<ArticleBulkResult_Api> { Item = result });
+
+        static bool Set(bool differs, Action set) { if (differs) set(); return differs; }
+    }
+
+    /// <summary>Puts articles on a menu category (as item buttons) or a modifier step (as free modifiers).</summary>
+    private static Reply SendArticlesToMenu(OpCall call)
+    {
+        var req = call.Body<ArticleSendToMenuRequest_Api>();
+        var store = call.Store;
+        var articles = (req.article_ids ?? []).Select(id => store.Table<Article_Api>().Find(id) as Article_Api).ToList();
+        var result = new ArticleBulkResult_Api { failed = [] };
+        if (req.as_free_modifier || req.modifier_step_id is not null)
+        {
+            var step = store.Table<ModifierTemplate_Api>().Of<ModifierTemplate_Api>()
+                .SelectMany(t => t.modifier_template_steps ?? []).FirstOrDefault(s => s.step_id == req.modifier_step_id);
+            if (step is null) return Reply.Error(new EntityResult_Api<ArticleBulkResult_Api>(), "There is no such modifier step.", 404);
+            var buttons = step.step_buttons ??= [];
+            result.target_name = step.step_name;
+            foreach (var (a, i) in articles.Select((a, i) => (a, i)))
+            {
+                if (a is null) { result.failed.Add($"{req.article_ids![i]}: no such article"); continue; }
+                if (buttons.Any(b => b.button_article_id == a.article_id)) { result.skipped++; continue; }
+                var at = buttons.Count;
+                buttons.Add(new ModifierButton_Api
+                {
+                    button_id = Guid.NewGuid(), button_article_id = a.article_id, button_article_name = a.article_name,
+                    button_name = a.article_name, button_use_article_name = true, button_is_active = true,
+                    button_posx = at % Math.Max(1, step.step_columns), button_posy = at / Math.Max(1, step.step_columns),
+                });
+                result.changed++;
+            }
+        }
+        else
+        {
+            var category = store.Table<Menu_Api>().Of<Menu_Api>().SelectMany(m => m.menu_categories ?? [])
+                .FirstOrDefault(k => k.category_id == req.menu_category_id);
+            if (category is null) return Reply.Error(new EntityResult_Api<ArticleBulkResult_Api>(), "There is no such menu category.", 404);
+            var buttons = category.category_buttons ??= [];
+            var perPage = Math.Max(1, category.category_columns * category.category_rows);
+            result.target_name = category.category_name;
+            foreach (var (a, i) in articles.Select((a, i) => (a, i)))
+            {
+                if (a is null) { result.failed.Add($"{req.article_ids![i]}: no such article"); continue; }
+                if (buttons.Any(b => b.button_article_id == a.article_id)) { result.skipped++; continue; }
+                var at = buttons.Count;
+                buttons.Add(new MenuButton_Api
+                {
+                    button_id = Guid.NewGuid(), button_kind = "article", button_article_id = a.article_id,
+                    button_article_name = a.article_name, button_name = a.article_name, button_use_entity_name = true,
+                    button_is_active = true, button_rowspan = 1, button_colspan = 1,
+                    button_page = at / perPage, button_posx = at % perPage % Math.Max(1, category.category_columns),
+                    button_posy = at % perPage / Math.Max(1, category.category_columns),
+                });
+                result.changed++;
+            }
+            category.category_pages = Math.Max(category.category_pages, (buttons.Count + perPage - 1) / perPage);
+        }
+        store.Log(call.Caller, "Send articles", result.target_name, $"{result.changed} added");
+        return Reply.Ok(new EntityResult_Api<ArticleBulkResult_Api> { Item = result });
+    }
+}

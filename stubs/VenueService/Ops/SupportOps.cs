@@ -1,0 +1,223 @@
+using System.Globalization;
+using JalsaLix.ApiContracts;
+using R = VenueService.Rights;
+
+namespace VenueService;
+
+/// <summary>
+/// Support and upkeep: terminal licences (this service holds none and refuses every key), device
+/// slots, update status (it holds no update package), the SQL runner, the client log, and the
+/// logs of SnapScan, Uber Eats and other outside payments and orders (empty unless seeded).
+/// </summary>
+public static class SupportOps
+{
+    public static void Map(OpRegistry ops)
+    {
+        ops.Add("GetTerminalLicense", c => Licence(c, c.Body<EntityByIdRequest_Api>().Id), R.Terminals);
+        ops.Add("SetTerminalLicense", SetLicence, R.Terminals, R.Write);
+        ops.Add("SaveTerminalDevConf", SaveDevConf, R.Terminals, R.Write);
+        ops.Add("GetUpdateStatus", UpdateStatus, R.Debug);
+        ops.Add("InstallUpdates", InstallUpdates, R.SupportSettings, R.Write);
+        ops.Add("GetTillUpdate", c => Reply.Ok(new TillUpdateResponse_Api
+        {
+            service_version = c.Store.Venue.app_version,
+            ready = false,
+            reason = "This venue service holds no till package.",
+        }));
+        ops.Add("GetTillUpdateFile", c => Reply.Refuse(404, $"There is no till package \"{c.Body<TillUpdateFileRequest_Api>().file_name}\" here."));
+        ops.Add("RunSql", SqlRunner.Run, R.Debug);
+        ops.Add("PostClientLog", ClientLog);
+        ops.Add("SendTraceToAzure", c => Reply.Error(new EntityResult_Api<TraceSendResult_Api>(),
+            "This venue service has no trace storage to upload to.", 503), R.SupportSettings);
+        ops.Add("GetOutPayments", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), null)), R.Debug);
+        ops.Add("GetSnapScanReceived", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), "SnapScan")), R.Debug);
+        ops.Add("GetOutOrder", c => EntityTables.Get<OutOrderDetail_Api>(c, c.Body<EntityByIdRequest_Api>().Id), R.Debug);
+        ops.Add("SnapScanAction", SnapScanAction, R.SupportSettings, R.Write);
+        ops.Add("GetUberEatsOrders", UberEatsOrders, R.Debug);
+        ops.Add("UberEatsSendMenu", c => Reply.Ok(new EntityResult_Api<UberEatsAction_Api>
+        {
+            Item = new UberEatsAction_Api
+            {
+                ok = false,
+                result_text = SettingsOps.Value(c.Store, "ubereats", "ubereats_enabled") == "1"
+                    ? "This venue service has no connection to Uber Eats, so the menu was not sent."
+                    : "Uber Eats is switched off in the support settings.",
+            },
+        }), R.SupportSettings, R.Write);
+        ops.Add("GetUberEatsHours", c => Reply.Ok(new EntityResult_Api<UberEatsHours_Api> { Item = Wire.Copy(c.Store.UberEatsHours) }), R.SupportSettings);
+        ops.Add("SetUberEatsHours", SetUberEatsHours, R.SupportSettings, R.Write);
+    }
+
+    private static Reply Licence(OpCall call, Guid id)
+    {
+        if (call.Store.Table<Terminal_Api>().Find(id) is not Terminal_Api t) return EntityTables.NotFound<TerminalLicense_Api>();
+        return Reply.Ok(new EntityResult_Api<TerminalLicense_Api>
+        {
+            Item = new TerminalLicense_Api
+            {
+                terminal_id = t.terminal_id, terminal_nr = t.terminal_nr, has_license = false,
+                company_name = call.Store.Venue.company_name, license_valid = false,
+                license_status = "No licence set: this venue service holds no licences.",
+            },
+        });
+    }
+
+    /// <summary>Clearing a licence is accepted; any key is refused, since this service can verify none.</summary>
+    private static Reply SetLicence(OpCall call)
+    {
+        var req = call.Body<TerminalLicense_Api>();
+        if (call.Store.Table<Terminal_Api>().Find(req.terminal_id) is not Terminal_Api t) return EntityTables.NotFound<TerminalLicense_Api>();
+        if (!string.IsNullOrWhiteSpace(req.license_base64))
+        {
+            call.Store.Log(call.Caller, "Licence refused", VenueStore.TerminalTitle(t));
+            return Reply.Error(new EntityResult_Api<TerminalLicense_Api>(),
+                DeviceLicence_Api.RefusedPrefix + " the key was not accepted: this venue service verifies no licence keys.", 403);
+        }
+        call.Store.Log(call.Caller, "Licence cleared", VenueStore.TerminalTitle(t));
+        return Licence(call, t.terminal_id);
+    }
+
+    private static Reply SaveDevConf(OpCall call)
+    {
+        var req = call.Body<SaveTerminalDevConfRequest_Api>();
+        if (call.Store.Table<Terminal_Api>().Find(req.cr_id) is not Terminal_Api t) return EntityTables.NotFound<TerminalDevConf_Api>();
+        if (string.IsNullOrWhiteSpace(req.slot_key) || req.devconf is null)
+            return Reply.Error(new EntityResult_Api<TerminalDevConf_Api>(), "Name the device slot and its settings.");
+        var conf = req.devconf;
+        if (conf.devconf_id == Guid.Empty) conf.devconf_id = Guid.NewGuid();
+        call.Store.DevConfs[(req.cr_id, req.slot_key)] = Wire.Copy(conf);
+        call.Store.Log(call.Caller, "Device settings", VenueStore.TerminalTitle(t), req.slot_key);
+        return Reply.Ok(new EntityResult_Api<TerminalDevConf_Api> { Item = conf });
+    }
+
+    private static List<TerminalUpdateState_Api> UpdateStates(VenueStore store) => store.Table<Terminal_Api>().Of<Terminal_Api>()
+        .Where(t => t.terminal_till_paired)
+        .Select(t => new TerminalUpdateState_Api
+        {
+            cr_id = t.terminal_id, state = "no-package", version = t.terminal_appver, pc = t.terminal_hostname,
+            text = "This venue service holds no update package.", can_install = false,
+            updated_unix = t.terminal_last_login is { } seen ? (long)seen : null,
+        }).ToList();
+
+    private static Reply UpdateStatus(OpCall call)
+    {
+        var store = call.Store;
+        return Reply.Ok(new EntityResult_Api<UpdateStatus_Api>
+        {
+            Item = new UpdateStatus_Api
+            {
+                enabled = SettingsOps.Value(store, "maintenance", "autoupdate_enabled") == "1",
+                checkins_enabled = false,
+                service_pc = Environment.MachineName,
+                service_version = store.Venue.app_version,
+                target_version = store.Venue.app_version,
+                service = new TerminalUpdateState_Api { state = "up-to-date", version = store.Venue.app_version, pc = Environment.MachineName,
+                    text = "No update package is held, so there is nothing to install." },
+                terminals = UpdateStates(store),
+            },
+        });
+    }
+
+    private static Reply InstallUpdates(OpCall call)
+    {
+        var req = call.Body<InstallUpdatesRequest_Api>();
+        var terminals = call.Store.Table<Terminal_Api>();
+        var lines = (req.cr_ids ?? []).Select(id => terminals.Find(id) as Terminal_Api is { } t
+            ? new InstallUpdateLine_Api { pc = t.terminal_hostname, registers = VenueStore.TerminalTitle(t), cr_ids = [id],
+                result = InstallUpdateResults.Unavailable, text = "This venue service holds no update package." }
+            : new InstallUpdateLine_Api { cr_ids = [id], result = InstallUpdateResults.Skipped, text = "There is no such terminal." }).ToList();
+        return Reply.Ok(new EntityResult_Api<InstallUpdatesResult_Api>
+        {
+            Item = new InstallUpdatesResult_Api { version = call.Store.Venue.app_version, lines = lines },
+        });
+    }
+
+    private static Reply ClientLog(OpCall call)
+    {
+        var req = call.Body<ClientLogRequest_Api>();
+        var lines = call.Store.ClientLog;
+        lines.AddRange(req.lines ?? []);
+        if (lines.Count > 5000) lines.RemoveRange(0, lines.Count - 5000);
+        return Reply.Ok(new BaseApiResponse($"{req.lines?.Count ?? 0} lines kept.", null));
+    }
+
+    /// <summary>The outside payments log, filtered as the request asks; <paramref name="type"/> keeps one kind.</summary>
+    private static PagedResult_Api<OutPayment_Api> OutPayments(OpCall call, OutPaymentListRequest_Api q, string? type)
+    {
+        var zone = call.Store.VenueZone();
+        bool Within(OutPayment_Api p)
+        {
+            if (p.out_created is not { } at) return q.FromDate is null && q.ToDate is null;
+            var local = TimeZoneInfo.ConvertTime(DateTimeOffset.FromUnixTimeSeconds((long)at), zone).DateTime;
+            if (q.FromDate is { } from && local.Date < from.Date) return false;
+            if (q.ToDate is { } to && local.Date > to.Date) return false;
+            var tod = local.TimeOfDay;
+            if (TimeSpan.TryParse(q.FromTime, CultureInfo.InvariantCulture, out var ft) && tod < ft) return false;
+            return !TimeSpan.TryParse(q.ToTime, CultureInfo.InvariantCulture, out var tt) || tod <= tt;
+        }
+        var rows = EntityTables.Rows<OutPayment_Api>(call, where: p =>
+            (type is null || string.Equals(p.out_type_name, type, StringComparison.OrdinalIgnoreCase))
+            && (!q.ErrorsOnly || p.out_is_error)
+            && (q.FromEodNr is null || p.out_eod_nr >= q.FromEodNr) && (q.ToEodNr is null || p.out_eod_nr <= q.ToEodNr)
+            && (q.SearchGuid is null || p.out_id == q.SearchGuid || p.out_receipt_id == q.SearchGuid)
+            && Within(p));
+        return Listing.Page(rows, q.SearchText, q.SortBy ?? OutPayment_Api.SortFields.out_created,
+            q.SortBy is null || q.SortDesc, q.PageIndex, q.PageSize);
+    }
+
+    private static Reply SnapScanAction(OpCall call)
+    {
+        var req = call.Body<SnapScanActionRequest_Api>();
+        var ok = (bool done, string text) => Reply.Ok(new EntityResult_Api<SnapScanAction_Api> { Item = new SnapScanAction_Api { ok = done, result_text = text } });
+        var payment = Guid.TryParse(req.id, out var id) ? call.Store.Table<OutPayment_Api>().Find(id) as OutPayment_Api : null;
+        if (payment is null) return ok(false, $"There is no SnapScan payment {req.id}.");
+        switch (req.action)
+        {
+            case SnapScanActions.Park:
+                payment.out_status_name = SnapScanPosStates.Parked;
+                call.Store.Log(call.Caller, "SnapScan park", req.id);
+                return ok(true, "The payment is parked.");
+            case SnapScanActions.Apply or SnapScanActions.Import:
+                return ok(false, "This venue service holds no orders to apply a SnapScan payment to.");
+            default:
+                return ok(false, $"\"{req.action}\" is not a SnapScan action.");
+        }
+    }
+
+    private static Reply UberEatsOrders(OpCall call)
+    {
+        var q = call.Body<UberEatsOrdersRequest_Api>();
+        var rows = EntityTables.Rows<UberEatsOrderRow_Api>(call, where: r =>
+            (!q.problems_only || r.is_problem)
+            && (string.IsNullOrEmpty(q.order_id) || r.uber_order_id == q.order_id)
+            && (string.IsNullOrEmpty(q.order_number) || r.order_number == q.order_number)).ToList();
+        if (q.max_rows > 0) rows = rows.Take(q.max_rows).ToList();
+        return Reply.Ok(new UberEatsOrdersResponse_Api
+        {
+            ubereats_enabled = SettingsOps.Value(call.Store, "ubereats", "ubereats_enabled") == "1",
+            store_id = SettingsOps.Value(call.Store, "ubereats", "ubereats_store_id"),
+            rows = rows,
+            summary = new UberEatsOrdersSummary_Api
+            {
+                total = rows.Count,
+                landed = rows.Count(r => r.order_id != Guid.Empty),
+                not_acknowledged = rows.Count(r => !r.acknowledged),
+                problems = rows.Count(r => r.is_problem),
+            },
+        });
+    }
+
+    /// <summary>Opening hours per day, each period "HH:mm"–"HH:mm" with its start before its end.</summary>
+    private static Reply SetUberEatsHours(OpCall call)
+    {
+        var hours = call.Body<UberEatsHours_Api>();
+        foreach (var day in hours.days ?? [])
+            foreach (var p in day.periods ?? [])
+                if (!TimeSpan.TryParseExact(p.start_time, @"hh\:mm", CultureInfo.InvariantCulture, out var s)
+                    || !TimeSpan.TryParseExact(p.end_time, @"hh\:mm", CultureInfo.InvariantCulture, out var e) || e <= s)
+                    return Reply.Error(new EntityResult_Api<UberEatsHours_Api>(), $"{day.day_label ?? day.day_of_week}: {p.start_time}–{p.end_time} is not a period.");
+        call.Store.UberEatsHours = Wire.Copy(hours);
+        call.Store.Log(call.Caller, "Uber Eats hours");
+        return Reply.Ok(new EntityResult_Api<UberEatsHours_Api> { Item = hours });
+    }
+}
