@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). Rights, callers and secrets of the stand-in.
 using System.Security.Cryptography;
 using System.Text;
 using JalsaLix.ApiContracts;

@@ -63,7 +63,7 @@ Reply Dispatch(string name, string body, HttpContext http)
         {
             if (caller is null) return Reply.Refuse(401, expired ? "The sign-in has expired: sign in again." : "Sign in first.");
             if (op.Rights.FirstOrDefault(r => !store.Granted(caller, r)) is { } missing)
-                return Reply.Refuse(403, $"Not allowed: {store.Permissions.FirstOrDefault(p => p.key == missing)?.label ?? missing} is needed.");
+                return Reply.Refuse(403, $"Not allowed: this needs the right \"{store.Permissions.FirstOrDefault(p => p.key == missing)?.label ?? missing}\".");
         }
         try { return op.Run(new OpCall(store, caller, body, http)); }
         catch (JsonException ex) { return Reply.Refuse(400, "The request could not be read: " + ex.Message); }

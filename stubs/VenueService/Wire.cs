@@ -1,3 +1,5 @@
+// Stand-in for the venue POS service (see Program.cs). How the stand-in answers on the wire: replies, JSON and the operation registry.
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using JalsaLix.ApiContracts;
@@ -32,7 +34,12 @@ public sealed record Reply(int Status, object? Body)
 /// <summary>How the wire reads and writes JSON: property names exactly as declared, reading ignores case.</summary>
 public static class Wire
 {
-    public static readonly JsonSerializerOptions Json = new() { PropertyNameCaseInsensitive = true };
+    public static readonly JsonSerializerOptions Json = new()
+    {
+        PropertyNameCaseInsensitive = true,
+        // Messages and names go out as written (quotes, dashes, accents), not as \u escapes.
+        Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
+    };
 
     /// <summary>The request body as <typeparamref name="T"/>; an empty body or JSON null gives a fresh one.</summary>
     public static T Read<T>(string body) where T : new()

@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). Sign-in, pairing and session operations.
 using System.Globalization;
 using System.Runtime.InteropServices;
 using JalsaLix.ApiContracts;

@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). The back-office table operations.
 using JalsaLix.ApiContracts;
 using R = VenueService.Rights;
 
@@ -216,7 +217,8 @@ public static class EntityOps
         var req = call.Body<MenuSetDefaultRequest_Api>();
         var menus = call.Store.Table<Menu_Api>();
         if (menus.Find(req.Id) is not Menu_Api menu) return EntityTables.NotFound<Menu_Api>();
-        foreach (var m in menus.Of<Menu_Api>()) m.menu_is_default = !req.unset && m.menu_id == req.Id || (req.unset ? m.menu_is_default && m.menu_id != req.Id : false);
+        // One default at most: setting one clears the others; unsetting clears only this one.
+        foreach (var m in menus.Of<Menu_Api>()) m.menu_is_default = m.menu_id == req.Id ? !req.unset : req.unset && m.menu_is_default;
         call.Store.Log(call.Caller, req.unset ? "Clear default menu" : "Set default menu", menu.menu_name);
         return Reply.Ok(new EntityResult_Api<Menu_Api> { Item = Wire.Copy(menu) });
     }
@@ -283,7 +285,14 @@ public static class EntityOps
                 var type = req.action == ArticleBulkEditRequest_Api.Actions.EatInTax ? 0 : 1;
                 var rate = (store.Table<Tax_Api>().Find(tax) as Tax_Api)?.tax_rate;
                 var prices = (a.article_prices ?? []).Where(p => (store.Table<PriceLevel_Api>().Find(p.pricelevel_id) as PriceLevel_Api)?.pricelevel_type == type && p.tax_id != tax).ToList();
-                foreach (var p in prices) { p.tax_id = tax; p.tax_rate = rate; }
+                foreach (var p in prices)
+                {
+                    p.tax_id = tax;
+                    p.tax_rate = rate;
+                    // Prices are kept gross; the net part and the tax in it follow the new rate.
+                    p.netto = p.brutto is { } gross ? Math.Round(gross / (1 + (rate ?? 0) / 100m), 2) : null;
+                    p.taxamount = p.brutto - p.netto;
+                }
                 return prices.Count > 0;
             },
             _ => null,

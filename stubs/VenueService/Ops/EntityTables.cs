@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). The one handler for every back-office table.
 using System.Text.Json;
 using JalsaLix.ApiContracts;
 
@@ -134,10 +135,10 @@ public sealed partial class VenueStore
         var uses = Tables.Select(t => (t, n: t.Rows.Count(r => t.Meta.IdOf(r) != id
                                                               && JsonSerializer.Serialize(r, t.Meta.Type, Wire.Json).Contains(text, StringComparison.OrdinalIgnoreCase))))
             .Where(x => x.n > 0)
-            .Select(x => $"{x.n} {x.t.Meta.Type.Name.Replace("_Api", "").ToLowerInvariant()}")
+            .Select(x => $"{x.n} {x.t.Meta.Type.Name.Replace("_Api", "").ToLowerInvariant()}{(x.n == 1 ? "" : "s")}")
             .ToList();
-        if (Users.Count(u => u.secprofile_id == id) is > 0 and var users) uses.Add($"{users} user");
-        if (Permissions.Count(p => p.secprofile_id == id) is > 0 and var perms) uses.Add($"{perms} permission");
+        if (Users.Count(u => u.secprofile_id == id) is > 0 and var users) uses.Add($"{users} user{(users == 1 ? "" : "s")}");
+        if (Permissions.Count(p => p.secprofile_id == id) is > 0 and var perms) uses.Add($"{perms} permission{(perms == 1 ? "" : "s")}");
         return uses;
     }
 

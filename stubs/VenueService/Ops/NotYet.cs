@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). Operations of the next part, answered 404 for now.
 namespace VenueService;
 
 /// <summary>

@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). Settings, permissions and back-office navigation operations.
 using System.Globalization;
 using JalsaLix.ApiContracts;
 using R = VenueService.Rights;

@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). The SQL runner, over the stand-in's own data only.
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -58,7 +59,7 @@ public static partial class SqlRunner
                     }
                     result.IsSelect = true;
                     result.RowCount = rows.Count;
-                    result.RowsJson = rows.ToJsonString();
+                    result.RowsJson = rows.ToJsonString(Wire.Json);
                 }
                 while (reader.NextResult()) { }
                 result.AffectedRows = Math.Max(0, reader.RecordsAffected);

@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). Support and upkeep operations.
 using System.Globalization;
 using JalsaLix.ApiContracts;
 using R = VenueService.Rights;

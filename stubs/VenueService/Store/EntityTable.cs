@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). The generic in-memory tables of the stand-in.
 using System.Globalization;
 using System.Reflection;
 using JalsaLix.ApiContracts;

@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). Sign-ins, tokens and rights of the stand-in.
 using JalsaLix.ApiContracts;
 
 namespace VenueService;

@@ -1,3 +1,4 @@
+// Stand-in for the venue POS service (see Program.cs). The stand-in's in-memory state and its seed.
 using System.Text.Json;
 using JalsaLix.ApiContracts;
 
