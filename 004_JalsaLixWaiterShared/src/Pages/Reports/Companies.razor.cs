@@ -353,7 +353,7 @@ public class Companies : ComponentBase
     private static List<EntityColumn<Company_Api>> AllColumns() => new()
     {
         EntityColumn<Company_Api>.Custom("name", "Name", c => __b => __b.AddContent(0, string.IsNullOrWhiteSpace(c.company_name) ? "—" : c.company_name),
-            sortField: "company_name", required: true),
+            sortField: "company_name", hideable: false),
         EntityColumn<Company_Api>.Text("descr", "Description", c => c.company_descr),
         EntityColumn<Company_Api>.Num("creditmax", "Credit limit", c => c.company_creditmax),
         EntityColumn<Company_Api>.Num("creditdaily", "Daily limit", c => c.company_creditmax_daily),

@@ -268,8 +268,8 @@ public partial class Currencies : ComponentBase
     [
         EntityColumn<Currency_Api>.Text("code", "Code", c => c.currency_code, sortField: "currency_code"),
         EntityColumn<Currency_Api>.Custom("name", "Name",
-            c => b => { b.AddContent(123, string.IsNullOrWhiteSpace(c.currency_name) ? "—" : c.currency_name); },
-            "currency_name", bold: true, wrap: true),
+            c => b => { b.OpenElement(122, "strong"); b.AddContent(123, string.IsNullOrWhiteSpace(c.currency_name) ? "—" : c.currency_name); b.CloseElement(); },
+            "currency_name"),
         EntityColumn<Currency_Api>.Text("symbol", "Symbol", c => c.currency_symbol),
         EntityColumn<Currency_Api>.Num("rate", "Rate", c => c.currency_rate, format: "N4"),
         EntityColumn<Currency_Api>.Text("unit", "Unit", c => c.currency_unit),

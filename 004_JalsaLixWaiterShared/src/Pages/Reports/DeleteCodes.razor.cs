@@ -370,8 +370,8 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
         {
             EntityColumn<DeleteCode_Api>.Int("order", "Order", d => d.deletecode_display_weight,
                 "deletecode_display_weight", defaultVisible: true),
-            EntityColumn<DeleteCode_Api>.Custom("name", "Name",
-                d => __builder => { __builder.OpenElement(171, "div");
+            new EntityColumn<DeleteCode_Api> { Key = "name", Label = "Name",
+                Cell = d => __builder => { __builder.OpenElement(171, "div");
     __builder.AddAttribute(172, "class", "d-flex align-center");
     __builder.AddAttribute(173, "style", "gap:6px;");
                         // A swatch is drawn only when a back color is set. A null color shows the
@@ -384,9 +384,9 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
     // Blank names show a dash so the pinned column is never empty.
     __builder.AddContent(177, string.IsNullOrWhiteSpace(d.deletecode_name) ? "—" : d.deletecode_name);
     __builder.CloseElement();
-    __builder.CloseElement(); }, "deletecode_name", pinned: true),
+    __builder.CloseElement(); }, SortField = "deletecode_name", Frozen = true },
             EntityColumn<DeleteCode_Api>.Text("descr", "Description", d => d.deletecode_descr,
-                overflow: true),
+                clip: true),
             EntityColumn<DeleteCode_Api>.Bool("consumed", "Consumed", d => d.deletecode_consumed),
             EntityColumn<DeleteCode_Api>.Bool("active", "Active", d => d.deletecode_is_active),
             EntityColumn<DeleteCode_Api>.Bool("comment", "Ask comment", d => d.deletecode_comment,

@@ -359,7 +359,7 @@ public class Payments : ComponentBase
 	private static List<EntityColumn<Payment_Api>> AllColumns() => new()
 	{
 		EntityColumn<Payment_Api>.Int("weight", "Order",
-			p => p.payment_display_weight, sortCol: "payment_display_weight", defaultVisible: true),
+			p => p.payment_display_weight, sortField: "payment_display_weight", defaultVisible: true),
 		EntityColumn<Payment_Api>.Custom("image", "Image", p => builder =>
 		{
 			// Guid.Empty is treated as no image, so those rows render an empty cell.
@@ -404,12 +404,12 @@ public class Payments : ComponentBase
 		EntityColumn<Payment_Api>.Text("secprofile", "Security profile", p => p.payment_secprofile_name,
 			defaultVisible: true),
 		EntityColumn<Payment_Api>.Num("max", "Max",
-			p => p.payment_max_amount, fmt: "N2", defaultVisible: true),
+			p => p.payment_max_amount, format: "N2", defaultVisible: true),
 		EntityColumn<Payment_Api>.Num("min", "Min",
-			p => p.payment_min_amount, fmt: "N2", defaultVisible: true),
+			p => p.payment_min_amount, format: "N2", defaultVisible: true),
 		EntityColumn<Payment_Api>.Text("excess", "Excess", p => ExcessLabel(p), defaultVisible: true),
 		EntityColumn<Payment_Api>.Num("tipreduction", "Tip reduction %",
-			p => p.payment_gratuity_reduction_pct, fmt: "N2", defaultVisible: true),
+			p => p.payment_gratuity_reduction_pct, format: "N2", defaultVisible: true),
 		EntityColumn<Payment_Api>.Int("printcopies", "Print copies",
 			p => p.payment_print_copies, defaultVisible: true),
 		EntityColumn<Payment_Api>.Bool("visible", "Visible",
