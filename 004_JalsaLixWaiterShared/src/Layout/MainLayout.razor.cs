@@ -85,8 +85,8 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
             // else is treated as no answer.
             return data switch
             {
-                string pin => new PinPromptResult(pin),
-                PosPinDialog.RemoteRequested => new PinPromptResult(null, Remote: true),
+                string pin => new PinPromptResult(pin, false),
+                PosPinDialog.RemoteRequested => new PinPromptResult(null, RequestRemote: true),
                 _ => null
             };
         };

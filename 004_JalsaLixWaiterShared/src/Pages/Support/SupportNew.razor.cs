@@ -737,7 +737,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         b.AddAttribute(41, "Label", "What happened?");
         b.AddAttribute(42, "Variant", Variant.Outlined);
         b.AddAttribute(43, "Lines", 4);
-        b.AddAttribute(44, "Sizing", InputSizing.AutoGrow);
+        b.AddAttribute(44, "Sizing", InputSizing.Auto);
         b.AddAttribute(45, "MaxLines", 20);
         b.AddAttribute(46, "MaxLength", cfg.TextMax);
         b.AddAttribute(47, "Counter", (int?)cfg.TextMax);

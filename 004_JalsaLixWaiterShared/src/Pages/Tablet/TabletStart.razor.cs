@@ -652,7 +652,8 @@ public class TabletStart : ComponentBase, IDisposable
             return;
         }
 
-        string refused = await Tablet.ForgetAsync();
+        // Offered only to a tablet the service refuses, which forgets without a manager PIN.
+        string refused = await Tablet.ForgetAsync("");
         if (_disposed)
         {
             return;
