@@ -43,27 +43,29 @@ public class IdentityMenu : ComponentBase, IDisposable
     {
         builder.OpenComponent<MudMenu>(0);
         builder.AddComponentParameter(1, "Class", Class);
-        builder.AddComponentParameter(2, "AnchorOrigin", Origin.BottomRight);
+        builder.AddComponentParameter(2, "AnchorOrigin", (Origin?)Origin.BottomRight);
         builder.AddComponentParameter(3, "TransformOrigin", Origin.TopRight);
-        builder.AddAttribute(4, "ActivatorContent", (RenderFragment)(activator =>
+        builder.AddAttribute(4, "ActivatorContent", (RenderFragment<MenuContext>)(menu => activator =>
         {
             activator.OpenComponent<MudButton>(5);
             activator.AddComponentParameter(6, "Variant", Variant.Text);
             activator.AddComponentParameter(7, "Color", Color.Inherit);
             activator.AddComponentParameter(8, "StartIcon", Icons.Material.Filled.AccountCircle);
             activator.AddComponentParameter(9, "Style", "text-transform:none; max-width:30vw; overflow:hidden; white-space:nowrap;");
-            activator.AddAttribute(10, "ChildContent", (RenderFragment)(b =>
+            // A custom activator opens the menu itself.
+            activator.AddComponentParameter(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, e => menu.ToggleAsync(e)));
+            activator.AddAttribute(11, "ChildContent", (RenderFragment)(b =>
             {
-                b.OpenElement(11, "span");
+                b.OpenElement(12, "span");
                 // With IconOnPhone the name hides below the sm breakpoint and only the icon stays.
-                b.AddAttribute(12, "class", IconOnPhone ? "d-none d-sm-inline" : null);
-                b.AddAttribute(13, "style", "overflow:hidden; text-overflow:ellipsis;");
-                b.AddContent(14, Who);
+                b.AddAttribute(13, "class", IconOnPhone ? "d-none d-sm-inline" : null);
+                b.AddAttribute(14, "style", "overflow:hidden; text-overflow:ellipsis;");
+                b.AddContent(15, Who);
                 b.CloseElement();
             }));
             activator.CloseComponent();
         }));
-        builder.AddAttribute(15, "ChildContent", (RenderFragment)RenderItems);
+        builder.AddAttribute(16, "ChildContent", (RenderFragment)RenderItems);
         builder.CloseComponent();
     }
 
@@ -91,7 +93,7 @@ public class IdentityMenu : ComponentBase, IDisposable
         }
 
         b.OpenComponent<GetHelp>(9);
-        b.AddAttribute(10, "ChildContent", (RenderFragment<string>)(href => h => Item(h, 11, Icons.Material.Filled.SupportAgent, "Get help", href)));
+        b.AddAttribute(11, "ChildContent", (RenderFragment<string>)(href => h => Item(h, 11, Icons.Material.Filled.SupportAgent, "Get help", href)));
         b.CloseComponent();
         b.OpenComponent<SupportInbox>(12);
         b.AddAttribute(13, "ChildContent", (RenderFragment<int?>)(count => h =>
