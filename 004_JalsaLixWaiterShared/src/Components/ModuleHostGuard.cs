@@ -25,9 +25,8 @@ public class ModuleHostGuard : ComponentBase, IDisposable
     private void Check()
     {
         if (ModuleHost.Current is not { } host) return;
-        var path = Nav.ToBaseRelativePath(Nav.Uri);
-        // The root address is the host's front door, so it too leads to the landing page.
-        if (BackOfficeNav.PathOf(path).Length > 0 && ModuleHost.AllowsPath(path, Session.IsTablet)) return;
+        // The root address is not a page of any host, so it too leads to the landing page.
+        if (ModuleHost.AllowsPath(Nav.ToBaseRelativePath(Nav.Uri), Session.IsTablet)) return;
         Nav.NavigateTo(host.Landing, forceLoad: false, replace: true);
     }
 
