@@ -22,6 +22,7 @@ public partial class JalsaLixApi
         public const int Eod = 1;
         public const int Date = 2;
         public const int Receipt = 3;
+        public const int Cashup = 4;
     }
 
     private const int SalesSummaryReportType = 20;
@@ -122,6 +123,54 @@ public partial class JalsaLixApi
                 }
             }
         }, Job, returnTimes, ct);
+
+    /// <summary>
+    /// A report by name (or by id, for a report a venue set up) over one or more spans of venue
+    /// time, each sent as given: a comparison report reads its spans in order. The answer carries
+    /// the wait in its Timing and the output links.
+    /// </summary>
+    public Task<ApiResult<CustomReportResponse>> GetDateRangeReportAsync(
+        string reportName,
+        int reportType,
+        IEnumerable<(DateTime From, DateTime To)> spans,
+        Guid? reportId = null,
+        ReportJobOptions? job = null,
+        CancellationToken ct = default)
+        => RunReportAsync("GetCustomReport", new CustomReportRequest
+        {
+            ReportId = reportId,
+            ReportName = reportName,
+            ReportType = reportType,
+            FullOutput = true,
+            Filters =
+            {
+                new CustomReportFilter
+                {
+                    Type = ReportFilterTypes.Date,
+                    FilterValues = spans.Select(s => new CustomReportFilterValue { FromDate = s.From, ToDate = s.To }).ToList()
+                }
+            }
+        }, job, true, ct);
+
+    /// <summary>
+    /// A report over the sales of one cash-up (the drawer's session rather than a span of time).
+    /// </summary>
+    public Task<ApiResult<CustomReportResponse>> GetCashupReportAsync(
+        string reportName, int reportType, Guid cashupId, ReportJobOptions? job = null, CancellationToken ct = default)
+        => RunReportAsync("GetCustomReport", new CustomReportRequest
+        {
+            ReportName = reportName,
+            ReportType = reportType,
+            FullOutput = true,
+            Filters =
+            {
+                new CustomReportFilter
+                {
+                    Type = ReportFilterTypes.Cashup,
+                    FilterValues = { new CustomReportFilterValue { Cashup = new CashupRef { Id = cashupId } } }
+                }
+            }
+        }, job, true, ct);
 
     /// <summary>
     /// The invoice of one receipt, with the printable text and the output links.

@@ -52,7 +52,7 @@ public class EodHistory : ComponentBase
     {
         EntityColumn<Eod_Api>.Custom("nr", "EOD #", x =>
             (RenderFragment)(b => { b.AddContent(0, x.eod_nr); }),
-            sortField: "eod_nr", required: true),
+            sortField: "eod_nr", hideable: false),
         EntityColumn<Eod_Api>.Date("started", "Started",  x => Dt(x.eod_started), "eod_started"),
         EntityColumn<Eod_Api>.Date("ended",   "Ended",    x => Dt(x.eod_ended), "eod_ended"),
         EntityColumn<Eod_Api>.Text("duration", "Duration", x => Duration(x.eod_started, x.eod_ended), defaultVisible: false),

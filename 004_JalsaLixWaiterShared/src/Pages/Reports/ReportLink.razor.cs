@@ -1,4 +1,4 @@
-using JalsaLix.ApiContracts.Reports;
+using JalsaLix.ApiContracts;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;

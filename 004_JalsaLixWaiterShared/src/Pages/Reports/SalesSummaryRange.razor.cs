@@ -58,7 +58,7 @@ public class SalesSummaryRange : ComponentBase
             _loading = true;
             // Shared mode never reaches the site check or the query parsing below. The page state
             // comes only from the snapshot that ApplySnapshot receives.
-            _shared = await Shares.OpenAsync(SharedId!, "sales-summary-range", ApplySnapshot, External: External);
+            _shared = await Shares.OpenAsync(SharedId!, "sales-summary-range", ApplySnapshot, external: External);
             _loading = false;
             return;
         }
