@@ -37,6 +37,9 @@ public static class Rights
     public const string MenuExpert = "menu.expert";
     public const string Authorize = "orders.authorize";
     public const string AnyDesk = "desks.any";
+    public const string Cash = "cash.manage";
+    public const string Eod = "eod.close";
+    public const string Stock = "stock.manage";
 
     /// <summary>Which LoginResponse_Api flag each key fills.</summary>
     public static readonly IReadOnlyDictionary<string, string> LoginFlags = new Dictionary<string, string>
@@ -108,6 +111,8 @@ public sealed class VenueUser
     public string? username { get; set; }
     public string? password { get; set; }
     public Guid? secprofile_id { get; set; }
+    /// <summary>The job a clock-in starts with when none is picked.</summary>
+    public Guid? userjob_id { get; set; }
     public bool is_active { get; set; } = true;
 }
 

@@ -29,15 +29,32 @@ AuthOps.Map(ops);
 EntityOps.Map(ops);
 SettingsOps.Map(ops);
 SupportOps.Map(ops);
-NotYet.Map(ops);
+ApprovalOps.Map(ops);
+OrderOps.Map(ops);
+OrderListOps.Map(ops);
+CustomerOps.Map(ops);
+StockOps.Map(ops);
+FloorOps.Map(ops);
+CashOps.Map(ops);
+StaffCashOps.Map(ops);
+DayOps.Map(ops);
+ReportOps.Map(ops);
+PrintOps.Map(ops);
 
 var app = builder.Build();
 var api = app.MapGroup(pathBase);
 
 api.MapGet("/Hello", () => Results.Json(AuthOps.Hello(store), Wire.Json));
 
-// No report job is kept by this part of the stand-in, so every id is unknown (404).
-api.MapGet("/report-jobs/{id}", (string id) => Send(Reply.Refuse(404, $"No report job {id}.")));
+// A report job belongs to the sign-in that asked for it (see ReportOps.Poll).
+api.MapGet("/report-jobs/{id}", (string id, HttpContext http) =>
+{
+    lock (store.Gate)
+    {
+        var caller = store.CallerOf(TokenOf(http), out var expired);
+        return Send(caller is null ? Reply.Refuse(401, expired ? "The sign-in has expired: sign in again." : "Sign in first.") : ReportOps.Poll(store, caller, id));
+    }
+});
 
 api.MapPost("/{op}", async (string op, HttpContext http) =>
 {
@@ -56,9 +73,7 @@ Reply Dispatch(string name, string body, HttpContext http)
     lock (store.Gate)
     {
         // A token is read even where none is needed: a PIN sign-in at a till belongs to that till.
-        var header = http.Request.Headers.Authorization.ToString();
-        var token = header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? header[7..].Trim() : null;
-        var caller = store.CallerOf(token, out var expired);
+        var caller = store.CallerOf(TokenOf(http), out var expired);
         if (!op.Rights.Contains(Rights.Open))
         {
             if (caller is null) return Reply.Refuse(401, expired ? "The sign-in has expired: sign in again." : "Sign in first.");
@@ -68,6 +83,12 @@ Reply Dispatch(string name, string body, HttpContext http)
         try { return op.Run(new OpCall(store, caller, body, http)); }
         catch (JsonException ex) { return Reply.Refuse(400, "The request could not be read: " + ex.Message); }
     }
+}
+
+static string? TokenOf(HttpContext http)
+{
+    var header = http.Request.Headers.Authorization.ToString();
+    return header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? header[7..].Trim() : null;
 }
 
 static IResult Send(Reply reply) => Results.Json(reply.Body, Wire.Json, statusCode: reply.Status);

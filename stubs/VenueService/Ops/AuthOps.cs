@@ -110,8 +110,8 @@ public static class AuthOps
 
     /// <summary>
     /// A pass into the back office or the kitchen screens. A person already signed in with the
-    /// right walks in; otherwise a PIN of someone with the right lets them in. Remote approval is
-    /// not offered here (RemoteAuthEnabled is false).
+    /// right walks in; otherwise a PIN of someone with the right lets them in, or a manager
+    /// approves a remote request (AUTH_PENDING until answered, then the request id is sent back).
     /// </summary>
     private static Reply ScreenEntry(OpCall call)
     {
@@ -130,8 +130,22 @@ public static class AuthOps
         {
             if (req.request_remote_auth || req.auth_request_id is not null)
             {
-                answer.code = ScreenEntryResponse_Api.Forbidden;
-                return Reply.Error(answer, "Remote approval is not available at this venue: enter a PIN.", 403);
+                // A manager approves from afar: the pass then belongs to them, as a PIN's would.
+                var need = new Need(right, pass == ScreenEntryScreens.BackOffice ? "open the back office" : "open the kitchen screens");
+                var a = ApprovalOps.Check(call, need, null, req.request_remote_auth, req.auth_request_id, $"screen:{pass}:{call.Caller!.SessionId}");
+                if (a.Verdict == Verdict.Pending)
+                {
+                    answer.code = ScreenEntryResponse_Api.AuthPending;
+                    answer.auth_request_id = a.Request!.Id;
+                    answer.auth_expires_in_sec = a.Request.ExpiresIn;
+                    return Reply.Error(answer, a.Message, 401);
+                }
+                if (!a.Ok)
+                {
+                    answer.code = ScreenEntryResponse_Api.Forbidden;
+                    return Reply.Error(answer, a.Message, 403);
+                }
+                return Pass(call, req, answer, a.By ?? store.UserOf(call.Caller)!, pass, a.By?.user_name);
             }
             by = store.UserOf(call.Caller!);
             if (by is null || !store.Granted(by, right))
@@ -154,12 +168,17 @@ public static class AuthOps
                 return Reply.Error(answer, $"{by.user_name} may not open this screen.", 403);
             }
         }
+        return Pass(call, req, answer, by, pass, string.IsNullOrWhiteSpace(req.override_pin) ? null : by.user_name);
+    }
+
+    private static Reply Pass(OpCall call, ScreenEntryRequest_Api req, ScreenEntryResponse_Api answer, VenueUser by, string pass, string? approvedBy)
+    {
         var crId = call.Caller!.Kind == CallerKind.Terminal ? call.Caller.UserId : call.Caller.CrId;
-        var granted = store.SignIn(CallerKind.Pass, by.user_id, by.user_name, by.user_nr, crId,
-            store.Venue.operator_token_minutes, call.Http, screen: pass);
+        var granted = call.Store.SignIn(CallerKind.Pass, by.user_id, by.user_name, by.user_nr, crId,
+            call.Store.Venue.operator_token_minutes, call.Http, screen: pass);
         answer.token = granted.Token;
         answer.token_expiry_unix = granted.ExpiresUnix;
-        answer.approved_by = string.IsNullOrWhiteSpace(req.override_pin) ? null : by.user_name;
+        answer.approved_by = approvedBy;
         return Reply.Ok(answer);
     }
 

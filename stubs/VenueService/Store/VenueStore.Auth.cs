@@ -136,7 +136,7 @@ public sealed partial class VenueStore
             TokenExpiryUnix = caller.ExpiresUnix,
             OperatorLoginMode = Venue.operator_login_mode,
             OperatorIdleLogoutSec = Venue.operator_idle_logout_sec,
-            RemoteAuthEnabled = false,
+            RemoteAuthEnabled = true,
             PosNeedsPairedDevice = true,
             TillSessionId = caller.SessionId,
             VenueTimeZoneId = zone.Id,

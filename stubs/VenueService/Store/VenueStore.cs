@@ -8,7 +8,7 @@ namespace VenueService;
 /// Everything the stand-in knows, in memory: the venue, its people, their sign-ins, and one table
 /// per DTO type for the back office (rows keyed by their <c>*_id</c>). It starts from the seed file
 /// and changes only through the service's own calls. Every call runs under <see cref="Gate"/>.
-/// Later areas (orders, EODs, cash-ups) add their own state in further parts of this class.
+/// Orders, trading days, cash-ups, print jobs and approvals are kept in the other parts of this class.
 /// </summary>
 public sealed partial class VenueStore
 {
@@ -114,6 +114,8 @@ public sealed partial class VenueStore
         foreach (var t in store.Tables)
             foreach (var row in t.Rows)
                 t.Meta.FillReferenceNames(row, store.NameOf);
+        if (seed.day is { } day) store.SeedDay(day);
+        _ = store.CurrentEod;
         return store;
     }
 
@@ -131,6 +133,7 @@ public sealed partial class VenueStore
         public List<ReportFilterTypeDef_Api>? report_filter_types { get; set; }
         public UberEatsHours_Api? ubereats_hours { get; set; }
         public Dictionary<string, JsonElement>? tables { get; set; }
+        public DaySeed? day { get; set; }
     }
 }
 
