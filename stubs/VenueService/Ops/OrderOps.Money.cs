@@ -110,7 +110,7 @@ public static partial class OrderOps
         o.PrintQty++;
     }
 
-    /// <summary>Closes a paid order: unsent items go to the kitchen first when allowed, the receipt prints unless skipped.</summary>
+    /// <summary>Closes a paid order (with items never sent only when the cashier allows it); the receipt prints unless skipped.</summary>
     private static void FinalizeOrder(OrderCtx ctx, OrderOpCommand_Api cmd)
     {
         var a = cmd.FinalizeOrder ?? new FinalizeOrderArgs_Api();
@@ -119,11 +119,7 @@ public static partial class OrderOps
         if (!o.Live.Any()) throw OrderCtx.Fail("The order is empty: cancel it instead.");
         var t = ctx.Store.TotalsOf(o);
         if (t.Rest != 0) throw OrderCtx.Fail(t.Rest > 0 ? $"{VenueStore.Amount(t.Rest)} is still due." : $"{VenueStore.Amount(-t.Rest)} is still to be paid back.");
-        if (o.Live.Any(l => !l.Sent))
-        {
-            if (!a.allow_finalize_unsent) throw OrderCtx.Fail("Some items were not sent to the kitchen yet.");
-            SendToKitchen(ctx, false);
-        }
+        if (o.Live.Any(l => !l.Sent) && !a.allow_finalize_unsent) throw OrderCtx.Fail("Some items were not sent to the kitchen yet.");
         o.Status = OrderCodes.Finished;
         o.Finalized = VenueStore.Now;
         o.ClosedCrNr = ctx.CrNr;

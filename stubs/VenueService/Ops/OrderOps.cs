@@ -172,7 +172,7 @@ public static partial class OrderOps
             }
             if (store.Replies.TryGetValue(op.OpId, out var done))
             {
-                ctx.Order ??= store.Order((Guid)done);
+                if (done is Guid orderId) ctx.Order ??= store.Order(orderId);
                 answer.Results.Add(new OrderOpResult_Api { OpId = op.OpId, Status = OrderOpStatus.REPLAYED });
                 continue;
             }
@@ -329,6 +329,7 @@ public static partial class OrderOps
             PriceLevelId = pl.pricelevel_id, Created = VenueStore.Now, Modified = VenueStore.Now, CreatedCrNr = ctx.CrNr,
             SessionId = ctx.Caller.SessionId, ClockinId = store.OpenShift(owner.user_id)?.Id,
         };
+        o.Number = $"{o.EodNr}:{o.Nr:0000}";
         store.Orders.Add(o);
         return o;
     }

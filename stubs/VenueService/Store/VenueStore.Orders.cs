@@ -25,7 +25,8 @@ public sealed class VenueOrder
     public int Nr { get; set; }
     public int EodNr { get; set; }
     public Guid EodId { get; set; }
-    public string Number => $"{EodNr}:{Nr:0000}";
+    /// <summary>"EOD:number" as given when the order was opened; it stays when an open order moves on to the next day.</summary>
+    public string Number { get; set; } = "";
     public int Status { get; set; }
     public bool IsRefund { get; set; }
     /// <summary>OpenOrderArgs_Api.receipt_type: how the order is served (device, takeaway, delivery).</summary>

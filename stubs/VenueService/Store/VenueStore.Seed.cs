@@ -120,7 +120,7 @@ public sealed partial class VenueStore
                 CreatedCrNr = s.terminal_nr, ClockinId = Clockins.FirstOrDefault(c => c.UserId == user.user_id && c.Started <= Ago(s.created_hours_ago)
                                                                                       && (c.Ended ?? now) >= Ago(s.created_hours_ago))?.Id,
             };
-            o.Modified = o.Created;
+            (o.Modified, o.Number) = (o.Created, $"{o.EodNr}:{o.Nr:0000}");
             foreach (var l in s.lines)
             {
                 var article = Table<Article_Api>().Of<Article_Api>().First(a => a.article_plu == l.plu);
