@@ -123,7 +123,7 @@ public static class CashOps
     private static void CheckOut(DrawerCashup c, string by)
     {
         c.Status = DrawerCashup.CheckedOut;
-        c.CheckedOut_ = VenueStore.NowMs;
+        c.CheckedOutMs = VenueStore.NowMs;
         c.CheckedOutBy = by;
     }
 
@@ -196,7 +196,7 @@ public static class CashOps
             {
                 cashup_id = c.Id, cashup_nr = c.Nr, status = c.Status, status_name = DrawerCashup.StatusName(c.Status), label = c.Label,
                 drawer_cr_nr = c.CrNr, is_this_register = c.CrId == here?.terminal_id, eod_nr = c.EodNr,
-                created = c.Created * 1000, created_by = c.CreatedBy, checked_out = c.CheckedOut_, checked_out_by = c.CheckedOutBy,
+                created = c.Created * 1000, created_by = c.CreatedBy, checked_out = c.CheckedOutMs, checked_out_by = c.CheckedOutBy,
             }).ToArray();
         return Reply.Ok(new DrawerCashupsResponse_Api { allowed = true, this_register_nr = here?.terminal_nr, cashups = rows });
     }
@@ -273,7 +273,7 @@ public static class CashOps
                 if (c.Status == DrawerCashup.Open) CheckOut(c, who);
                 c.Declared = amounts;
                 c.Status = DrawerCashup.Counted;
-                c.Counted_ = VenueStore.NowMs;
+                c.CountedMs = VenueStore.NowMs;
                 c.CountedBy = who;
                 if (!string.IsNullOrWhiteSpace(comment)) c.Comment = comment.Trim();
                 answer.amounts_mismatch = differs;
@@ -402,7 +402,7 @@ public static class CashOps
             cashup_id = c.Id, cashup_nr = c.Nr, cashup_label = c.Label, cashup_status = c.Status, cashup_status_name = DrawerCashup.StatusName(c.Status),
             cashup_drawer_option = c.Option, cashup_drawer_option_name = c.Letter, cashup_drawer_cr_nr = c.CrNr, cashup_eod_nr = c.EodNr,
             cashup_float_amount = store.SumsOf(c.Id).Float, cashup_created_by = c.CreatedBy, cashup_checkedout_by = c.CheckedOutBy,
-            cashup_counted_by = c.CountedBy, cashup_created = c.Created, cashup_checkedout = c.CheckedOut_ / 1000, cashup_counted = c.Counted_ / 1000,
+            cashup_counted_by = c.CountedBy, cashup_created = c.Created, cashup_checkedout = c.CheckedOutMs / 1000, cashup_counted = c.CountedMs / 1000,
             cashup_comment = c.Comment, cashup_eod_id = eod?.Id, cashup_eod_open = eod is null ? null : eod.Ended is null,
         };
     }

@@ -147,7 +147,7 @@ public static class DayOps
             foreach (var c in store.Clockins.Where(c => c.Ended is null)) c.Ended = VenueStore.Now;
         if (state.auto_cashup_checkout)
             foreach (var c in store.DrawerCashups.Where(c => c.Status == DrawerCashup.Open))
-                (c.Status, c.CheckedOut_, c.CheckedOutBy) = (DrawerCashup.CheckedOut, VenueStore.NowMs, who);
+                (c.Status, c.CheckedOutMs, c.CheckedOutBy) = (DrawerCashup.CheckedOut, VenueStore.NowMs, who);
         eod.Ended = VenueStore.Now;
         eod.ClosedBy = who;
         var next = new VenueEod { Id = Guid.NewGuid(), Nr = eod.Nr + 1, Started = VenueStore.Now, CreatedBy = who };

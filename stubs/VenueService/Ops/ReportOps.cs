@@ -536,7 +536,7 @@ public static class ReportOps
         return new Cashups_Api
         {
             cashup_id = c.Id, cashup_nr = c.Nr, cashup_name = c.Label, cashup_status = c.Status == DrawerCashup.Counted ? "C" : "O",
-            cashup_comment = c.Comment, cashup_eod_nr = c.EodNr, cashup_checkedout = c.CheckedOut_ / 1000, cashup_counted = c.Counted_ / 1000,
+            cashup_comment = c.Comment, cashup_eod_nr = c.EodNr, cashup_checkedout = c.CheckedOutMs / 1000, cashup_counted = c.CountedMs / 1000,
             cashup_created_by = c.CreatedBy, cashup_checkedout_by = c.CheckedOutBy, cashup_counted_by = c.CountedBy,
             total_brutto = orders.Sum(o => store.TotalsOf(o).Subtotal), total_guest_qty = orders.Sum(o => o.Guests), total_receipts_qty = orders.Count,
             cashup_payments = s.Tenders.Select(t => new CashupPayments_Api

@@ -55,7 +55,7 @@ public static class StaffCashOps
             user_cashup_id = c.Id, nr = c.Nr, status = c.Status, status_name = c.Status == StaffCashup.Open ? "Open" : "Reconciled",
             user_id = c.UserId, user_name = c.UserName, eod_nr = c.EodNr, created = c.Created, opened_by = c.OpenedBy,
             expected_cash_brutto = b.expected_hand_in, declared_cash_brutto = c.Declared, tips_kept_brutto = c.TipsKept,
-            variance_brutto = c.Declared is { } d ? d - b.expected_hand_in : null, comment = c.Comment, reconciled = c.Reconciled_,
+            variance_brutto = c.Declared is { } d ? d - b.expected_hand_in : null, comment = c.Comment, reconciled = c.ReconciledAt,
             reconciled_by = c.ReconciledBy, breakdown = b,
             logs = store.CashLogs.Where(l => l.CashupId == c.Id).OrderBy(l => l.CreatedMs).Select(l => new UserCashupLog_Api
             {
@@ -151,7 +151,7 @@ public static class StaffCashOps
                     c.TipsKept = VenueStore.Money(req.tips_kept ?? 0);
                     c.Declared = VenueStore.Money(req.amount.Value);
                     c.Status = StaffCashup.Reconciled;
-                    c.Reconciled_ = VenueStore.Now;
+                    c.ReconciledAt = VenueStore.Now;
                     c.ReconciledBy = by;
                     if (!string.IsNullOrWhiteSpace(req.comment)) c.Comment = req.comment.Trim();
                     answer.Message = $"Cash-up {c.Nr} of {c.UserName} is reconciled.";

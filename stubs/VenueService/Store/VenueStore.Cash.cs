@@ -24,9 +24,9 @@ public sealed class DrawerCashup
     public string CreatedBy { get; set; } = "";
     public Guid? UserId { get; set; }
     public string? UserName { get; set; }
-    public ulong? CheckedOut_ { get; set; }
+    public ulong? CheckedOutMs { get; set; }
     public string? CheckedOutBy { get; set; }
-    public ulong? Counted_ { get; set; }
+    public ulong? CountedMs { get; set; }
     public string? CountedBy { get; set; }
     public string? Comment { get; set; }
     public Dictionary<Guid, decimal>? Declared { get; set; }
@@ -52,7 +52,7 @@ public sealed class StaffCashup
     public decimal? Declared { get; set; }
     public decimal TipsKept { get; set; }
     public string? Comment { get; set; }
-    public ulong? Reconciled_ { get; set; }
+    public ulong? ReconciledAt { get; set; }
     public string? ReconciledBy { get; set; }
 }
 

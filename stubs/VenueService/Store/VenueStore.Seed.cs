@@ -169,7 +169,7 @@ public sealed partial class VenueStore
         {
             if (d.counted_hours_ago is not { } h) continue;
             var sums = SumsOf(c.Id);
-            (c.Status, c.CheckedOut_, c.CheckedOutBy, c.Counted_, c.CountedBy) = (DrawerCashup.Counted, Ago(h) * 1000, c.UserName ?? "Mia Manager", Ago(h) * 1000, "Mia Manager");
+            (c.Status, c.CheckedOutMs, c.CheckedOutBy, c.CountedMs, c.CountedBy) = (DrawerCashup.Counted, Ago(h) * 1000, c.UserName ?? "Mia Manager", Ago(h) * 1000, "Mia Manager");
             c.Declared = sums.Tenders.ToDictionary(t => t.Tender.payment_id, t => Expected(sums, t.Tender));
         }
     }
