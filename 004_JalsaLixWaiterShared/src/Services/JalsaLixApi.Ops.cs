@@ -187,6 +187,14 @@ public partial class JalsaLixApi
         EntityListRequest_Api request, CancellationToken ct = default)
         => PostEntityListAsync<PriceLevel_Api>("GetPriceLevels", request, ct);
 
+    public Task<ApiResult<EntityResult_Api<PriceLevel_Api>>> CreatePriceLevelAsync(
+        PriceLevel_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<PriceLevel_Api, PriceLevel_Api>("CreatePriceLevel", x, ct);
+
+    public Task<ApiResult<EntityResult_Api<PriceLevel_Api>>> UpdatePriceLevelAsync(
+        PriceLevel_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<PriceLevel_Api, PriceLevel_Api>("UpdatePriceLevel", x, ct);
+
     /// <summary>
     /// The ids go in the wanted display order, as in the other reorder calls.
     /// </summary>

@@ -416,9 +416,8 @@ public class KitchenNotes : ComponentBase
 
     private static List<EntityColumn<KitchenNote_Api>> AllColumns() => new()
     {
-        EntityColumn<KitchenNote_Api>.Custom("name", "Name", n => b =>
-            b.AddContent(0, string.IsNullOrWhiteSpace(n.kitchennote_name) ? "—" : n.kitchennote_name),
-            "kitchennote_name", pinned: true),
+        new() { Key = "name", Label = "Name", SortField = "kitchennote_name", Frozen = true, Cell = n => b =>
+            b.AddContent(0, string.IsNullOrWhiteSpace(n.kitchennote_name) ? "—" : n.kitchennote_name) },
         EntityColumn<KitchenNote_Api>.Text("receiptname", "Receipt name", n => n.kitchennote_receiptname),
         // Point-of-sale.
         EntityColumn<KitchenNote_Api>.Bool("openname", "Open name", n => n.kitchennote_is_open_name),

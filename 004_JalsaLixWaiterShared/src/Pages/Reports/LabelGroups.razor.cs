@@ -328,8 +328,8 @@ public class LabelGroups : ComponentBase
     {
         EntityColumn<LabelGroup_Api>.Int("nr", "No.", g => g.labelgroup_nr, sortField: "labelgroup_nr"),
         EntityColumn<LabelGroup_Api>.Custom("name", "Name",
-            g => (RenderFragment)(b => b.AddContent(0, string.IsNullOrWhiteSpace(g.labelgroup_name) ? "—" : g.labelgroup_name)),
-            sortField: "labelgroup_name", bold: true),
+            g => (RenderFragment)(b => { b.OpenElement(0, "strong"); b.AddContent(1, string.IsNullOrWhiteSpace(g.labelgroup_name) ? "—" : g.labelgroup_name); b.CloseElement(); }),
+            sortField: "labelgroup_name"),
         EntityColumn<LabelGroup_Api>.Text("descr", "Description", g => g.labelgroup_descr),
         EntityColumn<LabelGroup_Api>.Bool("report", "Report section", g => g.labelgroup_show_report_section),
         EntityColumn<LabelGroup_Api>.Bool("popup", "Popup for new", g => g.labelgroup_show_popup_for_new),

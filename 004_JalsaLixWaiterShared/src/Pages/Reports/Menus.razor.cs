@@ -43,7 +43,7 @@ public class Menus : ComponentBase
     private bool _expert;
     /// <summary>The Screens the POS menu editor understands — used for the
     /// screen filter.</summary>
-    private static readonly Opt[] CtrlModes =
+    internal static readonly Opt[] CtrlModes =
     {
         new(1, "Order"),
         new(2, "Restaurant"),
@@ -54,7 +54,7 @@ public class Menus : ComponentBase
     };
 
     /// <summary>The Menu types the POS menu editor can build buttons for.</summary>
-    private static readonly Opt[] Types =
+    internal static readonly Opt[] Types =
     {
         new(0, "Items Middle"),
         new(1, "Items Bottom"),
@@ -73,7 +73,7 @@ public class Menus : ComponentBase
     };
 
     /// <summary>A select-field option.</summary>
-    private record Opt(int Value, string Label);
+    internal record Opt(int Value, string Label);
     private bool _loading;
     private bool _needsLogin;
     private string? _error;
@@ -471,24 +471,22 @@ public class Menus : ComponentBase
                 }
                 b.CloseElement();
             },
-            sortKey: "menu_name", defaultVisible: true),
+            sortField: "menu_name", defaultVisible: true),
         // The raw type/screen ids are jargon — the names say what they are.
         EntityColumn<Menu_Api>.Text("screen", "Screen", (Menu_Api m) => m.menu_ctrlmode_name,
-            sortKey: "menu_ctrlmode"),
+            sortField: "menu_ctrlmode"),
         EntityColumn<Menu_Api>.Text("type", "Type", (Menu_Api m) => m.menu_type_name,
-            sortKey: "menu_type"),
+            sortField: "menu_type"),
         EntityColumn<Menu_Api>.Int("categorycount", "Categories", (Menu_Api m) => m.menu_category_count),
         // The categories themselves — a wide scrolling column.
         EntityColumn<Menu_Api>.Text("categories", "Category names",
-            (Menu_Api m) => m.menu_categories_summary,
-            filterable: false, wide: true, scrolling: true),
-        EntityColumn<Menu_Api>.Bool("active", "Active", (Menu_Api m) => m.menu_is_active, sortKey: "menu_is_active"),
-        EntityColumn<Menu_Api>.Text("descr", "Description", (Menu_Api m) => m.menu_descr, filterable: false),
+            (Menu_Api m) => m.menu_categories_summary),
+        EntityColumn<Menu_Api>.Bool("active", "Active", (Menu_Api m) => m.menu_is_active, sortField: "menu_is_active"),
+        EntityColumn<Menu_Api>.Text("descr", "Description", (Menu_Api m) => m.menu_descr),
         // The security profile's name, not the raw id.
         EntityColumn<Menu_Api>.Text("secprofile", "Security profile",
-            (Menu_Api m) => m.menu_secprofile_name, filterable: false, selectable: false),
-        EntityColumn<Menu_Api>.Int("weight", "Weight", (Menu_Api m) => m.menu_display_weight,
-            filterable: false, selectable: false),
+            (Menu_Api m) => m.menu_secprofile_name),
+        EntityColumn<Menu_Api>.Int("weight", "Weight", (Menu_Api m) => m.menu_display_weight),
     };
 
     /// <summary>The edit, duplicate, default and delete buttons of a row.</summary>
