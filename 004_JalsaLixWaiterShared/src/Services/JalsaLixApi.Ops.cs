@@ -164,6 +164,12 @@ public partial class JalsaLixApi
         => PostEntityWriteAsync<EntityByIdRequest_Api, ModifierTemplate_Api>(
             "GetModifierTemplate", new EntityByIdRequest_Api { Id = id }, ct);
 
+    /// <summary>Where a template is used: the items that carry it and the menu buttons that set it.</summary>
+    public Task<ApiResult<ModifierTemplateUsageResponse_Api>> GetModifierTemplateUsageAsync(
+        Guid id, CancellationToken ct = default)
+        => PostOrderOpsAsync<EntityByIdRequest_Api, ModifierTemplateUsageResponse_Api>(
+            "GetModifierTemplateUsage", new EntityByIdRequest_Api { Id = id }, ct);
+
     public Task<ApiResult<EntityResult_Api<ModifierTemplate_Api>>> CreateModifierTemplateAsync(
         ModifierTemplate_Api x, CancellationToken ct = default)
         => PostEntityWriteAsync<ModifierTemplate_Api, ModifierTemplate_Api>("CreateModifierTemplate", x, ct);

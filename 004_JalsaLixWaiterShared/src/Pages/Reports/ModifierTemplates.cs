@@ -330,7 +330,7 @@ public class ModifierTemplates : ComponentBase
     [
         // Sortable by its real column (the template name).
         EntityColumn<ModifierTemplate_Api>.Custom("name", "Name",
-            t => __builder2 => { __builder2.AddContent(171, string.IsNullOrWhiteSpace(t.modifier_template_name) ? "—" : t.modifier_template_name); }, sortField: "modifier_template_name", lockVisible: true),
+            t => __builder2 => { __builder2.AddContent(171, string.IsNullOrWhiteSpace(t.modifier_template_name) ? "—" : t.modifier_template_name); }, sortField: "modifier_template_name", hideable: false),
 
         EntityColumn<ModifierTemplate_Api>.Int("steps", "Steps", t => (int?)t.modifier_template_step_count, defaultVisible: true),
         EntityColumn<ModifierTemplate_Api>.Custom("stepnames", "Step names",
