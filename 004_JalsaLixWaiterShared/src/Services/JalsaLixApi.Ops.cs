@@ -350,6 +350,12 @@ public partial class JalsaLixApi
         => PostEntityWriteAsync<EntityByIdRequest_Api, OutOrderDetail_Api>(
             "GetOutOrder", new EntityByIdRequest_Api { Id = id }, ct);
 
+    /// <summary>One payment provider message with its raw body, the payment side of GetOutOrderAsync.</summary>
+    public Task<ApiResult<EntityResult_Api<OutPaymentDetail_Api>>> GetOutPaymentAsync(
+        Guid id, CancellationToken ct = default)
+        => PostEntityWriteAsync<EntityByIdRequest_Api, OutPaymentDetail_Api>(
+            "GetOutPayment", new EntityByIdRequest_Api { Id = id }, ct);
+
     /// <summary>
     /// Payment provider messages (contract: POST /admin/outpayment/list). The dates are
     /// calendar dates of the venue, so they go through VenueClock in place like the receipt list;

@@ -625,15 +625,15 @@ public class OutPayments : ComponentBase
                 __b.CloseElement();
             }, null, null, false, false, false, true, true),
         EntityColumn<OutPayment_Api>.Text("status", "Status", r => r.out_status_name, null, false),
-        EntityColumn<OutPayment_Api>.Text("rawid", "Raw id", r => r.out_raw_id, null, hidden: true),
+        EntityColumn<OutPayment_Api>.Text("rawid", "Raw id", r => r.out_raw_id, null, defaultVisible: false),
         EntityColumn<OutPayment_Api>.Text("receipt", "Receipt #", r => r.out_receipt_number, null, false),
         EntityColumn<OutPayment_Api>.Text("rpayment", "Payment", r => r.out_rpayment_name, null, false, defaultVisible: false),
-        EntityColumn<OutPayment_Api>.Int("eod", "EOD", r => r.out_eod_nr, hidden: true),
+        EntityColumn<OutPayment_Api>.Int("eod", "EOD", r => r.out_eod_nr, defaultVisible: false),
         EntityColumn<OutPayment_Api>.Num("total", "Total", r => r.out_total, "out_total"),
         EntityColumn<OutPayment_Api>.Num("tip", "Tip", r => r.out_tip, null, "N2", false),
         EntityColumn<OutPayment_Api>.Date("msgdate", "Msg date", r => DtN(r.out_msgdate), "out_msgdate", "g", false),
-        EntityColumn<OutPayment_Api>.Text("format", "Format", r => r.out_rawdataformat, null, hidden: true, defaultVisible: false),
-        EntityColumn<OutPayment_Api>.Text("http", "HTTP", r => r.out_http_status, null, hidden: true, defaultVisible: false),
-        EntityColumn<OutPayment_Api>.Text("descr", "Description", r => r.out_descr, null, hidden: true, defaultVisible: false),
+        EntityColumn<OutPayment_Api>.Text("format", "Format", r => r.out_rawdataformat, null, defaultVisible: false),
+        EntityColumn<OutPayment_Api>.Text("http", "HTTP", r => r.out_http_status, null, defaultVisible: false),
+        EntityColumn<OutPayment_Api>.Text("descr", "Description", r => r.out_descr, null, defaultVisible: false),
     };
 }
