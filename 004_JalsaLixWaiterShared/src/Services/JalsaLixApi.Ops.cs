@@ -425,6 +425,15 @@ public partial class JalsaLixApi
     /// <summary>
     /// Status of every settings group, or of one group when it is named.
     /// </summary>
+    /// <summary>
+    /// Runs one of an integration's API tests on the service; with neither an integration nor a
+    /// test id the reply lists the tests there are. The service checks the master switches itself.
+    /// </summary>
+    public Task<ApiResult<EntityResult_Api<IntegrationTest_Api>>> RunIntegrationTestAsync(
+        string? integration, string? testId, CancellationToken ct = default)
+        => PostEntityWriteAsync<IntegrationTestRequest_Api, IntegrationTest_Api>(
+            "RunIntegrationTest", new IntegrationTestRequest_Api { integration = integration, test_id = testId }, ct);
+
     public Task<ApiResult<SettingsStatusResult_Api>> GetSettingsStatusAsync(
         string? group = null, CancellationToken ct = default)
         => PostOrderOpsAsync<SettingsStatusRequest_Api, SettingsStatusResult_Api>(
