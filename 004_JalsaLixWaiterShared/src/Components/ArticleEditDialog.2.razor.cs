@@ -4,13 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using JalsaLix.ApiContracts;
 using JalsaLix.Waiter.Shared.Services;
-using JalsaLix.Waiter.Shared.Theme;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MudBlazor;
-using StandardPure.Extensions;
 
 namespace JalsaLix.Waiter.Shared.Components;
 
@@ -19,27 +17,16 @@ namespace JalsaLix.Waiter.Shared.Components;
 /// </summary>
 public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardwareBackAware
 {
-    [Inject] private Func<ArticleRequest, Task<Result>> SaveArticle { get; set; } = _ => Task.FromResult(Result.Ok());
-    [Inject] private Func<ArticleGroup_Api?, ArticleModifiersDialog.Option[]> LoadModifiers { get; set; } = _ => [];
-    [Inject] private Func<ArticleGroup_Api?, IDictionary<Guid, PluReservation_Api>> LoadPluTaken { get; set; } = _ => new Dictionary<Guid, PluReservation_Api>();
-    [Inject] private Func<int?, int?, Task<(decimal qty, bool consolidate, string? error)>> LoadStock { get; set; } = (_, _) => Task.FromResult<(decimal, bool, string?)>((0, false, null));
-    [Inject] private Func<Guid, int?, int?, decimal, Task<Result>> AdjustStock { get; set; } = (_, _, _, _) => Task.FromResult(Result.Ok());
-    [Inject] private Func<int?, int?, Task<PivotLoad<PivotArticleLine>>> LoadLines { get; set; } = (_, _) => Task.FromResult(new PivotLoad<PivotArticleLine>());
-    /// <summary>Resolves the tax rate, as a factor, for a tax id. It can legitimately look up 1 for an id it does not know yet.</summary>
-    [Inject] private Func<Guid?, decimal> RateOf { get; set; } = _ => 1m;
-    [Inject] private Func<Guid, Task<Result<PluFile_Api>>> LoadFile { get; set; } = _ => Task.FromResult(Result<PluFile_Api>.Fail());
-    /// <summary>Returns the master's prices with their named <see cref="PriceLevel_Api"/> levels, per site.</summary>
-    [Inject] private Func<int?, Task<PivotLoad<PivotPriceLine>>>? LoadPrices { get; set; }
-    [Inject] private Func<int?, int?, Task<Result>>? AdjustPrices { get; set; }
+    [Inject] private JalsaLixApi Api { get; set; } = null!;
+    [Inject] private IJSRuntime JS { get; set; } = null!;
     [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = null!;
-    [Parameter] public int? ArticleId { get; set; }
+    /// <summary>The article to edit; null for a new one.</summary>
+    [Parameter] public Guid? ArticleId { get; set; }
     /// <summary>The group the article is created in, for a new article.</summary>
-    [Parameter] public int? GroupId { get; set; }
-    [Parameter] public int? CompanyId { get; set; }
+    [Parameter] public Guid? GroupId { get; set; }
 
     private bool IsEdit => ArticleId is not null;
     private bool _busy;
-    private bool _taken;
 
     private MudTextField<string>? _nameField;
     private (string Text, int Tab)? SaveHint => Hints(CanSave);
@@ -47,46 +34,15 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         ? "Extended modifiers are on, which updates this group's default too. Modifier default switches are then the same on every article, and the tag does not reach the kitchen slip."
         : null;
 
-    protected override async Task OnInitializedAsync()
-    {
-        // Starts as the identity, so a factor passes through unchanged until something replaces
-        // it.
-        _masterTaxRateOf = factor => factor;
-        await Setup();
-        // Settle the inherit "On" default from the group's value once it loads
-        // on a fresh form. Baseline only, so leaving it untouched is not dirty.
-        if (!_prefilledFromGroup)
-        {
-            // Setting the flag first keeps the prefill to one run per instance, so a second pass
-            // cannot overwrite defaults the user has already moved off.
-            _prefilledFromGroup = true;
-            _restrictedOrderTypeDefault = CurrentGroup?.group_restricted_order_type;
-            _alcoholDefault     = CurrentGroup?.group_alcohol ?? false;
-            _blockDiscountDefault = CurrentGroup?.group_block_discount ?? false;
-            // Consolidate and the three print flags fall back to on when the group has no value,
-            // while alcohol and block discount fall back to off.
-            _consolidateDefault = CurrentGroup?.group_consolidate ?? true;
-            _printDefault       = CurrentGroup?.group_receipt_print ?? true;
-            _kitchenPrintDefault = CurrentGroup?.group_kitchen_print ?? true;
-            _displayPrintDefault = CurrentGroup?.group_display_print ?? true;
-            _senseModelName     = CurrentGroup?.group_sense_model_name ?? "";
-        }
-        // Taken again after the group prefill above. Setup's own snapshot predates those defaults,
-        // and without this a fresh form would open as dirty.
-        _baseline = Snapshot();
-    }
+    protected override Task OnInitializedAsync() => Setup();
 
     /// <summary>Seeds every field, then leaves the baseline at rest.</summary>
     private async Task Setup()
     {
         _loadingLists = true;
-        // Both are independent of the article, so they do not wait on the stock list.
-        await Task.WhenAll(LoadGroups(), LoadTaxMap());
-        await LoadStockAsync();
+        // The lists are independent of the article, so all three loads run at once.
+        await Task.WhenAll(LoadGroups(), LoadTaxMap(), LoadArticleAsync());
         Prefill();
-        // With no PLU on the article, this starts true.
-        _pluCdf = !_plu.HasValue;
-        _taken = false;
         _tab = 0;
         _recommendedPrice = Article?.article_recommended_price;
         _isActive = Article?.article_is_active ?? true;
@@ -97,17 +53,11 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         // card still records nothing and later group changes move it along.
         ApplyGroupDefaults(CurrentGroup);
         LoadDevices();
-        // The article's own template, free-modifier maximum and extended flag win. The group's
-        // values apply only where the article has none.
-        _modifierTemplateId = Article?.article_modifiertemplate_id ?? CurrentGroup?.group_modifiertemplate_id;
-        _freeModifierMaxQty = Article?.article_freemodifiermaxquantity ?? CurrentGroup?.group_freemodifiermaxquantity;
-        _extended = Article?.article_extended_modifiers ?? CurrentGroup?.group_extended_modifiers ?? false;
-        _defaultTicked = LoadModifiers(Article).Where(o => o.DefaultTicked).Select(o => o.ModifierId).ToHashSet();
-        _pluTaken = LoadPluTaken(CurrentGroup);
-        await LoadCompositeAsync();
-        // Cost is loaded only for an existing composite article, since a new one has no saved
-        // parts to cost.
-        if (Article is not null && IsComposite) await LoadCostAsync();
+        // The article's own template and free-modifier maximum; the extended flag falls back to
+        // the group's.
+        _modifierTemplateId = Article?.article_modifier_template_id;
+        _freeModifierMaxQty = Article?.article_free_modifier_max_qty;
+        _extended = Article?.article_apply_extended ?? CurrentGroup?.group_apply_extended ?? false;
         await LoadPricesAsync();
         // The printer catalogue arrives with the first live snapshot, which
         // can land after this form is already open. Matching once up front
@@ -121,15 +71,6 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         // seeded, so the values loading puts on the form never count as a change.
         _baseline = Snapshot();
     }
-
-    /// <summary>
-    /// Whether the title points at a group node rather than an existing article: a
-    /// new article, or an existing one named after its group. A name that diverges
-    /// from the group's is a custom title and must never move with it.
-    /// </summary>
-    private bool _titleTracksGroup;
-    /// <summary>The group name the title last tracked, so case-only group edits also move it.</summary>
-    private string? _titleTrackedGroupName;
 
     /// <summary>True when the user has unsaved changes that leaving would lose.</summary>
     private bool IsDirty => _baseline is not null && Snapshot() != _baseline;
@@ -188,8 +129,14 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
 
     public async ValueTask DisposeAsync()
     {
+        _disposed = true;
         // Releases the capture if the dialog is torn down without TryClose or Discard, so the list
         // behind does not stay blocked.
         if (_captured) await CaptureBackdrop(false);
+        // Each step on its own, so a lost circuit in one doesn't skip the rest.
+        try { if (_escHandle is not null) await _escHandle.InvokeVoidAsync("dispose"); } catch { }
+        try { if (_escHandle is not null) await _escHandle.DisposeAsync(); } catch { }
+        try { if (_escModule is not null) await _escModule.DisposeAsync(); } catch { }
+        _selfRef?.Dispose();
     }
 }

@@ -109,6 +109,26 @@ public partial class JalsaLixApi
         ArticleListRequest_Api request, CancellationToken ct = default)
         => PostFilteredListAsync<ArticleListRequest_Api, Article_Api>("GetArticles", request, ct);
 
+    /// <summary>One article whole: its prices and printer groups, which list rows carry only on request.</summary>
+    public Task<ApiResult<EntityResult_Api<Article_Api>>> GetArticleAsync(Guid id, CancellationToken ct = default)
+        => PostEntityWriteAsync<EntityByIdRequest_Api, Article_Api>(
+            "GetArticle", new EntityByIdRequest_Api { Id = id }, ct);
+
+    /// <summary>
+    /// A create sends Guid.Empty as article_id; prices, printer groups and a set stock quantity
+    /// travel with the article.
+    /// </summary>
+    public Task<ApiResult<EntityResult_Api<Article_Api>>> CreateArticleAsync(Article_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<Article_Api, Article_Api>("CreateArticle", x, ct);
+
+    public Task<ApiResult<EntityResult_Api<Article_Api>>> UpdateArticleAsync(Article_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<Article_Api, Article_Api>("UpdateArticle", x, ct);
+
+    /// <summary>How the site numbers new articles: whether PLUs count up, and the next one.</summary>
+    public Task<ApiResult<EntityResult_Api<ItemDefaults_Api>>> GetItemDefaultsAsync(CancellationToken ct = default)
+        => PostEntityWriteAsync<ItemDefaultsRequest_Api, ItemDefaults_Api>(
+            "GetItemDefaults", new ItemDefaultsRequest_Api(), ct);
+
     /// <summary>
     /// One change applied to many articles; the counts come back in Item.
     /// </summary>
