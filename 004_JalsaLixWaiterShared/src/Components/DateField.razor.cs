@@ -15,6 +15,8 @@ public partial class DateField
 
     [Parameter] public string? Label { get; set; }
 
+    [Parameter] public bool Clearable { get; set; }
+
     [Parameter] public Margin Margin { get; set; }
 
     [Parameter] public string? Class { get; set; }
