@@ -269,6 +269,16 @@ public partial class JalsaLixApi
         => PostOrderOpsAsync<AuthRequestsListRequest_Api, GetAuthRequestsResponse_Api>(
             "GetAuthRequests", new AuthRequestsListRequest_Api(), ct);
 
+    /// <summary>The requester's view of one request it filed: answered yet? Request is null for an unknown id.</summary>
+    public Task<ApiResult<GetAuthRequestStatusResponse_Api>> GetAuthRequestStatusAsync(Guid id, CancellationToken ct = default)
+        => PostOrderOpsAsync<GetAuthRequestStatusRequest_Api, GetAuthRequestStatusResponse_Api>(
+            "GetAuthRequestStatus", new GetAuthRequestStatusRequest_Api { Id = id }, ct);
+
+    /// <summary>Withdraws a request still pending; Cancelled is false when it was already answered or expired.</summary>
+    public Task<ApiResult<CancelAuthRequestResponse_Api>> CancelAuthRequestAsync(Guid id, CancellationToken ct = default)
+        => PostOrderOpsAsync<CancelAuthRequestRequest_Api, CancelAuthRequestResponse_Api>(
+            "CancelAuthRequest", new CancelAuthRequestRequest_Api { Id = id }, ct);
+
     /// <summary>
     /// Asks the service to allow a station task of the till host (e.g. exit_app); the first round
     /// goes without a PIN, a later one with a manager's.
@@ -887,6 +897,14 @@ public partial class JalsaLixApi
                 allow_clock_in = allowClockIn
             }
         }, initialOverridePin: managerPin, ct: ct);
+
+    /// <summary>
+    /// The customer search of the order screens: part of a name, '#nnnn' for one customer
+    /// number, or '*' for all.
+    /// </summary>
+    public Task<ApiResult<OrderCustomersResponse_Api>> GetOrderCustomersAsync(string? search, CancellationToken ct = default)
+        => PostOrderOpsAsync<OrderCustomerSearchRequest_Api, OrderCustomersResponse_Api>(
+            "GetOrderCustomers", new OrderCustomerSearchRequest_Api { search = search }, ct);
 
     public Task<ApiResult<OrderCustomerAddressesResponse_Api>> GetOrderCustomerAddressesAsync(
         Guid customerId, CancellationToken ct = default)

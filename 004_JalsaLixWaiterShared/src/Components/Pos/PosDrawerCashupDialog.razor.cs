@@ -217,9 +217,9 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
         // action on one cash-up share a key. PIN_REQUIRED and PIN_WRONG count as errors here so
         // the PIN gate around this call sees them and can ask for a PIN.
         _lastRun = await Runner.RunPlainAsync("DrawerCashupAction",
-            "cashup:" + cashupId.ToString("N") + ":" + action, wait: true,
-            attempt: (id, ct) => Api.DrawerCashupActionAsync(action, cashupId, declared, null, id, pin ?? _pin, ct),
-            isError: v =>
+            "cashup:" + cashupId.ToString("N") + ":" + action, replaySafe: true,
+            send: (id, ct) => Api.DrawerCashupActionAsync(action, cashupId, declared, null, id, pin ?? _pin, ct),
+            keepOpId: v =>
             {
                 var code = v.code;
                 // Any other code passes through as a normal answer, left for RunGatedAsync to
@@ -381,10 +381,10 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
                 await (await DialogService.ShowAsync<PosTagDialog>("Cashup",
                     new DialogParameters<PosTagDialog>
                     {
-                        [x => x.Title] = "Cashup",
-                        [x => x.Label] = "Declared amounts do not match! Please write a comment",
-                        [x => x.Current] = null,
-                        [x => x.Hint] = null,
+                        { x => x.Title, "Cashup" },
+                        { x => x.Label, "Declared amounts do not match! Please write a comment" },
+                        { x => x.Current, null },
+                        { x => x.Hint, null },
                     },
                     new DialogOptions { CloseOnEscapeKey = true, MaxWidth = MaxWidth.ExtraSmall, FullWidth = true })).Result is
                     { Canceled: false, Data: string comment } && !string.IsNullOrWhiteSpace(comment))
@@ -435,9 +435,9 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
         await DialogService.ShowAsync<PosCashupOrdersDialog>($"Orders · Cashup #{r.cashup_nr}",
             new DialogParameters<PosCashupOrdersDialog>
             {
-                [x => x.CashupId] = r.cashup_id,
-                [x => x.Context] = "count",
-                [x => x.Pin] = _pin,
+                { x => x.CashupId, r.cashup_id },
+                { x => x.Context, "count" },
+                { x => x.Pin, _pin },
             },
             new DialogOptions { CloseOnEscapeKey = true, CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true });
     }
@@ -453,9 +453,9 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
         await DialogService.ShowAsync<PosCashupLogsDialog>($"Paid In/Out · Cashup #{c.cashup_nr}",
             new DialogParameters<PosCashupLogsDialog>
             {
-                [x => x.CashupId] = c.cashup_id,
-                [x => x.Context] = "count",
-                [x => x.Pin] = _pin,
+                { x => x.CashupId, c.cashup_id },
+                { x => x.Context, "count" },
+                { x => x.Pin, _pin },
             },
             new DialogOptions { CloseOnEscapeKey = true, CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true });
     }
