@@ -770,7 +770,34 @@ public partial class JalsaLixApi
         return DayStart;
     }
 
+    // ---------- POS board ----------
+
+    /// <summary>
+    /// A POS menu (the order area, a basket panel, a navigation strip: <see cref="PosMenuType"/>)
+    /// as the signed-in user sees it. With the stamps of the copy held, the answer may be
+    /// not_modified and carry no menu.
+    /// </summary>
+    public Task<ApiResult<PosMenuResponse_Api>> GetPosMenuAsync(PosMenuRequest_Api request, CancellationToken ct = default)
+        => PostOrderOpsAsync<PosMenuRequest_Api, PosMenuResponse_Api>("GetPosMenu", request, ct);
+
+    /// <summary>
+    /// One floor's layout as the board draws it. GetFloorLayout answers with the layout's own
+    /// fields beside the envelope's (FloorLayoutResult_Api declares none of them), so the answer
+    /// is read here as the layout.
+    /// </summary>
+    public Task<ApiResult<FloorLayout_Api>> GetFloorViewAsync(Guid floorId, CancellationToken ct = default)
+        => PostOrderOpsAsync<FloorLayoutRequest_Api, FloorLayout_Api>(
+            "GetFloorLayout", new FloorLayoutRequest_Api { floor_id = floorId }, ct);
+
     // ---------- Printing ----------
+
+    /// <summary>
+    /// The venue's cash registers with where each prints: the printing areas a device that is not
+    /// a till of its own can print at.
+    /// </summary>
+    public Task<ApiResult<PagedResult_Api<CashRegister_Api>>> GetCashRegistersAsync(
+        EntityListRequest_Api request, CancellationToken ct = default)
+        => PostEntityListAsync<CashRegister_Api>("GetCashRegisters", request, ct);
 
     /// <summary>
     /// Where this till's printing goes (prints_at), for the print area it acts for.

@@ -78,6 +78,9 @@ public sealed class WaiterSession
     /// <summary>The tables this sign-in may start orders on when it may not start any.</summary>
     public IReadOnlyList<Guid> StartDeskIds => _login?.StartDeskIds ?? [];
 
+    /// <summary>Seconds of no use after which the POS board signs the operator out; 0 for never.</summary>
+    public int BoardIdleLogoutSec => _login?.TillIdleLogout?.board_sec is > 0 and var s ? s : _login?.OperatorIdleLogoutSec ?? 0;
+
     private bool Granted(bool? right) => Current is not null && right != false;
 
     /// <summary>

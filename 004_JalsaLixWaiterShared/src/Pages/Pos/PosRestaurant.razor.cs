@@ -13,7 +13,7 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
         private int _tableCount;
         private int _tabCount;
         private PosGroupMode _groupBy;
-        private string _groupKey = "";
+        private string _groupKey;
         private PosMenuResponse_Api _navBottom;
         private PosMenuResponse_Api _navRight;
         private PosFnDispatcher _fn;
