@@ -329,6 +329,15 @@ public partial class JalsaLixApi
             "GetSecLogChildren", new SecLogChildrenRequest_Api { seclog_id = seclogId }, ct);
 
     /// <summary>
+    /// Everything about one receipt: its slips as text, items, payments, kitchen tickets, activity
+    /// log, delivery messages and print jobs.
+    /// </summary>
+    public Task<ApiResult<ReceiptDetailsResponse_Api>> GetReceiptDetailsAsync(
+        Guid receiptId, CancellationToken ct = default)
+        => PostOrderOpsAsync<ReceiptDetailsRequest_Api, ReceiptDetailsResponse_Api>(
+            "GetReceiptDetails", new ReceiptDetailsRequest_Api { receipt_id = receiptId }, ct);
+
+    /// <summary>
     /// One outgoing order message with its raw body (the list is POST /admin/outorder/list).
     /// </summary>
     public Task<ApiResult<EntityResult_Api<OutOrderDetail_Api>>> GetOutOrderAsync(
