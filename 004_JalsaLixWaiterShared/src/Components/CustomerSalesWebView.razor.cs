@@ -26,10 +26,10 @@ public class CustomerSalesWebView : ComponentBase
     private static readonly SectionColumn<CustomerDepartmentSumDto>[] _cols =
     [
         SectionColumn<CustomerDepartmentSumDto>.Text("Department", x => x.Department),
-        SectionColumn<CustomerDepartmentSumDto>.Int("Qty", x => x.Qty, Total: true),
-        SectionColumn<CustomerDepartmentSumDto>.Num("Gross Sales", x => x.GrossSales, Total: true),
-        SectionColumn<CustomerDepartmentSumDto>.Num("Item Discounts", x => x.Discounts, Total: true),
-        SectionColumn<CustomerDepartmentSumDto>.Num("Net Sales", x => x.NetSales, Total: true),
+        SectionColumn<CustomerDepartmentSumDto>.Int("Qty", x => x.Qty, total: true),
+        SectionColumn<CustomerDepartmentSumDto>.Num("Gross Sales", x => x.GrossSales, total: true),
+        SectionColumn<CustomerDepartmentSumDto>.Num("Item Discounts", x => x.Discounts, total: true),
+        SectionColumn<CustomerDepartmentSumDto>.Num("Net Sales", x => x.NetSales, total: true),
     ];
 
     // Department Totals is the total of one customer's rows. UI text only (not

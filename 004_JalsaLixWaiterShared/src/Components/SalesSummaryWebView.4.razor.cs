@@ -1,5 +1,4 @@
 using JalsaLix.Waiter.Shared.Models;
-using JalsaLix.Waiter.Shared.Reporting;
 using Microsoft.AspNetCore.Components;
 
 namespace JalsaLix.Waiter.Shared.Components;

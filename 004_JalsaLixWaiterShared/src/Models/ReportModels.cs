@@ -111,11 +111,11 @@ public class SecLogSumDto
         MovedLine = new(" MOVED from (\\S+) \\((.*)\\) to (\\S+) \\((.*)\\)$");
 
     /// <summary>
-    /// Returns the period, text and link parsed from a comment ending " MOVED from A (x) to B (y)".
-    /// For example, " MOVED from R1 (t) to P2 (u)" with From == "R1" gives ("P2", "t", "u"). The
-    /// order is intentional: group 3 becomes Period, group 2 becomes Text, group 4 becomes Link.
+    /// Returns the order the items ended in and both tables, parsed from a comment ending
+    /// " MOVED from A (x) to B (y)". For example, " MOVED from R1 (t) to P2 (u)" with From == "R1"
+    /// gives ("P2", "t", "u"): group 3 becomes To, group 2 FromTable, group 4 ToTable.
     /// </summary>
-    public (string Period, string Text, string Link)? Moved()
+    public (string To, string FromTable, string ToTable)? Moved()
     {
         // A null comment becomes the empty string, which never matches, so the result is null
         // instead of an exception.
