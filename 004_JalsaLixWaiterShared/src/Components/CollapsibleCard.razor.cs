@@ -10,8 +10,7 @@ namespace JalsaLix.Waiter.Shared.Components;
 /// </summary>
 public partial class CollapsibleCard : ComponentBase, ReportFrame.IIndexed, ReportPrint.IPrintable, IDisposable
 {
-    private static int _lastUid;
-    private readonly int _uid = Interlocked.Increment(ref _lastUid);
+    private readonly int _uid = ReportFrame.NewUid();
     private bool _expanded = true;
     private TaskCompletionSource? _rendered;
 

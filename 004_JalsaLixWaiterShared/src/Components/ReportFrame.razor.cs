@@ -30,6 +30,11 @@ public partial class ReportFrame : ComponentBase, IReportFindable
     /// <summary>More than this many matches is no help; the box asks for more letters.</summary>
     private const int MaxFound = 50;
 
+    /// <summary>Numbers the blocks of all frames, for element ids and find keys that never repeat on a page.</summary>
+    private static int _lastUid;
+
+    internal static int NewUid() => Interlocked.Increment(ref _lastUid);
+
     private readonly List<IIndexed> _blocks = [];
     private bool _findShown;
     private FindRow? _picked;
@@ -115,12 +120,16 @@ public partial class ReportFrame : ComponentBase, IReportFindable
         if (jump.ElementId is { } selector) await Scroll.ScrollIntoViewAsync(selector, ScrollBehavior.Smooth);
     }
 
-    /// <summary>Sections the reply should have carried but did not, or carried unreadably.</summary>
+    /// <summary>Sections the reply should have carried but did not, and those it carried unreadably.</summary>
     private string? Problems()
     {
         if (Report is null) return null;
         var check = Report.CheckSections();
-        var names = check.Missing.Concat(check.Unparseable.Select(u => u.Error is null ? u.Name : $"{u.Name} ({u.Error})")).ToList();
-        return names.Count == 0 ? null : "Some parts of this report could not be read: " + string.Join(", ", names) + ".";
+        var lines = new List<string>();
+        if (check.Missing.Count > 0) lines.Add("The report came back without: " + string.Join(", ", check.Missing) + ".");
+        if (check.Unparseable.Count > 0)
+            lines.Add("These parts could not be read: "
+                + string.Join(", ", check.Unparseable.Select(u => u.Error is null ? u.Name : $"{u.Name} ({u.Error})")) + ".");
+        return lines.Count == 0 ? null : string.Join(" ", lines);
     }
 }

@@ -237,8 +237,7 @@ public partial class SalesSummaryWebView : ComponentBase
     private static string CashupTitle(IReadOnlyList<CashupSumDto> rows)
     {
         var c = rows[0];
-        var title = $"{c.Drawer} (#{c.CashupNr}) · {c.Status}";
-        return string.IsNullOrWhiteSpace(c.Comment) ? title : $"{title} · {c.Comment}";
+        return string.Join(" · ", new[] { $"{c.Drawer} (#{c.CashupNr})", c.Status, c.Comment }.Where(x => !string.IsNullOrWhiteSpace(x)));
     }
 
     private static string RoomTitle(IReadOnlyList<HmsPaymentSumDto> rows)
