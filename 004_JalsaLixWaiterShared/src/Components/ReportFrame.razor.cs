@@ -7,8 +7,8 @@ namespace JalsaLix.Waiter.Shared.Components;
 /// <summary>
 /// The body of a report's web view: its tiles and blocks (<see cref="ChildContent"/>), a find
 /// box over the names the blocks offer (<see cref="SectionTable{T}.IndexBy"/>) that scrolls to
-/// the row picked, and a warning when a section of the reply could not be read, so a missing
-/// block is not taken for a period without trade.
+/// the row picked, and a warning when a section of the reply could not be read, so a block
+/// that failed to read is not taken for a period without trade.
 /// </summary>
 public partial class ReportFrame : ComponentBase, IReportFindable
 {
@@ -120,16 +120,14 @@ public partial class ReportFrame : ComponentBase, IReportFindable
         if (jump.ElementId is { } selector) await Scroll.ScrollIntoViewAsync(selector, ScrollBehavior.Smooth);
     }
 
-    /// <summary>Sections the reply should have carried but did not, and those it carried unreadably.</summary>
+    /// <summary>Sections the reply carried but this build cannot read. A section left out is no
+    /// problem: a service sends only the sections it has.</summary>
     private string? Problems()
     {
         if (Report is null) return null;
-        var check = Report.CheckSections();
-        var lines = new List<string>();
-        if (check.Missing.Count > 0) lines.Add("The report came back without: " + string.Join(", ", check.Missing) + ".");
-        if (check.Unparseable.Count > 0)
-            lines.Add("These parts could not be read: "
-                + string.Join(", ", check.Unparseable.Select(u => u.Error is null ? u.Name : $"{u.Name} ({u.Error})")) + ".");
-        return lines.Count == 0 ? null : string.Join(" ", lines);
+        var bad = Report.CheckSections().Unparseable;
+        return bad.Count == 0 ? null
+            : "These parts of the report could not be read: "
+              + string.Join(", ", bad.Select(u => u.Error is null ? u.Name : $"{u.Name} ({u.Error})")) + ".";
     }
 }

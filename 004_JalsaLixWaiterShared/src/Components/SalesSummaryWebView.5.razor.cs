@@ -67,7 +67,7 @@ public partial class SalesSummaryWebView : ComponentBase
         _clockins = [.. r.Section<ClockinSumDto>("ClockinSums")];
         _itemDiscounts = [.. r.Section<DiscountItemSumDto>("DiscountItemSums")];
         _checkDiscounts = [.. r.Section<DiscountCheckSumDto>("DiscountCheckSums")];
-        _voids = [.. r.Section<VoidItemSumDto>("VoidItemSums")];
+        _voids = [.. r.Section<VoidItemSumDto>("VoidSums")];
         _refunds = [.. r.Section<RefundSumDto>("RefundSums")];
         _transfers = [.. r.Section<SecLogSumDto>("TransferSums")];
         _splits = [.. r.Section<SecLogSumDto>("SplitSums")];
