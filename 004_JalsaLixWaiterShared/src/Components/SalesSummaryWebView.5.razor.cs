@@ -215,7 +215,7 @@ public partial class SalesSummaryWebView : ComponentBase
         SectionColumn<SalesSplitSumDto>.Num("Tax", x => x.TotalTaxAmount, total: true),
         SectionColumn<SalesSplitSumDto>.Num("Cost", x => x.TotalCostBrutto, total: true),
         SectionColumn<SalesSplitSumDto>.Num("Gross Profit", x => x.GrossProfitBrutto, total: true),
-        SectionColumn<SalesSplitSumDto>.Num("GP %", x => x.GrossProfitRate, "0.#"),
+        SectionColumn<SalesSplitSumDto>.Num("GP %", x => x.GrossProfitRate, "0.#%"),
     ];
 
     /// <summary>One staff member's cash bags: what was handed over, what is owed and what is still out.</summary>
