@@ -206,19 +206,14 @@ public static class MauiProgram
         });
         builder.Services.AddSingleton<ReportHttpClient>(_ => new ReportHttpClient());
         builder.Services.AddSingleton<JalsaLixApi>();
-        builder.Services.AddSingleton<ImageCacheService>();
+        // ImageCacheService, PosMenuService, PosNavMenuService, PosRestaurantView, CompareFilters and
+        // DashboardAlertService are not registered: no such class is left in this app, and nothing asks for one.
         builder.Services.AddSingleton<SiteStore>();
         builder.Services.AddSingleton<PrintAreaService>();
 
         builder.Services.AddSingleton<DirectorySitesService>();
         builder.Services.AddSingleton<DirectorySession>();
         builder.Services.AddSingleton<AppCrumbs>();
-
-        builder.Services.AddSingleton<PosMenuService>();
-
-        builder.Services.AddSingleton<PosNavMenuService>();
-
-        builder.Services.AddSingleton<PosRestaurantView>();
 
         builder.Services.AddSingleton<FloorDesignerClipboard>();
 
@@ -301,12 +296,10 @@ public static class MauiProgram
             : new PosDoorNavigation(localDoor)));
 
         builder.Services.AddSingleton<LocaleService>();
-        builder.Services.AddSingleton<CompareFilters>();
         builder.Services.AddSingleton<ReportShares>();
         builder.Services.AddSingleton<ReportPrint>();
         builder.Services.AddSingleton<ReportExport>();
         builder.Services.AddSingleton<DashboardLayoutService>();
-        builder.Services.AddSingleton<DashboardAlertService>();
         builder.Services.AddSingleton<GridColumnLayoutService>();
         builder.Services.AddSingleton<BackOfficeSearchService>();
         builder.Services.AddSingleton<BackOfficeNav>();

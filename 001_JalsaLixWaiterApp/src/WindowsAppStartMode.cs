@@ -75,7 +75,7 @@ public sealed class WindowsAppStartMode : IAppStartMode
     public string VenueService => MauiProgram.VenueService;
 
     public Task<IReadOnlyList<FoundService>> FindServicesAsync(CancellationToken ct = default)
-        => ServiceFinder.FindAsync(_services.GetRequiredService<JalsaLixApi>(), AppStartMode.Venue?.name, ct);
+        => ServiceFinder.FindAsync(_services.GetRequiredService<JalsaLixApi>(), AppStartMode.Venue?.Url, ct);
 
     public async Task UseVenueAsync(FoundService venue)
     {

@@ -14,7 +14,7 @@ public sealed class WindowsTillCopies : ITillCopies
     public bool CanAdd => TillScreen.Role is TillRole.Pos or TillRole.Kds;
 
     /// <summary>Starts another copy of this PC's screens in its own window and names it.</summary>
-    public async Task<(bool Done, string Message)> AddAsync()
+    public async Task<(bool Ok, string Code)> AddAsync()
     {
         try
         {
