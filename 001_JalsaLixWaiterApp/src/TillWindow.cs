@@ -22,13 +22,11 @@ public static class TillWindow
     /// <summary>A placement was remembered for this copy, so it opens where it was left.</summary>
     public static bool HasPin => Saved() is not null;
 
-    /// <summary>Opens the window as it was left: full screen, or an ordinary window.</summary>
+    /// <summary>Opens an ordinary window.</summary>
     public static void Place(Microsoft.UI.Xaml.Window window)
     {
         _window = window;
-        window.AppWindow.SetPresenter(Saved() is { FullScreen: true } && !DevWindowed
-            ? AppWindowPresenterKind.FullScreen
-            : AppWindowPresenterKind.Overlapped);
+        window.AppWindow.SetPresenter(AppWindowPresenterKind.Overlapped);
     }
 
     /// <summary>Opens the window full screen where it was left.</summary>
@@ -63,10 +61,10 @@ public static class TillWindow
         TillHost.Log("Minimized");
     }
 
-    /// <summary>Keeps how the window is now, for the next start (a relaunch, a switch of mode).</summary>
+    /// <summary>Keeps how the till's window is now, for its next start (a relaunch, a switch of mode and back).</summary>
     public static void Remember()
     {
-        if (_window is not { } window)
+        if (_window is not { } window || !MauiProgram.TillMode)
         {
             return;
         }

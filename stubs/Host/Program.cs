@@ -82,6 +82,13 @@ Console.CancelKeyPress += (_, e) =>
     });
 };
 
+// A system stop (SIGTERM) closes the app without asking.
+using var terminate = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, e =>
+{
+    e.Cancel = true;
+    ui.Post(async () => await QuitAsync(0));
+});
+
 return await ended.Task;
 
 // Each copy keeps one address (the page's origin, and so its stored data, stays the same from one
