@@ -258,7 +258,7 @@ public static class MauiProgram
             // A tablet has the till host, but no till shell of its own.
             builder.Services.AddSingleton<TillHost>();
             builder.Services.AddSingleton<ITillShell>(sp
-                => new NullTillShell(sp.GetRequiredService<PosLook>(), () => sp.GetRequiredService<TillHost>()));
+                => new NullTillShell(() => sp.GetRequiredService<TillHost>()));
         }
         else
         {

@@ -6,7 +6,7 @@ namespace JalsaLix.Waiter.App;
 /// The till shell of a copy that is not the till: the web app (no till host at all) or a tablet on
 /// a till PC, whose window and log are still the till program's (<paramref name="host"/>).
 /// </summary>
-public sealed class NullTillShell(PosLook look, Func<TillHost>? host = null) : ITillShell, ITillPairing
+public sealed class NullTillShell(Func<TillHost>? host = null) : ITillShell, ITillPairing
 {
     public bool IsTill => false;
 

@@ -135,7 +135,8 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
 
     public event Action<TillExitKind>? ExitRequested;
 
-    public event Action<string, bool>? DeviceActivity;
+    /// <summary>The till's device worker (printing, the cash drawer) reports here; it does not run in this program, so nothing reports.</summary>
+    public event Action<string, bool>? DeviceActivity { add { } remove { } }
 
     void ITillShell.Log(string line) => Log(line);
 
@@ -165,11 +166,11 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
         return false;
     }
 
-    /// <summary>Leaves the till and closes the app.</summary>
+    /// <summary>Leaves the till and closes the app (on the UI thread, wherever the request came from).</summary>
     public async Task ExitCoreAsync()
     {
         await LeaveAsync();
-        Microsoft.Maui.Controls.Application.Current?.Quit();
+        await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(() => Microsoft.Maui.Controls.Application.Current?.Quit());
     }
 
     /// <summary>Ends the till's sign-in before another copy or mode takes over this PC's screen.</summary>
