@@ -109,6 +109,26 @@ public partial class JalsaLixApi
         ArticleListRequest_Api request, CancellationToken ct = default)
         => PostFilteredListAsync<ArticleListRequest_Api, Article_Api>("GetArticles", request, ct);
 
+    /// <summary>One article whole: its prices and printer groups, which list rows carry only on request.</summary>
+    public Task<ApiResult<EntityResult_Api<Article_Api>>> GetArticleAsync(Guid id, CancellationToken ct = default)
+        => PostEntityWriteAsync<EntityByIdRequest_Api, Article_Api>(
+            "GetArticle", new EntityByIdRequest_Api { Id = id }, ct);
+
+    /// <summary>
+    /// A create sends Guid.Empty as article_id; prices, printer groups and a set stock quantity
+    /// travel with the article.
+    /// </summary>
+    public Task<ApiResult<EntityResult_Api<Article_Api>>> CreateArticleAsync(Article_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<Article_Api, Article_Api>("CreateArticle", x, ct);
+
+    public Task<ApiResult<EntityResult_Api<Article_Api>>> UpdateArticleAsync(Article_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<Article_Api, Article_Api>("UpdateArticle", x, ct);
+
+    /// <summary>How the site numbers new articles: whether PLUs count up, and the next one.</summary>
+    public Task<ApiResult<EntityResult_Api<ItemDefaults_Api>>> GetItemDefaultsAsync(CancellationToken ct = default)
+        => PostEntityWriteAsync<ItemDefaultsRequest_Api, ItemDefaults_Api>(
+            "GetItemDefaults", new ItemDefaultsRequest_Api(), ct);
+
     /// <summary>
     /// One change applied to many articles; the counts come back in Item.
     /// </summary>
@@ -164,6 +184,12 @@ public partial class JalsaLixApi
         => PostEntityWriteAsync<EntityByIdRequest_Api, ModifierTemplate_Api>(
             "GetModifierTemplate", new EntityByIdRequest_Api { Id = id }, ct);
 
+    /// <summary>Where a template is used: the items that carry it and the menu buttons that set it.</summary>
+    public Task<ApiResult<ModifierTemplateUsageResponse_Api>> GetModifierTemplateUsageAsync(
+        Guid id, CancellationToken ct = default)
+        => PostOrderOpsAsync<EntityByIdRequest_Api, ModifierTemplateUsageResponse_Api>(
+            "GetModifierTemplateUsage", new EntityByIdRequest_Api { Id = id }, ct);
+
     public Task<ApiResult<EntityResult_Api<ModifierTemplate_Api>>> CreateModifierTemplateAsync(
         ModifierTemplate_Api x, CancellationToken ct = default)
         => PostEntityWriteAsync<ModifierTemplate_Api, ModifierTemplate_Api>("CreateModifierTemplate", x, ct);
@@ -186,6 +212,14 @@ public partial class JalsaLixApi
     public Task<ApiResult<PagedResult_Api<PriceLevel_Api>>> GetPriceLevelsAsync(
         EntityListRequest_Api request, CancellationToken ct = default)
         => PostEntityListAsync<PriceLevel_Api>("GetPriceLevels", request, ct);
+
+    public Task<ApiResult<EntityResult_Api<PriceLevel_Api>>> CreatePriceLevelAsync(
+        PriceLevel_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<PriceLevel_Api, PriceLevel_Api>("CreatePriceLevel", x, ct);
+
+    public Task<ApiResult<EntityResult_Api<PriceLevel_Api>>> UpdatePriceLevelAsync(
+        PriceLevel_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<PriceLevel_Api, PriceLevel_Api>("UpdatePriceLevel", x, ct);
 
     /// <summary>
     /// The ids go in the wanted display order, as in the other reorder calls.
@@ -336,6 +370,12 @@ public partial class JalsaLixApi
         => PostEntityWriteAsync<EntityByIdRequest_Api, OutOrderDetail_Api>(
             "GetOutOrder", new EntityByIdRequest_Api { Id = id }, ct);
 
+    /// <summary>One payment provider message with its raw body, the payment side of GetOutOrderAsync.</summary>
+    public Task<ApiResult<EntityResult_Api<OutPaymentDetail_Api>>> GetOutPaymentAsync(
+        Guid id, CancellationToken ct = default)
+        => PostEntityWriteAsync<EntityByIdRequest_Api, OutPaymentDetail_Api>(
+            "GetOutPayment", new EntityByIdRequest_Api { Id = id }, ct);
+
     /// <summary>
     /// Payment provider messages (contract: POST /admin/outpayment/list). The dates are
     /// calendar dates of the venue, so they go through VenueClock in place like the receipt list;
@@ -405,6 +445,15 @@ public partial class JalsaLixApi
     /// <summary>
     /// Status of every settings group, or of one group when it is named.
     /// </summary>
+    /// <summary>
+    /// Runs one of an integration's API tests on the service; with neither an integration nor a
+    /// test id the reply lists the tests there are. The service checks the master switches itself.
+    /// </summary>
+    public Task<ApiResult<EntityResult_Api<IntegrationTest_Api>>> RunIntegrationTestAsync(
+        string? integration, string? testId, CancellationToken ct = default)
+        => PostEntityWriteAsync<IntegrationTestRequest_Api, IntegrationTest_Api>(
+            "RunIntegrationTest", new IntegrationTestRequest_Api { integration = integration, test_id = testId }, ct);
+
     public Task<ApiResult<SettingsStatusResult_Api>> GetSettingsStatusAsync(
         string? group = null, CancellationToken ct = default)
         => PostOrderOpsAsync<SettingsStatusRequest_Api, SettingsStatusResult_Api>(
