@@ -303,6 +303,16 @@ public partial class JalsaLixApi
         => PostOrderOpsAsync<AuthRequestsListRequest_Api, GetAuthRequestsResponse_Api>(
             "GetAuthRequests", new AuthRequestsListRequest_Api(), ct);
 
+    /// <summary>The requester's view of one request it filed: answered yet? Request is null for an unknown id.</summary>
+    public Task<ApiResult<GetAuthRequestStatusResponse_Api>> GetAuthRequestStatusAsync(Guid id, CancellationToken ct = default)
+        => PostOrderOpsAsync<GetAuthRequestStatusRequest_Api, GetAuthRequestStatusResponse_Api>(
+            "GetAuthRequestStatus", new GetAuthRequestStatusRequest_Api { Id = id }, ct);
+
+    /// <summary>Withdraws a request still pending; Cancelled is false when it was already answered or expired.</summary>
+    public Task<ApiResult<CancelAuthRequestResponse_Api>> CancelAuthRequestAsync(Guid id, CancellationToken ct = default)
+        => PostOrderOpsAsync<CancelAuthRequestRequest_Api, CancelAuthRequestResponse_Api>(
+            "CancelAuthRequest", new CancelAuthRequestRequest_Api { Id = id }, ct);
+
     /// <summary>
     /// Asks the service to allow a station task of the till host (e.g. exit_app); the first round
     /// goes without a PIN, a later one with a manager's.
@@ -809,7 +819,34 @@ public partial class JalsaLixApi
         return DayStart;
     }
 
+    // ---------- POS board ----------
+
+    /// <summary>
+    /// A POS menu (the order area, a basket panel, a navigation strip: <see cref="PosMenuType"/>)
+    /// as the signed-in user sees it. With the stamps of the copy held, the answer may be
+    /// not_modified and carry no menu.
+    /// </summary>
+    public Task<ApiResult<PosMenuResponse_Api>> GetPosMenuAsync(PosMenuRequest_Api request, CancellationToken ct = default)
+        => PostOrderOpsAsync<PosMenuRequest_Api, PosMenuResponse_Api>("GetPosMenu", request, ct);
+
+    /// <summary>
+    /// One floor's layout as the board draws it. GetFloorLayout answers with the layout's own
+    /// fields beside the envelope's (FloorLayoutResult_Api declares none of them), so the answer
+    /// is read here as the layout.
+    /// </summary>
+    public Task<ApiResult<FloorLayout_Api>> GetFloorViewAsync(Guid floorId, CancellationToken ct = default)
+        => PostOrderOpsAsync<FloorLayoutRequest_Api, FloorLayout_Api>(
+            "GetFloorLayout", new FloorLayoutRequest_Api { floor_id = floorId }, ct);
+
     // ---------- Printing ----------
+
+    /// <summary>
+    /// The venue's cash registers with where each prints: the printing areas a device that is not
+    /// a till of its own can print at.
+    /// </summary>
+    public Task<ApiResult<PagedResult_Api<CashRegister_Api>>> GetCashRegistersAsync(
+        EntityListRequest_Api request, CancellationToken ct = default)
+        => PostEntityListAsync<CashRegister_Api>("GetCashRegisters", request, ct);
 
     /// <summary>
     /// Where this till's printing goes (prints_at), for the print area it acts for.
@@ -936,6 +973,14 @@ public partial class JalsaLixApi
                 allow_clock_in = allowClockIn
             }
         }, initialOverridePin: managerPin, ct: ct);
+
+    /// <summary>
+    /// The customer search of the order screens: part of a name, '#nnnn' for one customer
+    /// number, or '*' for all.
+    /// </summary>
+    public Task<ApiResult<OrderCustomersResponse_Api>> GetOrderCustomersAsync(string? search, CancellationToken ct = default)
+        => PostOrderOpsAsync<OrderCustomerSearchRequest_Api, OrderCustomersResponse_Api>(
+            "GetOrderCustomers", new OrderCustomerSearchRequest_Api { search = search }, ct);
 
     public Task<ApiResult<OrderCustomerAddressesResponse_Api>> GetOrderCustomerAddressesAsync(
         Guid customerId, CancellationToken ct = default)
