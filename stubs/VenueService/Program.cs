@@ -35,6 +35,7 @@ OrderListOps.Map(ops);
 CustomerOps.Map(ops);
 StockOps.Map(ops);
 FloorOps.Map(ops);
+PosMenuOps.Map(ops);
 CashOps.Map(ops);
 StaffCashOps.Map(ops);
 DayOps.Map(ops);

@@ -10,6 +10,7 @@ public static class CustomerOps
 {
     public static void Map(OpRegistry ops)
     {
+        ops.Add("GetOrderCustomers", Customers);
         ops.Add("GetOrderCustomerAddresses", Addresses);
         ops.Add("SaveOrderCustomer", SaveOrderCustomer);
         ops.Add("AdjustCustomerBalance", AdjustBalance, R.Customers, R.Write);
@@ -19,6 +20,29 @@ public static class CustomerOps
 
     public static string AddressLine(CustomerAddress_Api a)
         => string.Join(", ", new[] { a.address_line1, a.address_line2, a.address_city, a.address_zip }.Where(s => !string.IsNullOrWhiteSpace(s)));
+
+    /// <summary>
+    /// The active customers whose name holds the search text ('#nnnn' one customer number, '*' or
+    /// nothing all of them), by name. Editing is offered to all: a save without the customers right
+    /// asks for a manager's PIN (SaveOrderCustomer).
+    /// </summary>
+    private static Reply Customers(OpCall call)
+    {
+        var search = call.Body<OrderCustomerSearchRequest_Api>().search?.Trim() ?? "";
+        int? nr = search.StartsWith('#') ? int.TryParse(search[1..], out var n) ? n : -1 : null;
+        var matched = call.Store.Table<Customer_Api>().Of<Customer_Api>().Where(c => c.customer_is_active
+            && (nr is { } want ? c.customer_nr == want
+                : search is "" or "*" || c.customer_name?.Contains(search, StringComparison.OrdinalIgnoreCase) == true));
+        return Reply.Ok(new OrderCustomersResponse_Api
+        {
+            customers = matched.OrderBy(c => c.customer_name).Select(c => new OrderCustomer_Api
+            {
+                customer_id = c.customer_id, customer_name = c.customer_name, customer_phone = c.customer_tel, customer_nr = c.customer_nr,
+                customer_address_count = c.customer_addresses?.Count ?? 0,
+            }).ToList(),
+            customers_editable = true,
+        });
+    }
 
     private static Reply Addresses(OpCall call)
     {

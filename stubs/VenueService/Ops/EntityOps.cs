@@ -35,7 +35,7 @@ public static class EntityOps
             Fill = (c, p) => p.secprofile_user_count = c.Store.Users.Count(u => u.secprofile_id == p.secprofile_id),
         });
         EntityTables.Register<OrderState_Api>(ops, "OrderStates", "OrderState", "LCUDR", R.FloorDesigner);
-        EntityTables.Register<PriceLevel_Api>(ops, "PriceLevels", "PriceLevel", "LR", R.FloorDesigner);
+        EntityTables.Register<PriceLevel_Api>(ops, "PriceLevels", "PriceLevel", "LCUR", R.FloorDesigner, PriceLevelHooks);
         EntityTables.Register<KitchenNote_Api>(ops, "KitchenNotes", "KitchenNote", "LCUDR", R.FloorDesigner);
         EntityTables.Register<LabelGroup_Api>(ops, "LabelGroups", "LabelGroup", "LCUDR", R.FloorDesigner);
         EntityTables.Register<Floor_Api>(ops, "Floors", "Floor", "LCUDR", R.FloorDesigner);
@@ -82,7 +82,10 @@ public static class EntityOps
         EntityTables.Register<Terminal_Api>(ops, "Terminals", "Terminal", "LCUD", R.Terminals, TerminalHooks);
         EntityTables.Register<ReportSet_Api>(ops, "ReportSets", "ReportSet", "CU", R.ReportsEdit);
 
+        EntityTables.Register<Article_Api>(ops, "Articles", "Article", "GCU", R.Items, ArticleHooks);
         ops.Add("GetArticles", GetArticles);
+        ops.Add("GetItemDefaults", GetItemDefaults);
+        ops.Add("GetModifierTemplateUsage", GetModifierTemplateUsage);
         ops.Add("BulkEditArticles", BulkEditArticles, R.Items, R.Write);
         ops.Add("SendArticlesToMenu", SendArticlesToMenu, R.Items, R.Write);
         ops.Add("GetMenus", c =>
@@ -168,6 +171,132 @@ public static class EntityOps
             c.Store.SignOutTerminal(t.terminal_id);
         },
     };
+
+    /// <summary>A level is never its own parent, directly or further up; renaming one renames it on the article prices.</summary>
+    private static readonly EntityHooks<PriceLevel_Api> PriceLevelHooks = new()
+    {
+        Check = (c, p) =>
+        {
+            var levels = c.Store.Table<PriceLevel_Api>();
+            var up = p.pricelevel_parent_id;
+            for (var hops = 0; up is { } id && hops <= levels.Count; hops++)
+            {
+                if (id == p.pricelevel_id) return (200, "A price level cannot be under itself.");
+                if (levels.Find(id) is not PriceLevel_Api parent) return (404, "The parent level does not exist.");
+                up = parent.pricelevel_parent_id;
+            }
+            return null;
+        },
+        // The type and the system flag are the service's; a new level's type reads like the others of its type.
+        Prepare = (c, p, old) =>
+        {
+            p.pricelevel_is_system = old?.pricelevel_is_system ?? false;
+            p.pricelevel_type_name = old is not null && old.pricelevel_type == p.pricelevel_type ? old.pricelevel_type_name
+                : c.Store.Table<PriceLevel_Api>().Of<PriceLevel_Api>().FirstOrDefault(o => o.pricelevel_type == p.pricelevel_type)?.pricelevel_type_name;
+            if (old is null || old.pricelevel_name == p.pricelevel_name) return;
+            foreach (var price in c.Store.Table<Article_Api>().Of<Article_Api>().SelectMany(a => (a.article_prices ?? []).Concat(a.article_other_prices ?? [])))
+                if (price.pricelevel_id == p.pricelevel_id) price.pricelevel_name = p.pricelevel_name;
+        },
+    };
+
+    /// <summary>
+    /// An article with its prices, printer groups and stock. Prices or printer groups sent as null
+    /// stay as stored; each price takes its level's name and order and its tax's rate, and is kept
+    /// gross with the net part worked out. A stock quantity sent to set becomes the stock left.
+    /// </summary>
+    private static readonly EntityHooks<Article_Api> ArticleHooks = new()
+    {
+        Check = (c, a) =>
+        {
+            var store = c.Store;
+            if (store.Table<Group_Api>().Find(a.article_group_id) is null) return (200, "Pick the item's group.");
+            if (store.Table<Department_Api>().Find(a.article_department_id) is null) return (200, "Pick the item's department.");
+            if ((a.article_prices ?? []).FirstOrDefault(p => store.PriceLevel(p.pricelevel_id) is null) is not null) return (404, "A price is for a price level that does not exist.");
+            if ((a.article_prices ?? []).GroupBy(p => p.pricelevel_id).Any(g => g.Count() > 1)) return (200, "A price level has two prices.");
+            if (a.article_plu is { } plu && store.Table<Article_Api>().Of<Article_Api>().FirstOrDefault(o => o.article_plu == plu && o.article_id != a.article_id) is { } other)
+                return (409, $"PLU {plu} is already {other.article_name}.");
+            return null;
+        },
+        Prepare = (c, a, old) =>
+        {
+            var store = c.Store;
+            a.article_created = old?.article_created ?? VenueStore.Now;
+            a.article_modified = VenueStore.Now;
+            a.article_prices = a.article_prices is null ? old?.article_prices ?? [] : a.article_prices.Select(p =>
+            {
+                var level = store.PriceLevel(p.pricelevel_id)!;
+                var rate = p.tax_id is { } t ? (store.Table<Tax_Api>().Find(t) as Tax_Api)?.tax_rate : null;
+                var netto = p.brutto is { } gross ? VenueStore.Money(gross / (1 + (rate ?? 0) / 100m)) : (decimal?)null;
+                return new ArticlePrice_Api
+                {
+                    pricelevel_id = level.pricelevel_id, pricelevel_name = level.pricelevel_name, pricelevel_display_weight = level.pricelevel_display_weight,
+                    brutto = p.brutto, netto = netto, taxamount = p.brutto - netto, tax_id = p.tax_id, tax_rate = rate, is_open_price = p.is_open_price,
+                };
+            }).OrderBy(p => p.pricelevel_display_weight).ToList();
+            a.article_other_prices ??= old?.article_other_prices;
+            a.article_dev_group_ids ??= old?.article_dev_group_ids ?? [];
+            a.article_dev_groups_display = string.Join(", ", a.article_dev_group_ids.Select(id => store.NameOf(id)).Where(n => n is not null));
+            a.article_stock_qty = !a.article_is_stock ? null : a.article_stock_set_qty ?? old?.article_stock_qty ?? 0;
+        },
+    };
+
+    /// <summary>How new items and groups are numbered: one after another when the restaurant settings say so.</summary>
+    private static Reply GetItemDefaults(OpCall call)
+    {
+        var store = call.Store;
+        var plus = SettingsOps.Value(store, "restaurant", "plu_incremental") == "1";
+        var groupNrs = SettingsOps.Value(store, "restaurant", "group_nr_incremental") == "1";
+        var groups = store.Table<Group_Api>().Of<Group_Api>().ToList();
+        return Reply.Ok(new EntityResult_Api<ItemDefaults_Api>
+        {
+            Item = new ItemDefaults_Api
+            {
+                plu_incremental = plus,
+                next_plu = plus ? store.Table<Article_Api>().Of<Article_Api>().Select(a => a.article_plu ?? 0).DefaultIfEmpty(0).Max() + 1 : null,
+                group_nr_incremental = groupNrs,
+                next_group_nr = groupNrs ? groups.Select(g => g.group_nr ?? 0).DefaultIfEmpty(0).Max() + 1 : null,
+                next_group_display_weight = groups.Select(g => g.group_display_weight).DefaultIfEmpty(-1).Max() + 1,
+            },
+        });
+    }
+
+    /// <summary>How many rows each list of a usage answer holds at most.</summary>
+    public const int UsageRowCap = 200;
+
+    /// <summary>
+    /// Where a modifier template is used: the articles that carry it, and the menu buttons that set
+    /// it themselves (the setting applies where the button's own template switch is on).
+    /// </summary>
+    private static Reply GetModifierTemplateUsage(OpCall call)
+    {
+        var store = call.Store;
+        if (store.Table<ModifierTemplate_Api>().Find(call.Body<EntityByIdRequest_Api>().Id) is not ModifierTemplate_Api t)
+            return Reply.Error(new ModifierTemplateUsageResponse_Api(), "There is no such modifier template.", 404);
+        var items = store.Table<Article_Api>().Of<Article_Api>().Where(a => a.article_modifier_template_id == t.modifier_template_id)
+            .OrderBy(a => a.article_name).Select(a => new ModifierTemplateUsageItem_Api
+            {
+                article_id = a.article_id, article_name = a.article_name, article_plu = a.article_plu, article_is_active = a.article_is_active,
+                group_name = a.article_group_name, department_name = a.article_department_name,
+            }).ToList();
+        var buttons = store.Table<Menu_Api>().Of<Menu_Api>().SelectMany(m => (m.menu_categories ?? []).SelectMany(k => (k.category_buttons ?? [])
+            .Where(b => b.button_modiftemp_id == t.modifier_template_id).Select(b => new ModifierTemplateUsageButton_Api
+            {
+                menu_id = m.menu_id, menu_name = m.menu_name, menu_screen = m.menu_ctrlmode_name, menu_type = m.menu_type_name,
+                category_id = k.category_id, category_name = k.category_name, category_is_active = k.category_is_active,
+                button_id = b.button_id, button_name = b.button_name, button_article_name = b.button_article_name, button_page = b.button_page,
+                button_posx = b.button_posx, button_posy = b.button_posy, button_is_active = b.button_is_active,
+                button_override_applies = b.button_is_modiftemp,
+            }))).ToList();
+        return Reply.Ok(new ModifierTemplateUsageResponse_Api
+        {
+            modifier_template_id = t.modifier_template_id, modifier_template_name = t.modifier_template_name,
+            modifier_template_is_active = t.modifier_template_is_active, modifier_template_is_defaults_only = t.modifier_template_is_defaults_only,
+            modifier_template_step_count = t.modifier_template_steps?.Count ?? 0,
+            items = items.Take(UsageRowCap).ToList(), items_total = items.Count,
+            buttons = buttons.Take(UsageRowCap).ToList(), buttons_total = buttons.Count, buttons_applied_total = buttons.Count(b => b.button_override_applies),
+            row_cap = UsageRowCap,
+        });
+    }
 
     public static int NextCustomerNr(VenueStore store)
         => store.Table<Customer_Api>().Of<Customer_Api>().Select(c => c.customer_nr ?? 0).DefaultIfEmpty(0).Max() + 1;

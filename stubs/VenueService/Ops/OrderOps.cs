@@ -182,7 +182,7 @@ public static partial class OrderOps
                 Handlers[op.Op](ctx, op);
                 store.Replies[op.OpId] = ctx.Order?.Id ?? req.ReceiptId;
                 answer.Results.Add(new OrderOpResult_Api { OpId = op.OpId, Status = OrderOpStatus.OK });
-                store.Log(call.Caller, op.Op, ctx.Order?.Number, ctx.Approver is { } by ? $"approved by {by.user_name}" : null);
+                store.Log(call.Caller, op.Op, ctx.Order?.Number, ctx.Approver is { } by ? $"approved by {by.user_name}" : null, ctx.Order, ctx.Approver?.user_name);
             }
             catch (OpRefusal refusal)
             {

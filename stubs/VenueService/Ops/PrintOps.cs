@@ -17,6 +17,7 @@ public static class PrintOps
         ops.Add("GetPrintJobs", GetPrintJobs);
         ops.Add("GetPrintJobText", GetPrintJobText);
         ops.Add("GetPosPrintStatus", GetPosPrintStatus);
+        ops.Add("GetCashRegisters", c => Reply.Ok(Listing.Page(c.Store.Table<Terminal_Api>().Of<Terminal_Api>().Select(CashRegister), c.Body<EntityListRequest_Api>())));
         ops.Add("BackOfficeReceiptPrint", BackOfficeReceiptPrint);
     }
 
@@ -28,6 +29,20 @@ public static class PrintOps
         title = j.Title, copies = j.Copies, attempts = 1, devgroup_name = j.DevGroup, is_virtual = true, created = When(store, j.Created),
         last_attempt = When(store, j.Created), target_cr_title = j.AreaTitle, area_cr_title = j.AreaTitle, printer_name = VenueStore.PreviewPrinter,
         order_nr = j.OrderNr, order_id = j.OrderId ?? Guid.Empty, order_number = j.OrderNumber, has_text = j.Text.Length > 0,
+    };
+
+    /// <summary>
+    /// A terminal as a print area. The service prints every job itself (on the screen-preview
+    /// printer), so an active till's area is usable; a screen or tablet prints at a till's area.
+    /// </summary>
+    private static CashRegister_Api CashRegister(Terminal_Api t) => new()
+    {
+        cashregister_id = t.terminal_id, cashregister_nr = t.terminal_nr, cashregister_descr = t.terminal_descr,
+        cashregister_type = t.terminal_type, cashregister_type_name = t.terminal_type_name, cashregister_parent_cr_id = t.terminal_parent_cr_id,
+        cashregister_lan_only = t.terminal_lan_only_mode is { } mode ? mode > 0 : t.terminal_site_lan_only, cashregister_lan_only_source = t.terminal_lan_only_mode is null ? "site" : "terminal",
+        cashregister_print_kind = "service",
+        cashregister_print_unusable = !t.terminal_is_active ? "This terminal is switched off."
+            : t.terminal_type != 0 ? $"{VenueStore.TerminalTitle(t)} has no printers: it prints at a till's area." : null,
     };
 
     private static Reply GetPrintJobs(OpCall call)

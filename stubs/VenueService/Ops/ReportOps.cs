@@ -70,13 +70,18 @@ public sealed record ReportSection(string Name, string RawData, string RawDataFo
 
 /// <summary>
 /// Reports are summed from the orders the service holds, never stored figures. A report over an
-/// EOD or a date range is made as a report job: the answer is the job's ticket, and
+/// EOD, a date range or a cash-up is made as a report job: the answer is the job's ticket, and
 /// GET {base}/report-jobs/{id} answers 409 with its status until it is done, then 200 with the
 /// report, 404 once it is gone. An invoice (one receipt) is answered at once.
 /// </summary>
-public static class ReportOps
+public static partial class ReportOps
 {
-    public const string SalesSummary = "Sales Summary", Attendance = "Employee Attendance", Invoice = "Invoice";
+    public const string SalesSummary = "Sales Summary", Attendance = "Employee Attendance", Invoice = "Invoice",
+        DeletedItems = "Deleted Items", AuditTrail = "Audit Trail", DailyRange = "Daily Range", ProductMix = "Product Mix",
+        GrowthComparison = "Growth Comparison";
+
+    /// <summary>The reports this service makes, by the name they are asked for.</summary>
+    public static readonly string[] Names = [SalesSummary, Attendance, Invoice, DeletedItems, AuditTrail, DailyRange, ProductMix, GrowthComparison];
 
     /// <summary>How long a finished job's report is kept for collection.</summary>
     public const int JobKeepSeconds = 600;
@@ -98,13 +103,22 @@ public static class ReportOps
     public static List<VenueOrder> OrdersOfEods(VenueStore store, int from, int to)
         => store.Orders.Where(o => o.EodNr >= from && o.EodNr <= to && o.Status is OrderCodes.Pending or OrderCodes.Finished or OrderCodes.Voided).ToList();
 
-    private sealed record Scope(List<VenueOrder> Orders, ulong From, ulong To, string Text, List<int> EodNrs, VenueOrder? Receipt);
+    /// <summary>The orders a report covers, its time span and EODs; <see cref="CashupId"/> when it is one cash-up's.</summary>
+    private sealed record Scope(List<VenueOrder> Orders, ulong From, ulong To, string Text, List<int> EodNrs, VenueOrder? Receipt, Guid? CashupId = null);
 
-    /// <summary>The orders, time span and EODs a request's filters name.</summary>
-    private static Scope? ScopeOf(VenueStore store, ReportRequest req, out string? error)
+    private static bool Counted(VenueOrder o) => o.Status is OrderCodes.Pending or OrderCodes.Finished or OrderCodes.Voided;
+
+    /// <summary>
+    /// The orders, time span and EODs a request's filters name: a receipt, EODs, the
+    /// <paramref name="span"/>-th date range (a comparison sends several, in order) or, with none
+    /// of these, one cash-up. A cash-up, user or clock-in named beside them narrows the orders.
+    /// </summary>
+    private static Scope? ScopeOf(VenueStore store, ReportRequest req, out string? error, int span = 0)
     {
         error = null;
         var values = req.Filters.SelectMany(f => f.FilterValues.Select(v => (f.Type, v))).ToList();
+        var dates = values.Where(x => x.v.FromDate is not null || x.v.ToDate is not null).Select(x => x.v).ToList();
+        var cashupRef = values.Select(x => x.v.Cashup).FirstOrDefault(c => c is not null);
         if (values.FirstOrDefault(x => x.v.Receipt is not null) is { v.Receipt: { } rec })
         {
             if (store.Order(rec.Id) is not { } o) { error = "There is no such receipt."; return null; }
@@ -124,24 +138,39 @@ public static class ReportOps
             (from, to) = (eods.Min(x => x.Started), eods.Max(x => x.Ended ?? VenueStore.Now));
             text = a == b ? $"EOD {a}" : $"EOD {a} - {b}";
         }
-        else if (values.FirstOrDefault(x => x.v.FromDate is not null || x.v.ToDate is not null) is { v: { } d })
+        else if (dates.Count > span)
         {
+            var d = dates[span];
             var f = d.FromDate ?? d.ToDate!.Value;
             var t = d.ToDate ?? f;
-            // Dates alone count whole business days, which start at the venue's day start.
+            // Dates alone count whole business days, which start at the venue's day start; a time
+            // given to the minute counts to the end of that minute.
             var whole = f.TimeOfDay == TimeSpan.Zero && t.TimeOfDay == TimeSpan.Zero;
-            (from, to) = whole ? (store.Unix(f.Date + store.DayStart), store.Unix(t.Date.AddDays(1) + store.DayStart) - 1) : (store.Unix(f), store.Unix(t));
-            orders = store.Orders.Where(o => o.Status is OrderCodes.Pending or OrderCodes.Finished or OrderCodes.Voided
-                                             && (o.Finalized ?? o.Created) >= from && (o.Finalized ?? o.Created) <= to).ToList();
+            (from, to) = whole ? (store.Unix(f.Date + store.DayStart), store.Unix(t.Date.AddDays(1) + store.DayStart) - 1)
+                : (store.Unix(f), store.Unix(t) + (t.Second == 0 ? 59UL : 0));
+            orders = store.Orders.Where(o => Counted(o) && (o.Finalized ?? o.Created) >= from && (o.Finalized ?? o.Created) <= to).ToList();
             text = whole ? (f.Date == t.Date ? $"{f:yyyy-MM-dd}" : $"{f:yyyy-MM-dd} - {t:yyyy-MM-dd}") : $"{f:yyyy-MM-dd HH:mm} - {t:yyyy-MM-dd HH:mm}";
         }
-        else { error = "Pick an EOD, a date range or a receipt."; return null; }
+        else if (dates.Count > 0) { error = $"The report needs {span + 1} date ranges."; return null; }
+        else if (cashupRef is { } cu)
+        {
+            // A cash-up's sales run from when it was handed out until it was checked out (or now).
+            if (store.DrawerCashups.FirstOrDefault(c => c.Id == cu.Id) is { } drawer)
+                (from, to, text) = (drawer.Created, drawer.CheckedOutMs is { } ms ? ms / 1000 : VenueStore.Now, $"Cash-up {drawer.Nr}, {drawer.Label}");
+            else if (store.StaffCashups.FirstOrDefault(c => c.Id == cu.Id) is { } bag)
+                (from, to, text) = (bag.Created, bag.ReconciledAt ?? VenueStore.Now, $"Staff cash-up {bag.Nr} ({bag.UserName})");
+            else { error = "There is no such cash-up."; return null; }
+            orders = store.PaymentsOf(cu.Id).Select(x => x.Order).Distinct().Where(Counted).ToList();
+            var eodNr = store.DrawerCashups.FirstOrDefault(c => c.Id == cu.Id)?.EodNr ?? store.StaffCashups.First(c => c.Id == cu.Id).EodNr;
+            return new Scope(orders, from, to, text, [eodNr], null, cu.Id);
+        }
+        else { error = "Pick an EOD, a date range, a cash-up or a receipt."; return null; }
         if (values.FirstOrDefault(x => x.v.User is not null) is { v.User: { } user }) orders = orders.Where(o => o.UserId == user.Id).ToList();
-        if (values.FirstOrDefault(x => x.v.Cashup is not null) is { v.Cashup: { } cashup })
+        if (cashupRef is { } cashup)
             orders = orders.Where(o => o.Payments.Any(p => p.CashupId == cashup.Id || p.UserCashupId == cashup.Id)).ToList();
         if (values.FirstOrDefault(x => x.v.Clockin is not null) is { v.Clockin: { } ci } && store.Clockins.FirstOrDefault(c => c.Id == ci.Id) is { } shift)
             orders = orders.Where(o => o.UserId == shift.UserId && o.Created >= shift.Started && o.Created <= (shift.Ended ?? VenueStore.Now)).ToList();
-        return new Scope(orders, from, to, text, orders.Select(o => o.EodNr).Distinct().ToList(), null);
+        return new Scope(orders, from, to, text, orders.Select(o => o.EodNr).Distinct().ToList(), null, cashupRef?.Id);
     }
 
     // ---------- Submitting and jobs ----------
@@ -153,13 +182,18 @@ public static class ReportOps
         var name = req.ReportName ?? (req.ReportType == 20 ? SalesSummary : null);
         if (req.ReportId is { } rid && name is null)
             name = store.Table<ReportSet_Api>().Of<ReportSet_Api>().SelectMany(s => s.reportset_reports ?? []).FirstOrDefault(r => r.report_id == rid)?.report_name;
-        if (name is not (SalesSummary or Attendance or Invoice))
-            return Reply.Error(new ReportAnswer(), $"This venue service makes the {SalesSummary}, {Attendance} and {Invoice} reports only, not \"{name}\".", 404);
-        if (ScopeOf(store, req, out var error) is not { } scope) return Reply.Error(new ReportAnswer(), error!);
+        if (name is null || !Names.Contains(name))
+            return Reply.Error(new ReportAnswer(), $"This venue service makes the {string.Join(", ", Names)} reports only, not \"{name}\".", 404);
         var caller = call.Caller!;
+        if (name == AuditTrail && !store.Granted(caller, R.AuditTrail))
+            return Reply.Refuse(403, $"Not allowed: this needs the right \"{store.Permissions.FirstOrDefault(p => p.key == R.AuditTrail)?.label ?? R.AuditTrail}\".");
+        if (ScopeOf(store, req, out var error) is not { } scope) return Reply.Error(new ReportAnswer(), error!);
+        // A comparison reads its second span beside the first.
+        Scope? second = null;
+        if (name == GrowthComparison && (second = ScopeOf(store, req, out error, 1)) is null) return Reply.Error(new ReportAnswer(), error!);
         ReportAnswer Make()
         {
-            var answer = Build(store, name, req, scope);
+            var answer = Build(store, name, req, scope, second);
             if (print)
             {
                 var job = store.Print(PrintJob.Report, req.ShownDescription ?? answer.Description ?? name, answer.ReceiptOutput ?? "", caller, req.ActingCrId);
@@ -206,7 +240,7 @@ public static class ReportOps
 
     // ---------- Building ----------
 
-    private static ReportAnswer Build(VenueStore store, string name, ReportRequest req, Scope scope)
+    private static ReportAnswer Build(VenueStore store, string name, ReportRequest req, Scope scope, Scope? second)
     {
         var sections = new List<ReportSection>();
         bool Want(string s) => req.IncludeSections is not { Count: > 0 } || req.IncludeSections.Contains(s, StringComparer.OrdinalIgnoreCase);
@@ -226,6 +260,29 @@ public static class ReportOps
                 Add("LogSums", () => LogSums(store, scope.From, scope.To));
                 output = AttendanceText(store, scope.From, scope.To, scope.Text);
                 break;
+            case DeletedItems:
+                Add("DeletedItemSums", () => DeletedItemSums(store, scope.Orders));
+                output = DeletedItemsText(store, scope.Orders, scope.Text);
+                break;
+            case AuditTrail:
+                Add("AuditSums", () => AuditSums(store, scope.From, scope.To));
+                output = AuditTrailText(store, scope.From, scope.To, scope.Text);
+                break;
+            case DailyRange:
+                Add("DailySums", () => DailySums(store, scope.Orders));
+                Add("EodSums", () => EodSums(store, scope));
+                output = DailyRangeText(store, scope);
+                break;
+            case ProductMix:
+                Add("ProductMixHeader", () => ProductMixHeader(store, scope));
+                Add("ProductMixSums", () => ProductMixSums(store, scope.Orders));
+                output = ProductMixText(store, scope);
+                break;
+            case GrowthComparison:
+                Add("GrowthHeader", () => GrowthHeader(store, scope, second!));
+                Add("GrowthItemSums", () => GrowthItemSums(store, scope, second!));
+                output = GrowthText(store, scope, second!);
+                break;
             default:
                 var sold = scope.Orders.Where(x => x.Status == OrderCodes.Finished).ToList();
                 Add("TotalsSums", () => Totals(store, sold));
@@ -239,13 +296,13 @@ public static class ReportOps
                 Add("PendingSums", () => PendingSums(store, scope.Orders.Where(x => x.IsOpen)));
                 Add("VoidSums", () => VoidSums(store, scope.Orders));
                 Add("ItemSums", () => ItemSums(store, sold));
-                Add("CashupSums", () => CashupSums(store, scope.EodNrs));
+                Add("CashupSums", () => CashupSums(store, scope));
                 output = SalesSummaryText(store, scope.Orders, scope.Text);
                 break;
         }
         return new ReportAnswer
         {
-            Description = $"{(name == Invoice ? "Invoice" : name)} - {scope.Text}", ReceiptOutput = output, DataSections = sections, GenerateDurationSeconds = 0,
+            Description = $"{name} - {(second is null ? scope.Text : $"{second.Text} against {scope.Text}")}", ReceiptOutput = output, DataSections = sections, GenerateDurationSeconds = 0,
         };
     }
 
@@ -370,8 +427,9 @@ public static class ReportOps
             });
         }).ToList();
 
-    private static object CashupSums(VenueStore store, List<int> eods)
-        => store.DrawerCashups.Where(c => eods.Contains(c.EodNr)).SelectMany(c =>
+    /// <summary>Per drawer cash-up and tender: the cash-up the report is about, else every one of its EODs.</summary>
+    private static object CashupSums(VenueStore store, Scope scope)
+        => store.DrawerCashups.Where(c => scope.CashupId is { } only ? c.Id == only : scope.EodNrs.Contains(c.EodNr)).SelectMany(c =>
         {
             var s = store.SumsOf(c.Id);
             return s.Tenders.Select(t =>

@@ -7,8 +7,9 @@ namespace VenueService;
 
 /// <summary>
 /// Support and upkeep: terminal licences (this service holds none and refuses every key), device
-/// slots, update status (it holds no update package), the SQL runner, the client log, and the
-/// logs of SnapScan, Uber Eats and other outside payments and orders (empty unless seeded).
+/// slots, update status (it holds no update package), the SQL runner, the client log, the
+/// integrations' tests, and the logs of SnapScan, Uber Eats and other outside payments and
+/// orders (empty unless seeded).
 /// </summary>
 public static class SupportOps
 {
@@ -33,6 +34,8 @@ public static class SupportOps
         ops.Add("GetOutPayments", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), null)), R.Debug);
         ops.Add("GetSnapScanReceived", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), "SnapScan")), R.Debug);
         ops.Add("GetOutOrder", c => EntityTables.Get<OutOrderDetail_Api>(c, c.Body<EntityByIdRequest_Api>().Id), R.Debug);
+        ops.Add("GetOutPayment", c => EntityTables.Get<OutPaymentDetail_Api>(c, c.Body<EntityByIdRequest_Api>().Id), R.Debug);
+        ops.Add("RunIntegrationTest", RunIntegrationTest, R.SupportSettings);
         ops.Add("SnapScanAction", SnapScanAction, R.SupportSettings, R.Write);
         ops.Add("GetUberEatsOrders", UberEatsOrders, R.Debug);
         ops.Add("UberEatsSendMenu", c => Reply.Ok(new EntityResult_Api<UberEatsAction_Api>
@@ -142,7 +145,10 @@ public static class SupportOps
         return Reply.Ok(new BaseApiResponse($"{req.lines?.Count ?? 0} lines kept.", null));
     }
 
-    /// <summary>The outside payments log, filtered as the request asks; <paramref name="type"/> keeps one kind.</summary>
+    /// <summary>
+    /// The outside payments log, filtered as the request asks; <paramref name="type"/> keeps one kind.
+    /// The log keeps each message whole (OutPaymentDetail_Api); a list row leaves the raw body out.
+    /// </summary>
     private static PagedResult_Api<OutPayment_Api> OutPayments(OpCall call, OutPaymentListRequest_Api q, string? type)
     {
         var zone = call.Store.VenueZone();
@@ -156,13 +162,13 @@ public static class SupportOps
             if (TimeSpan.TryParse(q.FromTime, CultureInfo.InvariantCulture, out var ft) && tod < ft) return false;
             return !TimeSpan.TryParse(q.ToTime, CultureInfo.InvariantCulture, out var tt) || tod <= tt;
         }
-        var rows = EntityTables.Rows<OutPayment_Api>(call, where: p =>
+        var rows = EntityTables.Rows<OutPaymentDetail_Api>(call, where: p =>
             (type is null || string.Equals(p.out_type_name, type, StringComparison.OrdinalIgnoreCase))
             && (!q.ErrorsOnly || p.out_is_error)
             && (q.FromEodNr is null || p.out_eod_nr >= q.FromEodNr) && (q.ToEodNr is null || p.out_eod_nr <= q.ToEodNr)
             && (q.SearchGuid is null || p.out_id == q.SearchGuid || p.out_receipt_id == q.SearchGuid)
             && Within(p));
-        return Listing.Page(rows, q.SearchText, q.SortBy ?? OutPayment_Api.SortFields.out_created,
+        return Listing.Page(rows.Select(OutPayment_Api (p) => p), q.SearchText, q.SortBy ?? OutPayment_Api.SortFields.out_created,
             q.SortBy is null || q.SortDesc, q.PageIndex, q.PageSize);
     }
 
@@ -170,7 +176,7 @@ public static class SupportOps
     {
         var req = call.Body<SnapScanActionRequest_Api>();
         var ok = (bool done, string text) => Reply.Ok(new EntityResult_Api<SnapScanAction_Api> { Item = new SnapScanAction_Api { ok = done, result_text = text } });
-        var payment = Guid.TryParse(req.id, out var id) ? call.Store.Table<OutPayment_Api>().Find(id) as OutPayment_Api : null;
+        var payment = Guid.TryParse(req.id, out var id) ? call.Store.Table<OutPaymentDetail_Api>().Find(id) as OutPaymentDetail_Api : null;
         if (payment is null) return ok(false, $"There is no SnapScan payment {req.id}.");
         switch (req.action)
         {
@@ -183,6 +189,61 @@ public static class SupportOps
             default:
                 return ok(false, $"\"{req.action}\" is not a SnapScan action.");
         }
+    }
+
+    /// <summary>The integrations this service has settings for, each with its tests: id and what it checks.</summary>
+    private static readonly Dictionary<string, (string Group, string[] Keys)> Integrations = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["SnapScan"] = ("snapscan", ["snapscan_merchant_id", "snapscan_api_key"]),
+        ["Zapper"] = ("zapper", ["zapper_merchant_id", "zapper_site_id"]),
+        ["UberEats"] = ("ubereats", ["ubereats_store_id", "ubereats_client_id"]),
+    };
+
+    private static readonly (string Id, string Text)[] IntegrationTests =
+    [
+        ("settings", "the integration is switched on and its keys are filled in"),
+        ("ping", "the integration's server answers"),
+    ];
+
+    /// <summary>
+    /// One test of an integration, or with neither named the list of tests. The settings test
+    /// checks the support settings; the ping test needs the outside server, which this venue
+    /// service has no connection to, so it fails with that reason once the settings pass.
+    /// </summary>
+    private static Reply RunIntegrationTest(OpCall call)
+    {
+        var req = call.Body<IntegrationTestRequest_Api>();
+        IntegrationTest_Api Result(bool ok, string text) => new() { ok = ok, result_text = text };
+        if (string.IsNullOrWhiteSpace(req.integration) && string.IsNullOrWhiteSpace(req.test_id))
+            return Reply.Ok(new EntityResult_Api<IntegrationTest_Api>
+            {
+                Item = Result(true, string.Join("\n", Integrations.Keys.SelectMany(i => IntegrationTests.Select(t => $"{i} {t.Id}: {t.Text}")))),
+            });
+        if (req.integration is null || !Integrations.TryGetValue(req.integration, out var integration))
+            return Reply.Error(new EntityResult_Api<IntegrationTest_Api>(), $"This venue service has no {req.integration} integration.", 404);
+        var test = req.test_id?.Trim();
+        if (!IntegrationTests.Any(t => string.Equals(t.Id, test, StringComparison.OrdinalIgnoreCase)))
+            return Reply.Error(new EntityResult_Api<IntegrationTest_Api>(),
+                $"{req.integration} has no test \"{test}\": the tests are {string.Join(", ", IntegrationTests.Select(t => t.Id))}.", 404);
+        var store = call.Store;
+        var group = store.Settings.First(g => g.settings_group == integration.Group);
+        string? Problem()
+        {
+            if (group.master is { } master && SettingsOps.Value(store, group.settings_group, master) != "1")
+                return $"{req.integration} is switched off in the support settings.";
+            var missing = integration.Keys.Where(k => string.IsNullOrWhiteSpace(SettingsOps.Value(store, group.settings_group, k)))
+                .Select(k => group.items.First(s => s.setting_name == k).setting_label).ToList();
+            return missing.Count > 0 ? $"Not filled in: {string.Join(", ", missing)}." : null;
+        }
+        var problem = Problem();
+        store.Log(call.Caller, "Integration test", $"{req.integration} {test}", problem ?? "settings pass");
+        if (problem is not null) return Reply.Ok(new EntityResult_Api<IntegrationTest_Api> { Item = Result(false, problem) });
+        return Reply.Ok(new EntityResult_Api<IntegrationTest_Api>
+        {
+            Item = string.Equals(test, "settings", StringComparison.OrdinalIgnoreCase)
+                ? Result(true, $"{req.integration} is switched on and every key is filled in.")
+                : Result(false, $"The settings pass, but this venue service has no connection to {req.integration}'s server, so it could not be reached."),
+        });
     }
 
     private static Reply UberEatsOrders(OpCall call)

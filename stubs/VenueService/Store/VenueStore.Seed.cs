@@ -1,4 +1,5 @@
 // Stand-in for the venue POS service (see Program.cs). The seeded trading days: EODs, shifts, drawers and orders.
+using System.Text.Json;
 using JalsaLix.ApiContracts;
 
 namespace VenueService;
@@ -14,6 +15,7 @@ public sealed class DaySeed
     public List<ClockinSeed> clockins { get; set; } = [];
     public List<DrawerSeed> drawers { get; set; } = [];
     public List<OrderSeed> orders { get; set; } = [];
+    public List<OutPaymentSeed> out_payments { get; set; } = [];
 
     public sealed class EodSeed
     {
@@ -69,6 +71,17 @@ public sealed class DaySeed
         public string? @void { get; set; }
     }
 
+    /// <summary>A message the service exchanged with an outside payment provider for a seeded order's payment.</summary>
+    public sealed class OutPaymentSeed
+    {
+        /// <summary>The seeded order (its place in the orders list) and the tender it paid with.</summary>
+        public int order { get; set; }
+        public string payment { get; set; } = "";
+        public string type { get; set; } = "";
+        public string msgname { get; set; } = "";
+        public string status { get; set; } = "";
+    }
+
     public sealed class PaymentSeed
     {
         public string payment { get; set; } = "";
@@ -80,6 +93,24 @@ public sealed class DaySeed
 
 public sealed partial class VenueStore
 {
+    /// <summary>What the order ops would have logged for a seeded order, under the seeded history.</summary>
+    private void SeedLog(VenueOrder o, int crNr)
+    {
+        void Log(ulong at, string function, string? manager = null, string? info = null, string? comment = null, string? item = null, string? payment = null)
+        {
+            var row = AddLog(SeededHistory, "operator", function, at * 1000, o.UserName, crNr, o, manager, info, comment);
+            (row.item, row.payment) = (item, payment);
+        }
+        Log(o.Created, OrderOpNames.OpenOrder);
+        Log(o.Created, OrderOpNames.AddItems, info: $"{o.Lines.Count} items");
+        if (o.KitchenSent is { } sent) Log(sent, OrderOpNames.SendToKitchen);
+        foreach (var l in o.Lines.Where(l => l.Voided))
+            Log(l.VoidedAt!.Value, OrderOpNames.VoidItems, l.VoidedExeBy, $"{l.Qty} x {Amount(Gross(o, l))}", l.VoidComment, l.Name);
+        if (o.DiscountId is { } d) Log(o.Created + 600, OrderOpNames.SetCheckDiscount, o.DiscountMgr, NameOf(d));
+        foreach (var p in o.Payments) Log(p.Created, OrderOpNames.AddPayment, info: Amount(p.Total), payment: p.Name);
+        if (o.Finalized is { } closed) Log(closed, OrderOpNames.FinalizeOrder, info: Amount(TotalsOf(o).Due));
+    }
+
     private void SeedDay(DaySeed day)
     {
         var now = Now;
@@ -163,7 +194,30 @@ public sealed partial class VenueStore
                 (o.Status, o.Finalized, o.ClosedCrNr, o.Printed, o.PrintQty) = (OrderCodes.Finished, paidAt, s.terminal_nr, paidAt, 1);
             }
             Orders.Add(o);
+            SeedLog(o, s.terminal_nr);
         }
+        var seeded = Orders.ToList();
+        foreach (var m in day.out_payments)
+        {
+            var o = seeded[m.order];
+            var p = o.Payments.First(x => x.Name == m.payment);
+            var raw = JsonSerializer.Serialize(new { reference = o.Number, amount = p.Base, tip = p.Tip, currency = "ZAR", result = m.status }, Wire.Json);
+            Table<OutPaymentDetail_Api>().Put(new OutPaymentDetail_Api
+            {
+                out_id = Guid.NewGuid(), out_created = p.Created, out_type_name = m.type, out_status_name = m.status, out_msgtype_name = "Payment",
+                out_msgname = m.msgname, out_msgdate = p.Created, out_raw_id = $"{o.Number}/{p.Id:N}", out_eod_nr = o.EodNr,
+                out_receipt_number = o.Number, out_receipt_id = o.Id, out_rawdataformat = "JSON", out_total = p.Total, out_tip = p.Tip,
+                out_descr = $"{m.msgname} {Amount(p.Total)} for order {o.Number}", out_rpayment_id = p.Id, out_rpayment_name = p.Name,
+                out_raw = raw, out_raw_pretty = JsonSerializer.Serialize(JsonSerializer.Deserialize<JsonElement>(raw), new JsonSerializerOptions(Wire.Json) { WriteIndented = true }),
+                out_rplinked = p.Created,
+            });
+        }
+        foreach (var c in DrawerCashups)
+            foreach (var l in CashLogs.Where(l => l.CashupId == c.Id))
+                AddLog(SeededHistory, "operator", CashLog.TypeName(l.Type), l.CreatedMs, l.Employee, c.CrNr, info: Amount(l.Amount), comment: c.Label);
+        foreach (var e in Eods.Where(e => e.Ended is not null && e.ClosedBy is not null))
+            AddLog(SeededHistory, "operator", "CloseEod", e.Ended!.Value * 1000, e.ClosedBy!, null, info: $"EOD {e.Nr}");
+        if (SessionLogs.TryGetValue(SeededHistory, out var history)) history.Sort((a, b) => a.created.CompareTo(b.created));
         // Drawers counted in the seed were counted right: what they held is what they should hold.
         foreach (var (d, c) in day.drawers.Zip(DrawerCashups.ToList()))
         {

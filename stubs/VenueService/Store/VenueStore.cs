@@ -58,21 +58,42 @@ public sealed partial class VenueStore
 
     public SecProfile_Api? ProfileOf(Guid? id) => id is { } g ? Table<SecProfile_Api>().Find(g) as SecProfile_Api : null;
 
-    /// <summary>Adds a line to what <paramref name="caller"/>'s sign-in did.</summary>
-    public void Log(Caller? caller, string function, string? info = null, string? comment = null)
+    /// <summary>
+    /// Adds a line to what <paramref name="caller"/>'s sign-in did, at the till it signed in at,
+    /// with the order it was about and the manager who approved it, when there are.
+    /// </summary>
+    public void Log(Caller? caller, string function, string? info = null, string? comment = null, VenueOrder? order = null, string? manager = null)
     {
         if (caller is null) return;
-        if (!SessionLogs.TryGetValue(caller.SessionId, out var log)) SessionLogs[caller.SessionId] = log = [];
-        log.Add(new SessionAuditLog_Api
+        AddLog(caller.SessionId, caller.Kind.ToString().ToLowerInvariant(), function, NowMs, caller.UserName,
+            TillOf(caller)?.terminal_nr, order, manager, info, comment);
+    }
+
+    /// <summary>The key of the seeded days' log: what was done before this service started, under no sign-in of its own.</summary>
+    public static readonly Guid SeededHistory = Guid.Empty;
+
+    public SessionAuditLog_Api AddLog(Guid sessionId, string type, string function, ulong createdMs, string employee, int? pos,
+        VenueOrder? order = null, string? manager = null, string? info = null, string? comment = null)
+    {
+        if (!SessionLogs.TryGetValue(sessionId, out var log)) SessionLogs[sessionId] = log = [];
+        var row = new SessionAuditLog_Api
         {
             idx = ++_logIdx,
-            type = caller.Kind.ToString().ToLowerInvariant(),
+            type = type,
             function = function,
-            created = (ulong)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-            employee = caller.UserName,
+            created = createdMs,
+            pos = pos,
+            employee = employee,
+            manager = manager,
+            eod_nr = order?.EodNr ?? Eods.FirstOrDefault(e => e.Ended is null)?.Nr,
+            receipt_id = order?.Id,
+            order_number = order?.Number,
+            table = order is null ? null : PlaceOf(order),
             info_a = info,
             comment = comment,
-        });
+        };
+        log.Add(row);
+        return row;
     }
 
     /// <summary>Reads the seed file: the venue, people, permissions, settings and the first rows of the tables.</summary>
