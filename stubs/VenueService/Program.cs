@@ -24,6 +24,8 @@ var pathBase = "/" + (builder.Configuration["PathBase"] ?? "/apiv1http").Trim('/
 var seedFile = builder.Configuration["SeedFile"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json");
 
 var store = VenueStore.Load(seedFile);
+store.DirectoryKey = builder.Configuration["DirectoryKey"] ?? "jalsalix-local-directory-key";
+store.DirectorySiteId = builder.Configuration["DirectorySiteId"] ?? "d1e3fa8c4590830c311a1e03c8c5a39c";
 var ops = new OpRegistry();
 AuthOps.Map(ops);
 EntityOps.Map(ops);
@@ -52,7 +54,7 @@ api.MapGet("/report-jobs/{id}", (string id, HttpContext http) =>
 {
     lock (store.Gate)
     {
-        var caller = store.CallerOf(TokenOf(http), out var expired);
+        var caller = store.CallerOf(TokenOf(http), out var expired) ?? store.DirectoryCaller(TokenOf(http), http);
         return Send(caller is null ? Reply.Refuse(401, expired ? "The sign-in has expired: sign in again." : "Sign in first.") : ReportOps.Poll(store, caller, id));
     }
 });
@@ -74,7 +76,7 @@ Reply Dispatch(string name, string body, HttpContext http)
     lock (store.Gate)
     {
         // A token is read even where none is needed: a PIN sign-in at a till belongs to that till.
-        var caller = store.CallerOf(TokenOf(http), out var expired);
+        var caller = store.CallerOf(TokenOf(http), out var expired) ?? store.DirectoryCaller(TokenOf(http), http);
         if (!op.Rights.Contains(Rights.Open))
         {
             if (caller is null) return Reply.Refuse(401, expired ? "The sign-in has expired: sign in again." : "Sign in first.");

@@ -50,12 +50,12 @@ public sealed partial class VenueStore
     /// history), and the first line of its audit log.
     /// </summary>
     public Caller SignIn(CallerKind kind, Guid userId, string userName, int? userNr, Guid? crId, int minutes,
-        HttpContext http, string? appVersion = null, string? screen = null)
+        HttpContext http, string? appVersion = null, string? screen = null, string? token = null, long? expiresUnix = null)
     {
         var caller = new Caller
         {
-            Token = Secrets.NewToken(), Kind = kind, UserId = userId, UserName = userName, UserNr = userNr,
-            SessionId = Guid.NewGuid(), CrId = crId, Screen = screen, ExpiresUnix = Wire.NowUnix + minutes * 60L,
+            Token = token ?? Secrets.NewToken(), Kind = kind, UserId = userId, UserName = userName, UserNr = userNr,
+            SessionId = Guid.NewGuid(), CrId = crId, Screen = screen, ExpiresUnix = expiresUnix ?? Wire.NowUnix + minutes * 60L,
         };
         Tokens[caller.Token] = caller;
         var terminal = crId is { } cr ? Table<Terminal_Api>().Find(cr) as Terminal_Api : null;
