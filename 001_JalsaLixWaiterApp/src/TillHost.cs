@@ -278,7 +278,7 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
         };
         _sites.Import(new[] { site });
         _sites.Apply(site, _api);
-        var login = await _api.TerminalSignInAsync(pairing.CrId, secret);
+        var login = await _session.TillSignInAsync(pairing.CrId, secret);
         if (!login.Success || login.Value is null)
         {
             return $"Could not sign in {pairing.Title}: {login.Error ?? "the site service did not answer."}";

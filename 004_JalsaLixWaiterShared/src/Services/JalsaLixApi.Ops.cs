@@ -1058,6 +1058,23 @@ public partial class JalsaLixApi
             baseUrl, "TerminalLogin", new TerminalLoginRequest_Api { CrId = crId, Secret = secret }, null, ct);
 
     /// <summary>
+    /// Signs a person in at the selected site with their PIN. The current token goes along, so a
+    /// sign-in at a till or tablet belongs to that terminal; a refusal (a wrong PIN is a 401) is
+    /// not answered by signing the terminal in again. The token is in the answer and is not kept here.
+    /// </summary>
+    public Task<ApiResult<LoginResponse_Api>> PinLoginAsync(string pin, CancellationToken ct = default)
+        => PostSignInAsync("PinLogin", new PinLoginRequest_Api { Pin = pin }, ct);
+
+    /// <summary>Signs a person in at the selected site with their user name and password, as <see cref="PinLoginAsync"/>.</summary>
+    public Task<ApiResult<LoginResponse_Api>> LoginAsync(string userName, string password, CancellationToken ct = default)
+        => PostSignInAsync("Login", new LoginRequest_Api { Username = userName, Password = password }, ct);
+
+    private Task<ApiResult<LoginResponse_Api>> PostSignInAsync<TReq>(string op, TReq body, CancellationToken ct)
+        => EffectiveBaseUrl is { } at
+            ? PostAtAsync<TReq, LoginResponse_Api>(at, op, body, BearerToken, ct)
+            : Task.FromResult(ApiResult<LoginResponse_Api>.Fail(NoSiteError));
+
+    /// <summary>
     /// Releases terminal crId at baseUrl with an explicit token (the terminal's own), whatever
     /// site is selected.
     /// </summary>

@@ -12,8 +12,10 @@ public sealed class WaiterSession
     private readonly JalsaLixApi _api;
     private LoginResponse_Api? _login;
     private bool _tablet;
-    // While a screen entry's pass is in use: the token from before it, put back when the
-    // operator signs out.
+    // The sign-in of the operator working on a till or tablet: their rights apply until they sign out.
+    private LoginResponse_Api? _operator;
+    // While a screen entry's pass or an operator's own token is in use: the token from before it,
+    // put back when the operator signs out.
     private bool _inPass;
     private string? _beforePass;
 
@@ -50,38 +52,41 @@ public sealed class WaiterSession
     /// may only be used on the venue network.</summary>
     public string? TabletRelayBaseUrl => IsTablet ? _login!.RelayBaseUrl : null;
 
-    public bool RemoteAuthEnabled => _login?.RemoteAuthEnabled == true;
-    public bool CanAuthorize => _login?.CanAuthorize == true;
-    public bool CanWrite => _login?.CanWrite == true;
-    public bool CanReadPii => _login?.CanReadPii == true;
-    public bool CanReadDebug => _login?.CanReadDebug == true;
-    public bool PosNeedsPairedDevice => _login?.PosNeedsPairedDevice == true;
+    public bool RemoteAuthEnabled => Rights?.RemoteAuthEnabled == true;
+    public bool CanAuthorize => Rights?.CanAuthorize == true;
+    public bool CanWrite => Rights?.CanWrite == true;
+    public bool CanReadPii => Rights?.CanReadPii == true;
+    public bool CanReadDebug => Rights?.CanReadDebug == true;
+    public bool PosNeedsPairedDevice => Rights?.PosNeedsPairedDevice == true;
 
     // The per-area rights below are null from a service that predates them; such a service
     // checks each call itself, so null opens the screen and the service still has the last word.
-    public bool CanEnterBackOffice => Granted(_login?.CanEnterBackOffice);
-    public bool CanEnterPos => Granted(_login?.CanEnterPos);
-    public bool CanViewReports => Granted(_login?.CanViewReports);
-    public bool CanAccessStoreSettings => Granted(_login?.CanAccessStoreSettings);
-    public bool CanAccessSupportSettings => Granted(_login?.CanAccessSupportSettings);
-    public bool CanAccessCustomers => Granted(_login?.CanAccessCustomers);
-    public bool CanAccessAuditTrail => Granted(_login?.CanAccessAuditTrail);
-    public bool CanAccessItems => Granted(_login?.CanAccessItems);
-    public bool CanAccessFloorDesigner => Granted(_login?.CanAccessFloorDesigner);
-    public bool CanAccessPayments => Granted(_login?.CanAccessPayments);
-    public bool CanAccessGratuity => Granted(_login?.CanAccessGratuity);
-    public bool CanAccessTaxes => Granted(_login?.CanAccessTaxes);
-    public bool CanAccessPosTerminals => Granted(_login?.CanAccessPosTerminals);
-    public bool CanAccessMenuExpert => Granted(_login?.CanAccessMenuExpert);
-    public bool CanStartAnyDesk => Granted(_login?.CanStartAnyDesk);
+    public bool CanEnterBackOffice => Granted(Rights?.CanEnterBackOffice);
+    public bool CanEnterPos => Granted(Rights?.CanEnterPos);
+    public bool CanViewReports => Granted(Rights?.CanViewReports);
+    public bool CanAccessStoreSettings => Granted(Rights?.CanAccessStoreSettings);
+    public bool CanAccessSupportSettings => Granted(Rights?.CanAccessSupportSettings);
+    public bool CanAccessCustomers => Granted(Rights?.CanAccessCustomers);
+    public bool CanAccessAuditTrail => Granted(Rights?.CanAccessAuditTrail);
+    public bool CanAccessItems => Granted(Rights?.CanAccessItems);
+    public bool CanAccessFloorDesigner => Granted(Rights?.CanAccessFloorDesigner);
+    public bool CanAccessPayments => Granted(Rights?.CanAccessPayments);
+    public bool CanAccessGratuity => Granted(Rights?.CanAccessGratuity);
+    public bool CanAccessTaxes => Granted(Rights?.CanAccessTaxes);
+    public bool CanAccessPosTerminals => Granted(Rights?.CanAccessPosTerminals);
+    public bool CanAccessMenuExpert => Granted(Rights?.CanAccessMenuExpert);
+    public bool CanStartAnyDesk => Granted(Rights?.CanStartAnyDesk);
 
     /// <summary>The tables this sign-in may start orders on when it may not start any.</summary>
-    public IReadOnlyList<Guid> StartDeskIds => _login?.StartDeskIds ?? [];
+    public IReadOnlyList<Guid> StartDeskIds => Rights?.StartDeskIds ?? [];
 
     /// <summary>Seconds of no use after which the POS board signs the operator out; 0 for never.</summary>
     public int BoardIdleLogoutSec => _login?.TillIdleLogout?.board_sec is > 0 and var s ? s : _login?.OperatorIdleLogoutSec ?? 0;
 
     private bool Granted(bool? right) => Current is not null && right != false;
+
+    /// <summary>Whose rights apply: the operator's while one works on the till or tablet, else the sign-in's.</summary>
+    private LoginResponse_Api? Rights => _operator ?? _login;
 
     /// <summary>
     /// True when a device licence the service reported keeps the device from running as licensed:
@@ -105,6 +110,61 @@ public sealed class WaiterSession
             return ApiResult<WaiterUser>.Fail(r.Value.Message ?? "The site service refused the sign-in.", r.HttpStatus);
         Begin(r.Value, tablet: true);
         return ApiResult<WaiterUser>.Ok(Current!);
+    }
+
+    /// <summary>
+    /// Signs this till in as its terminal at the service the API points at, as
+    /// <see cref="TabletSignInAsync"/> does for a tablet. The answer is the service's own; on
+    /// success the session and the API carry the terminal's sign-in.
+    /// </summary>
+    public async Task<ApiResult<LoginResponse_Api>> TillSignInAsync(Guid crId, string secret)
+    {
+        var r = await _api.TerminalSignInAsync(crId, secret);
+        if (r is { Success: true, Value: { IsError: false, Token.Length: > 0 } login })
+            Begin(login, tablet: false);
+        return r;
+    }
+
+    /// <summary>Signs a person in with their PIN; see <see cref="SignInAsync"/>.</summary>
+    public Task<ApiResult<WaiterUser>> PinSignInAsync(string pin) => SignInAsync(_api.PinLoginAsync(pin));
+
+    /// <summary>Signs a person in with their user name and password; see <see cref="SignInAsync"/>.</summary>
+    public Task<ApiResult<WaiterUser>> PasswordSignInAsync(string userName, string password)
+        => SignInAsync(_api.LoginAsync(userName, password));
+
+    /// <summary>
+    /// A person's sign-in at the selected site. On a signed-in till or tablet they become its
+    /// <see cref="Operator"/>: calls carry their token and their rights apply until they sign out,
+    /// when the device's own sign-in takes over again. Anywhere else they become
+    /// <see cref="Current"/>. On failure the error is the service's own wording ("Wrong PIN.").
+    /// </summary>
+    private async Task<ApiResult<WaiterUser>> SignInAsync(Task<ApiResult<LoginResponse_Api>> call)
+    {
+        var r = await call;
+        if (!r.Success || r.Value is null)
+            return ApiResult<WaiterUser>.Fail(r.Error ?? "The site service did not answer.", r.HttpStatus);
+        if (r.Value.IsError || string.IsNullOrEmpty(r.Value.Token))
+            return ApiResult<WaiterUser>.Fail(r.Value.Message ?? "The site service refused the sign-in.", r.HttpStatus);
+        var login = r.Value;
+        var person = new WaiterUser(login.UserId, login.UserName, login.UserNr);
+        var atDevice = IsTill || IsTablet;
+        if (atDevice)
+        {
+            if (!_inPass) _beforePass = _api.BearerToken;
+            _inPass = true;
+            _operator = login;
+            Operator = person;
+            _api.OperatorUserId = login.UserId;
+        }
+        else
+        {
+            Begin(login, tablet: false);
+            _api.UserId = login.UserId;
+        }
+        _api.BearerToken = login.Token;
+        _api.OperatorTokenExpiryUnix = login.TokenExpiryUnix;
+        if (atDevice) OperatorChanged?.Invoke();
+        return ApiResult<WaiterUser>.Ok(person);
     }
 
     /// <summary>
@@ -132,7 +192,9 @@ public sealed class WaiterSession
     public void OperatorLogout()
     {
         var changed = Operator is not null || _inPass;
+        if (_operator is not null) _api.OperatorTokenExpiryUnix = null;
         Operator = null;
+        _operator = null;
         _api.OperatorUserId = null;
         if (_inPass)
         {
@@ -153,7 +215,9 @@ public sealed class WaiterSession
         _inPass = false;
         Current = null;
         Operator = null;
+        _operator = null;
         _api.SignOut();
+        _api.OperatorTokenExpiryUnix = null;
         VenueTime.Reset();
         if (hadOperator) OperatorChanged?.Invoke();
         if (wasDemo) DemoChanged?.Invoke();
@@ -167,6 +231,8 @@ public sealed class WaiterSession
         _tablet = tablet;
         _inPass = false;
         Operator = null;
+        _operator = null;
+        _api.OperatorTokenExpiryUnix = null;
         Current = new WaiterUser(login.UserId, login.UserName, login.UserNr);
         // The venue's own clock, so times read as the venue's wall clock wherever this device is.
         VenueTime.Set(login.VenueTimeZoneRules, login.VenueTimeZoneId, login.VenueUtcOffsetMin);
