@@ -5,9 +5,13 @@
 // OnWindowCreated lifecycle event, and the page's BlazorWebView - whose stand-in serves the page on
 // 127.0.0.1 for a browser to show. The address is printed; the program ends when the app quits
 // (Application.Quit) or on Ctrl+C. The command line goes to the app as it is (--till, --waiter,
-// --choose, --screen backoffice, ...).
+// --choose, --screen backoffice, ...). Two options are the host's own: --directory <url> (or the
+// environment variable JALSALIX_DIRECTORY) points the app at another sign-in Directory, e.g. the
+// local stand-in http://127.0.0.1:3930/api/, through its setting directory.base; --port <n>
+// serves the page on that port instead of the copy's own.
 using JalsaLix.Host;
 using JalsaLix.Waiter.App;
+using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
@@ -45,6 +49,10 @@ ui.Post(async () =>
     {
         maui = MauiProgram.CreateMauiApp();
         var services = maui.Services;
+        if ((Option(args, "--directory") ?? Environment.GetEnvironmentVariable("JALSALIX_DIRECTORY")) is { Length: > 0 } directory)
+        {
+            services.GetRequiredService<IAppStorage>().SetString(DirectorySitesService.BaseKey, directory);
+        }
         var app = (Application)services.GetRequiredService<IApplication>();
         app.Handler = new ApplicationHandler(() => ui.Post(async () => await QuitAsync(0)));
         var window = (Microsoft.Maui.Controls.Window)((IApplication)app).CreateWindow(new ActivationState(new MauiContext(services)));
@@ -54,7 +62,7 @@ ui.Post(async () =>
             nameof(WindowsLifecycle.OnWindowCreated), created => created(native));
         view = (window.Page as ContentPage)?.Content as BlazorWebView
             ?? throw new InvalidOperationException("The app's page holds no BlazorWebView.");
-        var address = await StartAsync(view, services);
+        var address = await StartAsync(view, services, Option(args, "--port"));
         opened = true;
         Console.WriteLine($"{window.Title}: open {address}");
         Console.WriteLine($"  window: {(native.AppWindow.PresenterKind == Microsoft.UI.Windowing.AppWindowPresenterKind.FullScreen ? "full screen" : "a window")}; "
@@ -95,10 +103,10 @@ return await ended.Task;
 // start to the next): 5080 for the copy without a screen name, then one port per screen name. A
 // relaunch finds its predecessor still closing, so a taken port is tried again for a while before
 // any free port is used.
-static async Task<string> StartAsync(BlazorWebView view, IServiceProvider services)
+static async Task<string> StartAsync(BlazorWebView view, IServiceProvider services, string? portOption)
 {
     var names = TillScreen.AllRoleCopyNames().ToList();
-    var port = 5080 + (TillScreen.Name is { } name ? names.IndexOf(name) + 1 : 0);
+    var port = int.TryParse(portOption, out var given) ? given : 5080 + (TillScreen.Name is { } name ? names.IndexOf(name) + 1 : 0);
     for (var attempt = 0; ; attempt++)
     {
         try
@@ -110,6 +118,23 @@ static async Task<string> StartAsync(BlazorWebView view, IServiceProvider servic
             await Task.Delay(250);
         }
     }
+}
+
+/// <summary>The value of <c>--name value</c> or <c>--name=value</c> on the command line; null when not given.</summary>
+static string? Option(string[] args, string name)
+{
+    for (var i = 0; i < args.Length; i++)
+    {
+        if (string.Equals(args[i], name, StringComparison.OrdinalIgnoreCase))
+        {
+            return i + 1 < args.Length ? args[i + 1] : null;
+        }
+        if (args[i].StartsWith(name + "=", StringComparison.OrdinalIgnoreCase))
+        {
+            return args[i][(name.Length + 1)..];
+        }
+    }
+    return null;
 }
 
 async Task QuitAsync(int code)
