@@ -1069,6 +1069,10 @@ public partial class JalsaLixApi
     public Task<ApiResult<LoginResponse_Api>> LoginAsync(string userName, string password, CancellationToken ct = default)
         => PostSignInAsync("Login", new LoginRequest_Api { Username = userName, Password = password }, ct);
 
+    /// <summary>Signs in at the selected site with the POS token the Directory minted for it.</summary>
+    public Task<ApiResult<LoginResponse_Api>> DirectoryLoginAsync(string posToken, CancellationToken ct = default)
+        => PostSignInAsync("Login", new LoginRequest_Api { DirectoryToken = posToken }, ct);
+
     private Task<ApiResult<LoginResponse_Api>> PostSignInAsync<TReq>(string op, TReq body, CancellationToken ct)
         => EffectiveBaseUrl is { } at
             ? PostAtAsync<TReq, LoginResponse_Api>(at, op, body, BearerToken, ct)

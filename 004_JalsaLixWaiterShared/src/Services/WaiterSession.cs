@@ -132,6 +132,9 @@ public sealed class WaiterSession
     public Task<ApiResult<WaiterUser>> PasswordSignInAsync(string userName, string password)
         => SignInAsync(_api.LoginAsync(userName, password));
 
+    /// <summary>A web sign-in at the selected site through the Directory's POS token.</summary>
+    public Task<ApiResult<WaiterUser>> DirectorySignInAsync(string posToken) => SignInAsync(_api.DirectoryLoginAsync(posToken));
+
     /// <summary>
     /// A person's sign-in at the selected site. On a signed-in till or tablet they become its
     /// <see cref="Operator"/>: calls carry their token and their rights apply until they sign out,

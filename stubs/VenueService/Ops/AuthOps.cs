@@ -63,7 +63,9 @@ public static class AuthOps
     {
         var req = call.Body<LoginRequest_Api>();
         if (!string.IsNullOrEmpty(req.DirectoryToken))
-            return Reply.Refuse(401, "This venue service takes no directory sign-in: use a user name and password or a PIN.");
+            return call.Store.DirectoryCaller(req.DirectoryToken, call.Http) is { } directory
+                ? Reply.Ok(call.Store.LoginAnswer(directory))
+                : Reply.Refuse(401, "The Directory's sign-in for this site was not accepted: sign in with a user name and password or a PIN.");
         var user = call.Store.Users.FirstOrDefault(u => u.is_active && u.username is not null
             && string.Equals(u.username, req.Username?.Trim(), StringComparison.OrdinalIgnoreCase)
             && Secrets.SameText(u.password, req.Password));
