@@ -363,7 +363,7 @@ public class ShareReportDialog : ComponentBase, IDisposable
                     g.AddComponentParameter(124, "ChildContent", (RenderFragment<bool>)(_ => t =>
                     {
                         t.AddContent(125, days);
-                        t.AddContent(126, " days");
+                        t.AddContent(126, days == 1 ? " day" : " days");
                     }));
                     g.CloseComponent();
                 }

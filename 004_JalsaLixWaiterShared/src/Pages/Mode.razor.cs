@@ -9,8 +9,8 @@ namespace JalsaLix.Waiter.Shared.Pages;
 /// Where an account lands at a site (<c>mode?siteId=…[&amp;return=…]</c>): the site becomes the one
 /// the app works with, the app signs in at its service with a POS token the Directory mints for
 /// it (the account's own venue user there), and then goes on to <c>?return=</c> or offers the
-/// modules that sign-in opens. Nobody signed in to the Directory (a venue door) signs in at the
-/// site's own sign-in instead.
+/// modules that sign-in opens. A venue door (local mode) signs in at the site's own sign-in
+/// instead.
 /// </summary>
 public partial class Mode
 {
@@ -79,7 +79,10 @@ public partial class Mode
         {
             if (string.IsNullOrEmpty(DirSession.UserName))
             {
-                SignInAtSite();
+                // A venue door signs in at the site; a web app whose Directory sign-in is gone (a
+                // new tab or restart) signs in there again first.
+                if (DirSession.IsLocalMode) SignInAtSite();
+                else Nav.NavigateTo("signin" + (Back is { } b ? "?return=" + Uri.EscapeDataString(b) : ""), replace: true);
                 return;
             }
             _busy = true;
