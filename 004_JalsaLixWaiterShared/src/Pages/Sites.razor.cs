@@ -7,7 +7,8 @@ namespace JalsaLix.Waiter.Shared.Pages;
 /// <summary>
 /// The sites this app knows (<see cref="SiteStore"/>): the one picked becomes the site the app
 /// works with, then the app goes back to the page that sent it here (<c>sites?returnUrl=…</c>, or
-/// <c>?return=…</c> from the sign-in routing), through the site's sign-in when nobody is signed in.
+/// <c>?return=…</c> from the sign-in routing), through the site's landing (<c>mode</c>) when nobody is
+/// signed in.
 /// </summary>
 public partial class Sites
 {
@@ -32,7 +33,9 @@ public partial class Sites
             Session.Logout();
         SiteStore.Apply(site, Api);
         var back = SignInReturn.ReturnPath(ReturnUrl ?? Return);
+        // Nobody signed in yet: the site's landing signs the account in with its POS token (a
+        // venue door at the site's own sign-in).
         Nav.NavigateTo(Session.Current is not null ? back ?? "backoffice"
-            : "login" + (back is null ? "" : "?returnUrl=" + Uri.EscapeDataString(back)), replace: true);
+            : $"mode?siteId={Uri.EscapeDataString(site.Id)}" + (back is null ? "" : "&return=" + Uri.EscapeDataString(back)), replace: true);
     }
 }
