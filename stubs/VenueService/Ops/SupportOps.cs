@@ -29,8 +29,7 @@ public static class SupportOps
         ops.Add("GetTillUpdateFile", c => Reply.Refuse(404, $"There is no till package \"{c.Body<TillUpdateFileRequest_Api>().file_name}\" here."));
         ops.Add("RunSql", SqlRunner.Run, R.Debug);
         ops.Add("PostClientLog", ClientLog);
-        ops.Add("SendTraceToAzure", c => Reply.Error(new EntityResult_Api<TraceSendResult_Api>(),
-            "This venue service has no trace storage to upload to.", 503), R.SupportSettings);
+        ops.Add("SendTraceToAzure", SendTrace, R.SupportSettings);
         ops.Add("GetOutPayments", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), null)), R.Debug);
         ops.Add("GetSnapScanReceived", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), "SnapScan")), R.Debug);
         ops.Add("GetOutOrder", c => EntityTables.Get<OutOrderDetail_Api>(c, c.Body<EntityByIdRequest_Api>().Id), R.Debug);
@@ -133,6 +132,25 @@ public static class SupportOps
         return Reply.Ok(new EntityResult_Api<InstallUpdatesResult_Api>
         {
             Item = new InstallUpdatesResult_Api { version = call.Store.Venue.app_version, lines = lines },
+        });
+    }
+
+    /// <summary>
+    /// Packs the trace logs this service holds (the client log lines it was sent) and keeps the
+    /// pack in memory in place of the cloud storage; this service is the one machine they come from.
+    /// </summary>
+    private static Reply SendTrace(OpCall call)
+    {
+        var req = call.Body<TracePackRequest_Api>();
+        var lines = call.Store.ClientLog.Select(l => $"{DateTimeOffset.FromUnixTimeMilliseconds(l.at_unix_ms):u} {l.level} {l.text}").ToList();
+        call.Store.TracePacks.Add(new TraceFile_Api
+        {
+            file_name = $"trace-{DateTime.UtcNow:yyyyMMdd-HHmmss}{(req.all_pos ? "-allpos" : "")}.log",
+            content_base64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(string.Join('\n', lines))),
+        });
+        return Reply.Ok(new EntityResult_Api<TraceSendResult_Api>
+        {
+            Item = new TraceSendResult_Api { lines = [$"Packed {lines.Count} log lines of this service.", "Logs expected from 1 machine."] },
         });
     }
 

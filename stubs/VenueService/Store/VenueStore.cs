@@ -29,6 +29,8 @@ public sealed partial class VenueStore
     public List<ReportTypeDef_Api> ReportTypes { get; private set; } = [];
     public List<ReportFilterTypeDef_Api> ReportFilterTypes { get; private set; } = [];
     public List<ClientLogLine_Api> ClientLog { get; } = [];
+    /// <summary>The trace packs sent for support, kept here in place of the cloud storage.</summary>
+    public List<TraceFile_Api> TracePacks { get; } = [];
     /// <summary>Per terminal: the hash of the secret its paired device holds.</summary>
     public Dictionary<Guid, string> TerminalSecrets { get; } = new();
     public List<PairingCode> PairingCodes { get; } = [];
