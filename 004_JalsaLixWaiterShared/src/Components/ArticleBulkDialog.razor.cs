@@ -344,6 +344,7 @@ public class ArticleBulkDialog : ComponentBase
                     b.AddComponentParameter(18, "SelectedValues", _devGroupIds);
                     b.AddComponentParameter(19, "SelectedValuesChanged",
                         EventCallback.Factory.Create<IReadOnlyCollection<Guid>>(this, v => _devGroupIds = v));
+                    b.AddComponentParameter(20, "ToStringFunc", new Func<Guid, string?>(id => NameOf(id)));
                     b.AddAttribute(20, "ChildContent", Options(_printerGroups, p => p.printer_group_id, p => p.printer_group_name));
                     b.CloseComponent();
                     break;
@@ -471,8 +472,17 @@ public class ArticleBulkDialog : ComponentBase
         b.CloseComponent();
     }
 
+    /// The name a select shows for a picked id: the ids come from the lists loaded above.
+    private string? NameOf(Guid? id) => _printerGroups.FirstOrDefault(p => p.printer_group_id == id)?.printer_group_name
+        ?? _modifierTemplates.FirstOrDefault(t => t.modifier_template_id == id)?.modifier_template_name
+        ?? _departments.FirstOrDefault(d => d.department_id == id)?.department_name
+        ?? _groups.FirstOrDefault(g => g.group_id == id)?.group_name
+        ?? _taxes.FirstOrDefault(t => t.tax_id == id)?.tax_name
+        ?? _menus.FirstOrDefault(m => m.menu_id == id)?.menu_name
+        ?? _tabs.FirstOrDefault(t => t.Id == id).Name;
+
     /// An outlined, dense single select of optional ids.
-    private static void GuidSelect(RenderTreeBuilder b, int sequence, string label, Guid? value,
+    private void GuidSelect(RenderTreeBuilder b, int sequence, string label, Guid? value,
         EventCallback<Guid?> changed, RenderFragment items, string? placeholder = null, string? helper = null,
         bool clearable = false, string? style = null, bool? disabled = null)
     {
@@ -491,6 +501,7 @@ public class ArticleBulkDialog : ComponentBase
         if (disabled.HasValue) b.AddComponentParameter(8, "Disabled", disabled.Value);
         b.AddComponentParameter(9, "Value", value);
         b.AddComponentParameter(10, "ValueChanged", changed);
+        b.AddComponentParameter(10, "ToStringFunc", new Func<Guid?, string?>(NameOf));
         b.AddAttribute(11, "ChildContent", items);
         b.CloseComponent();
         b.CloseRegion();

@@ -13,11 +13,19 @@ public static class EntityOps
 {
     public static void Map(OpRegistry ops)
     {
-        EntityTables.Register<Discount_Api>(ops, "Discounts", "Discount", "LCUDR", R.Gratuity);
+        EntityTables.Register<Discount_Api>(ops, "Discounts", "Discount", "LCUDR", R.Gratuity, new EntityHooks<Discount_Api>
+        {
+            Prepare = (_, d, _) => d.discount_type_name = d.discount_type == 1 ? "Percent" : "Amount",
+        });
         EntityTables.Register<Gratuity_Api>(ops, "Gratuities", "Gratuity", "LCUDR", R.Gratuity);
         EntityTables.Register<DeleteCode_Api>(ops, "DeleteCodes", "DeleteCode", "LCUDR", R.Gratuity);
         EntityTables.Register<RevenueCenter_Api>(ops, "RevenueCenters", "RevenueCenter", "LCUD", R.StoreSettings);
-        EntityTables.Register<Payment_Api>(ops, "Payments", "Payment", "LCUDR", R.Payments);
+        EntityTables.Register<Payment_Api>(ops, "Payments", "Payment", "LCUDR", R.Payments, new EntityHooks<Payment_Api>
+        {
+            // The type's name, as the seeded rows of that type carry it.
+            Prepare = (c, p, _) => p.payment_type_name = c.Store.Table<Payment_Api>().Of<Payment_Api>()
+                .FirstOrDefault(o => o.payment_type == p.payment_type && !string.IsNullOrEmpty(o.payment_type_name))?.payment_type_name ?? p.payment_type.ToString(),
+        });
         EntityTables.Register<Currency_Api>(ops, "Currencies", "Currency", "LCUD", R.Payments);
         EntityTables.Register<Banknote_Api>(ops, "Banknotes", "Banknote", "LCUD", R.Payments);
         EntityTables.Register<Company_Api>(ops, "Companies", "Company", "LCUD", R.Customers);
@@ -36,7 +44,10 @@ public static class EntityOps
         });
         EntityTables.Register<OrderState_Api>(ops, "OrderStates", "OrderState", "LCUDR", R.FloorDesigner);
         EntityTables.Register<PriceLevel_Api>(ops, "PriceLevels", "PriceLevel", "LCUR", R.FloorDesigner, PriceLevelHooks);
-        EntityTables.Register<KitchenNote_Api>(ops, "KitchenNotes", "KitchenNote", "LCUDR", R.FloorDesigner);
+        EntityTables.Register<KitchenNote_Api>(ops, "KitchenNotes", "KitchenNote", "LCUDR", R.FloorDesigner, new EntityHooks<KitchenNote_Api>
+        {
+            Fill = (c, n) => n.kitchennote_printer_groups_display = string.Join(", ", (n.kitchennote_printer_group_ids ?? []).Select(c.Store.NameOf)),
+        });
         EntityTables.Register<LabelGroup_Api>(ops, "LabelGroups", "LabelGroup", "LCUDR", R.FloorDesigner);
         EntityTables.Register<Floor_Api>(ops, "Floors", "Floor", "LCUDR", R.FloorDesigner);
         EntityTables.Register<Desk_Api>(ops, "Desks", "Desk", "CUD", R.FloorDesigner, new EntityHooks<Desk_Api>
@@ -432,6 +443,13 @@ public static class EntityOps
         var articles = store.Table<Article_Api>();
         foreach (var id in req.article_ids ?? [])
         {
+            // The kitchen-notes page sends its notes here for their printer groups.
+            if (store.Table<KitchenNote_Api>().Find(id) is KitchenNote_Api note && req.action.StartsWith("printer_group"))
+            {
+                var carrier = new Article_Api { article_dev_group_ids = note.kitchennote_printer_group_ids ?? [] };
+                if (apply(carrier)) { note.kitchennote_printer_group_ids = carrier.article_dev_group_ids; result.changed++; } else result.skipped++;
+                continue;
+            }
             if (articles.Find(id) is not Article_Api a) { result.failed.Add($"{id}: no such article"); continue; }
             if (apply(a)) { articles.Meta.FillReferenceNames(a, store.NameOf); a.article_modified = (ulong)Wire.NowUnix; result.changed++; }
             else result.skipped++;
