@@ -143,7 +143,19 @@ public static class EntityOps
         {
             m.menu_category_count = m.menu_categories?.Count ?? 0;
             m.menu_categories_summary = string.Join(", ", m.menu_categories?.Select(k => k.category_name) ?? []);
+            m.menu_ctrlmode_name = ScreenNames.GetValueOrDefault(m.menu_ctrlmode, m.menu_ctrlmode.ToString());
+            m.menu_type_name = MenuTypeNames.GetValueOrDefault(m.menu_type, m.menu_type.ToString());
         },
+    };
+
+    /// <summary>The service's names of a menu's screen (0: any screen) and of its type.</summary>
+    private static readonly Dictionary<int, string> ScreenNames = new()
+        { [0] = "Any screen", [1] = "Order", [2] = "Restaurant", [3] = "Settlement", [10] = "Admin", [20] = "KDS", [50] = "Online" };
+    private static readonly Dictionary<int, string> MenuTypeNames = new()
+    {
+        [0] = "Items Middle", [1] = "Items Bottom", [2] = "Items Top", [3] = "Items Right", [4] = "Items Left",
+        [5] = "Basket Bottom", [6] = "Basket Top", [7] = "Basket Right", [8] = "Basket Left",
+        [10] = "Navigation Bottom", [11] = "Navigation Top", [12] = "Navigation Right", [13] = "Navigation Left", [20] = "Miscellaneous",
     };
 
     private static readonly EntityHooks<Terminal_Api> TerminalHooks = new()

@@ -494,7 +494,8 @@ public class ModifierTemplates : ComponentBase
             { x => x.TemplateName, templateName },
             { x => x.InitialTab, _usageTab }
         };
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.ExtraExtraLarge, FullWidth = true };
+        // The URL changes with the dialog open (SyncUrl), so navigation must not close it.
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.ExtraExtraLarge, FullWidth = true, CloseOnNavigation = false };
         var title = string.IsNullOrWhiteSpace(templateName) ? "Where used" : $"Where used — {templateName}";
         var dlg = await Dialog.ShowAsync<ModifierTemplateUsageDialog>(title, parameters, options);
         var result = await dlg.Result;
