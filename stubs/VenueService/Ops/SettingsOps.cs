@@ -155,8 +155,19 @@ public static class SettingsOps
         return Reply.Ok(new EntityResult_Api<AuditTrailGroup_Api> { Item = new AuditTrailGroup_Api { items = call.Store.AuditTrail.Select(Wire.Copy).ToList() } });
     }
 
+    /// <summary>
+    /// The back office names a slip by its page (salesreceipt, guestcheck, kitchen); the service
+    /// keeps it under its own kind. A header or footer never written yet starts empty.
+    /// </summary>
     private static ReceiptLinesGroup_Api? ReceiptGroup(VenueStore store, string? kind, string? section)
-        => store.ReceiptLines.FirstOrDefault(g => g.receipt_kind == kind && g.receipt_section == section);
+    {
+        kind = kind switch { "salesreceipt" => "record_receipt_output", "guestcheck" => "ppsreport_receipt_output", _ => kind };
+        if (store.ReceiptLines.FirstOrDefault(g => g.receipt_kind == kind && g.receipt_section == section) is { } found) return found;
+        if (kind is not ("record_receipt_output" or "ppsreport_receipt_output" or "kitchen") || section is not ("header" or "footer")) return null;
+        var added = new ReceiptLinesGroup_Api { receipt_kind = kind, receipt_section = section, receipt_title = (kind == "kitchen" ? "Kitchen slip " : kind == "ppsreport_receipt_output" ? "Guest check " : "Sales receipt ") + section };
+        store.ReceiptLines.Add(added);
+        return added;
+    }
 
     /// <summary>Replaces a header or footer; a fixed group keeps its number of lines and its locked columns.</summary>
     private static Reply UpdateReceiptLines(OpCall call)
