@@ -168,14 +168,19 @@ public static class SupportOps
             && (q.FromEodNr is null || p.out_eod_nr >= q.FromEodNr) && (q.ToEodNr is null || p.out_eod_nr <= q.ToEodNr)
             && (q.SearchGuid is null || p.out_id == q.SearchGuid || p.out_receipt_id == q.SearchGuid)
             && Within(p));
-        return Listing.Page(rows.Select(OutPayment_Api (p) => p), q.SearchText, q.SortBy ?? OutPayment_Api.SortFields.out_created,
+        var page = Listing.Page(rows.Select(OutPayment_Api (p) => p), q.SearchText, q.SortBy ?? OutPayment_Api.SortFields.out_created,
             q.SortBy is null || q.SortDesc, q.PageIndex, q.PageSize);
+        page.TimeFiltersApplied = true; // Within above applies the time of day
+        return page;
     }
 
     private static Reply SnapScanAction(OpCall call)
     {
         var req = call.Body<SnapScanActionRequest_Api>();
         var ok = (bool done, string text) => Reply.Ok(new EntityResult_Api<SnapScanAction_Api> { Item = new SnapScanAction_Api { ok = done, result_text = text } });
+        // The diagnostics page asks SnapScan's own server, which this service has no connection to.
+        if (req.action == "get_one" && string.IsNullOrWhiteSpace(req.id)) return ok(false, "Give the SnapScan payment id to fetch.");
+        if (req.action is "get_all" or "get_one") return ok(false, "This venue service has no connection to SnapScan, so it can't fetch payments from it.");
         var payment = Guid.TryParse(req.id, out var id) ? call.Store.Table<OutPaymentDetail_Api>().Find(id) as OutPaymentDetail_Api : null;
         if (payment is null) return ok(false, $"There is no SnapScan payment {req.id}.");
         switch (req.action)
@@ -249,9 +254,15 @@ public static class SupportOps
     private static Reply UberEatsOrders(OpCall call)
     {
         var q = call.Body<UberEatsOrdersRequest_Api>();
+        // Dates (default today) and the time-of-day window narrow the list; an Uber id finds its order whatever the dates.
+        var from = string.IsNullOrEmpty(q.from_date) ? DateTime.Now.ToString("yyyy-MM-dd") : q.from_date;
+        var to = string.IsNullOrEmpty(q.to_date) ? from : q.to_date;
+        bool InWindow(string? at) => at is { Length: >= 16 } && string.CompareOrdinal(at[..10], from) >= 0 && string.CompareOrdinal(at[..10], to) <= 0
+            && (string.IsNullOrEmpty(q.from_time) || string.CompareOrdinal(at[11..16], q.from_time) >= 0)
+            && (string.IsNullOrEmpty(q.to_time) || string.CompareOrdinal(at[11..16], q.to_time) <= 0);
         var rows = EntityTables.Rows<UberEatsOrderRow_Api>(call, where: r =>
             (!q.problems_only || r.is_problem)
-            && (string.IsNullOrEmpty(q.order_id) || r.uber_order_id == q.order_id)
+            && (string.IsNullOrEmpty(q.order_id) ? InWindow(r.placed_at_text) : r.uber_order_id == q.order_id)
             && (string.IsNullOrEmpty(q.order_number) || r.order_number == q.order_number)).ToList();
         if (q.max_rows > 0) rows = rows.Take(q.max_rows).ToList();
         return Reply.Ok(new UberEatsOrdersResponse_Api
@@ -259,6 +270,7 @@ public static class SupportOps
             ubereats_enabled = SettingsOps.Value(call.Store, "ubereats", "ubereats_enabled") == "1",
             store_id = SettingsOps.Value(call.Store, "ubereats", "ubereats_store_id"),
             rows = rows,
+            time_eod_filters_applied = !string.IsNullOrEmpty(q.from_time) || !string.IsNullOrEmpty(q.to_time),
             summary = new UberEatsOrdersSummary_Api
             {
                 total = rows.Count,
