@@ -186,7 +186,7 @@ public sealed partial class VenueStore
         var sb = new StringBuilder();
         string Fill(string? line) => (line ?? "")
             .Replace("<company_name>", SettingsOps.Value(this, "company", "company_name") ?? Venue.company_name)
-            .Replace("<company_vat>", SettingsOps.Value(this, "company", "company_vat"))
+            .Replace("<company_vat>", SettingsOps.Value(this, "company", "company_vatno"))
             .Replace("<username>", o.UserName);
         void Center(string s) => sb.AppendLine(s.Length >= width ? s : s.PadLeft((width + s.Length) / 2));
         void Row(string left, decimal amount) => sb.AppendLine(Cut(left, width - 12).PadRight(width - 12) + Amount(amount).PadLeft(12));
