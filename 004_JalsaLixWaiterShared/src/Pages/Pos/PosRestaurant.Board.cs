@@ -699,9 +699,14 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
                 call.Arg1, call.Arg2, _startupCustomer?.customer_id);
             if (pick is null) return;
             if (!_reorderIds.TryGetValue(pick.SourceId, out var newId)) _reorderIds[pick.SourceId] = newId = Guid.NewGuid();
-            var result = await Runner.RunCreateAsync(OrderOpNames.ReorderAsNewOrder, $"Reorder:{pick.SourceId:N}",
-                (_, ct) => Api.ReorderAsNewOrderAsync(newId, pick.SourceId, false, ct, pick.ManagerPin),
+            var allowClockIn = false;
+            Task<PosOpResult> Send() => Runner.RunCreateAsync(OrderOpNames.ReorderAsNewOrder, $"Reorder:{pick.SourceId:N}",
+                (_, ct) => Api.ReorderAsNewOrderAsync(newId, pick.SourceId, allowClockIn, ct, pick.ManagerPin),
                 default, ReorderUnknownText);
+            var result = await Send();
+            // Not on shift: ask to clock in now, and send again with that consent.
+            if (PosClockAsk.Is(result.Envelope) && await PosClockAsk.AskAsync(DialogService, Till, result.Envelope!))
+            { allowClockIn = true; result = await Send(); }
             if (result.Landed)
             {
                 _reorderIds.Remove(pick.SourceId);
