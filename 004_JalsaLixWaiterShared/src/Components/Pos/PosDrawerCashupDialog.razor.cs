@@ -528,6 +528,6 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
         : counted < expected ? $"Short: {expected - counted:N2}" : $"Over: {counted - expected:N2}";
 
     // Venue-local, though the API answered in UTC -
-    // DateTime.Now would show the device's timezone.
-    private static string Local(ulong unix) => VenueTime.Fmt(unix, "dd MMM HH:mm");
+    // DateTime.Now would show the device's timezone. The rows' times are epoch milliseconds.
+    private static string Local(ulong unixMs) => VenueTime.Fmt(unixMs / 1000, "dd MMM HH:mm");
 }
