@@ -15,9 +15,6 @@ namespace VenueService;
 /// </summary>
 public static class CashOps
 {
-    /// <summary>What a count answers when the counted amounts differ and no comment says why.</summary>
-    public const string AmountsMismatch = "AMOUNTS_MISMATCH";
-
     public static void Map(OpRegistry ops)
     {
         ops.Add("GetDrawerAssignState", AssignState);
@@ -264,12 +261,6 @@ public static class CashOps
                 var sums = store.SumsOf(c.Id);
                 var amounts = (declared ?? []).ToDictionary(d => d.payment_id, d => VenueStore.Money(d.amount));
                 var differs = sums.Tenders.Any(t => amounts.GetValueOrDefault(t.Tender.payment_id) != VenueStore.Expected(sums, t.Tender));
-                if (differs && string.IsNullOrWhiteSpace(comment) && string.IsNullOrWhiteSpace(c.Comment))
-                {
-                    answer.code = AmountsMismatch;
-                    answer.amounts_mismatch = true;
-                    return Reply.Error(answer, "The count differs from what the drawer should hold: add a comment to save it.");
-                }
                 if (c.Status == DrawerCashup.Open) CheckOut(c, who);
                 c.Declared = amounts;
                 c.Status = DrawerCashup.Counted;
