@@ -704,9 +704,13 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
                 (_, ct) => Api.ReorderAsNewOrderAsync(newId, pick.SourceId, allowClockIn, ct, pick.ManagerPin),
                 default, ReorderUnknownText);
             var result = await Send();
-            // Not on shift: ask to clock in now, and send again with that consent.
-            if (PosClockAsk.Is(result.Envelope) && await PosClockAsk.AskAsync(DialogService, Till, result.Envelope!))
-            { allowClockIn = true; result = await Send(); }
+            // Not on shift: ask to clock in now, and send again with that consent; a no ends it.
+            if (PosClockAsk.Is(result.Envelope))
+            {
+                if (!await PosClockAsk.AskAsync(DialogService, Till, result.Envelope!)) return;
+                allowClockIn = true;
+                result = await Send();
+            }
             if (result.Landed)
             {
                 _reorderIds.Remove(pick.SourceId);
