@@ -284,7 +284,7 @@ public class PosCashupLogsDialog : ComponentBase
             b.AddContent(53, row.cashup_nr);
             b.AddContent(54, string.IsNullOrWhiteSpace(row.employee) ? "" : " · " + row.employee);
             b.AddContent(55, row.created.HasValue
-                ? " · " + VenueTime.Fmt(row.created, "dd MMM HH:mm", "")
+                ? " · " + VenueTime.Fmt(row.created / 1000, "dd MMM HH:mm", "") // epoch milliseconds
                 : "");
             b.AddMarkupContent(56, " ");
             b.AddContent(57, string.IsNullOrWhiteSpace(row.comment) ? "" : " · " + row.comment);
