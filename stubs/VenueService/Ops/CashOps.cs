@@ -403,12 +403,14 @@ public static class CashOps
         var q = call.Body<CashupListRequest_Api>();
         var store = call.Store;
         var eodNr = q.EodId is { } id ? store.Eods.FirstOrDefault(e => e.Id == id)?.Nr ?? -1 : (int?)null;
-        var rows = store.DrawerCashups.Where(c => (q.Statuses is not { Count: > 0 } || q.Statuses.Contains(c.Status))
+        var rows = store.DrawerCashups.Where(c => (q.Statuses is null || q.Statuses.Contains(c.Status))
                                                   && (q.UserId is null || c.UserId == q.UserId || c.UserName == store.Users.FirstOrDefault(u => u.user_id == q.UserId)?.user_name)
                                                   && (eodNr is null || c.EodNr == eodNr))
             .Select(c => Row(store, c));
-        return Reply.Ok(Listing.Page(rows, q.Search, string.IsNullOrEmpty(q.SortBy) ? Cashup_Api.SortFields.cashup_nr : q.SortBy,
-            string.IsNullOrEmpty(q.SortBy) || q.SortDesc, q.PageIndex, q.PageSize));
+        var page = Listing.Page(rows, q.Search, string.IsNullOrEmpty(q.SortBy) ? Cashup_Api.SortFields.cashup_nr : q.SortBy,
+            string.IsNullOrEmpty(q.SortBy) || q.SortDesc, q.PageIndex, q.PageSize);
+        page.ExtendedFiltersApplied = true;   // the EOD and employee keys are honoured
+        return Reply.Ok(page);
     }
 
     // ---------- Paid in, paid out and the float ----------
