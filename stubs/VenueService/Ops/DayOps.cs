@@ -17,7 +17,7 @@ public static class DayOps
     public static void Map(OpRegistry ops)
     {
         ops.Add("GetCurrentEodPair", c => Reply.Ok(c.Store.Eods.OrderByDescending(e => e.Nr).Take(2).Select(e => Summary(c.Store, e)).ToList()));
-        ops.Add("GetEods", c => Reply.Ok(Listing.Page(c.Store.Eods.Select(e => Row(c.Store, e)), c.Body<EntityListRequest_Api>())), R.Reports);
+        ops.Add("GetEods", Eods, R.Reports);
         ops.Add("GetEodsSummary", c =>
         {
             var q = c.Body<SummaryListRequest_Api>();
@@ -51,6 +51,15 @@ public static class DayOps
             total_guest_qty = orders.Sum(o => o.Guests), total_guest_qty_closed = closed.Sum(o => o.Guests),
             total_receipts_qty = closed.Count,
         };
+    }
+
+    /// <summary>The EOD list; a number searched for is an EOD's number (the pages' "Search EOD #").</summary>
+    private static Reply Eods(OpCall call)
+    {
+        var q = call.Body<EntityListRequest_Api>();
+        var rows = call.Store.Eods.Select(e => Row(call.Store, e));
+        if (int.TryParse(q.Search?.Trim(), out var nr)) (rows, q.Search) = (rows.Where(e => e.eod_nr == nr), null);
+        return Reply.Ok(Listing.Page(rows, q));
     }
 
     private static Eod_Api Row(VenueStore store, VenueEod e) => new()
