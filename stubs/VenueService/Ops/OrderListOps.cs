@@ -11,6 +11,7 @@ public static class OrderListOps
     public static void Map(OpRegistry ops)
     {
         ops.Add("GetReceipts", GetReceipts);
+        ops.Add("GetReceiptDetails", ReceiptDetails);
         ops.Add("GetHistoryOrders", GetHistoryOrders, R.Reports);
         ops.Add("GetPendingOrders", GetPendingOrders);
         ops.Add("GetPendingOrder", c => c.Store.Order(c.Body<EntityByIdRequest_Api>().Id) is { } o
@@ -25,6 +26,38 @@ public static class OrderListOps
     public static (ulong? From, ulong? To) Range(VenueStore store, DateTime? from, DateTime? to)
         => (from is { } f ? store.Unix(f) : null,
             to is { } t ? store.Unix(t.TimeOfDay == TimeSpan.Zero ? t.AddDays(1).AddSeconds(-1) : t) : null);
+
+    /// <summary>One receipt read back: its slip as the printer has it, its facts, items and payments.</summary>
+    private static Reply ReceiptDetails(OpCall call)
+    {
+        var store = call.Store;
+        if (store.Order(call.Body<ReceiptDetailsRequest_Api>().receipt_id) is not { } o)
+            return Reply.Error(new ReceiptDetailsResponse_Api(), "There is no such receipt.", 404);
+        string When(ulong? unix) => unix is { } u ? store.Local(u).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) : "";
+        ReceiptDetailField_Api Field(string label, string? value) => new() { label = label, value = value ?? "" };
+        return Reply.Ok(new ReceiptDetailsResponse_Api
+        {
+            receipt_number = o.Number,
+            guest_check_text = o.IsOpen ? store.ReceiptText(o, "GUEST CHECK - NOT A RECEIPT") : null,
+            sales_receipt_text = o.IsOpen ? null : store.ReceiptText(o, "COPY"),
+            sections = [new() { fields = [Field("Status", OrderCodes.StatusName(o.Status)), Field("Table", store.PlaceOf(o)),
+                Field("Employee", o.UserName), Field("Guests", o.Guests.ToString(CultureInfo.InvariantCulture)), Field("EOD", "#" + o.EodNr),
+                Field("Opened", When(o.Created)), Field("Finalized", When(o.Finalized)), Field("Total", VenueStore.Amount(store.TotalsOf(o).Due))] }],
+            items = o.Lines.OrderBy(l => l.DisplayWeight).Select(l => new ReceiptDetailItem_Api
+            {
+                display_weight = l.DisplayWeight, type = l.IsModifier ? "Modifier" : "Item", status = l.Voided ? "Voided" : l.Sent ? "Sent" : "New",
+                name = l.Name, parent_name = l.ParentId is { } pid ? o.Lines.FirstOrDefault(p => p.Id == pid)?.Name : null,
+                modifiers_count = o.Lines.Count(m => m.ParentId == l.Id), qty = l.IsScale ? l.Measure : l.Qty, one_brutto = l.UnitBrutto,
+                total_brutto = VenueStore.Gross(o, l), ringup_user = l.RingUpUserName, created = When(l.Created),
+                voided = When(l.VoidedAt), voided_by = l.VoidedBy, void_comment = l.VoidComment, discount_brutto = store.LineDiscount(o, l),
+            }).ToList(),
+            payments = o.Payments.Select(p => new ReceiptDetailPayment_Api
+            {
+                status = p.Voided ? "Voided" : "Paid", name = p.Name, payment_type = p.IsCash ? "Cash" : "Other", total_brutto = p.Base,
+                tip_brutto = p.Tip, cashback_brutto = p.Cashback, created = When(p.Created),
+            }).ToList(),
+        });
+    }
 
     private static Reply GetReceipts(OpCall call)
     {
