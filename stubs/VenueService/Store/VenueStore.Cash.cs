@@ -6,11 +6,12 @@ namespace VenueService;
 /// <summary>
 /// One drawer's cash-up: drawer slot A (1) or B (2) of a POS terminal, from the moment it is
 /// handed out until it is counted. Slot A is handed to one person; slot B is shared by whoever
-/// works at that till. Status 0 open, 1 checked out (waiting to be counted), 2 counted.
+/// works at that till. Status 0 open, 10 checked out (waiting to be counted), 255 counted: the
+/// codes the clients send and read (cashup_status, expected_status, the history's filter).
 /// </summary>
 public sealed class DrawerCashup
 {
-    public const int Open = 0, CheckedOut = 1, Counted = 2;
+    public const int Open = 0, CheckedOut = 10, Counted = 255;
     public const int SlotA = 1, SlotB = 2;
 
     public Guid Id { get; set; }
