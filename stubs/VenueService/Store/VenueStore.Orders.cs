@@ -241,6 +241,9 @@ public sealed partial class VenueStore
         ? Table<Desk_Api>().Of<Desk_Api>().FirstOrDefault(d => d.desk_nr == nr) : null;
 
     /// <summary>"Table 4", or the tab's name, or "Tab".</summary>
+    /// <summary>The table as the clients key it: its number, ":guest" added on a leg of a split table; null on a tab.</summary>
+    public static string? DeskOf(VenueOrder o) => o.TableNr is { } t ? o.SplitNr is null ? $"{t}" : $"{t}:{o.GuestNr}" : null;
+
     public string PlaceOf(VenueOrder o) => Desk(o.TableNr)?.desk_descr ?? (o.TableNr is { } t ? $"Table {t}" : o.Tag is { Length: > 0 } tag ? tag : "Tab");
 
     public PriceLevel_Api? PriceLevel(Guid? id) => id is { } g ? Table<PriceLevel_Api>().Find(g) as PriceLevel_Api : null;
@@ -269,7 +272,7 @@ public sealed partial class VenueStore
             order_origin_name = "POS",
             order_origin_type = 0,
             order_created = o.Created,
-            order_desk = PlaceOf(o),
+            order_desk = DeskOf(o),
             order_desk_id = Desk(o.TableNr)?.desk_id,
             order_guests = o.Guests,
             order_user_name = o.UserName,
@@ -455,7 +458,7 @@ public sealed partial class VenueStore
             order_status_name = OrderCodes.StatusName(o.Status),
             order_origin_name = "POS",
             order_created = o.Created,
-            order_desk = PlaceOf(o),
+            order_desk = DeskOf(o),
             order_desk_id = Desk(o.TableNr)?.desk_id,
             order_guests = o.Guests,
             order_total_due = t.Due,
