@@ -56,6 +56,6 @@ public class Home : Microsoft.AspNetCore.Components.ComponentBase
         if (noSession && TabletGate.OpensTablet(Tablet, DirSession))
             Nav.NavigateTo("tablet", replace: true);
         else
-            Nav.NavigateTo(SiteStore.GetSelected() is { } site ? $"mode?siteId={Uri.EscapeDataString(site.Id)}" : DirSession.IsSignedIn ? "sites" : "signin", replace: true);
+            Nav.NavigateTo(SiteStore.GetSelected() is { } site ? $"mode?siteId={Uri.EscapeDataString(site.Id)}" : "sites", replace: true);
     }
 }

@@ -17,6 +17,7 @@ public partial class Sites
     [Inject] private WaiterSession Session { get; set; } = null!;
     [Inject] private SiteStore SiteStore { get; set; } = null!;
     [Inject] private IAppStartMode StartMode { get; set; } = null!;
+    [Inject] private DirectorySession DirSession { get; set; } = null!;
 
     [SupplyParameterFromQuery] public string? ReturnUrl { get; set; }
 
