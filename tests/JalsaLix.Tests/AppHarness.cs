@@ -1,3 +1,4 @@
+using Bunit;
 using System.Collections.Concurrent;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Services;
@@ -151,4 +152,43 @@ public sealed class VenueNetwork : DelegatingHandler
         if (LoseAnswer(request)) { response.Dispose(); throw new HttpRequestException("The answer was lost (test)."); }
         return response;
     }
+}
+
+/// <summary>
+/// A bunit renderer with the app's services and a dialog host, for the jobs that run through
+/// MudBlazor dialogs: start a flow with <see cref="Run{T}"/>, then answer its dialogs.
+/// </summary>
+public sealed class Ui : IAsyncDisposable
+{
+    public Bunit.BunitContext Ctx { get; } = new();
+    public JalsaLixApi Api { get; }
+    private Bunit.IRenderedComponent<MudBlazor.MudDialogProvider>? _dialogs;
+
+    public Ui(VenueFixture venue, JalsaLixApi? api = null)
+    {
+        Ctx.JSInterop.Mode = Bunit.JSRuntimeMode.Loose;
+        Api = Ctx.Services.AddApp(venue, api);
+        var sites = Ctx.Services.GetRequiredService<SiteStore>();
+        var site = new Site { Id = "local", Name = "Harbour Grill", ReportsBaseUrl = venue.BaseUrl };
+        sites.Import([site]);
+        sites.ApplyTransient(site, Api);
+    }
+
+    public T Get<T>() where T : notnull => Ctx.Services.GetRequiredService<T>();
+    public Bunit.IRenderedComponent<MudBlazor.MudDialogProvider> Dialogs => _dialogs ??= Ctx.Render<MudBlazor.MudDialogProvider>();
+
+    /// <summary>Starts a flow on the renderer's dispatcher (dialogs need it) without waiting for it.</summary>
+    public Task<T> Run<T>(Func<Task<T>> flow) { _ = Dialogs; return Ctx.Renderer.Dispatcher.InvokeAsync(flow); }
+    public Task Run(Func<Task> flow) { _ = Dialogs; return Ctx.Renderer.Dispatcher.InvokeAsync(flow); }
+
+    public void Type(string text, int input = 0) => Dialogs.WaitForAssertion(() => Dialogs.FindAll("input")[input].Input(text));
+    public void Click(string label) => Dialogs.WaitForAssertion(() => Dialogs.FindAll("button").First(b => b.TextContent.Trim() == label).Click());
+    public void Sees(string text)
+    {
+        try { Dialogs.WaitForAssertion(() => Xunit.Assert.Contains(text, Dialogs.Markup), TimeSpan.FromSeconds(5)); }
+        catch (Exception ex) { throw new Xunit.Sdk.XunitException($"Not shown: {text}\n{Dialogs.Markup}", ex); }
+    }
+    public IEnumerable<string> Snacks => Get<MudBlazor.ISnackbar>().ShownSnackbars.Select(s => s.Message?.ToString() ?? "");
+
+    public ValueTask DisposeAsync() => Ctx.DisposeAsync();
 }

@@ -1,16 +1,187 @@
 using JalsaLix.ApiContracts;
 using JalsaLix.Waiter.Shared.Services;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
 using Xunit;
 
 namespace JalsaLix.Tests;
 
+/// <summary>The POS jobs (jobs.md §3): order ops through the runner, and the till's dialogs-driven functions.</summary>
 [Collection(VenueCollection.Name)]
 public sealed class PosJobsTests(VenueFixture venue)
 {
-    [Fact]
-    public async Task Hello()
+    private static readonly Guid GarlicBread = Guid.Parse("00000000-0000-0000-0010-000000000001");
+    private static readonly Guid Cash = Guid.Parse("00000000-0000-0000-0012-000000000001");
+
+    private async Task<(PosOpRunner Runner, PosOrderSession Session, JalsaLixApi Api, VenueNetwork Net)> WaiterRunnerAsync()
     {
-        var hello = await venue.NewApi().GetHelloAtAsync(venue.BaseUrl);
-        Assert.Equal("Harbour Grill", hello!.company_name);
+        var net = new VenueNetwork();
+        var signedIn = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        var api = new JalsaLixApi(new HttpClient(net)) { BearerToken = signedIn.BearerToken, UserId = signedIn.UserId };
+        api.UseBaseUrl(venue.BaseUrl);
+        var sp = new ServiceCollection();
+        sp.AddApp(venue, api);
+        var provider = sp.BuildServiceProvider();
+        return (provider.GetRequiredService<PosOpRunner>(), provider.GetRequiredService<PosOrderSession>(), api, net);
+    }
+
+    private static PosOpCall Call(Guid order, string key, OrderOpCommand_Api cmd, JalsaLixApi api, long? stamp = null) =>
+        new(order, cmd.Op, key, (opId, ct) => { cmd.OpId = opId; return api.SendOrderOpAsync(order, cmd, stamp, ct: ct); });
+
+    private static OrderOpCommand_Api Tag(string tag) => new() { Op = OrderOpNames.SetOrderTag, SetOrderTag = new SetOrderTagArgs_Api { tag = tag } };
+
+    [Fact]
+    public async Task Take_an_order_send_it_and_pay_it_through_the_runner()
+    {
+        var (runner, session, api, _) = await WaiterRunnerAsync();
+        var open = await runner.RunCreateAsync(OrderOpNames.OpenOrder, "open", (opId, ct) =>
+            api.SendOrderOpAsync(Guid.NewGuid(), new OrderOpCommand_Api { Op = OrderOpNames.OpenOrder, OpId = opId, OpenOrder = new OpenOrderArgs_Api { allow_clock_in = true } }, ct: ct));
+        Assert.Equal(PosOpOutcome.Done, open.Outcome);
+        var order = open.Envelope!.Order.order_id;
+
+        var add = await runner.RunAsync(Call(order, "add", new OrderOpCommand_Api
+        {
+            Op = OrderOpNames.AddItems,
+            AddItems = new AddItemsArgs_Api { lines = [new AddItemLine_Api { article_id = GarlicBread, qty = 2 }] },
+        }, api));
+        Assert.Equal(PosOpOutcome.Done, add.Outcome);
+        var send = await runner.RunAsync(Call(order, "send", new OrderOpCommand_Api { Op = OrderOpNames.SendToKitchen, SendToKitchen = new SendToKitchenArgs_Api() }, api));
+        Assert.Equal(PosOpOutcome.Done, send.Outcome);
+        Assert.Equal(order, session.Order!.order_id);
+        var line = Assert.Single(session.Order.order_items);
+        Assert.True(line.item_is_sent);
+        Assert.Equal(2, line.item_qty);
+
+        var due = session.Order.order_total_due;
+        var pay = await runner.RunAsync(Call(order, "pay", new OrderOpCommand_Api
+        {
+            Op = OrderOpNames.AddPayment, AddPayment = new AddPaymentArgs_Api { payment_id = Cash, amount_brutto = due },
+        }, api));
+        Assert.Equal(PosOpOutcome.Done, pay.Outcome);
+        var fin = await runner.RunAsync(Call(order, "finalize", new OrderOpCommand_Api { Op = OrderOpNames.FinalizeOrder, FinalizeOrder = new FinalizeOrderArgs_Api() }, api));
+        Assert.Equal(PosOpOutcome.Done, fin.Outcome);
+        Assert.Equal("Finished", session.Order.order_status_name);
+        Assert.Equal(due, session.Order.order_paid_brutto);
+    }
+
+    [Fact]
+    public async Task A_lost_answer_is_settled_by_reading_the_order_again()
+    {
+        var (runner, session, api, net) = await WaiterRunnerAsync();
+        var order = await VenueFixture.OpenOrderAsync(api);
+        await session.LoadAsync(order);
+
+        // The service did it, the answer was lost: the order moved.
+        net.LoseAnswer = r => r.RequestUri!.AbsolutePath.EndsWith("/order-op");
+        var moved = await runner.RunAsync(Call(order, "tag", Tag("window"), api));
+        Assert.Equal(PosOpOutcome.Moved, moved.Outcome);
+        Assert.Equal("window", session.Order!.order_descr);
+
+        // The request never left: nothing changed, and the next tap is the same op (same OpId).
+        net.LoseAnswer = _ => false;
+        net.FailBefore = r => r.RequestUri!.AbsolutePath.EndsWith("/order-op");
+        var notSent = await runner.RunAsync(Call(order, "tag2", Tag("door"), api));
+        Assert.Equal(PosOpOutcome.NotSent, notSent.Outcome);
+        Assert.True(notSent.Notice!.Value.Retryable);
+        net.FailBefore = _ => false;
+        var again = await runner.RunAsync(Call(order, "tag2", Tag("door"), api));
+        Assert.Equal(PosOpOutcome.Done, again.Outcome);
+        Assert.Equal(notSent.OpId, again.OpId);
+        Assert.Equal("door", session.Order!.order_descr);
+    }
+
+    [Fact]
+    public async Task A_payment_with_an_unknown_answer_blocks_the_next_payment_until_the_order_is_read()
+    {
+        var (runner, session, api, net) = await WaiterRunnerAsync();
+        var order = await VenueFixture.OpenOrderAsync(api);
+        await session.LoadAsync(order);
+        var pay = new OrderOpCommand_Api { Op = OrderOpNames.EditPayment, EditPayment = new EditPaymentArgs_Api() };
+        net.FailBefore = r => r.RequestUri!.AbsolutePath.EndsWith("/order-op") || r.RequestUri.AbsolutePath.EndsWith("/GetOrder");
+        var first = await runner.RunAsync(Call(order, "pay", pay, api) with { Money = true });
+        Assert.Equal(PosOpOutcome.Unreachable, first.Outcome);
+        Assert.True(runner.HasUnknownMoney(order));
+        var blocked = await runner.RunAsync(Call(order, "pay2", pay, api) with { Money = true });
+        Assert.Equal(PosOpOutcome.Unreachable, blocked.Outcome);
+        Assert.StartsWith("The POS service still can't be reached to check the last payment", blocked.Notice!.Value.Text);
+        Assert.DoesNotContain(net.Sent.Skip(net.Sent.LastIndexOf("GetOrder") + 1), s => s == "order-op");
+    }
+
+    [Fact]
+    public async Task Screen_entry_takes_a_managers_pin_and_enters_on_their_pass()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
+        var waiterToken = ui.Api.BearerToken;
+        var gate = ui.Run(() => ScreenEntryGate.RunAsync(ui.Api, ui.Get<WaiterSession>(), ui.Get<IDialogService>(), ui.Get<ITillShell>(), ui.Get<ISnackbar>(), ScreenEntryScreens.BackOffice));
+        ui.Sees("Enter the PIN of someone who may open this screen.");
+        ui.Type("0000");
+        ui.Click("Authorize");
+        ui.Sees("Wrong PIN.");
+        ui.Type(VenueFixture.ManagerPin);
+        ui.Click("Authorize");
+        var outcome = await gate;
+        Assert.Equal(ScreenEntryGate.Verdict.Granted, outcome.Verdict);
+        Assert.NotEqual(waiterToken, ui.Api.BearerToken);
+        Assert.Contains("Approved by Mia Manager", ui.Snacks);
+        // The pass opens the back office's data to the waiter's session.
+        Assert.True((await ui.Api.GetTaxesAsync(new EntityListRequest_Api())).Success);
+    }
+
+    [Fact]
+    public async Task Receipt_copy_of_the_last_purchase_goes_to_the_printer()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.ManagerPin));
+        await ui.Run(() => PosReceiptCopy.RunAsync(ui.Get<IDialogService>(), ui.Get<ITillShell>(), ui.Api, ui.Get<PosOpRunner>(), ui.Get<ISnackbar>(), "last"));
+        var sent = Assert.Single(ui.Snacks, s => s.StartsWith("Copy of receipt #"));
+        Assert.EndsWith(" sent to the printer.", sent);
+    }
+
+    [Fact]
+    public async Task Print_the_eod_summary_after_a_yes_and_not_after_a_no()
+    {
+        var net = new VenueNetwork();
+        var manager = await venue.SignedInAsync(VenueFixture.ManagerPin);
+        await using var ui = new Ui(venue, new JalsaLixApi(new HttpClient(net)) { BearerToken = manager.BearerToken });
+        var closed = (await ui.Api.GetLastEodsAsync(3)).Value!.First(e => e.eod_ended != null);
+        Task Ask() => ui.Run(() => PosReportPrint.AskEodAsync(ui.Get<IDialogService>(), ui.Get<ITillShell>(), ui.Api, closed.eod_nr));
+
+        var no = Ask();
+        ui.Sees($"Print Sales Summary for End Of Day #{closed.eod_nr}?");
+        ui.Click("No");
+        await no;
+        Assert.DoesNotContain("PrintClosedEodReport", net.Sent);
+
+        var yes = Ask();
+        ui.Click("Yes");
+        await yes;
+        Assert.Contains("PrintClosedEodReport", net.Sent);
+        Assert.DoesNotContain("could not be printed", ui.Dialogs.Markup);
+        Assert.DoesNotContain("mud-dialog", ui.Dialogs.Markup);
+    }
+
+    [Fact]
+    public async Task Client_log_lines_reach_the_service()
+    {
+        var net = new VenueNetwork();
+        var signedIn = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        var api = new JalsaLixApi(new HttpClient(net)) { BearerToken = signedIn.BearerToken };
+        api.UseBaseUrl(venue.BaseUrl);
+        var posted = new List<ClientLogRequest_Api>();
+        net.FailBefore = r =>
+        {
+            if (r.RequestUri!.AbsolutePath.EndsWith("/PostClientLog"))
+                lock (posted) posted.Add(System.Text.Json.JsonSerializer.Deserialize<ClientLogRequest_Api>(r.Content!.ReadAsStringAsync().Result, JalsaLixApi.JsonOptions)!);
+            return false;
+        };
+        var log = new PosClientLog(new WebTillShell(), api, new MemoryStorage());
+        // Off the POS screen only errors go up; on it, warnings and notes too, in one batch.
+        log.Warn("not worth a request");
+        log.Error("print failed", new InvalidOperationException("paper out"));
+        log.OnPosScreen = true;
+        log.Warn("drawer stuck");
+        for (var i = 0; i < 100 && posted.Count == 0; i++) await Task.Delay(100);
+        var batch = Assert.Single(posted);
+        Assert.Equal(["ERROR", "WARN"], batch.lines.Select(l => l.level));
+        Assert.Contains("paper out", batch.lines[0].text);
     }
 }
