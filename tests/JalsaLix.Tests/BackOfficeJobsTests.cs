@@ -1,0 +1,102 @@
+using Bunit;
+using JalsaLix.Waiter.Shared.Pages.Reports;
+using JalsaLix.Waiter.Shared.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace JalsaLix.Tests;
+
+/// <summary>
+/// The back-office jobs (jobs.md §4): each page rendered with the app's services against the
+/// stand-in, signed in as the manager the way the (missing) sign-in page would leave the client.
+/// </summary>
+[Collection(VenueCollection.Name)]
+public sealed class BackOfficeJobsTests(VenueFixture venue)
+{
+    private async Task<Ui> ManagerUiAsync() => new(venue, await venue.SignedInAsync());
+
+    private static IRenderedComponent<IComponent> Page(Ui ui, Type page, params (string Name, object Value)[] args)
+        => ui.Ctx.Render(b =>
+        {
+            b.OpenComponent(0, page);
+            foreach (var (name, value) in args) b.AddAttribute(1, name, value);
+            b.CloseComponent();
+        });
+
+    [Fact]
+    public async Task Store_settings_group_saves_a_change_to_the_venue()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(StoreSettingsGroup), ("Group", "restaurant"));
+        cut.WaitForAssertion(() => Assert.Contains("Ask a reason for every void", cut.Markup));
+        var box = "#setting-void-reason-always input";
+        var was = cut.Find(box).HasAttribute("checked");
+        cut.Find(box).Change(!was);
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Save").Click());
+        cut.WaitForAssertion(() => Assert.Contains(ui.Snacks, s => s.Contains("Saved", StringComparison.OrdinalIgnoreCase)));
+
+        var again = Page(ui, typeof(StoreSettingsGroup), ("Group", "restaurant"));
+        again.WaitForAssertion(() => Assert.Equal(!was, again.Find(box).HasAttribute("checked")));
+    }
+
+    /// <summary>
+    /// FAULT (reported): the page's kinds (guestcheck, salesreceipt, kitchen) go on the wire as
+    /// they are (Components/ReceiptLinesEditor.razor.cs:45), while the contract's receipt_kind is
+    /// record_receipt_output | ppsreport_receipt_output | usr (003 ReceiptLines_Api.cs:45) and the
+    /// stand-in keeps the sales receipt's lines under record_receipt_output: the page finds none.
+    /// </summary>
+    [Fact(Skip = "FAULT: receipt kinds of the page do not match the contract's receipt_kind (see summary)")]
+    public async Task Receipt_lines_page_shows_the_venues_header_lines()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(ReceiptLines), ("Kind", "salesreceipt"));
+        cut.WaitForAssertion(() => Assert.Contains("Dock Road 12, Cape Town", cut.Markup));
+    }
+
+    [Fact]
+    public async Task Help_page_shows_the_venues_support_contact()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(BackOfficeHelp));
+        cut.WaitForAssertion(() => Assert.Contains("+27 (0) 11 555 0100", cut.Markup));
+    }
+
+    [Theory]
+    [InlineData(typeof(UberEatsOrders), "The Uber Eats integration is not enabled/configured at this site.")]
+    [InlineData(typeof(SnapScanDiagnostics), "No SnapScan payments recorded.")]
+    [InlineData(typeof(OutPayments), "No messages found for these filters.")]
+    public async Task Integration_log_pages_read_the_venue(Type page, string shown)
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, page);
+        cut.WaitForAssertion(() => Assert.Contains(shown, cut.Markup));
+    }
+
+    [Fact]
+    public async Task My_cash_reads_the_waiters_own_cash_up()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
+        var cut = Page(ui, typeof(JalsaLix.Waiter.Shared.Pages.Pos.MyCash));
+        cut.WaitForAssertion(() => Assert.Contains("No cash taken yet today", cut.Markup));
+    }
+
+    [Fact]
+    public async Task Entity_list_page_without_a_sign_in_asks_for_one_and_without_a_site_goes_to_sites()
+    {
+        await using (var ui = new Ui(venue))
+        {
+            ui.Get<NavigationManager>().NavigateTo("backoffice/taxes");
+            var cut = ui.Ctx.Render<Taxes>();
+            cut.WaitForAssertion(() => Assert.Contains("Sign in to load this page.", cut.Markup));
+            cut.FindAll("button").Single(b => b.TextContent.Trim() == "Sign in").Click();
+            Assert.EndsWith("/login?returnUrl=backoffice%2Ftaxes", ui.Get<NavigationManager>().Uri);
+        }
+        await using (var ui = await ManagerUiAsync())
+        {
+            ui.Api.UseBaseUrl(null);
+            ui.Ctx.Render<Taxes>();
+            Assert.EndsWith("/sites", ui.Get<NavigationManager>().Uri);
+        }
+    }
+}
