@@ -1,5 +1,8 @@
 using Bunit;
+using JalsaLix.ApiContracts;
+using JalsaLix.Waiter.Shared.Components;
 using JalsaLix.Waiter.Shared.Pages.Reports;
+using MudBlazor;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -23,6 +26,52 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
             foreach (var (name, value) in args) b.AddAttribute(1, name, value);
             b.CloseComponent();
         });
+
+    /// <summary>The venue's names for a list, read back through the client after a dialog saved.</summary>
+    private static readonly Dictionary<Type, Func<JalsaLixApi, Task<IEnumerable<string>>>> Names = new()
+    {
+        [typeof(TaxEditDialog)] = async a => (await a.GetTaxesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.tax_name),
+        [typeof(DiscountEditDialog)] = async a => (await a.GetDiscountsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.discount_name),
+        [typeof(PaymentEditDialog)] = async a => (await a.GetPaymentsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.payment_name),
+        [typeof(RevenueCenterEditDialog)] = async a => (await a.GetRevenueCentersAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.revcenter_name),
+        [typeof(CompanyEditDialog)] = async a => (await a.GetCompaniesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.company_name),
+        [typeof(CurrencyEditDialog)] = async a => (await a.GetCurrenciesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.currency_name),
+        [typeof(BanknoteEditDialog)] = async a => (await a.GetBanknotesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.banknote_name),
+        [typeof(DeleteCodeEditDialog)] = async a => (await a.GetDeleteCodesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.deletecode_name),
+        [typeof(KitchenNoteEditDialog)] = async a => (await a.GetKitchenNotesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.kitchennote_name),
+        [typeof(LabelGroupEditDialog)] = async a => (await a.GetLabelGroupsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.labelgroup_name),
+        [typeof(PriceLevelEditDialog)] = async a => (await a.GetPriceLevelsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.pricelevel_name),
+    };
+
+    /// <summary>
+    /// The create half of each list page's job, through the page's own edit dialog (the lists
+    /// themselves need the person sign-in that is still missing, see the report).
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(TaxEditDialog))]
+    [InlineData(typeof(DiscountEditDialog))]
+    [InlineData(typeof(PaymentEditDialog))]
+    [InlineData(typeof(RevenueCenterEditDialog))]
+    [InlineData(typeof(CompanyEditDialog))]
+    [InlineData(typeof(CurrencyEditDialog))]
+    [InlineData(typeof(BanknoteEditDialog))]
+    [InlineData(typeof(DeleteCodeEditDialog))]
+    [InlineData(typeof(KitchenNoteEditDialog))]
+    [InlineData(typeof(LabelGroupEditDialog))]
+    [InlineData(typeof(PriceLevelEditDialog), Skip = "FAULT: the stand-in serves no CreatePriceLevel (EntityOps.cs:38 registers price levels List+Reorder only) while PriceLevelEditDialog saves through it")]
+    public async Task Edit_dialog_creates_the_entity_at_the_venue(Type dialog)
+    {
+        await using var ui = await ManagerUiAsync();
+        var name = "T" + Guid.NewGuid().ToString("N")[..8];
+        var shown = await ui.Run(() => ui.Get<IDialogService>().ShowAsync(dialog, "New", new DialogParameters()));
+        ui.Type(name);
+        ui.Click("Create");
+        DialogResult? result;
+        try { result = await shown.Result.WaitAsync(TimeSpan.FromSeconds(10)); }
+        catch (TimeoutException) { throw new Xunit.Sdk.XunitException("The dialog stayed open:\n" + ui.Dialogs.Markup); }
+        Assert.False(result!.Canceled);
+        Assert.Contains(name, await Names[dialog](ui.Api));
+    }
 
     [Fact]
     public async Task Store_settings_group_saves_a_change_to_the_venue()
