@@ -393,3 +393,64 @@ public sealed class OrderOpPromptTests(VenueFixture venue)
         Assert.Equal(PosTapGate.TooManyText, gate.Notice);
     }
 }
+
+/// <summary>JalsaLixApi's sends under a PosSendPolicy: resend only a replay-safe call whose answer was lost.</summary>
+[Collection(VenueCollection.Name)]
+public sealed class SendPolicyTests(VenueFixture venue)
+{
+    private async Task<(JalsaLixApi Api, VenueNetwork Net)> ClientAsync(int failures)
+    {
+        var net = new VenueNetwork();
+        var left = failures;
+        net.FailBefore = r => r.RequestUri!.AbsolutePath.EndsWith("/GetTaxes") && Interlocked.Decrement(ref left) >= 0;
+        var signedIn = await venue.SignedInAsync();
+        var api = new JalsaLixApi(new HttpClient(net)) { BearerToken = signedIn.BearerToken };
+        api.UseBaseUrl(venue.BaseUrl);
+        return (api, net);
+    }
+
+    private static PosSendPolicy Policy(bool replaySafe, List<int>? waits = null) => new()
+    {
+        ReplaySafe = replaySafe, RetryDelay = TimeSpan.FromMilliseconds(20), MaxRetries = 2,
+        Waiting = (n, _) => waits?.Add(n),
+    };
+
+    [Fact]
+    public async Task A_replay_safe_call_is_sent_again_after_a_lost_answer_up_to_the_cap()
+    {
+        var (api, net) = await ClientAsync(failures: 1);
+        var waits = new List<int>();
+        var policy = Policy(true, waits);
+        ApiResult<PagedResult_Api<Tax_Api>> res;
+        using (api.UseSendPolicy(policy)) res = await api.GetTaxesAsync(new EntityListRequest_Api());
+        Assert.True(res.Success, res.Error);
+        Assert.Equal(2, policy.Sends);
+        Assert.True(policy.Resent);
+        Assert.Equal([1], waits);
+        // An answer lost every time: the first send and MaxRetries resends, then no answer.
+        (api, net) = await ClientAsync(failures: 5);
+        policy = Policy(true);
+        using (api.UseSendPolicy(policy)) res = await api.GetTaxesAsync(new EntityListRequest_Api());
+        Assert.True(res.NoAnswer);
+        Assert.Equal(3, policy.Sends);
+        Assert.Equal(3, net.Sent.Count(s => s == "GetTaxes"));
+    }
+
+    [Fact]
+    public async Task A_call_that_is_not_replay_safe_or_is_stopped_is_not_sent_again()
+    {
+        var (api, _) = await ClientAsync(failures: 1);
+        var policy = Policy(false);
+        using (api.UseSendPolicy(policy))
+            Assert.True((await api.GetTaxesAsync(new EntityListRequest_Api())).NoAnswer);
+        Assert.Equal(1, policy.Sends);
+
+        (api, _) = await ClientAsync(failures: 1);
+        policy = Policy(true);
+        policy.StopWaiting();
+        using (api.UseSendPolicy(policy))
+            Assert.True((await api.GetTaxesAsync(new EntityListRequest_Api())).NoAnswer);
+        Assert.Equal(1, policy.Sends);
+        Assert.False(policy.Resent);
+    }
+}
