@@ -1,3 +1,4 @@
+using Bunit;
 using JalsaLix.ApiContracts;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -157,6 +158,41 @@ public sealed class PosJobsTests(VenueFixture venue)
         Assert.Contains("PrintClosedEodReport", net.Sent);
         Assert.DoesNotContain("could not be printed", ui.Dialogs.Markup);
         Assert.DoesNotContain("mud-dialog", ui.Dialogs.Markup);
+    }
+
+    [Fact]
+    public async Task Zapper_qr_shows_the_code_for_what_is_due_or_why_not()
+    {
+        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        var order = await VenueFixture.OpenOrderAsync(waiter);
+        var add = await waiter.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.AddItems, OpId = Guid.NewGuid(),
+            AddItems = new AddItemsArgs_Api { lines = [new AddItemLine_Api { article_id = GarlicBread, qty = 1 }] } });
+        var due = add.Value!.Order.order_total_due;
+        await using var ui = new Ui(venue, waiter);
+        async Task<string> ShowAsync()
+        {
+            var shown = await ui.Run(() => ui.Get<IDialogService>().ShowAsync<JalsaLix.Waiter.Shared.Components.Pos.PosZapperQrDialog>("Zapper",
+                new DialogParameters<JalsaLix.Waiter.Shared.Components.Pos.PosZapperQrDialog> { { x => x.OrderId, order }, { x => x.Amount, due } }));
+            ui.Dialogs.WaitForAssertion(() => Assert.DoesNotContain("Getting the Zapper code", ui.Dialogs.Markup));
+            var markup = ui.Dialogs.Markup;
+            ui.Click("Close");
+            return markup;
+        }
+
+        Assert.Contains("Zapper payments are switched off in the support settings.", await ShowAsync());
+        var manager = await venue.SignedInAsync();
+        await manager.UpdateSettingsAsync("zapper", [new SettingAssignment_Api { setting_name = "zapper_enabled", setting_value = "1" }]);
+        try
+        {
+            var shown = await ShowAsync();
+            Assert.Contains("Scan with the Zapper app to pay this exact amount.", shown);
+            Assert.Contains("<svg", shown);
+            Assert.Contains(due.ToString("N2"), shown);
+        }
+        finally
+        {
+            await manager.UpdateSettingsAsync("zapper", [new SettingAssignment_Api { setting_name = "zapper_enabled", setting_value = "0" }]);
+        }
     }
 
     [Fact]
