@@ -15,9 +15,6 @@ namespace VenueService;
 /// </summary>
 public static class CashOps
 {
-    /// <summary>What a count answers when the counted amounts differ and no comment says why.</summary>
-    public const string AmountsMismatch = "AMOUNTS_MISMATCH";
-
     public static void Map(OpRegistry ops)
     {
         ops.Add("GetDrawerAssignState", AssignState);
@@ -264,12 +261,6 @@ public static class CashOps
                 var sums = store.SumsOf(c.Id);
                 var amounts = (declared ?? []).ToDictionary(d => d.payment_id, d => VenueStore.Money(d.amount));
                 var differs = sums.Tenders.Any(t => amounts.GetValueOrDefault(t.Tender.payment_id) != VenueStore.Expected(sums, t.Tender));
-                if (differs && string.IsNullOrWhiteSpace(comment) && string.IsNullOrWhiteSpace(c.Comment))
-                {
-                    answer.code = AmountsMismatch;
-                    answer.amounts_mismatch = true;
-                    return Reply.Error(answer, "The count differs from what the drawer should hold: add a comment to save it.");
-                }
                 if (c.Status == DrawerCashup.Open) CheckOut(c, who);
                 c.Declared = amounts;
                 c.Status = DrawerCashup.Counted;
@@ -412,12 +403,14 @@ public static class CashOps
         var q = call.Body<CashupListRequest_Api>();
         var store = call.Store;
         var eodNr = q.EodId is { } id ? store.Eods.FirstOrDefault(e => e.Id == id)?.Nr ?? -1 : (int?)null;
-        var rows = store.DrawerCashups.Where(c => (q.Statuses is not { Count: > 0 } || q.Statuses.Contains(c.Status))
+        var rows = store.DrawerCashups.Where(c => (q.Statuses is null || q.Statuses.Contains(c.Status))
                                                   && (q.UserId is null || c.UserId == q.UserId || c.UserName == store.Users.FirstOrDefault(u => u.user_id == q.UserId)?.user_name)
                                                   && (eodNr is null || c.EodNr == eodNr))
             .Select(c => Row(store, c));
-        return Reply.Ok(Listing.Page(rows, q.Search, string.IsNullOrEmpty(q.SortBy) ? Cashup_Api.SortFields.cashup_nr : q.SortBy,
-            string.IsNullOrEmpty(q.SortBy) || q.SortDesc, q.PageIndex, q.PageSize));
+        var page = Listing.Page(rows, q.Search, string.IsNullOrEmpty(q.SortBy) ? Cashup_Api.SortFields.cashup_nr : q.SortBy,
+            string.IsNullOrEmpty(q.SortBy) || q.SortDesc, q.PageIndex, q.PageSize);
+        page.ExtendedFiltersApplied = true;   // the EOD and employee keys are honoured
+        return Reply.Ok(page);
     }
 
     // ---------- Paid in, paid out and the float ----------

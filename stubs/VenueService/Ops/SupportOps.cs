@@ -7,8 +7,9 @@ namespace VenueService;
 
 /// <summary>
 /// Support and upkeep: terminal licences (this service holds none and refuses every key), device
-/// slots, update status (it holds no update package), the SQL runner, the client log, and the
-/// logs of SnapScan, Uber Eats and other outside payments and orders (empty unless seeded).
+/// slots, update status (it holds no update package), the SQL runner, the client log, the
+/// integrations' tests, and the logs of SnapScan, Uber Eats and other outside payments and
+/// orders (empty unless seeded).
 /// </summary>
 public static class SupportOps
 {
@@ -28,11 +29,12 @@ public static class SupportOps
         ops.Add("GetTillUpdateFile", c => Reply.Refuse(404, $"There is no till package \"{c.Body<TillUpdateFileRequest_Api>().file_name}\" here."));
         ops.Add("RunSql", SqlRunner.Run, R.Debug);
         ops.Add("PostClientLog", ClientLog);
-        ops.Add("SendTraceToAzure", c => Reply.Error(new EntityResult_Api<TraceSendResult_Api>(),
-            "This venue service has no trace storage to upload to.", 503), R.SupportSettings);
+        ops.Add("SendTraceToAzure", SendTrace, R.SupportSettings);
         ops.Add("GetOutPayments", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), null)), R.Debug);
         ops.Add("GetSnapScanReceived", c => Reply.Ok(OutPayments(c, c.Body<OutPaymentListRequest_Api>(), "SnapScan")), R.Debug);
         ops.Add("GetOutOrder", c => EntityTables.Get<OutOrderDetail_Api>(c, c.Body<EntityByIdRequest_Api>().Id), R.Debug);
+        ops.Add("GetOutPayment", c => EntityTables.Get<OutPaymentDetail_Api>(c, c.Body<EntityByIdRequest_Api>().Id), R.Debug);
+        ops.Add("RunIntegrationTest", RunIntegrationTest, R.SupportSettings);
         ops.Add("SnapScanAction", SnapScanAction, R.SupportSettings, R.Write);
         ops.Add("GetUberEatsOrders", UberEatsOrders, R.Debug);
         ops.Add("UberEatsSendMenu", c => Reply.Ok(new EntityResult_Api<UberEatsAction_Api>
@@ -133,6 +135,25 @@ public static class SupportOps
         });
     }
 
+    /// <summary>
+    /// Packs the trace logs this service holds (the client log lines it was sent) and keeps the
+    /// pack in memory in place of the cloud storage; this service is the one machine they come from.
+    /// </summary>
+    private static Reply SendTrace(OpCall call)
+    {
+        var req = call.Body<TracePackRequest_Api>();
+        var lines = call.Store.ClientLog.Select(l => $"{DateTimeOffset.FromUnixTimeMilliseconds(l.at_unix_ms):u} {l.level} {l.text}").ToList();
+        call.Store.TracePacks.Add(new TraceFile_Api
+        {
+            file_name = $"trace-{DateTime.UtcNow:yyyyMMdd-HHmmss}{(req.all_pos ? "-allpos" : "")}.log",
+            content_base64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(string.Join('\n', lines))),
+        });
+        return Reply.Ok(new EntityResult_Api<TraceSendResult_Api>
+        {
+            Item = new TraceSendResult_Api { lines = [$"Packed {lines.Count} log lines of this service.", "Logs expected from 1 machine."] },
+        });
+    }
+
     private static Reply ClientLog(OpCall call)
     {
         var req = call.Body<ClientLogRequest_Api>();
@@ -142,7 +163,10 @@ public static class SupportOps
         return Reply.Ok(new BaseApiResponse($"{req.lines?.Count ?? 0} lines kept.", null));
     }
 
-    /// <summary>The outside payments log, filtered as the request asks; <paramref name="type"/> keeps one kind.</summary>
+    /// <summary>
+    /// The outside payments log, filtered as the request asks; <paramref name="type"/> keeps one kind.
+    /// The log keeps each message whole (OutPaymentDetail_Api); a list row leaves the raw body out.
+    /// </summary>
     private static PagedResult_Api<OutPayment_Api> OutPayments(OpCall call, OutPaymentListRequest_Api q, string? type)
     {
         var zone = call.Store.VenueZone();
@@ -156,21 +180,26 @@ public static class SupportOps
             if (TimeSpan.TryParse(q.FromTime, CultureInfo.InvariantCulture, out var ft) && tod < ft) return false;
             return !TimeSpan.TryParse(q.ToTime, CultureInfo.InvariantCulture, out var tt) || tod <= tt;
         }
-        var rows = EntityTables.Rows<OutPayment_Api>(call, where: p =>
+        var rows = EntityTables.Rows<OutPaymentDetail_Api>(call, where: p =>
             (type is null || string.Equals(p.out_type_name, type, StringComparison.OrdinalIgnoreCase))
             && (!q.ErrorsOnly || p.out_is_error)
             && (q.FromEodNr is null || p.out_eod_nr >= q.FromEodNr) && (q.ToEodNr is null || p.out_eod_nr <= q.ToEodNr)
             && (q.SearchGuid is null || p.out_id == q.SearchGuid || p.out_receipt_id == q.SearchGuid)
             && Within(p));
-        return Listing.Page(rows, q.SearchText, q.SortBy ?? OutPayment_Api.SortFields.out_created,
+        var page = Listing.Page(rows.Select(OutPayment_Api (p) => p), q.SearchText, q.SortBy ?? OutPayment_Api.SortFields.out_created,
             q.SortBy is null || q.SortDesc, q.PageIndex, q.PageSize);
+        page.TimeFiltersApplied = true; // Within above applies the time of day
+        return page;
     }
 
     private static Reply SnapScanAction(OpCall call)
     {
         var req = call.Body<SnapScanActionRequest_Api>();
         var ok = (bool done, string text) => Reply.Ok(new EntityResult_Api<SnapScanAction_Api> { Item = new SnapScanAction_Api { ok = done, result_text = text } });
-        var payment = Guid.TryParse(req.id, out var id) ? call.Store.Table<OutPayment_Api>().Find(id) as OutPayment_Api : null;
+        // The diagnostics page asks SnapScan's own server, which this service has no connection to.
+        if (req.action == "get_one" && string.IsNullOrWhiteSpace(req.id)) return ok(false, "Give the SnapScan payment id to fetch.");
+        if (req.action is "get_all" or "get_one") return ok(false, "This venue service has no connection to SnapScan, so it can't fetch payments from it.");
+        var payment = Guid.TryParse(req.id, out var id) ? call.Store.Table<OutPaymentDetail_Api>().Find(id) as OutPaymentDetail_Api : null;
         if (payment is null) return ok(false, $"There is no SnapScan payment {req.id}.");
         switch (req.action)
         {
@@ -185,12 +214,73 @@ public static class SupportOps
         }
     }
 
+    /// <summary>The integrations this service has settings for, each with its tests: id and what it checks.</summary>
+    private static readonly Dictionary<string, (string Group, string[] Keys)> Integrations = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["SnapScan"] = ("snapscan", ["snapscan_merchant_id", "snapscan_api_key"]),
+        ["Zapper"] = ("zapper", ["zapper_merchant_id", "zapper_site_id"]),
+        ["UberEats"] = ("ubereats", ["ubereats_store_id", "ubereats_client_id"]),
+    };
+
+    private static readonly (string Id, string Text)[] IntegrationTests =
+    [
+        ("settings", "the integration is switched on and its keys are filled in"),
+        ("ping", "the integration's server answers"),
+    ];
+
+    /// <summary>
+    /// One test of an integration, or with neither named the list of tests. The settings test
+    /// checks the support settings; the ping test needs the outside server, which this venue
+    /// service has no connection to, so it fails with that reason once the settings pass.
+    /// </summary>
+    private static Reply RunIntegrationTest(OpCall call)
+    {
+        var req = call.Body<IntegrationTestRequest_Api>();
+        IntegrationTest_Api Result(bool ok, string text) => new() { ok = ok, result_text = text };
+        if (string.IsNullOrWhiteSpace(req.integration) && string.IsNullOrWhiteSpace(req.test_id))
+            return Reply.Ok(new EntityResult_Api<IntegrationTest_Api>
+            {
+                Item = Result(true, string.Join("\n", Integrations.Keys.SelectMany(i => IntegrationTests.Select(t => $"{i} {t.Id}: {t.Text}")))),
+            });
+        if (req.integration is null || !Integrations.TryGetValue(req.integration, out var integration))
+            return Reply.Error(new EntityResult_Api<IntegrationTest_Api>(), $"This venue service has no {req.integration} integration.", 404);
+        var test = req.test_id?.Trim();
+        if (!IntegrationTests.Any(t => string.Equals(t.Id, test, StringComparison.OrdinalIgnoreCase)))
+            return Reply.Error(new EntityResult_Api<IntegrationTest_Api>(),
+                $"{req.integration} has no test \"{test}\": the tests are {string.Join(", ", IntegrationTests.Select(t => t.Id))}.", 404);
+        var store = call.Store;
+        var group = store.Settings.First(g => g.settings_group == integration.Group);
+        string? Problem()
+        {
+            if (group.master is { } master && SettingsOps.Value(store, group.settings_group, master) != "1")
+                return $"{req.integration} is switched off in the support settings.";
+            var missing = integration.Keys.Where(k => string.IsNullOrWhiteSpace(SettingsOps.Value(store, group.settings_group, k)))
+                .Select(k => group.items.First(s => s.setting_name == k).setting_label).ToList();
+            return missing.Count > 0 ? $"Not filled in: {string.Join(", ", missing)}." : null;
+        }
+        var problem = Problem();
+        store.Log(call.Caller, "Integration test", $"{req.integration} {test}", problem ?? "settings pass");
+        if (problem is not null) return Reply.Ok(new EntityResult_Api<IntegrationTest_Api> { Item = Result(false, problem) });
+        return Reply.Ok(new EntityResult_Api<IntegrationTest_Api>
+        {
+            Item = string.Equals(test, "settings", StringComparison.OrdinalIgnoreCase)
+                ? Result(true, $"{req.integration} is switched on and every key is filled in.")
+                : Result(false, $"The settings pass, but this venue service has no connection to {req.integration}'s server, so it could not be reached."),
+        });
+    }
+
     private static Reply UberEatsOrders(OpCall call)
     {
         var q = call.Body<UberEatsOrdersRequest_Api>();
+        // Dates (default today) and the time-of-day window narrow the list; an Uber id finds its order whatever the dates.
+        var from = string.IsNullOrEmpty(q.from_date) ? DateTime.Now.ToString("yyyy-MM-dd") : q.from_date;
+        var to = string.IsNullOrEmpty(q.to_date) ? from : q.to_date;
+        bool InWindow(string? at) => at is { Length: >= 16 } && string.CompareOrdinal(at[..10], from) >= 0 && string.CompareOrdinal(at[..10], to) <= 0
+            && (string.IsNullOrEmpty(q.from_time) || string.CompareOrdinal(at[11..16], q.from_time) >= 0)
+            && (string.IsNullOrEmpty(q.to_time) || string.CompareOrdinal(at[11..16], q.to_time) <= 0);
         var rows = EntityTables.Rows<UberEatsOrderRow_Api>(call, where: r =>
             (!q.problems_only || r.is_problem)
-            && (string.IsNullOrEmpty(q.order_id) || r.uber_order_id == q.order_id)
+            && (string.IsNullOrEmpty(q.order_id) ? InWindow(r.placed_at_text) : r.uber_order_id == q.order_id)
             && (string.IsNullOrEmpty(q.order_number) || r.order_number == q.order_number)).ToList();
         if (q.max_rows > 0) rows = rows.Take(q.max_rows).ToList();
         return Reply.Ok(new UberEatsOrdersResponse_Api
@@ -198,6 +288,7 @@ public static class SupportOps
             ubereats_enabled = SettingsOps.Value(call.Store, "ubereats", "ubereats_enabled") == "1",
             store_id = SettingsOps.Value(call.Store, "ubereats", "ubereats_store_id"),
             rows = rows,
+            time_eod_filters_applied = !string.IsNullOrEmpty(q.from_time) || !string.IsNullOrEmpty(q.to_time),
             summary = new UberEatsOrdersSummary_Api
             {
                 total = rows.Count,
