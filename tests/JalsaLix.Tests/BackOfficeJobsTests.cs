@@ -89,13 +89,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
         again.WaitForAssertion(() => Assert.Equal(!was, again.Find(box).HasAttribute("checked")));
     }
 
-    /// <summary>
-    /// FAULT (reported): the page's kinds (guestcheck, salesreceipt, kitchen) go on the wire as
-    /// they are (Components/ReceiptLinesEditor.razor.cs:45), while the contract's receipt_kind is
-    /// record_receipt_output | ppsreport_receipt_output | usr (003 ReceiptLines_Api.cs:45) and the
-    /// stand-in keeps the sales receipt's lines under record_receipt_output: the page finds none.
-    /// </summary>
-    [Fact(Skip = "FAULT: receipt kinds of the page do not match the contract's receipt_kind (see summary)")]
+    [Fact]
     public async Task Receipt_lines_page_shows_the_venues_header_lines()
     {
         await using var ui = await ManagerUiAsync();
