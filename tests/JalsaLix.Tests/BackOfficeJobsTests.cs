@@ -17,7 +17,14 @@ namespace JalsaLix.Tests;
 [Collection(VenueCollection.Name)]
 public sealed class BackOfficeJobsTests(VenueFixture venue)
 {
-    private async Task<Ui> ManagerUiAsync() => new(venue, await venue.SignedInAsync());
+    /// <summary>The manager signed in through the session, as the Login page does.</summary>
+    private async Task<Ui> ManagerUiAsync()
+    {
+        var ui = new Ui(venue);
+        var signedIn = await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1");
+        Assert.True(signedIn.Success, signedIn.Error);
+        return ui;
+    }
 
     private static IRenderedComponent<IComponent> Page(Ui ui, Type page, params (string Name, object Value)[] args)
         => ui.Ctx.Render(b =>
@@ -122,6 +129,33 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
         await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
         var cut = Page(ui, typeof(JalsaLix.Waiter.Shared.Pages.Pos.MyCash));
         cut.WaitForAssertion(() => Assert.Contains("No cash taken yet today", cut.Markup));
+    }
+
+    [Theory]
+    [InlineData(typeof(Taxes), "VAT 15%")]
+    [InlineData(typeof(Discounts), "Staff meal")]
+    [InlineData(typeof(Payments), "SnapScan")]
+    [InlineData(typeof(RevenueCenters), "Restaurant")]
+    [InlineData(typeof(Companies), "Acme Shipping")]
+    [InlineData(typeof(Currencies), "Rand")]
+    [InlineData(typeof(Denominations), "R200")]
+    [InlineData(typeof(DeleteCodes), "Customer changed mind")]
+    [InlineData(typeof(KitchenNotes), "No onions")]
+    [InlineData(typeof(LabelGroups), "Sauces")]
+    [InlineData(typeof(PriceLevels), "Eat in")]
+    [InlineData(typeof(Recipes), "House burger sauce")]
+    [InlineData(typeof(Menus), "Main menu")]
+    [InlineData(typeof(ModifierTemplates), "Burger extras")]
+    [InlineData(typeof(JalsaLix.Waiter.Shared.Pages.Reports.Permissions), "Menu")]
+    [InlineData(typeof(AuditTrailSettings), "Void item")]
+    [InlineData(typeof(EodHistory), "EOD")]
+    [InlineData(typeof(CashupHistory), "Cashup")]
+    public async Task Entity_list_page_shows_the_venues_rows(Type page, string seeded)
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, page);
+        cut.WaitForAssertion(() => Assert.Contains(seeded, cut.Markup), TimeSpan.FromSeconds(5));
+        Assert.DoesNotContain("permission", cut.Markup);
     }
 
     [Fact]
