@@ -454,3 +454,28 @@ public sealed class SendPolicyTests(VenueFixture venue)
         Assert.False(policy.Resent);
     }
 }
+
+/// <summary>001's start-mode choice as read from a PC's folder (AppStartMode.PcModeIn).</summary>
+public sealed class StartModeTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("jalsalix-start-").FullName;
+    public void Dispose() => Directory.Delete(_folder, recursive: true);
+    private void Write(string file, string text) => File.WriteAllText(Path.Combine(_folder, file), text);
+    private JalsaLix.Waiter.App.StartMode Mode => JalsaLix.Waiter.App.AppStartMode.PcModeIn(_folder);
+
+    [Fact]
+    public void The_saved_mode_wins_over_a_pairing_and_only_till_or_web_count_as_saved()
+    {
+        Assert.Equal(JalsaLix.Waiter.App.StartMode.Ask, Mode);
+        Write("till.json", $$"""{"CrId":"{{Guid.NewGuid()}}","Title":"Till 1"}""");
+        Assert.Equal(JalsaLix.Waiter.App.StartMode.Till, Mode);
+        Write("start.json", """{"Mode":"Web"}""");
+        Assert.Equal(JalsaLix.Waiter.App.StartMode.Web, Mode);
+        Write("start.json", """{"Mode":"BackOffice"}""");
+        Assert.Equal(JalsaLix.Waiter.App.StartMode.Till, Mode);
+        Write("start.json", "{ not json");
+        Assert.Equal(JalsaLix.Waiter.App.StartMode.Till, Mode);
+        File.Delete(Path.Combine(_folder, "till.json"));
+        Assert.Equal(JalsaLix.Waiter.App.StartMode.Ask, Mode);
+    }
+}
