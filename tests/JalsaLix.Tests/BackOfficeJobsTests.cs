@@ -1,0 +1,179 @@
+using Bunit;
+using JalsaLix.ApiContracts;
+using JalsaLix.Waiter.Shared.Components;
+using JalsaLix.Waiter.Shared.Pages.Reports;
+using MudBlazor;
+using JalsaLix.Waiter.Shared.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace JalsaLix.Tests;
+
+/// <summary>
+/// The back-office jobs (jobs.md §4): each page rendered with the app's services against the
+/// stand-in, signed in as the manager the way the (missing) sign-in page would leave the client.
+/// </summary>
+[Collection(VenueCollection.Name)]
+public sealed class BackOfficeJobsTests(VenueFixture venue)
+{
+    /// <summary>The manager signed in through the session, as the Login page does.</summary>
+    private async Task<Ui> ManagerUiAsync()
+    {
+        var ui = new Ui(venue);
+        var signedIn = await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1");
+        Assert.True(signedIn.Success, signedIn.Error);
+        return ui;
+    }
+
+    private static IRenderedComponent<IComponent> Page(Ui ui, Type page, params (string Name, object Value)[] args)
+        => ui.Ctx.Render(b =>
+        {
+            b.OpenComponent(0, page);
+            foreach (var (name, value) in args) b.AddAttribute(1, name, value);
+            b.CloseComponent();
+        });
+
+    /// <summary>The venue's names for a list, read back through the client after a dialog saved.</summary>
+    private static readonly Dictionary<Type, Func<JalsaLixApi, Task<IEnumerable<string>>>> Names = new()
+    {
+        [typeof(TaxEditDialog)] = async a => (await a.GetTaxesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.tax_name),
+        [typeof(DiscountEditDialog)] = async a => (await a.GetDiscountsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.discount_name),
+        [typeof(PaymentEditDialog)] = async a => (await a.GetPaymentsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.payment_name),
+        [typeof(RevenueCenterEditDialog)] = async a => (await a.GetRevenueCentersAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.revcenter_name),
+        [typeof(CompanyEditDialog)] = async a => (await a.GetCompaniesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.company_name),
+        [typeof(CurrencyEditDialog)] = async a => (await a.GetCurrenciesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.currency_name),
+        [typeof(BanknoteEditDialog)] = async a => (await a.GetBanknotesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.banknote_name),
+        [typeof(DeleteCodeEditDialog)] = async a => (await a.GetDeleteCodesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.deletecode_name),
+        [typeof(KitchenNoteEditDialog)] = async a => (await a.GetKitchenNotesAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.kitchennote_name),
+        [typeof(LabelGroupEditDialog)] = async a => (await a.GetLabelGroupsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.labelgroup_name),
+        [typeof(PriceLevelEditDialog)] = async a => (await a.GetPriceLevelsAsync(new EntityListRequest_Api { PageSize = 500 })).Value!.Items.Select(x => x.pricelevel_name),
+    };
+
+    /// <summary>
+    /// The create half of each list page's job, through the page's own edit dialog (the lists
+    /// themselves need the person sign-in that is still missing, see the report).
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(TaxEditDialog))]
+    [InlineData(typeof(DiscountEditDialog))]
+    [InlineData(typeof(PaymentEditDialog))]
+    [InlineData(typeof(RevenueCenterEditDialog))]
+    [InlineData(typeof(CompanyEditDialog))]
+    [InlineData(typeof(CurrencyEditDialog))]
+    [InlineData(typeof(BanknoteEditDialog))]
+    [InlineData(typeof(DeleteCodeEditDialog))]
+    [InlineData(typeof(KitchenNoteEditDialog))]
+    [InlineData(typeof(LabelGroupEditDialog))]
+    [InlineData(typeof(PriceLevelEditDialog), Skip = "FAULT: the stand-in serves no CreatePriceLevel (EntityOps.cs:38 registers price levels List+Reorder only) while PriceLevelEditDialog saves through it")]
+    public async Task Edit_dialog_creates_the_entity_at_the_venue(Type dialog)
+    {
+        await using var ui = await ManagerUiAsync();
+        var name = "T" + Guid.NewGuid().ToString("N")[..8];
+        var shown = await ui.Run(() => ui.Get<IDialogService>().ShowAsync(dialog, "New", new DialogParameters()));
+        ui.Type(name);
+        ui.Click("Create");
+        DialogResult? result;
+        try { result = await shown.Result.WaitAsync(TimeSpan.FromSeconds(10)); }
+        catch (TimeoutException) { throw new Xunit.Sdk.XunitException("The dialog stayed open:\n" + ui.Dialogs.Markup); }
+        Assert.False(result!.Canceled);
+        Assert.Contains(name, await Names[dialog](ui.Api));
+    }
+
+    [Fact]
+    public async Task Store_settings_group_saves_a_change_to_the_venue()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(StoreSettingsGroup), ("Group", "restaurant"));
+        cut.WaitForAssertion(() => Assert.Contains("Ask a reason for every void", cut.Markup));
+        var box = "#setting-void-reason-always input";
+        var was = cut.Find(box).HasAttribute("checked");
+        cut.Find(box).Change(!was);
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Save").Click());
+        cut.WaitForAssertion(() => Assert.Contains(ui.Snacks, s => s.Contains("Saved", StringComparison.OrdinalIgnoreCase)));
+
+        var again = Page(ui, typeof(StoreSettingsGroup), ("Group", "restaurant"));
+        again.WaitForAssertion(() => Assert.Equal(!was, again.Find(box).HasAttribute("checked")));
+    }
+
+    [Fact]
+    public async Task Receipt_lines_page_shows_the_venues_header_lines()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(ReceiptLines), ("Kind", "salesreceipt"));
+        cut.WaitForAssertion(() => Assert.Contains("Dock Road 12, Cape Town", cut.Markup));
+    }
+
+    [Fact]
+    public async Task Help_page_shows_the_venues_support_contact()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(BackOfficeHelp));
+        cut.WaitForAssertion(() => Assert.Contains("+27 (0) 11 555 0100", cut.Markup));
+    }
+
+    [Theory]
+    [InlineData(typeof(UberEatsOrders), "The Uber Eats integration is not enabled/configured at this site.")]
+    [InlineData(typeof(SnapScanDiagnostics), "No SnapScan payments recorded.")]
+    [InlineData(typeof(OutPayments), "No messages found for these filters.")]
+    public async Task Integration_log_pages_read_the_venue(Type page, string shown)
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, page);
+        cut.WaitForAssertion(() => Assert.Contains(shown, cut.Markup));
+    }
+
+    [Fact]
+    public async Task My_cash_reads_the_waiters_own_cash_up()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
+        var cut = Page(ui, typeof(JalsaLix.Waiter.Shared.Pages.Pos.MyCash));
+        cut.WaitForAssertion(() => Assert.Contains("No cash taken yet today", cut.Markup));
+    }
+
+    [Theory]
+    [InlineData(typeof(Taxes), "VAT 15%")]
+    [InlineData(typeof(Discounts), "Staff meal")]
+    [InlineData(typeof(Payments), "SnapScan")]
+    [InlineData(typeof(RevenueCenters), "Restaurant")]
+    [InlineData(typeof(Companies), "Acme Shipping")]
+    [InlineData(typeof(Currencies), "Rand")]
+    [InlineData(typeof(Denominations), "R200")]
+    [InlineData(typeof(DeleteCodes), "Customer changed mind")]
+    [InlineData(typeof(KitchenNotes), "No onions")]
+    [InlineData(typeof(LabelGroups), "Sauces")]
+    [InlineData(typeof(PriceLevels), "Eat in")]
+    [InlineData(typeof(Recipes), "House burger sauce")]
+    [InlineData(typeof(Menus), "Main menu")]
+    [InlineData(typeof(ModifierTemplates), "Burger extras")]
+    [InlineData(typeof(JalsaLix.Waiter.Shared.Pages.Reports.Permissions), "Menu")]
+    [InlineData(typeof(AuditTrailSettings), "Void item")]
+    [InlineData(typeof(EodHistory), "EOD")]
+    [InlineData(typeof(CashupHistory), "Cashup")]
+    public async Task Entity_list_page_shows_the_venues_rows(Type page, string seeded)
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, page);
+        cut.WaitForAssertion(() => Assert.Contains(seeded, cut.Markup), TimeSpan.FromSeconds(5));
+        Assert.DoesNotContain("permission", cut.Markup);
+    }
+
+    [Fact]
+    public async Task Entity_list_page_without_a_sign_in_asks_for_one_and_without_a_site_goes_to_sites()
+    {
+        await using (var ui = new Ui(venue))
+        {
+            ui.Get<NavigationManager>().NavigateTo("backoffice/taxes");
+            var cut = ui.Ctx.Render<Taxes>();
+            cut.WaitForAssertion(() => Assert.Contains("Sign in to load this page.", cut.Markup));
+            cut.FindAll("button").Single(b => b.TextContent.Trim() == "Sign in").Click();
+            Assert.EndsWith("/login?returnUrl=backoffice%2Ftaxes", ui.Get<NavigationManager>().Uri);
+        }
+        await using (var ui = await ManagerUiAsync())
+        {
+            ui.Api.UseBaseUrl(null);
+            ui.Ctx.Render<Taxes>();
+            Assert.EndsWith("/sites", ui.Get<NavigationManager>().Uri);
+        }
+    }
+}
