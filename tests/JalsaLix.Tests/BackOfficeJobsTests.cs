@@ -65,7 +65,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [InlineData(typeof(DeleteCodeEditDialog))]
     [InlineData(typeof(KitchenNoteEditDialog))]
     [InlineData(typeof(LabelGroupEditDialog))]
-    [InlineData(typeof(PriceLevelEditDialog), Skip = "FAULT: the stand-in serves no CreatePriceLevel (EntityOps.cs:38 registers price levels List+Reorder only) while PriceLevelEditDialog saves through it")]
+    [InlineData(typeof(PriceLevelEditDialog))]
     public async Task Edit_dialog_creates_the_entity_at_the_venue(Type dialog)
     {
         await using var ui = await ManagerUiAsync();

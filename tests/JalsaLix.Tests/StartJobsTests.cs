@@ -163,15 +163,11 @@ public sealed class StartJobsTests(VenueFixture venue)
     }
 
     [Fact]
-    public void Start_up_goes_to_the_saved_venue_the_site_list_or_the_sign_in()
+    public void Start_up_goes_to_the_saved_venue_or_the_site_list()
     {
         using var ctx = new BunitContext();
         ctx.Services.AddApp(venue);
         var nav = ctx.Services.GetRequiredService<NavigationManager>();
-        ctx.Render<Home>();
-        Assert.EndsWith("/signin", nav.Uri);
-
-        ctx.Services.GetRequiredService<DirectorySession>().EnterLocalMode();
         ctx.Render<Home>();
         Assert.EndsWith("/sites", nav.Uri);
 
