@@ -4,10 +4,11 @@ using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using AngleSharp.Dom;
 
 namespace JalsaLix.Tests;
 
-/// <summary>The report jobs (jobs.md §5) that need no person sign-in in the session.</summary>
+/// <summary>The report jobs (jobs.md §5): each report page rendered with the app's services against the stand-in.</summary>
 [Collection(VenueCollection.Name)]
 public sealed class ReportJobsTests(VenueFixture venue)
 {
@@ -37,5 +38,86 @@ public sealed class ReportJobsTests(VenueFixture venue)
         var refused = await venue.NewApi().GetCurrentEodAsync();
         Assert.False(refused.Success);
         Assert.Equal(401, refused.HttpStatus);
+    }
+
+    /// <summary>The app's services as MauiProgram registers them (ReportShares too, which the report
+    /// pages inject), the venue applied and the manager signed in through the session.</summary>
+    private async Task<BunitContext> ManagerAsync(string url)
+    {
+        var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddApp(venue);
+        ctx.Services.AddSingleton<ReportShares>();
+        ctx.Services.SeedVenue(venue);
+        var signedIn = await ctx.Services.GetRequiredService<WaiterSession>().PasswordSignInAsync("manager", "manager1");
+        Assert.True(signedIn.Success, signedIn.Error);
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo(url);
+        return ctx;
+    }
+
+    /// <summary>Renders the page the navigation manager is at (its route values from the URL).</summary>
+    private static IRenderedComponent<IComponent> Page(BunitContext ctx, Type page, Guid? id = null)
+        => ctx.Render(b => { b.OpenComponent(0, page); if (id is { } v) b.AddAttribute(1, "Id", v); b.CloseComponent(); });
+
+    private static void Sees(IRenderedComponent<IComponent> cut, params string[] texts)
+        => cut.WaitForAssertion(() => { foreach (var t in texts) Assert.Contains(t, cut.Markup); }, TimeSpan.FromSeconds(10));
+
+    [Fact]
+    public async Task Eod_list_shows_the_venue_eods_open_and_closed()
+    {
+        await using var ctx = await ManagerAsync("reports/eod-list");
+        var cut = Page(ctx, typeof(EodList));
+        cut.WaitForAssertion(() => Assert.Matches(@"EOD #2[\s\S]*open[\s\S]*in progress[\s\S]*EOD #1[\s\S]*closed", cut.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    /// <summary>The classic path: EOD summary → an EOD's hub → one of its lists, each from the venue.</summary>
+    [Fact]
+    public async Task Classic_eod_summary_opens_the_hub_and_its_lists_for_that_eod()
+    {
+        await using var ctx = await ManagerAsync("reports/classic/eods");
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        var eods = (await ctx.Services.GetRequiredService<JalsaLixApi>().GetEodsSummaryAsync(0, 10, "eod_nr_DESC", default)).Value!;
+        var first = eods.Single(e => e.eod_nr == 1);
+
+        var summary = Page(ctx, typeof(EodsSummary));
+        Sees(summary, "EOD #1", "EOD #2", "Sales (Total)", "1,505.80");
+        summary.FindAll(".report-card--tappable").First(c => c.TextContent.Contains("EOD #1")).Click();
+        Assert.Contains($"reports/classic/eods/{first.eod_id}", nav.Uri);
+
+        var hub = Page(ctx, typeof(ClassicHub), first.eod_id);
+        Sees(hub, "Employees", "Voids", "Orders", "Item Groups");
+        hub.WaitForAssertion(() => hub.FindAll(".hub-row").First(r => r.TextContent.Contains("Employees")).Click());
+        Assert.Contains("reports/classic/employees", nav.Uri);
+
+        var list = Page(ctx, typeof(ClassicList));
+        Sees(list, "EOD #1", "Walt Waiter", "Sales (Total)");
+        Assert.DoesNotContain("Current EOD", list.Markup);
+    }
+
+    [Fact]
+    public async Task Sales_summary_range_generates_the_figures_for_the_dates()
+    {
+        await using var ctx = await ManagerAsync("reports/sales-summary-range?from=2020-01-01&to=2030-01-01");
+        var cut = Page(ctx, typeof(SalesSummaryRange));
+        Assert.DoesNotContain("Net Sales", cut.Markup);
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Generate").Click());
+        Sees(cut, "Sales Summary - 2020-01-01 - 2030-01-01", "Net Sales", "Cash", "Card", "Food", "Mains");
+    }
+
+    /// <summary>A ReportPage report opened from a link (run=1) runs itself for the link's dates.</summary>
+    [Theory]
+    [InlineData(typeof(ProductMix), "reports/product-mix", "Fish and chips")]
+    [InlineData(typeof(DeletedItems), "reports/deleted-items", "Kitchen error")]
+    public async Task Report_page_link_runs_the_report(Type page, string route, string row)
+    {
+        await using var ctx = await ManagerAsync(route + "?from=2020-01-01&to=2030-01-01&run=1");
+        Sees(Page(ctx, page), "2020-01-01 00:00 - 2030-01-01 23:59", row);
+    }
+
+    [Fact]
+    public async Task Cashup_history_lists_the_venue_cashups()
+    {
+        await using var ctx = await ManagerAsync("backoffice/cashup-history");
+        Sees(Page(ctx, typeof(CashupHistory)), "Drawer A", "Drawer B", "Counted", "Open");
     }
 }
