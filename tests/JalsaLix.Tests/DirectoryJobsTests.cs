@@ -1,0 +1,116 @@
+using Bunit;
+using JalsaLix.Waiter.Shared.Models;
+using JalsaLix.Waiter.Shared.Pages;
+using JalsaLix.Waiter.Shared.Pages.Support;
+using JalsaLix.Waiter.Shared.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace JalsaLix.Tests;
+
+/// <summary>
+/// The jobs that go through the cloud Directory (jobs.md §1, §5 sharing, §6 support): the app's
+/// services pointed at the Directory stand-in (its directory.base setting), whose site is the venue stand-in.
+/// </summary>
+[Collection(VenueCollection.Name)]
+public sealed class DirectoryJobsTests(VenueFixture venue)
+{
+    private const string Owner = "owner@example.test", OwnerPassword = "harbour-owner-1", SiteId = "d1e3fa8c4590830c311a1e03c8c5a39c";
+
+    /// <summary>A web launch (not at a venue) with the Directory's address set; signed in there as the owner when asked.</summary>
+    private async Task<BunitContext> AppAsync(bool signedIn)
+    {
+        var directory = await DirectoryFixture.StartAsync(venue);
+        var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddApp(venue);
+        ctx.Services.AddSingleton<ReportShares>();
+        // Navigation that only moves the address: without the app's router a page that navigates
+        // away would otherwise be handed its new query and run again.
+        ctx.Services.AddSingleton<NavigationManager>(new FixedNav("http://localhost/"));
+        ctx.Services.GetRequiredService<IAppStorage>().SetString(DirectorySitesService.BaseKey, directory);
+        if (signedIn) ctx.Services.GetRequiredService<DirectorySession>().Set(Owner, OwnerPassword);
+        return ctx;
+    }
+
+    private static void Sees(IRenderedComponent<IComponent> cut, string text)
+        => cut.WaitForAssertion(() => Assert.Contains(text, cut.Markup), TimeSpan.FromSeconds(10));
+
+    private static IRenderedComponent<IComponent> Page<T>(BunitContext ctx) where T : IComponent
+        => ctx.Render(b => { b.OpenComponent(0, typeof(T)); b.CloseComponent(); });
+
+    [Fact]
+    public async Task Web_sign_in_refuses_a_wrong_password_and_lands_on_the_account_site()
+    {
+        await using var ctx = await AppAsync(signedIn: false);
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        nav.NavigateTo("signin");
+        var cut = Page<SignIn>(ctx);
+        cut.FindAll("input")[0].Input(Owner);
+        cut.FindAll("input")[1].Input("not-the-password");
+        cut.Find("form").Submit();
+        Sees(cut, "Wrong user name or password.");
+        Assert.EndsWith("signin", nav.Uri);
+
+        cut.FindAll("input")[1].Input(OwnerPassword);
+        cut.Find("form").Submit();
+        cut.WaitForAssertion(() => Assert.EndsWith($"mode?siteId={SiteId}", nav.Uri), TimeSpan.FromSeconds(10));
+        Assert.Equal(Owner, ctx.Services.GetRequiredService<DirectorySession>().UserName);
+    }
+
+    [Fact]
+    public async Task Mode_signs_in_at_the_venue_with_the_directory_pos_token()
+    {
+        await using var ctx = await AppAsync(signedIn: true);
+        // The account's sites, as the sign-in page leaves them.
+        ctx.Services.GetRequiredService<SiteStore>().Import((await ctx.Services.GetRequiredService<DirectorySitesService>().GetSitesAsync()).Sites!);
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo($"mode?siteId={SiteId}");
+        var cut = Page<Mode>(ctx);
+        Sees(cut, "Signed in as");
+        Sees(cut, "Back Office");
+        var api = ctx.Services.GetRequiredService<JalsaLixApi>();
+        Assert.True((await api.GetCurrentEodAsync()).Success, "the venue took the sign-in");
+    }
+
+    /// <summary>A report shared behind a password: the link opens with it, and not with another.</summary>
+    [Fact]
+    public async Task Shared_report_opens_with_its_password_only()
+    {
+        await using var ctx = await AppAsync(signedIn: true);
+        var shares = ctx.Services.GetRequiredService<ReportShares>();
+        var snapshot = new ReportSnapshot
+        {
+            Report = "product-mix", Title = "Product Mix", Period = "2026-12-01 - 2026-12-07", StoresText = "Harbour Grill",
+            Stores = [new ReportSnapshotStore { SiteId = SiteId, Name = "Harbour Grill" }],
+        };
+        var made = await shares.CreateAsync(snapshot, 7, password: true);
+        Assert.Null(made.Error);
+        Assert.False(string.IsNullOrEmpty(made.Password));
+        var token = made.Link!.Split('/')[^1];
+
+        var wrong = await shares.UnlockLinkAsync(token, made.Password + "x");
+        Assert.Null(wrong.Value);
+        Assert.NotNull(wrong.Error);
+
+        var opened = await shares.UnlockLinkAsync(token, made.Password!);
+        Assert.Null(opened.Error);
+        var read = await shares.ReadLinkAsync(token, opened.Value!.Pass, opened.Value.OwnerName, opened.Value.ExpiresUtc, "product-mix");
+        Assert.Null(read.Error);
+        Assert.Equal("Product Mix", read.Value!.Snapshot!.Title);
+        Assert.Equal("2026-12-01 - 2026-12-07", read.Value.Snapshot.Period);
+    }
+
+    [Fact]
+    public async Task Support_home_lists_a_ticket_created_through_the_directory()
+    {
+        await using var ctx = await AppAsync(signedIn: true);
+        var text = "Printer jams " + Guid.NewGuid().ToString("N")[..6];
+        var context = new SupportContext("test", "https://app.example/support/new", "pos", "support/new", "test", "bunit", "1024x768", "en", "UTC");
+        var created = await ctx.Services.GetRequiredService<DirectorySitesService>()
+            .CreateSupportTicketAsync(new SupportNewTicket(SiteId, text, 0, false, context, "https://app.example"));
+        Assert.True(created.Ok, created.Status.ToString());
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("support");
+        Sees(Page<SupportHome>(ctx), text);
+    }
+}
