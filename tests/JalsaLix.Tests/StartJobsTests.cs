@@ -1,5 +1,6 @@
 using Bunit;
 using JalsaLix.ApiContracts;
+using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Pages;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;
@@ -174,5 +175,42 @@ public sealed class StartJobsTests(VenueFixture venue)
         ctx.Services.SeedVenue(venue);
         ctx.Render<Home>();
         Assert.EndsWith("/mode?siteId=local", nav.Uri);
+    }
+
+    [Fact]
+    public async Task Login_page_shows_the_services_refusal_and_a_right_pin_goes_back_where_it_was_sent_from()
+    {
+        await using var ui = new Ui(venue);
+        var nav = ui.Get<NavigationManager>();
+        nav.NavigateTo("login?returnUrl=backoffice%2Ftaxes");
+        var cut = ui.Ctx.Render<Login>();
+        cut.Find("input").Input("0000");
+        cut.Find("form").Submit();
+        cut.WaitForAssertion(() => Assert.Contains("Wrong PIN.", cut.Markup));
+        Assert.Null(ui.Get<WaiterSession>().Current);
+
+        cut.Find("input").Input(VenueFixture.ManagerPin);
+        cut.Find("form").Submit();
+        cut.WaitForAssertion(() => Assert.EndsWith("/backoffice/taxes", nav.Uri));
+        Assert.NotNull(ui.Get<WaiterSession>().Current);
+    }
+
+    [Fact]
+    public async Task Sites_page_applies_the_picked_site_and_goes_to_its_landing()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var api = ctx.Services.AddApp(venue);
+        api.UseBaseUrl(null);
+        var sites = ctx.Services.GetRequiredService<SiteStore>();
+        sites.Import([new Site { Id = "other", Name = "Other Place", ReportsBaseUrl = "http://10.0.0.9/apiv1http" },
+            new Site { Id = "local", Name = "Harbour Grill", ReportsBaseUrl = venue.BaseUrl }]);
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        nav.NavigateTo("sites?returnUrl=backoffice%2Ftaxes");
+        var cut = ctx.Render<Sites>();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Harbour Grill")).Click();
+        Assert.Equal("local", sites.GetSelectedId());
+        Assert.Equal(venue.BaseUrl, api.EffectiveBaseUrl);
+        Assert.EndsWith("/mode?siteId=local&return=backoffice%2Ftaxes", nav.Uri);
     }
 }
