@@ -176,4 +176,51 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
             Assert.EndsWith("/sites", ui.Get<NavigationManager>().Uri);
         }
     }
+
+    [Fact]
+    public async Task Taxes_page_deletes_a_tax_after_the_confirmation()
+    {
+        await using var ui = await ManagerUiAsync();
+        var name = "T" + Guid.NewGuid().ToString("N")[..8];
+        var made = await ui.Api.CreateTaxAsync(new Tax_Api { tax_name = name, tax_rate = 7 });
+        Assert.False(made.Value!.IsError, made.Value.Message);
+        _ = ui.Dialogs;
+        var cut = ui.Ctx.Render<Taxes>();
+        cut.WaitForAssertion(() => cut.FindAll("tr").Single(r => r.TextContent.Contains(name)).QuerySelector("button[aria-label=Delete]")!.Click());
+        ui.Sees($"Delete \"{name}\"? This can't be undone.");
+        ui.Click("Delete");
+        cut.WaitForAssertion(() => Assert.DoesNotContain(name, cut.Markup));
+        Assert.DoesNotContain(name, await Names[typeof(TaxEditDialog)](ui.Api));
+    }
+
+    [Fact]
+    public async Task Discounts_page_moves_a_discount_down_at_the_venue()
+    {
+        await using var ui = await ManagerUiAsync();
+        async Task<List<Guid>> OrderAsync() => (await ui.Api.GetDiscountsAsync(new EntityListRequest_Api { PageSize = 500, SortBy = "discount_display_weight" }))
+            .Value!.Items.Select(d => d.discount_id).ToList();
+        var before = await OrderAsync();
+        var cut = ui.Ctx.Render<Discounts>();
+        cut.WaitForAssertion(() => cut.FindAll("button[aria-label='Move down']")[0].Click());
+        List<Guid> after = [];
+        for (var i = 0; i < 50 && (after = await OrderAsync()).SequenceEqual(before); i++) await Task.Delay(100);
+        Assert.Equal([before[1], before[0], .. before.Skip(2)], after);
+    }
+
+    [Fact]
+    public async Task Sql_runner_shows_a_selects_rows_and_refuses_a_delete_without_where()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = ui.Ctx.Render<SqlRunner>();
+        void Run(string sql)
+        {
+            cut.WaitForAssertion(() => cut.Find("textarea").Change(sql));
+            cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Dry run").Click());
+        }
+        Run("SELECT discount_name FROM Discount");
+        cut.WaitForAssertion(() => Assert.Contains("Staff meal", cut.Markup));
+        Run("DELETE FROM Discount");
+        cut.WaitForAssertion(() => Assert.Contains("An UPDATE or DELETE without WHERE is refused unless Force is on.", cut.Markup));
+        Assert.Contains("Staff meal", await Names[typeof(DiscountEditDialog)](ui.Api));
+    }
 }
