@@ -213,4 +213,30 @@ public sealed class StartJobsTests(VenueFixture venue)
         Assert.Equal(venue.BaseUrl, api.EffectiveBaseUrl);
         Assert.EndsWith("/mode?siteId=local&return=backoffice%2Ftaxes", nav.Uri);
     }
+
+    [Fact]
+    public async Task Till_page_shows_why_a_wrong_code_fails_and_pairs_and_signs_in_with_the_right_one()
+    {
+        // The till program keeps its pairing under its home folder: a fresh one for this test.
+        Environment.SetEnvironmentVariable(JalsaLix.Waiter.App.TillHost.HomeVariable, Directory.CreateTempSubdirectory("till").FullName);
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddApp(venue, platform: s => s.AddSingleton<ITillShell>(sp => new JalsaLix.Waiter.App.TillHost(
+            sp.GetRequiredService<JalsaLixApi>(), sp.GetRequiredService<WaiterSession>(), sp.GetRequiredService<DirectorySession>(), sp.GetRequiredService<SiteStore>())));
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        var cut = ctx.Render<TillStart>();
+        void Click(string label) => cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == label).Click(), TimeSpan.FromSeconds(30));
+        // Nothing answers the network search here, so the page asks for the address.
+        cut.WaitForAssertion(() => Assert.Contains("Site service address", cut.Markup), TimeSpan.FromSeconds(30));
+        cut.FindAll("input")[0].Input(venue.BaseUrl);
+        cut.FindAll("input")[1].Input("000000");
+        Click("Pair");
+        cut.WaitForAssertion(() => Assert.Contains("This pairing code is unknown or has expired", cut.Markup), TimeSpan.FromSeconds(10));
+        Assert.False(((ITillPairing)ctx.Services.GetRequiredService<ITillShell>()).IsPaired);
+
+        cut.FindAll("input")[1].Input(await PairingCodeAsync(Till1));
+        Click("Pair");
+        cut.WaitForAssertion(() => Assert.EndsWith("/pos/restaurant", nav.Uri), TimeSpan.FromSeconds(10));
+        Assert.True(ctx.Services.GetRequiredService<WaiterSession>().IsTill);
+    }
 }
