@@ -239,4 +239,17 @@ public sealed class StartJobsTests(VenueFixture venue)
         cut.WaitForAssertion(() => Assert.EndsWith("/pos/restaurant", nav.Uri), TimeSpan.FromSeconds(10));
         Assert.True(ctx.Services.GetRequiredService<WaiterSession>().IsTill);
     }
+
+    [Fact]
+    public async Task Start_page_lists_the_venue_found_on_the_network_and_uses_the_one_picked()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var api = ctx.Services.AddApp(venue);
+        var start = (WebStartMode)ctx.Services.GetRequiredService<IAppStartMode>();
+        start.Found.Add(FoundService.From(venue.BaseUrl, (await api.GetHelloAtAsync(venue.BaseUrl))!));
+        var cut = ctx.Render<Start>();
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Harbour Grill")).Click());
+        Assert.Equal(venue.BaseUrl, Assert.Single(start.Used).BaseUrl);
+    }
 }
