@@ -220,4 +220,18 @@ public sealed class PosJobsTests(VenueFixture venue)
         Assert.Equal(["ERROR", "WARN"], batch.lines.Select(l => l.level));
         Assert.Contains("paper out", batch.lines[0].text);
     }
+
+    [Fact]
+    public async Task Restaurant_floor_shows_the_venues_open_tables()
+    {
+        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        var opened = await waiter.SendOrderOpAsync(Guid.NewGuid(), new OrderOpCommand_Api { Op = OrderOpNames.OpenOrder, OpId = Guid.NewGuid(),
+            OpenOrder = new OpenOrderArgs_Api { allow_clock_in = true, table_nr = 5 } });
+        Assert.False(opened.Value!.IsError, opened.Value.Message);
+        await using var ui = new Ui(venue);
+        Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.WaiterPin)).Success);
+        var cut = ui.Ctx.Render<JalsaLix.Waiter.Shared.Pages.Pos.PosRestaurant>();
+        // The seeded open tables and the one just opened, each a tile with its number.
+        cut.WaitForAssertion(() => Assert.Subset(cut.FindAll("b").Select(b => b.TextContent).ToHashSet(), new HashSet<string> { "T1", "T3", "T5" }), TimeSpan.FromSeconds(5));
+    }
 }
