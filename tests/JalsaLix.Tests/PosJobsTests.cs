@@ -234,4 +234,17 @@ public sealed class PosJobsTests(VenueFixture venue)
         // The seeded open tables and the one just opened, each a tile with its number.
         cut.WaitForAssertion(() => Assert.Subset(cut.FindAll("b").Select(b => b.TextContent).ToHashSet(), new HashSet<string> { "T1", "T3", "T5" }), TimeSpan.FromSeconds(5));
     }
+
+    [Fact]
+    public async Task Reorder_of_the_last_purchase_opens_a_new_order_with_its_items()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
+        var pick = await ui.Run(() => PosReorder.PickSourceAsync(ui.Get<IDialogService>(), ui.Get<ITillShell>(), ui.Api, false, "last", null, null));
+        Assert.NotNull(pick);
+        var newId = Guid.NewGuid();
+        var made = await ui.Api.ReorderAsNewOrderAsync(newId, pick!.SourceId, true, default, pick.ManagerPin);
+        Assert.False(made.Value!.IsError, made.Value.Message);
+        var order = (await ui.Api.GetOrderAsync(newId)).Value!.Order;
+        Assert.NotEmpty(order.order_items);
+    }
 }
