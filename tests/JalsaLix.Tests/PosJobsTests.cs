@@ -247,4 +247,15 @@ public sealed class PosJobsTests(VenueFixture venue)
         var order = (await ui.Api.GetOrderAsync(newId)).Value!.Order;
         Assert.NotEmpty(order.order_items);
     }
+
+    [Fact]
+    public async Task Item_qty_sets_the_stock_count_typed_on_the_keypad()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.ManagerPin));
+        var edit = ui.Run(() => PosStockEdit.EditQtyAsync(ui.Get<IDialogService>(), ui.Get<ITillShell>(), ui.Api, ui.Get<ISnackbar>(), GarlicBread));
+        ui.Sees("Set QTY for Garlic bread");
+        foreach (var key in new[] { "CL", "1", "2", "OK" }) ui.Click(key);
+        Assert.True(await edit);
+        Assert.Equal(12m, (await ui.Api.GetItemStockQtyAsync(GarlicBread)).Value!.qty_left);
+    }
 }
