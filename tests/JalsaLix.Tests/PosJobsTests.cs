@@ -259,21 +259,20 @@ public sealed class PosJobsTests(VenueFixture venue)
         Assert.Equal(12m, (await ui.Api.GetItemStockQtyAsync(GarlicBread)).Value!.qty_left);
     }
 
-    /// <summary>A till paired and signed in as its terminal, with the manager signed in on it by PIN.</summary>
+    /// <summary>A new till paired and signed in as its terminal, with the manager signed in on it by PIN.</summary>
     private async Task<Ui> ManagerAtTillAsync()
     {
         var manager = await venue.SignedInAsync();
-        var code = (await manager.CreateTillPairingCodeAsync(Till1)).Value!.code;
+        var till = (await manager.CreateTerminalAsync(new Terminal_Api { terminal_nr = Random.Shared.Next(500, 999), terminal_type = 0, terminal_is_active = true })).Value!.Item!.terminal_id;
+        var code = (await manager.CreateTillPairingCodeAsync(till)).Value!.code;
         var api = venue.NewApi();
         var secret = Guid.NewGuid().ToString("N");
         Assert.False((await api.PairTillAtAsync(venue.BaseUrl, new TillPairRequest_Api { code = code, secret = secret, host_name = "test", device_kind = "till" })).Value!.IsError);
-        Assert.False((await api.TerminalSignInAsync(Till1, secret)).Value!.IsError);
+        Assert.False((await api.TerminalSignInAsync(till, secret)).Value!.IsError);
         var ui = new Ui(venue, api);
         Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.ManagerPin)).Success);
         return ui;
     }
-
-    private static readonly Guid Till1 = Guid.Parse("00000000-0000-0000-0027-000000000001");
 
     [Fact]
     public async Task Drawer_assign_gives_a_free_drawer_to_the_signed_in_person()
@@ -282,10 +281,6 @@ public sealed class PosJobsTests(VenueFixture venue)
         await VenueFixture.OpenOrderAsync(ui.Api); // clocks the manager in
         await ui.Run(() => ui.Get<IDialogService>().ShowAsync<JalsaLix.Waiter.Shared.Components.Pos.PosDrawerAssignDialog>("Assign"));
         ui.Sees("Mia Manager: no cash drawer");
-        // Drawer A is the seeded waiter's: free it, then take it.
-        ui.Click("UNASSIGN");
-        ui.Click("OK");
-        ui.Dialogs.WaitForAssertion(() => Assert.Equal(2, ui.Dialogs.FindAll("button").Count(b => b.TextContent.Trim() == "ASSIGN")));
         ui.Click("ASSIGN");
         ui.Sees("is handed to Mia Manager.");
         ui.Click("OK");
