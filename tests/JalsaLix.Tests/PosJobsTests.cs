@@ -220,4 +220,72 @@ public sealed class PosJobsTests(VenueFixture venue)
         Assert.Equal(["ERROR", "WARN"], batch.lines.Select(l => l.level));
         Assert.Contains("paper out", batch.lines[0].text);
     }
+
+    [Fact]
+    public async Task Restaurant_floor_shows_the_venues_open_tables()
+    {
+        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        var opened = await waiter.SendOrderOpAsync(Guid.NewGuid(), new OrderOpCommand_Api { Op = OrderOpNames.OpenOrder, OpId = Guid.NewGuid(),
+            OpenOrder = new OpenOrderArgs_Api { allow_clock_in = true, table_nr = 5 } });
+        Assert.False(opened.Value!.IsError, opened.Value.Message);
+        await using var ui = new Ui(venue);
+        Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.WaiterPin)).Success);
+        var cut = ui.Ctx.Render<JalsaLix.Waiter.Shared.Pages.Pos.PosRestaurant>();
+        // The seeded open tables and the one just opened, each a tile with its number.
+        cut.WaitForAssertion(() => Assert.Subset(cut.FindAll("b").Select(b => b.TextContent).ToHashSet(), new HashSet<string> { "T1", "T3", "T5" }), TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
+    public async Task Reorder_of_the_last_purchase_opens_a_new_order_with_its_items()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
+        var pick = await ui.Run(() => PosReorder.PickSourceAsync(ui.Get<IDialogService>(), ui.Get<ITillShell>(), ui.Api, false, "last", null, null));
+        Assert.NotNull(pick);
+        var newId = Guid.NewGuid();
+        var made = await ui.Api.ReorderAsNewOrderAsync(newId, pick!.SourceId, true, default, pick.ManagerPin);
+        Assert.False(made.Value!.IsError, made.Value.Message);
+        var order = (await ui.Api.GetOrderAsync(newId)).Value!.Order;
+        Assert.NotEmpty(order.order_items);
+    }
+
+    [Fact]
+    public async Task Item_qty_sets_the_stock_count_typed_on_the_keypad()
+    {
+        await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.ManagerPin));
+        var edit = ui.Run(() => PosStockEdit.EditQtyAsync(ui.Get<IDialogService>(), ui.Get<ITillShell>(), ui.Api, ui.Get<ISnackbar>(), GarlicBread));
+        ui.Sees("Set QTY for Garlic bread");
+        foreach (var key in new[] { "CL", "1", "2", "OK" }) ui.Click(key);
+        Assert.True(await edit);
+        Assert.Equal(12m, (await ui.Api.GetItemStockQtyAsync(GarlicBread)).Value!.qty_left);
+    }
+
+    /// <summary>A new till paired and signed in as its terminal, with the manager signed in on it by PIN.</summary>
+    private async Task<Ui> ManagerAtTillAsync()
+    {
+        var manager = await venue.SignedInAsync();
+        var till = (await manager.CreateTerminalAsync(new Terminal_Api { terminal_nr = Random.Shared.Next(500, 999), terminal_type = 0, terminal_is_active = true })).Value!.Item!.terminal_id;
+        var code = (await manager.CreateTillPairingCodeAsync(till)).Value!.code;
+        var api = venue.NewApi();
+        var secret = Guid.NewGuid().ToString("N");
+        Assert.False((await api.PairTillAtAsync(venue.BaseUrl, new TillPairRequest_Api { code = code, secret = secret, host_name = "test", device_kind = "till" })).Value!.IsError);
+        Assert.False((await api.TerminalSignInAsync(till, secret)).Value!.IsError);
+        var ui = new Ui(venue, api);
+        Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.ManagerPin)).Success);
+        return ui;
+    }
+
+    [Fact]
+    public async Task Drawer_assign_gives_a_free_drawer_to_the_signed_in_person()
+    {
+        await using var ui = await ManagerAtTillAsync();
+        await VenueFixture.OpenOrderAsync(ui.Api); // clocks the manager in
+        await ui.Run(() => ui.Get<IDialogService>().ShowAsync<JalsaLix.Waiter.Shared.Components.Pos.PosDrawerAssignDialog>("Assign"));
+        ui.Sees("Mia Manager: no cash drawer");
+        ui.Click("ASSIGN");
+        ui.Sees("is handed to Mia Manager.");
+        ui.Click("OK");
+        var state = (await ui.Api.GetDrawerAssignStateAsync()).Value!;
+        Assert.NotNull(state.target_drawer);
+        ui.Sees("Mia Manager: " + state.target_drawer);
+    }
 }

@@ -1,5 +1,6 @@
 using Bunit;
 using JalsaLix.ApiContracts;
+using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Pages;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;
@@ -174,5 +175,100 @@ public sealed class StartJobsTests(VenueFixture venue)
         ctx.Services.SeedVenue(venue);
         ctx.Render<Home>();
         Assert.EndsWith("/mode?siteId=local", nav.Uri);
+    }
+
+    [Fact]
+    public async Task Login_page_shows_the_services_refusal_and_a_right_pin_goes_back_where_it_was_sent_from()
+    {
+        await using var ui = new Ui(venue);
+        var nav = ui.Get<NavigationManager>();
+        nav.NavigateTo("login?returnUrl=backoffice%2Ftaxes");
+        var cut = ui.Ctx.Render<Login>();
+        cut.Find("input").Input("0000");
+        cut.Find("form").Submit();
+        cut.WaitForAssertion(() => Assert.Contains("Wrong PIN.", cut.Markup));
+        Assert.Null(ui.Get<WaiterSession>().Current);
+
+        cut.Find("input").Input(VenueFixture.ManagerPin);
+        cut.Find("form").Submit();
+        cut.WaitForAssertion(() => Assert.EndsWith("/backoffice/taxes", nav.Uri));
+        Assert.NotNull(ui.Get<WaiterSession>().Current);
+    }
+
+    [Fact]
+    public async Task Sites_page_applies_the_picked_site_and_goes_to_its_landing()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var api = ctx.Services.AddApp(venue);
+        api.UseBaseUrl(null);
+        var sites = ctx.Services.GetRequiredService<SiteStore>();
+        sites.Import([new Site { Id = "other", Name = "Other Place", ReportsBaseUrl = "http://10.0.0.9/apiv1http" },
+            new Site { Id = "local", Name = "Harbour Grill", ReportsBaseUrl = venue.BaseUrl }]);
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        nav.NavigateTo("sites?returnUrl=backoffice%2Ftaxes");
+        var cut = ctx.Render<Sites>();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Harbour Grill")).Click();
+        Assert.Equal("local", sites.GetSelectedId());
+        Assert.Equal(venue.BaseUrl, api.EffectiveBaseUrl);
+        Assert.EndsWith("/mode?siteId=local&return=backoffice%2Ftaxes", nav.Uri);
+    }
+
+    [Fact]
+    public async Task Till_page_shows_why_a_wrong_code_fails_and_pairs_and_signs_in_with_the_right_one()
+    {
+        // The till program keeps its pairing under its home folder: a fresh one for this test.
+        Environment.SetEnvironmentVariable(JalsaLix.Waiter.App.TillHost.HomeVariable, Directory.CreateTempSubdirectory("till").FullName);
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddApp(venue, platform: s => s.AddSingleton<ITillShell>(sp => new JalsaLix.Waiter.App.TillHost(
+            sp.GetRequiredService<JalsaLixApi>(), sp.GetRequiredService<WaiterSession>(), sp.GetRequiredService<DirectorySession>(), sp.GetRequiredService<SiteStore>())));
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        var cut = ctx.Render<TillStart>();
+        void Click(string label) => cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == label).Click(), TimeSpan.FromSeconds(30));
+        // Nothing answers the network search here, so the page asks for the address.
+        cut.WaitForAssertion(() => Assert.Contains("Site service address", cut.Markup), TimeSpan.FromSeconds(30));
+        cut.FindAll("input")[0].Input(venue.BaseUrl);
+        cut.FindAll("input")[1].Input("000000");
+        Click("Pair");
+        cut.WaitForAssertion(() => Assert.Contains("This pairing code is unknown or has expired", cut.Markup), TimeSpan.FromSeconds(10));
+        Assert.False(((ITillPairing)ctx.Services.GetRequiredService<ITillShell>()).IsPaired);
+
+        cut.FindAll("input")[1].Input(await PairingCodeAsync(Till1));
+        Click("Pair");
+        cut.WaitForAssertion(() => Assert.EndsWith("/pos/restaurant", nav.Uri), TimeSpan.FromSeconds(10));
+        Assert.True(ctx.Services.GetRequiredService<WaiterSession>().IsTill);
+    }
+
+    [Fact]
+    public async Task Start_page_lists_the_venue_found_on_the_network_and_uses_the_one_picked()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var api = ctx.Services.AddApp(venue);
+        var start = (WebStartMode)ctx.Services.GetRequiredService<IAppStartMode>();
+        start.Found.Add(FoundService.From(venue.BaseUrl, (await api.GetHelloAtAsync(venue.BaseUrl))!));
+        var cut = ctx.Render<Start>();
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Harbour Grill")).Click());
+        Assert.Equal(venue.BaseUrl, Assert.Single(start.Used).BaseUrl);
+    }
+
+    [Fact]
+    public async Task Pair_device_dialog_makes_a_new_tablet_terminal_and_a_code_a_tablet_pairs_with()
+    {
+        await using var ui = new Ui(venue);
+        Assert.True((await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1")).Success);
+        var shown = await ui.Run(() => ui.Get<MudBlazor.IDialogService>().ShowAsync<JalsaLix.Waiter.Shared.Components.PairDeviceDialog>("Pair a device"));
+        ui.Click("Create code");
+        ui.Dialogs.WaitForAssertion(() => Assert.Matches("^[0-9]{6}$", ui.Dialogs.Find(".pd-code").TextContent.Trim()), TimeSpan.FromSeconds(10));
+        var code = ui.Dialogs.Find(".pd-code").TextContent.Trim();
+        var title = ui.Dialogs.Find(".pd-for").TextContent.Replace("(new)", "").Trim();
+
+        var (host, _, _, _) = Tablet();
+        Assert.Null(await host.PairAsync(venue.BaseUrl, code));
+        Assert.StartsWith(title + " · ", host.Title);
+        ui.Click("Done");
+        var outcome = (JalsaLix.Waiter.Shared.Components.PairDeviceDialog.Outcome)(await shown.Result).Data!;
+        Assert.Equal(title, outcome.Created);
     }
 }
