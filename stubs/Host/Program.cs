@@ -49,6 +49,12 @@ ui.Post(async () =>
     {
         maui = MauiProgram.CreateMauiApp();
         var services = maui.Services;
+        // Windows saves a report's download and prints it (ReportExport/ReportPrint check
+        // OperatingSystem.IsWindows()); this host stands in for Windows, so it says the same.
+        foreach (var (type, name) in new[] { (typeof(ReportExport), nameof(ReportExport.CanDownload)), (typeof(ReportPrint), nameof(ReportPrint.CanPrint)) })
+        {
+            type.GetProperty(name)!.SetValue(services.GetRequiredService(type), true);
+        }
         if ((Option(args, "--directory") ?? Environment.GetEnvironmentVariable("JALSALIX_DIRECTORY")) is { Length: > 0 } directory)
         {
             services.GetRequiredService<IAppStorage>().SetString(DirectorySitesService.BaseKey, directory);

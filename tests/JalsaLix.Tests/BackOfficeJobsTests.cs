@@ -112,6 +112,23 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
         cut.WaitForAssertion(() => Assert.Contains("+27 (0) 11 555 0100", cut.Markup));
     }
 
+    /// <summary>Help → Updater: silent install switched on in the update settings, then an install run on every till PC.</summary>
+    [Fact]
+    public async Task Updater_page_turns_on_silent_install_and_runs_the_install_on_the_till_pcs()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(Updater));
+        _ = ui.Dialogs;
+        cut.WaitForAssertion(() => Assert.Contains("Silent install is off", cut.Markup), TimeSpan.FromSeconds(5));
+        cut.WaitForAssertion(() => cut.Find("#setting-autoupdate-enabled input").Change(true));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Save").Click();
+
+        var again = Page(ui, typeof(Updater));
+        again.WaitForAssertion(() => again.FindAll("button").Single(b => b.TextContent.Trim() == "Install update on all PCs").Click());
+        ui.Click("Install update");
+        again.WaitForAssertion(() => Assert.Contains("This venue service holds no update package.", again.Markup));
+    }
+
     [Theory]
     [InlineData(typeof(UberEatsOrders), "The Uber Eats integration is not enabled/configured at this site.")]
     [InlineData(typeof(SnapScanDiagnostics), "No SnapScan payments recorded.")]

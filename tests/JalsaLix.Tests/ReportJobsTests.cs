@@ -1,4 +1,5 @@
 using Bunit;
+using JalsaLix.Waiter.Shared.Components;
 using JalsaLix.Waiter.Shared.Pages.Reports;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;
@@ -42,11 +43,11 @@ public sealed class ReportJobsTests(VenueFixture venue)
 
     /// <summary>The app's services as MauiProgram registers them (ReportShares too, which the report
     /// pages inject), the venue applied and the manager signed in through the session.</summary>
-    private async Task<BunitContext> ManagerAsync(string url)
+    private async Task<BunitContext> ManagerAsync(string url, Action<IServiceCollection>? platform = null)
     {
         var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.AddApp(venue);
+        ctx.Services.AddApp(venue, platform: platform);
         ctx.Services.AddSingleton<ReportShares>();
         ctx.Services.SeedVenue(venue);
         var signedIn = await ctx.Services.GetRequiredService<WaiterSession>().PasswordSignInAsync("manager", "manager1");
@@ -102,6 +103,36 @@ public sealed class ReportJobsTests(VenueFixture venue)
         Assert.DoesNotContain("Net Sales", cut.Markup);
         cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Generate").Click());
         Sees(cut, "Sales Summary - 2020-01-01 - 2030-01-01", "Net Sales", "Cash", "Card", "Food", "Mains");
+    }
+
+    /// <summary>On Windows (as the host says) the summary downloads as an Excel file and prints.</summary>
+    [Fact]
+    public async Task Sales_summary_range_downloads_its_figures_as_excel_and_prints_them()
+    {
+        await using var ctx = await ManagerAsync("reports/sales-summary-range?from=2020-01-01&to=2030-01-01", s =>
+        {
+            s.AddSingleton(new ReportExport { CanDownload = true });
+            s.AddSingleton(new ReportPrint { CanPrint = true });
+        });
+        var download = ctx.JSInterop.SetupModule(ExcelReportButton.DownloadPath);
+        // The page's tables in screen order, as the export module reads them off the page.
+        ctx.JSInterop.SetupModule(ExcelReportButton.ModulePath).Setup<int[]?>("order", _ => true).SetResult([.. Enumerable.Range(1, 50)]);
+        var print = ctx.JSInterop.SetupModule(PrintReportButton.ModulePath);
+        print.Setup<bool>("compose", _ => true).SetResult(true);
+        var cut = Page(ctx, typeof(SalesSummaryRange));
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Generate").Click());
+        Sees(cut, "Net Sales");
+
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Excel").Click());
+        cut.WaitForAssertion(() => Assert.Contains(download.Invocations, i => i.Identifier == "saveBase64"), TimeSpan.FromSeconds(5));
+        var saved = download.Invocations.Single(i => i.Identifier == "saveBase64");
+        Assert.EndsWith(".xlsx", (string)saved.Arguments[0]!);
+        using var file = new System.IO.Compression.ZipArchive(new MemoryStream(Convert.FromBase64String((string)saved.Arguments[1]!)));
+        var cells = string.Concat(file.Entries.Select(e => new StreamReader(e.Open()).ReadToEnd()));
+        Assert.Contains("Net Sales", cells);
+
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Print / PDF").Click());
+        cut.WaitForAssertion(() => Assert.Contains(print.Invocations, i => i.Identifier == "print"), TimeSpan.FromSeconds(5));
     }
 
     /// <summary>A ReportPage report opened from a link (run=1) runs itself for the link's dates.</summary>

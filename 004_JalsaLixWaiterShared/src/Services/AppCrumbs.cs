@@ -29,6 +29,7 @@ public sealed class AppCrumbs
 
     public List<BreadcrumbItem> BackOffice() => [Here("Back Office")];
     public List<BreadcrumbItem> Help() => Trail("Help", BackOfficeLink);
+    public List<BreadcrumbItem> Updater() => Trail("Updater", BackOfficeLink);
 
     // Back Office lists.
     public List<BreadcrumbItem> Companies() => Trail("Companies", BackOfficeLink);

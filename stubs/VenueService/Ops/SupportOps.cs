@@ -110,7 +110,7 @@ public static class SupportOps
             Item = new UpdateStatus_Api
             {
                 enabled = SettingsOps.Value(store, "maintenance", "autoupdate_enabled") == "1",
-                checkins_enabled = false,
+                checkins_enabled = SettingsOps.Value(store, "maintenance", "desktop_checkins") == "1",
                 service_pc = Environment.MachineName,
                 service_version = store.Venue.app_version,
                 target_version = store.Venue.app_version,
@@ -125,7 +125,8 @@ public static class SupportOps
     {
         var req = call.Body<InstallUpdatesRequest_Api>();
         var terminals = call.Store.Table<Terminal_Api>();
-        var lines = (req.cr_ids ?? []).Select(id => terminals.Find(id) as Terminal_Api is { } t
+        // No registers named is the whole fleet: every active till PC.
+        var lines = (req.cr_ids ?? [.. call.Store.Tills.Select(t => t.terminal_id)]).Select(id => terminals.Find(id) as Terminal_Api is { } t
             ? new InstallUpdateLine_Api { pc = t.terminal_hostname, registers = VenueStore.TerminalTitle(t), cr_ids = [id],
                 result = InstallUpdateResults.Unavailable, text = "This venue service holds no update package." }
             : new InstallUpdateLine_Api { cr_ids = [id], result = InstallUpdateResults.Skipped, text = "There is no such terminal." }).ToList();
