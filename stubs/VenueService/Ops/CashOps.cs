@@ -458,7 +458,7 @@ public static class CashOps
         return Reply.Ok(answer);
     }
 
-    /// <summary>Books a float (log_type 0), paid in (1) or paid out (2) on the caller's cash and prints its slip.</summary>
+    /// <summary>Books a float (log_type 0), paid in (10) or paid out (11) on the caller's cash and prints its slip.</summary>
     private static Reply PaidInOut(OpCall call)
     {
         var req = call.Body<PaidInOutFloatRequest_Api>();

@@ -60,7 +60,8 @@ public sealed class StaffCashup
 /// <summary>A movement of cash on a drawer or staff cash-up: float, paid in, paid out, drop.</summary>
 public sealed class CashLog
 {
-    public const int Float = 0, PaidIn = 1, PaidOut = 2, Drop = 3;
+    // Float, paid in and paid out are the ids the till's reprint filter sends (DrawerPosFunctions.ParseLogType).
+    public const int Float = 0, PaidIn = 10, PaidOut = 11, Drop = 3;
 
     public Guid Id { get; set; }
     public int Nr { get; set; }
