@@ -43,6 +43,7 @@ public static class AppHarness
         services.AddSingleton<IAppStartMode, WebStartMode>();
         services.AddScoped(sp => new LocalHostMode(sp.GetRequiredService<NavigationManager>()));
         services.AddSingleton<LocaleService>();
+        services.AddSingleton<ReportShares>();
         services.AddSingleton<ReportPrint>();
         services.AddSingleton<ReportExport>();
         services.AddSingleton<DashboardLayoutService>();
@@ -130,6 +131,26 @@ public sealed class FixedNav : NavigationManager
 }
 
 /// <summary>
+/// Navigation as the app's web view does it: the address moves at once and the move is announced
+/// afterwards, on the renderer's <see cref="Dispatcher"/>. (bunit's own announces it inside the
+/// caller's render, where a page that navigates from OnParametersSet is handed its new query and
+/// runs again.)
+/// </summary>
+public sealed class WebViewNav : NavigationManager
+{
+    public WebViewNav(string baseUri = "http://localhost/") => Initialize(baseUri, baseUri);
+    public Microsoft.AspNetCore.Components.Dispatcher? Dispatcher { get; set; }
+    protected override void SetNavigationLockState(bool value) { }
+
+    protected override void NavigateToCore(string uri, NavigationOptions options)
+    {
+        Uri = ToAbsoluteUri(uri).ToString();
+        var dispatcher = Dispatcher!;
+        _ = Task.Run(() => dispatcher.InvokeAsync(() => NotifyLocationChanged(false)));
+    }
+}
+
+/// <summary>
 /// The network between the app and the stand-in: requests to <see cref="Lan"/> hosts reach
 /// 127.0.0.1 (as a venue PC on the Wi-Fi would); <see cref="LoseAnswer"/> lets a request reach the
 /// service and then drops its answer, <see cref="FailBefore"/> drops the request before it leaves.
@@ -164,10 +185,10 @@ public sealed class Ui : IAsyncDisposable
     public JalsaLixApi Api { get; }
     private Bunit.IRenderedComponent<MudBlazor.MudDialogProvider>? _dialogs;
 
-    public Ui(VenueFixture venue, JalsaLixApi? api = null)
+    public Ui(VenueFixture venue, JalsaLixApi? api = null, Action<IServiceCollection>? platform = null)
     {
         Ctx.JSInterop.Mode = Bunit.JSRuntimeMode.Loose;
-        Api = Ctx.Services.AddApp(venue, api);
+        Api = Ctx.Services.AddApp(venue, api, platform);
         var sites = Ctx.Services.GetRequiredService<SiteStore>();
         var site = new Site { Id = "local", Name = "Harbour Grill", ReportsBaseUrl = venue.BaseUrl };
         sites.Import([site]);
