@@ -260,12 +260,17 @@ public sealed class PosJobsTests(VenueFixture venue)
     }
 
     /// <summary>A new till paired and signed in as its terminal, with the manager signed in on it by PIN.</summary>
-    private async Task<Ui> ManagerAtTillAsync()
+    private async Task<Ui> ManagerAtTillAsync(VenueNetwork? net = null)
     {
         var manager = await venue.SignedInAsync();
-        var till = (await manager.CreateTerminalAsync(new Terminal_Api { terminal_nr = Random.Shared.Next(500, 999), terminal_type = 0, terminal_is_active = true })).Value!.Item!.terminal_id;
+        // Terminal numbers are unique: a number another test took is drawn again.
+        Terminal_Api? made = null;
+        for (var i = 0; i < 20 && made is null; i++)
+            made = (await manager.CreateTerminalAsync(new Terminal_Api { terminal_nr = Random.Shared.Next(500, 999), terminal_type = 0, terminal_is_active = true })).Value?.Item;
+        var till = made!.terminal_id;
         var code = (await manager.CreateTillPairingCodeAsync(till)).Value!.code;
-        var api = venue.NewApi();
+        var api = net is null ? venue.NewApi() : new JalsaLixApi(new HttpClient(net));
+        api.UseBaseUrl(venue.BaseUrl);
         var secret = Guid.NewGuid().ToString("N");
         Assert.False((await api.PairTillAtAsync(venue.BaseUrl, new TillPairRequest_Api { code = code, secret = secret, host_name = "test", device_kind = "till" })).Value!.IsError);
         Assert.False((await api.TerminalSignInAsync(till, secret)).Value!.IsError);
@@ -287,5 +292,81 @@ public sealed class PosJobsTests(VenueFixture venue)
         var state = (await ui.Api.GetDrawerAssignStateAsync()).Value!;
         Assert.NotNull(state.target_drawer);
         ui.Sees("Mia Manager: " + state.target_drawer);
+    }
+
+    private static readonly Guid Manager = Guid.Parse("00000000-0000-0000-0002-000000000001");
+
+    private static void ClickItem(Ui ui, string text)
+        => ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("button.b5-item").First(b => b.TextContent.Contains(text)).Click());
+
+    [Fact]
+    public async Task Drawer_cashup_checks_out_counts_asks_a_comment_for_a_mismatch_and_prints()
+    {
+        var net = new VenueNetwork();
+        await using var ui = await ManagerAtTillAsync(net);
+        // Whatever drawer another test left with the manager is released, so one of this till's is theirs.
+        await ui.Api.AssignCashDrawerAsync(Manager, 0, false, null);
+        var order = await VenueFixture.OpenOrderAsync(ui.Api);
+        var label = (await ui.Api.AssignCashDrawerAsync(Manager, 1, true, null)).Value!.drawer_name;
+        // A cash sale lands in the drawer.
+        var add = await ui.Api.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.AddItems, OpId = Guid.NewGuid(),
+            AddItems = new AddItemsArgs_Api { lines = [new AddItemLine_Api { article_id = GarlicBread, qty = 1 }] } });
+        var due = add.Value!.Order.order_total_due;
+        var pay = await ui.Api.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.AddPayment, OpId = Guid.NewGuid(),
+            AddPayment = new AddPaymentArgs_Api { payment_id = Cash, amount_brutto = due } });
+        Assert.False(pay.Value!.IsError, pay.Value.Message);
+
+        var fn = new PosFnDispatcher(ui.Get<IDialogService>());
+        DrawerPosFunctions.Register(fn, ui.Get<ITillShell>());
+        var run = ui.Run(() => fn.RunAsync(new PosFnCall(PosFn.CashDrawer_Cashup, null, null, null, false)));
+        ClickItem(ui, label);
+        ui.Click("CASHUP");
+        ui.Sees("Cashup not checked out. Do you want to check-out drawer now?");
+        ui.Click("Yes");
+        ui.Sees(label + " has been checked out");
+        ui.Click("OK");
+        ui.Sees("CASH (count the notes and coins)");
+        ui.Sees($"Expected: {due:N2}");
+        // The count screen reviews the drawer's orders.
+        ui.Click("ORDERS");
+        ui.Sees("Purchase · ");
+        ui.Click("CLOSE");
+
+        ui.Click("1"); // one R200 note: more than the sale
+        ui.Click("OK");
+        ui.Sees("Declared amounts do not match! Please write a comment");
+        ui.Type("Float left in the drawer");
+        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("button").Last(b => b.TextContent.Trim() == "OK").Click());
+        ui.Sees("Print Drawer Cashup #");
+        ui.Click("Yes");
+        await run;
+
+        Assert.Contains(label + " has been counted", ui.Snacks);
+        Assert.Contains("PrintDrawerCashupReport", net.Sent);
+        var row = (await ui.Api.GetCashupsAsync(new EntityListRequest_Api { Search = label, PageSize = 50 })).Value!.Items.Single(c => c.cashup_label == label);
+        Assert.Equal("Counted", row.cashup_status_name);
+        Assert.Equal("Float left in the drawer", row.cashup_comment);
+    }
+
+    [Fact]
+    public async Task Paid_in_out_reprint_steps_back_a_day_and_reprints_the_picked_slip()
+    {
+        var net = new VenueNetwork();
+        var manager = await venue.SignedInAsync();
+        await using var ui = new Ui(venue, new JalsaLixApi(new HttpClient(net)) { BearerToken = manager.BearerToken, UserId = manager.UserId });
+        var fn = new PosFnDispatcher(ui.Get<IDialogService>());
+        DrawerPosFunctions.Register(fn, ui.Get<ITillShell>());
+        var run = ui.Run(() => fn.RunAsync(new PosFnCall(PosFn.PaidInOut_Reprint, "Float", null, null, false)));
+        ui.Sees("(open)");
+        ui.Sees("500.00");
+        Assert.DoesNotContain("300.00", ui.Dialogs.Markup);
+        // The shared drawer's float was the day before.
+        ui.Click("PREV");
+        ui.Sees("300.00");
+        ClickItem(ui, "300.00");
+        ui.Click("REPRINT");
+        await run;
+        Assert.Contains("Reprinting.", ui.Snacks);
+        Assert.Contains("ReprintCashupLog", net.Sent);
     }
 }
