@@ -1,4 +1,5 @@
 using Bunit;
+using JalsaLix.Waiter.Shared.Components.Support;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Pages;
 using JalsaLix.Waiter.Shared.Pages.Support;
@@ -19,13 +20,12 @@ public sealed class DirectoryJobsTests(VenueFixture venue)
     private const string Owner = "owner@example.test", OwnerPassword = "harbour-owner-1", SiteId = "d1e3fa8c4590830c311a1e03c8c5a39c";
 
     /// <summary>A web launch (not at a venue) with the Directory's address set; signed in there as the owner when asked.</summary>
-    private async Task<BunitContext> AppAsync(bool signedIn)
+    private async Task<BunitContext> AppAsync(bool signedIn, JalsaLixApi? api = null)
     {
         var directory = await DirectoryFixture.StartAsync(venue);
         var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.AddApp(venue);
-        ctx.Services.AddSingleton<ReportShares>();
+        ctx.Services.AddApp(venue, api);
         // Navigation that only moves the address: without the app's router a page that navigates
         // away would otherwise be handed its new query and run again.
         ctx.Services.AddSingleton<NavigationManager>(new FixedNav("http://localhost/"));
@@ -112,5 +112,57 @@ public sealed class DirectoryJobsTests(VenueFixture venue)
         Assert.True(created.Ok, created.Status.ToString());
         ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("support");
         Sees(Page<SupportHome>(ctx), text);
+    }
+
+    /// <summary>
+    /// The browser's part of sending a photo: the picked file (by its handle) PUT to the address
+    /// the Directory reserved for it, and for its thumbnail.
+    /// </summary>
+    private sealed class BrowserUpload(Dictionary<string, byte[]> files)
+        : JSRuntimeInvocationHandlerBase<SupportPhotoPicker.PhotoPut>(i => i.Identifier == "upload", false)
+    {
+        protected override async Task<SupportPhotoPicker.PhotoPut> HandleAsync(JSRuntimeInvocation invocation)
+        {
+            _ = base.HandleAsync(invocation);
+            using var http = new HttpClient();
+            var put = await http.PutAsync((string)invocation.Arguments[1]!, new ByteArrayContent(files[(string)invocation.Arguments[0]!]));
+            await http.PutAsync((string)invocation.Arguments[2]!, new ByteArrayContent(files[(string)invocation.Arguments[0]!]));
+            return new SupportPhotoPicker.PhotoPut(put.IsSuccessStatusCode, (int)put.StatusCode);
+        }
+    }
+
+    [Fact]
+    public async Task New_support_request_sends_its_photos_and_the_sites_logs()
+    {
+        var net = new VenueNetwork();
+        await using var ctx = await AppAsync(signedIn: true, new JalsaLixApi(new HttpClient(net)));
+        // The owner's site, applied and signed in at as the manager, whose logs may go along.
+        var dir = ctx.Services.GetRequiredService<DirectorySitesService>();
+        var sites = (await dir.GetSitesAsync()).Sites!;
+        ctx.Services.GetRequiredService<SiteStore>().Import(sites);
+        ctx.Services.GetRequiredService<SiteStore>().Apply(sites.Single(x => x.Id == SiteId), ctx.Services.GetRequiredService<JalsaLixApi>());
+        Assert.True((await ctx.Services.GetRequiredService<WaiterSession>().PasswordSignInAsync("manager", "manager1")).Success);
+        // Two picked files: a picture, and one that only claims to be.
+        var photos = ctx.JSInterop.SetupModule(SupportPhotoPicker.Module);
+        SupportPhotoPicker.PickedPhoto Picked(string handle) => new(handle, "blob:" + handle, 4, 3, 6, 4, 3, handle + ".jpg");
+        photos.Setup<List<SupportPhotoPicker.PickedPhoto>>("pick", _ => true).SetResult([Picked("jpeg"), Picked("text")]);
+        photos.AddInvocationHandler(new BrowserUpload(new() { ["jpeg"] = [0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10], ["text"] = "not a picture"u8.ToArray() }));
+
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        nav.NavigateTo("support/new");
+        var cut = Page<SupportNew>(ctx);
+        var text = "Drawer sticks " + Guid.NewGuid().ToString("N")[..6];
+        cut.WaitForAssertion(() => cut.Find(".support-text textarea").Input(text), TimeSpan.FromSeconds(10));
+        cut.Find("input.support-attach__input").Change("");
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("img[alt^='Photo']").Count));
+        cut.Find(".support-logs input").Change(true);
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Send").Click();
+
+        cut.WaitForAssertion(() => Assert.EndsWith("/support", nav.Uri), TimeSpan.FromSeconds(10));
+        Assert.Contains("Sent - JalsaLix support has your request. 1 photo didn't make it.",
+            ctx.Services.GetRequiredService<MudBlazor.ISnackbar>().ShownSnackbars.Select(x => x.Message));
+        Assert.Contains("SendTraceToAzure", net.Sent);
+        var row = (await dir.ListSupportTicketsAsync("mine")).Value.Items.Single(r => r.Summary == text);
+        Assert.Equal(1, row.PhotoCount);
     }
 }
