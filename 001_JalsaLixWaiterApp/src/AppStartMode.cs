@@ -14,22 +14,25 @@ public static class AppStartMode
 {
     /// <summary>Command line first, then the saved choice, then how the PC
     /// was installed.</summary>
-    public static StartMode Resolve()
+    public static StartMode Resolve() => Resolve(Environment.GetCommandLineArgs(), TillHost.Folder);
+
+    /// <summary><see cref="Resolve()"/> for a given command line and folder.</summary>
+    internal static StartMode Resolve(string[] args, string folder)
     {
         // --choose is tested first, so it wins over every other flag, the environment variable and
         // the saved choice.
-        if (HasArg("--choose")) return StartMode.Ask;
-        if (HasArg("--waiter") || HasArg("--web")) return StartMode.Web;
+        if (HasArg("--choose", args)) return StartMode.Ask;
+        if (HasArg("--waiter", args) || HasArg("--web", args)) return StartMode.Web;
         // JALSALIX_TILL has to be exactly "1"; any other value is ignored.
-        if (HasArg("--till") || Environment.GetEnvironmentVariable("JALSALIX_TILL") == "1")
+        if (HasArg("--till", args) || Environment.GetEnvironmentVariable("JALSALIX_TILL") == "1")
             return StartMode.Till;
 
         // With no flags, the choice saved in start.json is what it goes on as.
-        var saved = Saved;
+        var saved = SavedIn(folder);
         if (saved is not null) return saved.Value;
 
         // A pairing written by a till built before start.json existed
-        if (TillHost.SavedDeviceTitle != null) return StartMode.Till;
+        if (TillHost.DevicePairingIn(folder) != null) return StartMode.Till;
 
         // A PC installed as a till asks; anything else is the web app.
         if (TillUpdater.InstalledAsTill) return StartMode.Ask;
@@ -88,8 +91,8 @@ public static class AppStartMode
     // ------------------------------------------------------------------
     // A flag matches a whole argument, case-insensitively and without
     // culture rules.
-    private static bool HasArg(string arg) =>
-        Environment.GetCommandLineArgs().Any(a => string.Equals(a, arg, StringComparison.OrdinalIgnoreCase));
+    private static bool HasArg(string arg, string[]? args = null) =>
+        (args ?? Environment.GetCommandLineArgs()).Any(a => string.Equals(a, arg, StringComparison.OrdinalIgnoreCase));
 
     // ---- Saved choice (AppData\JalsaLix\start.json) -------------------
     private static string FilePath => Path.Combine(TillHost.Folder, "start.json");
@@ -107,8 +110,6 @@ public static class AppStartMode
         }
         catch { return null; }
     }
-
-    private static StartMode? Saved => SavedIn(TillHost.Folder);
 
     /// <summary>
     /// Only Till and Web can come back from the file; any other text, BackOffice included, reads as

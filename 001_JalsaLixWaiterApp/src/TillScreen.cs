@@ -42,11 +42,13 @@ public static class TillScreen
     /// <summary>Reads <c>--screen name</c> or <c>--screen=name</c> off the command
     /// line. A name that is not a screen of this PC is shown to whoever started the
     /// copy, and the copy exits.</summary>
-    public static void Init()
+    public static void Init() => Init(Environment.GetCommandLineArgs());
+
+    /// <summary><see cref="Init()"/> for a given command line.</summary>
+    internal static void Init(string[] args)
     {
         string value = null;
         bool given = false;
-        string[] args = Environment.GetCommandLineArgs();
         for (int i = 1; i < args.Length; i++)
         {
             string a = args[i];
