@@ -85,7 +85,8 @@ public sealed class FolderStorage : MauiPreferencesStorage
         try
         {
             // Writing a temp file and then moving it over settings.json means a failed write
-            // leaves the old file intact.
+            // leaves the old file intact. A role's folder may not exist yet on its first start.
+            Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
             File.WriteAllText(temp, JsonSerializer.Serialize(_values, new JsonSerializerOptions { WriteIndented = true }));
             File.Move(temp, _path, overwrite: true);
         }

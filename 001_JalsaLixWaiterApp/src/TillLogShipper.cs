@@ -175,7 +175,8 @@ internal sealed class TillLogShipper
     /// Время создания файла: новый файл на том же пути читается с начала.
     /// 15.03.2026
     /// </summary>
-    private static long CreatedTicksOf(FileInfo info) => info.CreationTimeUtc.Ticks;
+    // Elsewhere .NET has no creation time (it reads the last change, moved by every line): only a shorter file counts.
+    private static long CreatedTicksOf(FileInfo info) => OperatingSystem.IsWindows() ? info.CreationTimeUtc.Ticks : 0;
 
     private void SaveCursor(Cursor cursor)
     {
