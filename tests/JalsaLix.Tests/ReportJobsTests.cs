@@ -41,14 +41,13 @@ public sealed class ReportJobsTests(VenueFixture venue)
         Assert.Equal(401, refused.HttpStatus);
     }
 
-    /// <summary>The app's services as MauiProgram registers them (ReportShares too, which the report
-    /// pages inject), the venue applied and the manager signed in through the session.</summary>
+    /// <summary>The app's services as MauiProgram registers them, the venue applied and the manager
+    /// signed in through the session.</summary>
     private async Task<BunitContext> ManagerAsync(string url, Action<IServiceCollection>? platform = null)
     {
         var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         ctx.Services.AddApp(venue, platform: platform);
-        ctx.Services.AddSingleton<ReportShares>();
         ctx.Services.SeedVenue(venue);
         var signedIn = await ctx.Services.GetRequiredService<WaiterSession>().PasswordSignInAsync("manager", "manager1");
         Assert.True(signedIn.Success, signedIn.Error);
