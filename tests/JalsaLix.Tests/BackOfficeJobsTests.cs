@@ -97,6 +97,53 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     }
 
     [Fact]
+    public async Task Support_settings_hub_shows_an_integrations_switch_from_the_venue()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(SupportSettings));
+        cut.WaitForAssertion(() => Assert.Contains("Off", cut.Find("a[href='backoffice/support-settings/zapper']").TextContent));
+    }
+
+    /// <summary>SnapScan switched on with a merchant id: its settings test at the venue then finds only the API key missing.</summary>
+    [Fact]
+    public async Task Support_settings_group_saves_and_its_integration_test_shows_the_venues_answer()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(SupportSettingsGroup), ("Group", "snapscan"));
+        cut.WaitForAssertion(() => cut.Find("#setting-snapscan-enabled input").Change(true));
+        cut.WaitForAssertion(() => cut.Find("#setting-snapscan-merchant-id input").Input("M-1001"));
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Save").Click());
+        cut.WaitForAssertion(() => Assert.Contains(ui.Snacks, s => s.Contains("Saved", StringComparison.OrdinalIgnoreCase)));
+
+        cut.WaitForAssertion(() => cut.FindAll("input").Last().Input("settings"));
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Run test").Click());
+        cut.WaitForAssertion(() => Assert.Contains("Not filled in: API key.", cut.Markup));
+        Assert.Contains("Failed", cut.Markup);
+    }
+
+    [Fact]
+    public async Task Uber_eats_settings_send_the_menu_after_the_confirmation_and_show_the_answer()
+    {
+        await using var ui = await ManagerUiAsync();
+        var cut = Page(ui, typeof(SupportSettingsGroup), ("Group", "ubereats"));
+        _ = ui.Dialogs;
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "SEND Menu").Click());
+        ui.Click("SEND");
+        cut.WaitForAssertion(() => Assert.Contains("Uber Eats is switched off in the support settings.", cut.Markup));
+        Assert.Contains("Not sent", cut.Markup);
+    }
+
+    [Fact]
+    public async Task Maintenance_settings_send_an_updater_setting_to_the_updater_page()
+    {
+        await using var ui = await ManagerUiAsync();
+        var nav = ui.Get<NavigationManager>();
+        nav.NavigateTo("backoffice/support-settings/maintenance?s=autoupdate_enabled");
+        Page(ui, typeof(SupportSettingsGroup), ("Group", "maintenance"));
+        Assert.EndsWith("/backoffice/updater?s=autoupdate_enabled", nav.Uri);
+    }
+
+    [Fact]
     public async Task Receipt_lines_page_shows_the_venues_header_lines()
     {
         await using var ui = await ManagerUiAsync();
