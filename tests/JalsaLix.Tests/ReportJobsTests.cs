@@ -138,6 +138,7 @@ public sealed class ReportJobsTests(VenueFixture venue)
     [Theory]
     [InlineData(typeof(ProductMix), "reports/product-mix", "Fish and chips")]
     [InlineData(typeof(DeletedItems), "reports/deleted-items", "Kitchen error")]
+    [InlineData(typeof(Attendance), "reports/attendance", "Sam Supervisor")]
     public async Task Report_page_link_runs_the_report(Type page, string route, string row)
     {
         await using var ctx = await ManagerAsync(route + "?from=2020-01-01&to=2030-01-01&run=1");
