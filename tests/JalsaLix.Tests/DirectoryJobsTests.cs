@@ -1,7 +1,7 @@
 using Bunit;
 using JalsaLix.Waiter.Shared.Components.Support;
-using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Pages;
+using JalsaLix.Waiter.Shared.Pages.Reports;
 using JalsaLix.Waiter.Shared.Pages.Support;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.AspNetCore.Components;
@@ -32,6 +32,36 @@ public sealed class DirectoryJobsTests(VenueFixture venue)
         ctx.Services.GetRequiredService<IAppStorage>().SetString(DirectorySitesService.BaseKey, directory);
         if (signedIn) ctx.Services.GetRequiredService<DirectorySession>().Set(Owner, OwnerPassword);
         return ctx;
+    }
+
+    /// <summary>The owner's site applied and signed in at as the manager.</summary>
+    private static async Task AtTheSiteAsync(BunitContext ctx)
+    {
+        var sites = (await ctx.Services.GetRequiredService<DirectorySitesService>().GetSitesAsync()).Sites!;
+        ctx.Services.GetRequiredService<SiteStore>().Import(sites);
+        ctx.Services.GetRequiredService<SiteStore>().Apply(sites.Single(x => x.Id == SiteId), ctx.Services.GetRequiredService<JalsaLixApi>());
+        Assert.True((await ctx.Services.GetRequiredService<WaiterSession>().PasswordSignInAsync("manager", "manager1")).Success);
+    }
+
+    /// <summary>Product Mix made at the site, then its Share button and the dialog's choice of who may open it.</summary>
+    private static async Task<IRenderedComponent<MudBlazor.MudDialogProvider>> ShareProductMixAsync(BunitContext ctx, bool password)
+    {
+        await AtTheSiteAsync(ctx);
+        var dialogs = ctx.Render<MudBlazor.MudDialogProvider>();
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("reports/product-mix?from=2020-01-01&to=2030-01-01&run=1");
+        var page = Page<ProductMix>(ctx);
+        Sees(page, "Fish and chips");
+        page.WaitForAssertion(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "Share").Click());
+        if (password) dialogs.WaitForAssertion(() => dialogs.FindAll(".share-report-access input")[1].Click(), TimeSpan.FromSeconds(10));
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Create link").Click(), TimeSpan.FromSeconds(10));
+        return dialogs;
+    }
+
+    private static string Shown(IRenderedComponent<MudBlazor.MudDialogProvider> dialogs, string field)
+    {
+        var value = "";
+        dialogs.WaitForAssertion(() => value = dialogs.Find(field + " input").GetAttribute("value")!, TimeSpan.FromSeconds(10));
+        return value;
     }
 
     private static void Sees(IRenderedComponent<IComponent> cut, string text)
@@ -73,32 +103,44 @@ public sealed class DirectoryJobsTests(VenueFixture venue)
         Assert.True((await api.GetCurrentEodAsync()).Success, "the venue took the sign-in");
     }
 
-    /// <summary>A report shared behind a password: the link opens with it, and not with another.</summary>
+    /// <summary>The report page's Share → a link for Directory users; the link's page opens the shared copy.</summary>
     [Fact]
-    public async Task Shared_report_opens_with_its_password_only()
+    public async Task Report_page_shares_a_link_that_opens_the_shared_copy()
     {
         await using var ctx = await AppAsync(signedIn: true);
-        var shares = ctx.Services.GetRequiredService<ReportShares>();
-        var snapshot = new ReportSnapshot
+        var id = Shown(await ShareProductMixAsync(ctx, password: false), ".share-report-link").Split('/')[^1];
+
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        nav.NavigateTo($"reports/shared/{id}");
+        var opening = ctx.Render<SharedReport>(p => p.Add(x => x.Id, id));
+        opening.WaitForAssertion(() => Assert.EndsWith($"/reports/product-mix?shared={id}", nav.Uri), TimeSpan.FromSeconds(10));
+        var shared = Page<ProductMix>(ctx);
+        Sees(shared, "Shared report — a copy, not live");
+        Sees(shared, "Fish and chips");
+    }
+
+    /// <summary>A password link from the same dialog, opened at /s/{token} by someone with no sign-in.</summary>
+    [Fact]
+    public async Task Password_link_opens_the_report_for_its_password_only()
+    {
+        string link, password;
+        await using (var owner = await AppAsync(signedIn: true))
         {
-            Report = "product-mix", Title = "Product Mix", Period = "2026-12-01 - 2026-12-07", StoresText = "Harbour Grill",
-            Stores = [new ReportSnapshotStore { SiteId = SiteId, Name = "Harbour Grill" }],
-        };
-        var made = await shares.CreateAsync(snapshot, 7, password: true);
-        Assert.Null(made.Error);
-        Assert.False(string.IsNullOrEmpty(made.Password));
-        var token = made.Link!.Split('/')[^1];
-
-        var wrong = await shares.UnlockLinkAsync(token, made.Password + "x");
-        Assert.Null(wrong.Value);
-        Assert.NotNull(wrong.Error);
-
-        var opened = await shares.UnlockLinkAsync(token, made.Password!);
-        Assert.Null(opened.Error);
-        var read = await shares.ReadLinkAsync(token, opened.Value!.Pass, opened.Value.OwnerName, opened.Value.ExpiresUtc, "product-mix");
-        Assert.Null(read.Error);
-        Assert.Equal("Product Mix", read.Value!.Snapshot!.Title);
-        Assert.Equal("2026-12-01 - 2026-12-07", read.Value.Snapshot.Period);
+            var dialogs = await ShareProductMixAsync(owner, password: true);
+            (link, password) = (Shown(dialogs, ".report-link-pair-link"), Shown(dialogs, ".report-link-pair-password"));
+        }
+        await using var ctx = await AppAsync(signedIn: false);
+        var cut = ctx.Render<ReportLink>(p => p.Add(x => x.Token, link.Split('/')[^1]));
+        Sees(cut, "Enter the password to open it.");
+        void Open(string typed)
+        {
+            cut.WaitForAssertion(() => cut.Find(".report-link-password input").Input(typed));
+            cut.WaitForAssertion(() => cut.Find(".report-link-open").Click());
+        }
+        Open(password + "x");
+        Sees(cut, "That password isn't right (4 tries left).");
+        Open(password);
+        Sees(cut, "Fish and chips");
     }
 
     [Fact]
@@ -136,12 +178,9 @@ public sealed class DirectoryJobsTests(VenueFixture venue)
     {
         var net = new VenueNetwork();
         await using var ctx = await AppAsync(signedIn: true, new JalsaLixApi(new HttpClient(net)));
-        // The owner's site, applied and signed in at as the manager, whose logs may go along.
+        // The manager's logs may go along.
+        await AtTheSiteAsync(ctx);
         var dir = ctx.Services.GetRequiredService<DirectorySitesService>();
-        var sites = (await dir.GetSitesAsync()).Sites!;
-        ctx.Services.GetRequiredService<SiteStore>().Import(sites);
-        ctx.Services.GetRequiredService<SiteStore>().Apply(sites.Single(x => x.Id == SiteId), ctx.Services.GetRequiredService<JalsaLixApi>());
-        Assert.True((await ctx.Services.GetRequiredService<WaiterSession>().PasswordSignInAsync("manager", "manager1")).Success);
         // Two picked files: a picture, and one that only claims to be.
         var photos = ctx.JSInterop.SetupModule(SupportPhotoPicker.Module);
         SupportPhotoPicker.PickedPhoto Picked(string handle) => new(handle, "blob:" + handle, 4, 3, 6, 4, 3, handle + ".jpg");
