@@ -259,22 +259,44 @@ public sealed class PosJobsTests(VenueFixture venue)
         Assert.Equal(12m, (await ui.Api.GetItemStockQtyAsync(GarlicBread)).Value!.qty_left);
     }
 
-    /// <summary>A new till paired and signed in as its terminal, with the manager signed in on it by PIN.</summary>
-    private async Task<Ui> ManagerAtTillAsync(VenueNetwork? net = null)
+    /// <summary>The till program's shell (not a kiosk): what differs on a till is that it is one.</summary>
+    private sealed class TillShell : ITillShell
+    {
+        public bool IsTill => true;
+        public bool Familiar => false;
+        public bool IsKitchenScreen => false;
+        public bool HasWindow => false;
+        public bool CanPair => true;
+        public bool ViaInternet => false;
+        public string? ServiceBase => null;
+        public double? CssPxPerMm => null;
+        public void Log(string line) { }
+        public Task ToggleFullScreenAsync() => Task.CompletedTask;
+        public Task ExitAsync(TillExitKind kind) => Task.CompletedTask;
+        public event Action<TillExitKind>? ExitRequested { add { } remove { } }
+        public event Action<string, bool>? DeviceActivity { add { } remove { } }
+    }
+
+    /// <summary>
+    /// A new till paired and signed in as its terminal, with the manager signed in on it by PIN.
+    /// Under a <paramref name="till"/> shell the session signs the till in, so the manager is its operator.
+    /// </summary>
+    private async Task<Ui> ManagerAtTillAsync(VenueNetwork? net = null, TillShell? till = null)
     {
         var manager = await venue.SignedInAsync();
         // Terminal numbers are unique: a number another test took is drawn again.
         Terminal_Api? made = null;
         for (var i = 0; i < 20 && made is null; i++)
             made = (await manager.CreateTerminalAsync(new Terminal_Api { terminal_nr = Random.Shared.Next(500, 999), terminal_type = 0, terminal_is_active = true })).Value?.Item;
-        var till = made!.terminal_id;
-        var code = (await manager.CreateTillPairingCodeAsync(till)).Value!.code;
+        var crId = made!.terminal_id;
+        var code = (await manager.CreateTillPairingCodeAsync(crId)).Value!.code;
         var api = net is null ? venue.NewApi() : new JalsaLixApi(new HttpClient(net));
         api.UseBaseUrl(venue.BaseUrl);
         var secret = Guid.NewGuid().ToString("N");
         Assert.False((await api.PairTillAtAsync(venue.BaseUrl, new TillPairRequest_Api { code = code, secret = secret, host_name = "test", device_kind = "till" })).Value!.IsError);
-        Assert.False((await api.TerminalSignInAsync(till, secret)).Value!.IsError);
-        var ui = new Ui(venue, api);
+        var ui = new Ui(venue, api, till is null ? null : s => s.AddSingleton<ITillShell>(till));
+        var signIn = till is null ? await api.TerminalSignInAsync(crId, secret) : await ui.Get<WaiterSession>().TillSignInAsync(crId, secret);
+        Assert.False(signIn.Value!.IsError);
         Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.ManagerPin)).Success);
         return ui;
     }
@@ -346,6 +368,33 @@ public sealed class PosJobsTests(VenueFixture venue)
         var row = (await ui.Api.GetCashupsAsync(new EntityListRequest_Api { Search = label, PageSize = 50 })).Value!.Items.Single(c => c.cashup_label == label);
         Assert.Equal("Counted", row.cashup_status_name);
         Assert.Equal("Float left in the drawer", row.cashup_comment);
+    }
+
+    [Fact]
+    public async Task Drawer_history_shows_what_this_tills_drawer_holds_and_opens_it()
+    {
+        await using var ui = await ManagerAtTillAsync(till: new TillShell());
+        await ui.Api.AssignCashDrawerAsync(Manager, 0, false, null);
+        var order = await VenueFixture.OpenOrderAsync(ui.Api);
+        await ui.Api.AssignCashDrawerAsync(Manager, 1, true, null);
+        var add = await ui.Api.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.AddItems, OpId = Guid.NewGuid(),
+            AddItems = new AddItemsArgs_Api { lines = [new AddItemLine_Api { article_id = GarlicBread, qty = 1 }] } });
+        var due = add.Value!.Order.order_total_due;
+        await ui.Api.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.AddPayment, OpId = Guid.NewGuid(),
+            AddPayment = new AddPaymentArgs_Api { payment_id = Cash, amount_brutto = due } });
+
+        var fn = new PosFnDispatcher(ui.Get<IDialogService>());
+        DrawerPosFunctions.Register(fn, ui.Get<ITillShell>());
+        var run = ui.Run(() => fn.RunAsync(new PosFnCall(PosFn.CashDrawer_History, null, null, null, false)));
+        // This till's tab is the one shown.
+        ui.Sees(" (this)");
+        ui.Sees($"Cash Orders: {due:N2}");
+        ui.Sees("Cash Drawer B *PUBLIC DRAWER*");
+        ui.Click("OPEN");
+        // Slot A is the manager's own: it opens without a PIN.
+        ui.Dialogs.WaitForAssertion(() => Assert.Contains(ui.Snacks, s => s.StartsWith("Drawer A ") && s.EndsWith(" opening…")));
+        ui.Click("CLOSE");
+        await run;
     }
 
     [Fact]
