@@ -236,6 +236,38 @@ public sealed class PosJobsTests(VenueFixture venue)
     }
 
     [Fact]
+    public async Task Floor_customer_code_makes_a_new_customer_whose_picked_address_rides_on_the_new_order()
+    {
+        await using var ui = new Ui(venue);
+        Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.WaiterPin)).Success);
+        _ = ui.Dialogs;
+        var cut = ui.Ctx.Render<JalsaLix.Waiter.Shared.Pages.Pos.PosRestaurant>();
+        var name = "Guest " + Guid.NewGuid().ToString("N")[..6];
+        cut.WaitForAssertion(() => cut.Find(".pos-typebox-input").Input("CC" + name));
+        cut.Find(".pos-typebox-input").KeyDown("Enter");
+        ui.Sees("No customer found.");
+        ui.Click("NEW");
+        void Field(string label, string text) => ui.Dialogs.WaitForAssertion(() =>
+            ui.Dialogs.FindAll("label.tce-field").First(l => l.TextContent.StartsWith(label)).QuerySelector("input")!.Input(text));
+        Field("Address 1", "1 Dock Rd");
+        ui.Click("ADD ADDRESS");
+        Field("Address 1", "2 Pier St");
+        ui.Click("SAVE");
+        // A waiter may not save customers alone.
+        ui.Sees("A manager's PIN is needed to save customers.");
+        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("input").Last().Input(VenueFixture.ManagerPin));
+        ui.Click("Continue");
+        ui.Sees($"Select {name} address:");
+        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("button").First(b => b.TextContent.Contains("2 Pier St")).Click());
+        cut.WaitForAssertion(() => Assert.Contains("Customer: " + name, cut.Markup));
+
+        cut.FindAll("button").First(b => b.TextContent.Trim() == "New order").Click();
+        var customer = Assert.Single((await ui.Api.GetOrderCustomersAsync(name)).Value!.customers);
+        var address = (await ui.Api.GetOrderCustomerAddressesAsync(customer.customer_id)).Value!.addresses.Single(a => a.address_text == "2 Pier St");
+        Assert.EndsWith($"/pos/order/new?customer={customer.customer_id}&address={address.address_id}", ui.Get<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+
+    [Fact]
     public async Task Reorder_of_the_last_purchase_opens_a_new_order_with_its_items()
     {
         await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
