@@ -7,7 +7,7 @@ using Xunit;
 
 namespace JalsaLix.Tests;
 
-/// <summary>The POS jobs (jobs.md §3): order ops through the runner, and the till's dialogs-driven functions.</summary>
+/// <summary>The POS jobs (jobs.md §3): order ops through the runner, the till's dialog-driven functions and its sign-out.</summary>
 [Collection(VenueCollection.Name)]
 public sealed class PosJobsTests(VenueFixture venue)
 {
@@ -268,6 +268,25 @@ public sealed class PosJobsTests(VenueFixture venue)
     }
 
     [Fact]
+    public async Task A_customer_save_whose_answer_was_lost_goes_again_as_the_same_save()
+    {
+        var net = new VenueNetwork();
+        var manager = await venue.SignedInAsync();
+        await using var ui = new Ui(venue, new JalsaLixApi(new HttpClient(net)) { BearerToken = manager.BearerToken, UserId = manager.UserId });
+        var name = "Guest " + Guid.NewGuid().ToString("N")[..6];
+        var shown = await ui.Run(() => ui.Get<IDialogService>().ShowAsync<JalsaLix.Waiter.Shared.Components.Pos.PosCustomerEditDialog>("New customer",
+            new DialogParameters<JalsaLix.Waiter.Shared.Components.Pos.PosCustomerEditDialog> { { x => x.Customer, new OrderCustomerDetail_Api { customer_name = name } } }));
+        net.LoseAnswer = r => r.RequestUri!.AbsolutePath.EndsWith("/SaveOrderCustomer");
+        ui.Click("SAVE");
+        ui.Sees("Can't reach the POS service - try again.");
+        net.LoseAnswer = _ => false;
+        ui.Click("SAVE");
+        var saved = (OrderCustomer_Api)(await shown.Result).Data!;
+        // The service made the customer on the first tap; the second is the same save, not another customer.
+        Assert.Equal(saved.customer_id, Assert.Single((await ui.Api.GetOrderCustomersAsync(name)).Value!.customers).customer_id);
+    }
+
+    [Fact]
     public async Task Reorder_of_the_last_purchase_opens_a_new_order_with_its_items()
     {
         await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
@@ -346,6 +365,26 @@ public sealed class PosJobsTests(VenueFixture venue)
         var state = (await ui.Api.GetDrawerAssignStateAsync()).Value!;
         Assert.NotNull(state.target_drawer);
         ui.Sees("Mia Manager: " + state.target_drawer);
+    }
+
+    [Fact]
+    public async Task Sign_out_at_a_till_ends_only_the_operator_and_goes_back_to_the_floor()
+    {
+        await using var ui = await ManagerAtTillAsync(till: new TillShell());
+        var session = ui.Get<WaiterSession>();
+        var managerToken = ui.Api.BearerToken;
+        ui.Get<DirectorySession>().EnterLocalMode();
+        var nav = ui.Get<Microsoft.AspNetCore.Components.NavigationManager>();
+        nav.NavigateTo("my-cash");
+        var layout = ui.Ctx.Render<JalsaLix.Waiter.Shared.Layout.MainLayout>(p => p.Add(x => x.Body, b => b.AddContent(0, "My cash")));
+        layout.FindAll("button").First(b => b.TextContent.Trim() == "Sign out").Click();
+
+        layout.WaitForAssertion(() => Assert.Null(session.Operator));
+        Assert.EndsWith("/pos/restaurant", nav.Uri);
+        // The till stays signed in as itself, on its own token: the manager's rights went with them.
+        Assert.True(session.IsTill);
+        Assert.NotEqual(managerToken, ui.Api.BearerToken);
+        Assert.Equal(403, (await ui.Api.GetCashupsAsync(new EntityListRequest_Api())).HttpStatus);
     }
 
     private static readonly Guid Manager = Guid.Parse("00000000-0000-0000-0002-000000000001");
