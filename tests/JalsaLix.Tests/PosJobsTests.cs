@@ -7,7 +7,7 @@ using Xunit;
 
 namespace JalsaLix.Tests;
 
-/// <summary>The POS jobs (jobs.md §3): order ops through the runner, and the till's dialogs-driven functions.</summary>
+/// <summary>The POS jobs (jobs.md §3): order ops through the runner, the till's dialog-driven functions and its sign-out.</summary>
 [Collection(VenueCollection.Name)]
 public sealed class PosJobsTests(VenueFixture venue)
 {
@@ -236,6 +236,57 @@ public sealed class PosJobsTests(VenueFixture venue)
     }
 
     [Fact]
+    public async Task Floor_customer_code_makes_a_new_customer_whose_picked_address_rides_on_the_new_order()
+    {
+        await using var ui = new Ui(venue);
+        Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.WaiterPin)).Success);
+        _ = ui.Dialogs;
+        var cut = ui.Ctx.Render<JalsaLix.Waiter.Shared.Pages.Pos.PosRestaurant>();
+        var name = "Guest " + Guid.NewGuid().ToString("N")[..6];
+        cut.WaitForAssertion(() => cut.Find(".pos-typebox-input").Input("CC" + name));
+        cut.Find(".pos-typebox-input").KeyDown("Enter");
+        ui.Sees("No customer found.");
+        ui.Click("NEW");
+        void Field(string label, string text) => ui.Dialogs.WaitForAssertion(() =>
+            ui.Dialogs.FindAll("label.tce-field").First(l => l.TextContent.StartsWith(label)).QuerySelector("input")!.Input(text));
+        Field("Address 1", "1 Dock Rd");
+        ui.Click("ADD ADDRESS");
+        Field("Address 1", "2 Pier St");
+        ui.Click("SAVE");
+        // A waiter may not save customers alone.
+        ui.Sees("A manager's PIN is needed to save customers.");
+        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("input").Last().Input(VenueFixture.ManagerPin));
+        ui.Click("Continue");
+        ui.Sees($"Select {name} address:");
+        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("button").First(b => b.TextContent.Contains("2 Pier St")).Click());
+        cut.WaitForAssertion(() => Assert.Contains("Customer: " + name, cut.Markup));
+
+        cut.FindAll("button").First(b => b.TextContent.Trim() == "New order").Click();
+        var customer = Assert.Single((await ui.Api.GetOrderCustomersAsync(name)).Value!.customers);
+        var address = (await ui.Api.GetOrderCustomerAddressesAsync(customer.customer_id)).Value!.addresses.Single(a => a.address_text == "2 Pier St");
+        Assert.EndsWith($"/pos/order/new?customer={customer.customer_id}&address={address.address_id}", ui.Get<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task A_customer_save_whose_answer_was_lost_goes_again_as_the_same_save()
+    {
+        var net = new VenueNetwork();
+        var manager = await venue.SignedInAsync();
+        await using var ui = new Ui(venue, new JalsaLixApi(new HttpClient(net)) { BearerToken = manager.BearerToken, UserId = manager.UserId });
+        var name = "Guest " + Guid.NewGuid().ToString("N")[..6];
+        var shown = await ui.Run(() => ui.Get<IDialogService>().ShowAsync<JalsaLix.Waiter.Shared.Components.Pos.PosCustomerEditDialog>("New customer",
+            new DialogParameters<JalsaLix.Waiter.Shared.Components.Pos.PosCustomerEditDialog> { { x => x.Customer, new OrderCustomerDetail_Api { customer_name = name } } }));
+        net.LoseAnswer = r => r.RequestUri!.AbsolutePath.EndsWith("/SaveOrderCustomer");
+        ui.Click("SAVE");
+        ui.Sees("Can't reach the POS service - try again.");
+        net.LoseAnswer = _ => false;
+        ui.Click("SAVE");
+        var saved = (OrderCustomer_Api)(await shown.Result).Data!;
+        // The service made the customer on the first tap; the second is the same save, not another customer.
+        Assert.Equal(saved.customer_id, Assert.Single((await ui.Api.GetOrderCustomersAsync(name)).Value!.customers).customer_id);
+    }
+
+    [Fact]
     public async Task Reorder_of_the_last_purchase_opens_a_new_order_with_its_items()
     {
         await using var ui = new Ui(venue, await venue.SignedInAsync(VenueFixture.WaiterPin));
@@ -259,22 +310,44 @@ public sealed class PosJobsTests(VenueFixture venue)
         Assert.Equal(12m, (await ui.Api.GetItemStockQtyAsync(GarlicBread)).Value!.qty_left);
     }
 
-    /// <summary>A new till paired and signed in as its terminal, with the manager signed in on it by PIN.</summary>
-    private async Task<Ui> ManagerAtTillAsync(VenueNetwork? net = null)
+    /// <summary>The till program's shell (not a kiosk): what differs on a till is that it is one.</summary>
+    private sealed class TillShell : ITillShell
+    {
+        public bool IsTill => true;
+        public bool Familiar => false;
+        public bool IsKitchenScreen => false;
+        public bool HasWindow => false;
+        public bool CanPair => true;
+        public bool ViaInternet => false;
+        public string? ServiceBase => null;
+        public double? CssPxPerMm => null;
+        public void Log(string line) { }
+        public Task ToggleFullScreenAsync() => Task.CompletedTask;
+        public Task ExitAsync(TillExitKind kind) => Task.CompletedTask;
+        public event Action<TillExitKind>? ExitRequested { add { } remove { } }
+        public event Action<string, bool>? DeviceActivity { add { } remove { } }
+    }
+
+    /// <summary>
+    /// A new till paired and signed in as its terminal, with the manager signed in on it by PIN.
+    /// Under a <paramref name="till"/> shell the session signs the till in, so the manager is its operator.
+    /// </summary>
+    private async Task<Ui> ManagerAtTillAsync(VenueNetwork? net = null, TillShell? till = null)
     {
         var manager = await venue.SignedInAsync();
         // Terminal numbers are unique: a number another test took is drawn again.
         Terminal_Api? made = null;
         for (var i = 0; i < 20 && made is null; i++)
             made = (await manager.CreateTerminalAsync(new Terminal_Api { terminal_nr = Random.Shared.Next(500, 999), terminal_type = 0, terminal_is_active = true })).Value?.Item;
-        var till = made!.terminal_id;
-        var code = (await manager.CreateTillPairingCodeAsync(till)).Value!.code;
+        var crId = made!.terminal_id;
+        var code = (await manager.CreateTillPairingCodeAsync(crId)).Value!.code;
         var api = net is null ? venue.NewApi() : new JalsaLixApi(new HttpClient(net));
         api.UseBaseUrl(venue.BaseUrl);
         var secret = Guid.NewGuid().ToString("N");
         Assert.False((await api.PairTillAtAsync(venue.BaseUrl, new TillPairRequest_Api { code = code, secret = secret, host_name = "test", device_kind = "till" })).Value!.IsError);
-        Assert.False((await api.TerminalSignInAsync(till, secret)).Value!.IsError);
-        var ui = new Ui(venue, api);
+        var ui = new Ui(venue, api, till is null ? null : s => s.AddSingleton<ITillShell>(till));
+        var signIn = till is null ? await api.TerminalSignInAsync(crId, secret) : await ui.Get<WaiterSession>().TillSignInAsync(crId, secret);
+        Assert.False(signIn.Value!.IsError);
         Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.ManagerPin)).Success);
         return ui;
     }
@@ -292,6 +365,26 @@ public sealed class PosJobsTests(VenueFixture venue)
         var state = (await ui.Api.GetDrawerAssignStateAsync()).Value!;
         Assert.NotNull(state.target_drawer);
         ui.Sees("Mia Manager: " + state.target_drawer);
+    }
+
+    [Fact]
+    public async Task Sign_out_at_a_till_ends_only_the_operator_and_goes_back_to_the_floor()
+    {
+        await using var ui = await ManagerAtTillAsync(till: new TillShell());
+        var session = ui.Get<WaiterSession>();
+        var managerToken = ui.Api.BearerToken;
+        ui.Get<DirectorySession>().EnterLocalMode();
+        var nav = ui.Get<Microsoft.AspNetCore.Components.NavigationManager>();
+        nav.NavigateTo("my-cash");
+        var layout = ui.Ctx.Render<JalsaLix.Waiter.Shared.Layout.MainLayout>(p => p.Add(x => x.Body, b => b.AddContent(0, "My cash")));
+        layout.FindAll("button").First(b => b.TextContent.Trim() == "Sign out").Click();
+
+        layout.WaitForAssertion(() => Assert.Null(session.Operator));
+        Assert.EndsWith("/pos/restaurant", nav.Uri);
+        // The till stays signed in as itself, on its own token: the manager's rights went with them.
+        Assert.True(session.IsTill);
+        Assert.NotEqual(managerToken, ui.Api.BearerToken);
+        Assert.Equal(403, (await ui.Api.GetCashupsAsync(new EntityListRequest_Api())).HttpStatus);
     }
 
     private static readonly Guid Manager = Guid.Parse("00000000-0000-0000-0002-000000000001");
@@ -346,6 +439,33 @@ public sealed class PosJobsTests(VenueFixture venue)
         var row = (await ui.Api.GetCashupsAsync(new EntityListRequest_Api { Search = label, PageSize = 50 })).Value!.Items.Single(c => c.cashup_label == label);
         Assert.Equal("Counted", row.cashup_status_name);
         Assert.Equal("Float left in the drawer", row.cashup_comment);
+    }
+
+    [Fact]
+    public async Task Drawer_history_shows_what_this_tills_drawer_holds_and_opens_it()
+    {
+        await using var ui = await ManagerAtTillAsync(till: new TillShell());
+        await ui.Api.AssignCashDrawerAsync(Manager, 0, false, null);
+        var order = await VenueFixture.OpenOrderAsync(ui.Api);
+        await ui.Api.AssignCashDrawerAsync(Manager, 1, true, null);
+        var add = await ui.Api.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.AddItems, OpId = Guid.NewGuid(),
+            AddItems = new AddItemsArgs_Api { lines = [new AddItemLine_Api { article_id = GarlicBread, qty = 1 }] } });
+        var due = add.Value!.Order.order_total_due;
+        await ui.Api.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.AddPayment, OpId = Guid.NewGuid(),
+            AddPayment = new AddPaymentArgs_Api { payment_id = Cash, amount_brutto = due } });
+
+        var fn = new PosFnDispatcher(ui.Get<IDialogService>());
+        DrawerPosFunctions.Register(fn, ui.Get<ITillShell>());
+        var run = ui.Run(() => fn.RunAsync(new PosFnCall(PosFn.CashDrawer_History, null, null, null, false)));
+        // This till's tab is the one shown.
+        ui.Sees(" (this)");
+        ui.Sees($"Cash Orders: {due:N2}");
+        ui.Sees("Cash Drawer B *PUBLIC DRAWER*");
+        ui.Click("OPEN");
+        // Slot A is the manager's own: it opens without a PIN.
+        ui.Dialogs.WaitForAssertion(() => Assert.Contains(ui.Snacks, s => s.StartsWith("Drawer A ") && s.EndsWith(" opening…")));
+        ui.Click("CLOSE");
+        await run;
     }
 
     [Fact]
