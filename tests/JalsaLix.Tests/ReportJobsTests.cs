@@ -95,6 +95,19 @@ public sealed class ReportJobsTests(VenueFixture venue)
     }
 
     [Fact]
+    public async Task Eods_list_opens_an_eods_sales_summary()
+    {
+        await using var ctx = await ManagerAsync("reports/eods");
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        var summary = Page(ctx, typeof(EodsSummary));
+        summary.WaitForAssertion(() => summary.FindAll(".report-card--tappable").First(c => c.TextContent.Contains("EOD #1")).Click(), TimeSpan.FromSeconds(10));
+        var id = Guid.Parse(nav.Uri.Split("reports/eods/")[1][..36]);
+
+        var eod = ctx.Render(b => { b.OpenComponent(0, typeof(EodSummary)); b.AddAttribute(1, "EodId", id); b.CloseComponent(); });
+        Sees(eod, "Sales Summary - EOD 1", "1,505.80");
+    }
+
+    [Fact]
     public async Task Sales_summary_range_generates_the_figures_for_the_dates()
     {
         await using var ctx = await ManagerAsync("reports/sales-summary-range?from=2020-01-01&to=2030-01-01");
@@ -139,6 +152,10 @@ public sealed class ReportJobsTests(VenueFixture venue)
     [InlineData(typeof(ProductMix), "reports/product-mix", "Fish and chips")]
     [InlineData(typeof(DeletedItems), "reports/deleted-items", "Kitchen error")]
     [InlineData(typeof(Attendance), "reports/attendance", "Sam Supervisor")]
+    [InlineData(typeof(EodRange), "reports/eod-range", "EOD by EOD")]
+    [InlineData(typeof(SalesComparison), "reports/sales-comparison", "Soft drinks")]
+    [InlineData(typeof(GrowthComparison), "reports/growth-comparison", "Harbour Grill (Pty) Ltd")]
+    [InlineData(typeof(AuditTrail), "reports/audit-trail", "SetCheckDiscount")]
     public async Task Report_page_link_runs_the_report(Type page, string route, string row)
     {
         await using var ctx = await ManagerAsync(route + "?from=2020-01-01&to=2030-01-01&run=1");
