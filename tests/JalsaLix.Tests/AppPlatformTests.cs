@@ -1,12 +1,20 @@
 using System.Diagnostics;
 using System.IO.Pipes;
 using System.Net.Http.Json;
+using System.Net.WebSockets;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using JalsaLix.ApiContracts;
 using JalsaLix.Waiter.App;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Services;
+using Microsoft.AspNetCore.Components.WebView.Maui;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Web.WebView2.Core;
 using Velopack;
 using Xunit;
 
@@ -14,8 +22,8 @@ namespace JalsaLix.Tests;
 
 /// <summary>
 /// 001's own jobs on the PC (001-app.md §4): the start mode, screen roles and their copies, the
-/// shutdown pipe and the restart after an update, the log shipper, the self-update feed, and the
-/// settings kept in files.
+/// shutdown pipe and the restart after an update, the log shipper, the self-update feed, the
+/// settings kept in files, the web view's keys and recovery, and the DEMO window.
 /// </summary>
 [Collection(VenueCollection.Name)]
 public sealed class AppPlatformTests(VenueFixture venue) : IDisposable
@@ -38,6 +46,7 @@ public sealed class AppPlatformTests(VenueFixture venue) : IDisposable
     {
         _running.ForEach(m => m.Dispose());
         Screen(null);
+        Mode();
         foreach (var dir in _made.Append(_dir).Where(Directory.Exists)) Directory.Delete(dir, recursive: true);
     }
 
@@ -52,6 +61,14 @@ public sealed class AppPlatformTests(VenueFixture venue) : IDisposable
         }
         TillScreen.Init(("app " + args).Split(' '));
         _made.Add(TillHost.Folder);
+    }
+
+    /// <summary>This process as a copy that started as a till or a tablet, and as a kiosk; none: a web launch again.</summary>
+    private static void Mode(bool till = false, bool tablet = false, bool kiosk = false)
+    {
+        typeof(MauiProgram).GetProperty(nameof(MauiProgram.TillMode))!.SetValue(null, till);
+        typeof(MauiProgram).GetProperty(nameof(MauiProgram.TabletMode))!.SetValue(null, tablet);
+        typeof(TillKiosk).GetProperty(nameof(TillKiosk.On))!.SetValue(null, kiosk);
     }
 
     private void Paired(string folder)
@@ -309,6 +326,195 @@ public sealed class AppPlatformTests(VenueFixture venue) : IDisposable
         Assert.Equal("3", new FolderStorage(_dir).GetString("c"));
     }
 
+    [Theory]
+    [InlineData("""{"CrId":"00000000-0000-0000-0027-000000000002","CrNr":3,"SiteName":"Terrace","SecretProtected":"AQAA"}""", "Tablet #3 · Terrace")]
+    [InlineData("""{"CrId":"00000000-0000-0000-0027-000000000002","CrNr":3,"SiteName":" "}""", "Tablet #3")]
+    [InlineData("""{"CrNr":3}""", WindowsTabletStore.UnreadableTitle)]
+    [InlineData("{ not json", WindowsTabletStore.UnreadableTitle)]
+    public void A_saved_tablet_pairing_is_named_without_its_secret_and_an_unreadable_one_still_starts_the_device(string file, string title)
+    {
+        File.WriteAllText(Path.Combine(_dir, WindowsTabletStore.FileName), file);
+        Assert.Equal((title, StartMode.Till), (TillHost.DevicePairingIn(_dir), AppStartMode.Resolve(["app"], _dir)));
+    }
+
+    [Theory]
+    [InlineData(true, null, false)]
+    [InlineData(true, "1", true)]
+    [InlineData(false, null, true)]
+    public async Task Browser_keys_are_off_on_a_till_unless_it_runs_windowed(bool till, string? windowed, bool keys)
+    {
+        Mode(till);
+        Environment.SetEnvironmentVariable("JALSALIX_TILL_WINDOWED", windowed);
+        try
+        {
+            await using var page = await TillPage.OpenAsync();
+            Assert.Equal(keys, page.Core.Settings.AreBrowserAcceleratorKeysEnabled);
+        }
+        finally { Environment.SetEnvironmentVariable("JALSALIX_TILL_WINDOWED", null); }
+    }
+
+    [Theory]
+    [InlineData("kiosk RenderProcessExited RenderProcessUnresponsive FrameRenderProcessExited RenderProcessExited", 5, 3)]
+    [InlineData("kiosk BrowserProcessExited", 5, 0)]
+    [InlineData("- BrowserProcessExited", 0, 0)]
+    public async Task A_kiosk_till_reloads_a_failed_page_three_times_in_five_minutes_then_ends_with_5(string failures, int code, int reloads)
+    {
+        // The till ends its own process: the page fails in a run of this assembly on its own (see FailingPage).
+        var start = new ProcessStartInfo("dotnet") { ArgumentList = { "exec", typeof(AppPlatformTests).Assembly.Location },
+            Environment = { [TillHost.HomeVariable] = _dir, [FailuresVariable] = failures } };
+        var (exit, output) = await Run(start, output: true);
+        Assert.Equal((code, reloads), (exit, output.Split('\n').Count(l => l == "reloaded")));
+        var log = File.ReadAllText(Path.Combine(_dir, "till.log"));
+        Assert.Contains("Web view: " + failures.Split(' ')[1] + " (Unexpected, exit code 1)", log);
+        Assert.Equal(code == 5, log.Contains("Kiosk: the web view cannot recover"));
+    }
+
+    private const string FailuresVariable = "JALSALIX_TEST_PAGE_FAILURES";
+
+    /// <summary>
+    /// The run of this assembly on its own that A_kiosk_till_reloads... starts: the till's page fails as the variable lists
+    /// ("kiosk" or "-", then the kinds), and each reload it is told is printed. On a thread of its own, as the page's work
+    /// runs this module's code on other threads and the module is ready only once this returns.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void FailingPage()
+    {
+        if (Environment.GetEnvironmentVariable(FailuresVariable) is not { } failures) return;
+        new Thread(() =>
+        {
+            var kinds = failures.Split(' ');
+            Mode(till: true, kiosk: kinds[0] == "kiosk");
+            var page = TillPage.OpenAsync().GetAwaiter().GetResult();
+            foreach (var kind in kinds.Skip(1))
+                if (page.Fail(Enum.Parse<CoreWebView2ProcessFailedKind>(kind))) Console.WriteLine("reloaded");
+            Environment.Exit(0);
+        }).Start();
+    }
+
+    [Fact]
+    public async Task The_first_finished_page_load_cleans_the_preferences_once_and_not_for_a_role()
+    {
+        Mode(till: true);
+        await using (var page = await TillPage.OpenAsync())
+            for (var i = 0; i < 3; i++) await page.LoadedAsync();
+        // Here MAUI has no preferences to clean: the cleanup says so in the till's log.
+        Assert.Single(TillLog.Split('\n'), l => l.Contains("Preferences cleanup:"));
+
+        Screen("--screen pos");
+        await using (var page = await TillPage.OpenAsync()) await page.LoadedAsync();
+        Assert.DoesNotContain("Preferences cleanup:", TillLog);
+    }
+
+    [Fact]
+    public async Task A_tablet_signed_in_at_a_service_in_demo_mode_marks_its_window_DEMO_until_signed_out()
+    {
+        Mode(tablet: true);
+        // The window's files beside the app (none are in the repo): icon and title bar emblem, each plain and DEMO.
+        var beside = new[] { "JalsaLix_Till.ico", "JalsaLix_Till_Demo.ico", "till_appiconLogo.altform-unplated_targetsize-32.png", "JalsaLix_Till_Demo_32.png" }
+            .Select(f => Path.Combine(AppContext.BaseDirectory, f)).ToArray();
+        foreach (var file in beside) File.WriteAllText(file, "");
+        DispatcherProvider.SetCurrent(new Inline());
+        // The UI thread MAUI's platform sets up: here, any thread.
+        MainThreadHook("SetCustomImplementation", new Func<bool>(() => true), new Action<Action>(a => a()));
+        try
+        {
+            var window = (Window)((IApplication)new App()).CreateWindow(new ActivationState(new MauiContext(new ServiceCollection().BuildServiceProvider())));
+            var bar = window.TitleBar as TitleBar;
+            (string, string?, string?, string?) Marks() => (window.Title, bar?.Title, (bar?.Icon as FileImageSource)?.File, TillDemo.IconPath);
+            Assert.Equal(("JalsaLix Till", "JalsaLix Till", beside[2], beside[0]), Marks());
+
+            var api = venue.NewApi();
+            var session = new WaiterSession(api);
+            _ = new WindowsTabletApp(api, session);
+            var code = (await (await venue.SignedInAsync()).CreateTillPairingCodeAsync(Tablet2)).Value!.code;
+            var secret = Guid.NewGuid().ToString("N");
+            Assert.False((await api.PairTillAtAsync(venue.BaseUrl, new TillPairRequest_Api { code = code, secret = secret, host_name = "test", device_kind = "tablet" })).Value!.IsError);
+            Assert.True((await session.TabletSignInAsync(Tablet2, secret)).Success);
+            Assert.Equal(("JalsaLix Till - DEMO", "JalsaLix Till - DEMO", beside[3], beside[1]), Marks());
+            // A DEMO icon that is not there: the plain one.
+            File.Delete(beside[1]);
+            Assert.Equal(beside[0], TillDemo.IconPath);
+
+            session.Logout();
+            Assert.Equal(("JalsaLix Till", "JalsaLix Till", beside[2], beside[0]), Marks());
+        }
+        finally
+        {
+            TillDemo.Set(false);
+            MainThreadHook("ClearCustomImplementation");
+            DispatcherProvider.SetCurrent(null);
+            Application.Current = null;
+            foreach (var file in beside) File.Delete(file);
+        }
+    }
+
+    private static void MainThreadHook(string name, params object[] args)
+        => typeof(Microsoft.Maui.ApplicationModel.MainThread).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args);
+
+    private static readonly Guid Tablet2 = Guid.Parse("00000000-0000-0000-0027-000000000002");
+
+    /// <summary>The app's page (MainPage) served by the web view stand-in, with this test as its browser.</summary>
+    private sealed class TillPage : IAsyncDisposable
+    {
+        private readonly BlazorWebView _view;
+        private readonly ClientWebSocket _socket = new();
+        private readonly byte[] _buffer = new byte[256];
+        private readonly SemaphoreSlim _loaded = new(0);
+        private Task<WebSocketReceiveResult>? _next;
+
+        private TillPage(BlazorWebView view) => _view = view;
+
+        public CoreWebView2 Core { get; private set; } = null!;
+
+        public static async Task<TillPage> OpenAsync()
+        {
+            // A page takes the dispatcher of the thread it is made on.
+            DispatcherProvider.SetCurrent(new Inline());
+            var page = new TillPage((BlazorWebView)new MainPage().Content);
+            DispatcherProvider.SetCurrent(null);
+            page._view.BlazorWebViewInitialized += (_, e) => page.Core = e.WebView.CoreWebView2;
+            var address = new Uri(await page._view.StartAsync(new ServiceCollection().AddMauiBlazorWebView().BuildServiceProvider(), "http://127.0.0.1:0"));
+            await page._socket.ConnectAsync(new Uri($"ws://{address.Authority}/_bwv"), default);
+            // After the app's own handlers.
+            page.Core.NavigationCompleted += (_, _) => page._loaded.Release();
+            return page;
+        }
+
+        /// <summary>The page's process fails, as WebView2 reports it; true when the page is then told to load again.</summary>
+        public bool Fail(CoreWebView2ProcessFailedKind kind)
+        {
+            typeof(CoreWebView2).GetMethod("OnProcessFailed", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(Core, [kind, CoreWebView2ProcessFailedReason.Unexpected, 1]);
+            _next ??= _socket.ReceiveAsync(_buffer, default);
+            if (!_next.Wait(TimeSpan.FromSeconds(3))) return false;
+            _next = null;
+            return System.Text.Encoding.UTF8.GetString(_buffer).StartsWith("__host:reload");
+        }
+
+        /// <summary>The page finishes loading, and the app has heard it.</summary>
+        public async Task LoadedAsync()
+        {
+            await _socket.SendAsync("__host:loaded"u8.ToArray(), WebSocketMessageType.Text, true, default);
+            Assert.True(await _loaded.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            _socket.Dispose();
+            await _view.StopAsync();
+        }
+    }
+
+    /// <summary>MAUI's dispatcher for any thread, running the work at once.</summary>
+    private sealed class Inline : IDispatcher, IDispatcherProvider
+    {
+        public bool IsDispatchRequired => false;
+        public bool Dispatch(Action action) { action(); return true; }
+        public bool DispatchDelayed(TimeSpan delay, Action action) => throw new NotSupportedException();
+        public IDispatcherTimer CreateTimer() => throw new NotSupportedException();
+        public IDispatcher? GetForCurrentThread() => this;
+    }
+
     /// <summary>Runs the app as this machine starts it (stubs/Host, built beside this project) until it ends.</summary>
     private async Task<(int Code, string Error)> HostAsync(params string[] args)
     {
@@ -321,15 +527,16 @@ public sealed class AppPlatformTests(VenueFixture venue) : IDisposable
         return await Run(start);
     }
 
-    private static async Task<(int, string)> Run(ProcessStartInfo start)
+    /// <summary>Runs a process to its end: its exit code and its error output, or its output.</summary>
+    private static async Task<(int, string)> Run(ProcessStartInfo start, bool output = false)
     {
         start.RedirectStandardError = start.RedirectStandardOutput = true;
         using var p = Process.Start(start)!;
         var error = p.StandardError.ReadToEndAsync();
-        _ = p.StandardOutput.ReadToEndAsync();
+        var printed = p.StandardOutput.ReadToEndAsync();
         using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(2));
         try { await p.WaitForExitAsync(timeout.Token); }
         catch (OperationCanceledException) { p.Kill(entireProcessTree: true); throw; }
-        return (p.ExitCode, await error);
+        return (p.ExitCode, await (output ? printed : error));
     }
 }
