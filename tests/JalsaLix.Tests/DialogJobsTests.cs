@@ -44,16 +44,23 @@ public sealed class DialogJobsTests(VenueFixture venue)
     private static AngleSharp.Dom.IElement Field(Ui ui, string label)
         => ui.Dialogs.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true).QuerySelector("input")!;
 
-    private static void Type(Ui ui, string label, string text) => ui.Dialogs.WaitForAssertion(() => Field(ui, label).Input(text));
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+
+    private static void Type(Ui ui, string label, string text) => ui.Dialogs.WaitForAssertion(() => Field(ui, label).Input(text), Wait);
 
     private IRenderedComponent<MudPopoverProvider> _popovers = null!;
 
     /// <summary>Opens the select labelled <paramref name="label"/> and picks the entry that starts with <paramref name="item"/>.</summary>
     private void Pick(Ui ui, string label, string item)
     {
-        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll(".mud-select").First(c => c.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true)
-            .QuerySelector(".mud-input-control")!.MouseDown());
-        _popovers.WaitForAssertion(() => _popovers.FindAll(".mud-list-item").First(i => i.TextContent.Trim().StartsWith(item)).Click());
+        // The select stays disabled until its entries have loaded.
+        ui.Dialogs.WaitForAssertion(() =>
+        {
+            var select = ui.Dialogs.FindAll(".mud-select").First(c => c.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true);
+            Assert.Null(select.QuerySelector("input[disabled]"));
+            select.QuerySelector(".mud-input-control")!.MouseDown();
+        }, Wait);
+        _popovers.WaitForAssertion(() => _popovers.FindAll(".mud-list-item").First(i => i.TextContent.Trim().StartsWith(item)).Click(), Wait);
     }
 
     private static async Task<IEnumerable<string>> LabelsAsync(JalsaLixApi api)
@@ -156,7 +163,7 @@ public sealed class DialogJobsTests(VenueFixture venue)
     {
         await using var ui = await ManagerUiAsync();
         await Show(ui, new DialogParameters<ArticleEditDialog> { { x => x.GroupId, Mains } });
-        ui.Dialogs.WaitForAssertion(() => Field(ui, field).Change(code));
+        ui.Dialogs.WaitForAssertion(() => Field(ui, field).Change(code), Wait);
         ui.Sees(note + " The POS refuses the save until one of them changes.");
     }
 
