@@ -203,7 +203,7 @@ public class SessionAuditDialog : ComponentBase
 
             builder.OpenElement(45, "td");
             builder.AddAttribute(46, "style", "white-space:nowrap;");
-            builder.AddContent(47, VenueTime.Fmt(row.created, "dd MMM HH:mm:ss", ""));
+            builder.AddContent(47, VenueTime.Fmt(row.created / 1000, "dd MMM HH:mm:ss", ""));
             builder.CloseElement();
 
             builder.OpenElement(49, "td");

@@ -49,7 +49,7 @@ public static class PrintOps
     {
         var req = call.Body<PrintJobsRequest_Api>();
         var store = call.Store;
-        var jobs = store.PrintJobs.Where(j => j.OrderId == req.order_id && (req.op_id is null || j.OpId == req.op_id)).OrderBy(j => j.Created).ToList();
+        var jobs = store.PrintJobs.Where(j => j.OrderId == req.order_id && (req.op_id is null || req.op_id == Guid.Empty || j.OpId == req.op_id)).OrderBy(j => j.Created).ToList();
         return Reply.Ok(new PrintJobsResponse_Api
         {
             printing_enabled = true,
