@@ -151,4 +151,32 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         ui.Click("Close");
         Assert.Equal(1, (await run.WaitAsync(TimeSpan.FromSeconds(10)))!.Printed);
     }
+
+    /// <summary>What each panel must show of the venue's figures, read back through the client.</summary>
+    private static readonly Dictionary<Type, Func<JalsaLixApi, Task<string[]>>> Figures = new()
+    {
+        [typeof(TodaySalesPanel)] = async a => (await a.GetCurrentEodAsync()).Value! is var e ? [$"EOD #{e.eod_nr} (", e.total_brutto.ToString("N2")] : [],
+        [typeof(TaxBreakdownPanel)] = async a => (await a.GetCurrentEodSalesSummaryAsync()).Value!.Section<TaxSumDto>("TaxSums").Where(t => t.TotalBrutto != 0)
+            .SelectMany(t => new[] { (t.Rate * 100).ToString("0.##") + "%", t.TotalBrutto.ToString("N2") }).ToArray(),
+        [typeof(LabourTodayPanel)] = async a => (await a.GetCurrentEodAttendanceAsync()).Value!.Section<AttendanceLogDto>("LogSums")
+            .GroupBy(l => l.User).OrderByDescending(g => g.Sum(l => l.Worked.Ticks)).Take(1).Select(g => g.Key!).ToArray(),
+        [typeof(RecentEodsPanel)] = async a => (await a.GetEodsSummaryAsync(0, 1, "eod_nr_DESC", default)).Value![0] is var e ? [$"EOD #{e.eod_nr}", e.total_brutto.ToString("N2")] : [],
+    };
+
+    /// <summary>Each dashboard panel as the (missing) dashboard hosts it: its configuration and the venue's figures.</summary>
+    [Theory]
+    [InlineData(typeof(TodaySalesPanel))]
+    [InlineData(typeof(TaxBreakdownPanel))]
+    [InlineData(typeof(LabourTodayPanel))]
+    [InlineData(typeof(RecentEodsPanel))]
+    public async Task Dashboard_panel_shows_the_venues_figures(Type panel)
+    {
+        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        await ClosedOrderAsync(waiter);
+        await using var ui = await ManagerUiAsync();
+        var figures = await Figures[panel](ui.Api);
+        Assert.NotEmpty(figures);
+        var cut = ui.Ctx.Render(b => { b.OpenComponent(0, panel); b.AddAttribute(1, "Config", new DashboardPanel()); b.CloseComponent(); });
+        cut.WaitForAssertion(() => { foreach (var f in figures) Assert.Contains(f, cut.Markup); }, TimeSpan.FromSeconds(10));
+    }
 }
