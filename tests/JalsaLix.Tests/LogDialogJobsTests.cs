@@ -17,7 +17,7 @@ namespace JalsaLix.Tests;
 [Collection(VenueCollection.Name)]
 public sealed class LogDialogJobsTests(VenueFixture venue)
 {
-    private static readonly Guid GarlicBread = Guid.Parse("00000000-0000-0000-0010-000000000001");
+    private static readonly Guid Burger = Guid.Parse("00000000-0000-0000-0010-000000000003");
     private static readonly Guid Cash = Guid.Parse("00000000-0000-0000-0012-000000000001");
 
     /// <summary>The manager signed in through the session, as the Login page does.</summary>
@@ -29,7 +29,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         return ui;
     }
 
-    /// <summary>A waiter's order of garlic bread, sent to the kitchen, paid cash and closed.</summary>
+    /// <summary>A waiter's order of a burger, sent to the kitchen, paid cash and closed.</summary>
     private static async Task<(Guid Id, string Number)> ClosedOrderAsync(JalsaLixApi waiter)
     {
         var id = await VenueFixture.OpenOrderAsync(waiter);
@@ -40,7 +40,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
             Assert.False(r.IsError, r.Message);
             return r;
         }
-        await Op(new() { Op = OrderOpNames.AddItems, AddItems = new AddItemsArgs_Api { lines = [new AddItemLine_Api { article_id = GarlicBread, qty = 1 }] } });
+        await Op(new() { Op = OrderOpNames.AddItems, AddItems = new AddItemsArgs_Api { lines = [new AddItemLine_Api { article_id = Burger, qty = 1 }] } });
         var sent = await Op(new() { Op = OrderOpNames.SendToKitchen, SendToKitchen = new SendToKitchenArgs_Api() });
         await Op(new() { Op = OrderOpNames.AddPayment, AddPayment = new AddPaymentArgs_Api { payment_id = Cash, amount_brutto = sent.Order.order_total_due } });
         var done = await Op(new() { Op = OrderOpNames.FinalizeOrder, FinalizeOrder = new FinalizeOrderArgs_Api() });
@@ -114,7 +114,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         var ticket = (await ui.Api.GetKitchenTicketsAsync(new KTicketListRequest_Api { PageSize = 500 })).Value!.Items.First(t => t.receipt_id == order);
         await ui.Run(() => ui.Get<IDialogService>().ShowAsync<KTicketDialog>("Ticket", new DialogParameters<KTicketDialog> { { x => x.TicketId, ticket.ticket_id } }));
         var shown = await ShownAsync(ui, "mud-progress-linear");
-        Assert.Contains("Garlic bread", shown);
+        Assert.Contains("Beef burger", shown);
         Assert.Contains("Receipt #" + number, shown);
     }
 
@@ -180,16 +180,17 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         cut.WaitForAssertion(() => { foreach (var f in figures) Assert.Contains(f, cut.Markup); }, TimeSpan.FromSeconds(10));
     }
 
-    /// <summary>A staff cash-up opened for the waiter through the picker, then a cash-in booked on it with its comment.</summary>
+    /// <summary>A staff cash-up opened for an employee through the picker, then a cash-in booked on it with its comment.</summary>
     [Fact]
     public async Task Staff_cash_move_opens_a_cash_up_and_books_a_cash_in()
     {
-        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        // The supervisor's: a waiter's own cash-up is what My cash reads.
+        var staff = await venue.SignedInAsync(VenueFixture.SupervisorPin);
         await using var ui = await ManagerUiAsync();
         var open = await ui.Run(() => ui.Get<IDialogService>().ShowAsync<StaffCashMoveDialog>("Open", new DialogParameters<StaffCashMoveDialog>
-            { { x => x.Employees, [new EmployeeLookup_Api { employee_id = waiter.UserId, employee_name = "Walt Waiter" }] } }));
+            { { x => x.Employees, [new EmployeeLookup_Api { employee_id = staff.UserId, employee_name = "Sam Supervisor" }] } }));
         var pick = ui.Dialogs.FindComponent<MudSelect<Guid?>>();
-        await pick.InvokeAsync(() => pick.Instance.ValueChanged.InvokeAsync(waiter.UserId));
+        await pick.InvokeAsync(() => pick.Instance.ValueChanged.InvokeAsync(staff.UserId));
         ui.Click("Open");
         var cashup = ((UserCashupActionResponse_Api)(await open.Result.WaitAsync(TimeSpan.FromSeconds(10)))!.Data!).cashup.user_cashup_id;
 
