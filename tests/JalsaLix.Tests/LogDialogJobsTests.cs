@@ -140,6 +140,22 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         ui.Sees(slip);
     }
 
+    /// <summary>A copy needs the authorise right: a waiter is asked for a manager's PIN, and again after a wrong one.</summary>
+    [Fact]
+    public async Task Back_office_copy_without_the_right_prints_on_a_managers_pin()
+    {
+        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
+        var (order, number) = await ClosedOrderAsync(waiter);
+        await using var ui = new Ui(venue, waiter);
+        var run = ui.Run(() => BoReceiptPrint.RunAsync(ui.Api, ui.Get<IDialogService>(), BoReceiptPrint.Kind.Copy, [new(order, number)]));
+        ui.Sees("Manager PIN");
+        ui.Type("0000");
+        ui.Click("Continue");
+        ui.Type(VenueFixture.ManagerPin);
+        ui.Click("Continue");
+        Assert.Equal(1, (await run.WaitAsync(TimeSpan.FromSeconds(10)))!.Printed);
+    }
+
     [Fact]
     public async Task Back_office_invoice_opens_the_receipts_invoice()
     {

@@ -117,8 +117,9 @@ public static class PrintOps
                 if (o.Status != OrderCodes.Finished) return Reply.Error(answer, $"Order {o.Number} is not closed.");
                 if (ApprovalOps.CheckPin(call, new Need(R.Authorize, "print a copy of a receipt"), req.override_pin, out _) is { } refused)
                 {
-                    answer.code = refused.Code;
-                    return Reply.Error(answer, refused.Message, refused.Code == CashupCodes.Forbidden ? 403 : 401);
+                    // The back office offers the PIN pad on these two codes (BoReceiptPrint).
+                    answer.code = string.IsNullOrWhiteSpace(req.override_pin) ? OrderOpErrors.PERMISSION : OrderOpErrors.OVERRIDE_DENIED;
+                    return Reply.Error(answer, refused.Message);
                 }
                 store.Print(PrintJob.Receipt, $"Copy {o.Number}", store.ReceiptText(o, "COPY"), call.Caller, req.acting_cr_id, o, req.op_id);
                 o.CopiesQty++;
