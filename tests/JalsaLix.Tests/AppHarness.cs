@@ -195,6 +195,15 @@ public sealed class Ui : IAsyncDisposable
         sites.ApplyTransient(site, Api);
     }
 
+    /// <summary>The manager signed in through the session, as the Login page does.</summary>
+    public static async Task<Ui> ManagerAsync(VenueFixture venue)
+    {
+        var ui = new Ui(venue);
+        var signedIn = await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1");
+        Xunit.Assert.True(signedIn.Success, signedIn.Error);
+        return ui;
+    }
+
     public T Get<T>() where T : notnull => Ctx.Services.GetRequiredService<T>();
     public Bunit.IRenderedComponent<MudBlazor.MudDialogProvider> Dialogs => _dialogs ??= Ctx.Render<MudBlazor.MudDialogProvider>();
 

@@ -17,15 +17,6 @@ namespace JalsaLix.Tests;
 [Collection(VenueCollection.Name)]
 public sealed class BackOfficeJobsTests(VenueFixture venue)
 {
-    /// <summary>The manager signed in through the session, as the Login page does.</summary>
-    private async Task<Ui> ManagerUiAsync()
-    {
-        var ui = new Ui(venue);
-        var signedIn = await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1");
-        Assert.True(signedIn.Success, signedIn.Error);
-        return ui;
-    }
-
     private static IRenderedComponent<IComponent> Page(Ui ui, Type page, params (string Name, object Value)[] args)
         => ui.Ctx.Render(b =>
         {
@@ -68,7 +59,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [InlineData(typeof(PriceLevelEditDialog))]
     public async Task Edit_dialog_creates_the_entity_at_the_venue(Type dialog)
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var name = "T" + Guid.NewGuid().ToString("N")[..8];
         var shown = await ui.Run(() => ui.Get<IDialogService>().ShowAsync(dialog, "New", new DialogParameters()));
         ui.Type(name);
@@ -83,7 +74,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Store_settings_group_saves_a_change_to_the_venue()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, typeof(StoreSettingsGroup), ("Group", "restaurant"));
         cut.WaitForAssertion(() => Assert.Contains("Ask a reason for every void", cut.Markup));
         var box = "#setting-void-reason-always input";
@@ -99,7 +90,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Support_settings_hub_shows_an_integrations_switch_from_the_venue()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, typeof(SupportSettings));
         cut.WaitForAssertion(() => Assert.Contains("Off", cut.Find("a[href='backoffice/support-settings/zapper']").TextContent));
     }
@@ -108,7 +99,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Support_settings_group_saves_and_its_integration_test_shows_the_venues_answer()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, typeof(SupportSettingsGroup), ("Group", "snapscan"));
         cut.WaitForAssertion(() => cut.Find("#setting-snapscan-enabled input").Change(true));
         cut.WaitForAssertion(() => cut.Find("#setting-snapscan-merchant-id input").Input("M-1001"));
@@ -124,7 +115,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Uber_eats_settings_send_the_menu_after_the_confirmation_and_show_the_answer()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, typeof(SupportSettingsGroup), ("Group", "ubereats"));
         _ = ui.Dialogs;
         cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "SEND Menu").Click());
@@ -136,7 +127,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Maintenance_settings_send_an_updater_setting_to_the_updater_page()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var nav = ui.Get<NavigationManager>();
         nav.NavigateTo("backoffice/support-settings/maintenance?s=autoupdate_enabled");
         Page(ui, typeof(SupportSettingsGroup), ("Group", "maintenance"));
@@ -146,7 +137,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Receipt_lines_page_shows_the_venues_header_lines()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, typeof(ReceiptLines), ("Kind", "salesreceipt"));
         cut.WaitForAssertion(() => Assert.Contains("Dock Road 12, Cape Town", cut.Markup));
     }
@@ -154,7 +145,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Help_page_shows_the_venues_support_contact()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, typeof(BackOfficeHelp));
         cut.WaitForAssertion(() => Assert.Contains("+27 (0) 11 555 0100", cut.Markup));
     }
@@ -163,7 +154,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Updater_page_turns_on_silent_install_and_runs_the_install_on_the_till_pcs()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, typeof(Updater));
         _ = ui.Dialogs;
         cut.WaitForAssertion(() => Assert.Contains("Silent install is off", cut.Markup), TimeSpan.FromSeconds(5));
@@ -182,7 +173,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [InlineData(typeof(OutPayments), "No messages found for these filters.")]
     public async Task Integration_log_pages_read_the_venue(Type page, string shown)
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, page);
         cut.WaitForAssertion(() => Assert.Contains(shown, cut.Markup));
     }
@@ -216,7 +207,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [InlineData(typeof(CashupHistory), "Cashup")]
     public async Task Entity_list_page_shows_the_venues_rows(Type page, string seeded)
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = Page(ui, page);
         cut.WaitForAssertion(() => Assert.Contains(seeded, cut.Markup), TimeSpan.FromSeconds(5));
         Assert.DoesNotContain("permission", cut.Markup);
@@ -233,7 +224,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
             cut.FindAll("button").Single(b => b.TextContent.Trim() == "Sign in").Click();
             Assert.EndsWith("/login?returnUrl=backoffice%2Ftaxes", ui.Get<NavigationManager>().Uri);
         }
-        await using (var ui = await ManagerUiAsync())
+        await using (var ui = await Ui.ManagerAsync(venue))
         {
             ui.Api.UseBaseUrl(null);
             ui.Ctx.Render<Taxes>();
@@ -244,7 +235,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Taxes_page_deletes_a_tax_after_the_confirmation()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var name = "T" + Guid.NewGuid().ToString("N")[..8];
         var made = await ui.Api.CreateTaxAsync(new Tax_Api { tax_name = name, tax_rate = 7 });
         Assert.False(made.Value!.IsError, made.Value.Message);
@@ -260,7 +251,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Discounts_page_moves_a_discount_down_at_the_venue()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         async Task<List<Guid>> OrderAsync() => (await ui.Api.GetDiscountsAsync(new EntityListRequest_Api { PageSize = 500, SortBy = "discount_display_weight" }))
             .Value!.Items.Select(d => d.discount_id).ToList();
         var before = await OrderAsync();
@@ -274,7 +265,7 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
     [Fact]
     public async Task Sql_runner_shows_a_selects_rows_and_refuses_a_delete_without_where()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var cut = ui.Ctx.Render<SqlRunner>();
         void Run(string sql)
         {

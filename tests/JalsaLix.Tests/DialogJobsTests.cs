@@ -22,9 +22,7 @@ public sealed class DialogJobsTests(VenueFixture venue)
 
     private async Task<Ui> ManagerUiAsync()
     {
-        var ui = new Ui(venue);
-        var signedIn = await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1");
-        Assert.True(signedIn.Success, signedIn.Error);
+        var ui = await Ui.ManagerAsync(venue);
         _popovers = ui.Ctx.Render<MudPopoverProvider>(); // a select's list opens in it
         return ui;
     }

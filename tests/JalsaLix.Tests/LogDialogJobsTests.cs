@@ -20,15 +20,6 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     private static readonly Guid Burger = Guid.Parse("00000000-0000-0000-0010-000000000003");
     private static readonly Guid Cash = Guid.Parse("00000000-0000-0000-0012-000000000001");
 
-    /// <summary>The manager signed in through the session, as the Login page does.</summary>
-    private async Task<Ui> ManagerUiAsync()
-    {
-        var ui = new Ui(venue);
-        var signedIn = await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1");
-        Assert.True(signedIn.Success, signedIn.Error);
-        return ui;
-    }
-
     /// <summary>A waiter's order of a burger, sent to the kitchen, paid cash and closed.</summary>
     private static async Task<(Guid Id, string Number)> ClosedOrderAsync(JalsaLixApi waiter)
     {
@@ -56,7 +47,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     [Fact]
     public async Task Audit_log_dialog_shows_the_entry_and_asks_the_venue_for_its_details()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var row = new AuditSumDto { Id = Guid.NewGuid(), Function = "Back-office print", User = "Mia Manager", Receipt = "1042", ReceiptId = Guid.NewGuid() };
         await ui.Run(() => ui.Get<IDialogService>().ShowAsync<AuditLogDialog>("Log", new DialogParameters<AuditLogDialog> { { x => x.Row, row } }));
         ui.Sees("No detail logs.");
@@ -75,7 +66,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     {
         var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
         var (order, number) = await ClosedOrderAsync(waiter);
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         // The login history's row for the waiter's sign-in that closed the order.
         var sessions = (await ui.Api.GetLoginHistoryAsync(new SessionListRequest_Api { UserId = waiter.UserId, PageSize = 20 })).Value!.Items;
         Guid session = default;
@@ -93,7 +84,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     [Fact]
     public async Task Clockin_times_dialog_moves_a_clock_ins_start_at_the_venue()
     {
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var clockins = (await ui.Api.GetClockinsAsync(new ClockinListRequest_Api { PageSize = 200 })).Value!.Items;
         var c = clockins.First(x => x.clockin_ended - x.clockin_started > 3600 && x.clockin_started_local[11..13] != "23");
         await ui.Run(() => ui.Get<IDialogService>().ShowAsync<ClockinTimesDialog>("Clock-in", new DialogParameters<ClockinTimesDialog> { { x => x.Clockin, c } }));
@@ -110,7 +101,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     public async Task Kitchen_ticket_dialog_shows_the_tickets_items_and_slip()
     {
         var (order, number) = await ClosedOrderAsync(await venue.SignedInAsync(VenueFixture.WaiterPin));
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var ticket = (await ui.Api.GetKitchenTicketsAsync(new KTicketListRequest_Api { PageSize = 500 })).Value!.Items.First(t => t.receipt_id == order);
         await ui.Run(() => ui.Get<IDialogService>().ShowAsync<KTicketDialog>("Ticket", new DialogParameters<KTicketDialog> { { x => x.TicketId, ticket.ticket_id } }));
         var shown = await ShownAsync(ui, "mud-progress-linear");
@@ -127,7 +118,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
         var a = await ClosedOrderAsync(waiter);
         var b = await ClosedOrderAsync(waiter);
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var run = ui.Run(() => BoReceiptPrint.RunAsync(ui.Api, ui.Get<IDialogService>(), kind, [new(a.Id, a.Number), new(b.Id, b.Number)]));
         ui.Sees(BoReceiptPrint.ConfirmText(kind, 2));
         ui.Click("Yes");
@@ -160,7 +151,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     public async Task Back_office_invoice_opens_the_receipts_invoice()
     {
         var (order, number) = await ClosedOrderAsync(await venue.SignedInAsync(VenueFixture.WaiterPin));
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var run = ui.Run(() => BoReceiptPrint.RunAsync(ui.Api, ui.Get<IDialogService>(), BoReceiptPrint.Kind.Invoice, [new(order, number)]));
         ui.Sees("TAX INVOICE");
         Assert.Contains(number, ui.Dialogs.Markup);
@@ -189,7 +180,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     {
         var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
         await ClosedOrderAsync(waiter);
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var figures = await Figures[panel](ui.Api);
         Assert.NotEmpty(figures);
         var cut = ui.Ctx.Render(b => { b.OpenComponent(0, panel); b.AddAttribute(1, "Config", new DashboardPanel()); b.CloseComponent(); });
@@ -202,7 +193,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     {
         // The supervisor's: a waiter's own cash-up is what My cash reads.
         var staff = await venue.SignedInAsync(VenueFixture.SupervisorPin);
-        await using var ui = await ManagerUiAsync();
+        await using var ui = await Ui.ManagerAsync(venue);
         var open = await ui.Run(() => ui.Get<IDialogService>().ShowAsync<StaffCashMoveDialog>("Open", new DialogParameters<StaffCashMoveDialog>
             { { x => x.Employees, [new EmployeeLookup_Api { employee_id = staff.UserId, employee_name = "Sam Supervisor" }] } }));
         var pick = ui.Dialogs.FindComponent<MudSelect<Guid?>>();
