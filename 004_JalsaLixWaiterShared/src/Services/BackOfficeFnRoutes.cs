@@ -18,10 +18,13 @@ public static class BackOfficeFnRoutes
     // ---- the back office pages, in the order the static grid shows them ----
 
     private static readonly BackOfficeLink Items = new("Items", "backoffice/menu/items", Filled.Fastfood, Color.Primary, BackOfficeCap.Items);
+    private static readonly BackOfficeLink Groups = new("Groups", "backoffice/groups", Filled.Sell, Color.Primary, BackOfficeCap.Items);
+    private static readonly BackOfficeLink Departments = new("Departments", "backoffice/departments", Filled.AccountBalance, Color.Primary, BackOfficeCap.Items);
     private static readonly BackOfficeLink Menus = new("Menus", "backoffice/menus", Filled.MenuBook, Color.Primary, BackOfficeCap.Items);
     private static readonly BackOfficeLink Modifiers = new("Modifiers", "backoffice/modifiertemplates", Filled.Tune, Color.Primary, BackOfficeCap.Items);
     private static readonly BackOfficeLink Recipes = new("Recipes", "backoffice/recipes", Filled.Description, Color.Primary, BackOfficeCap.Items);
     private static readonly BackOfficeLink Companies = new("Companies", "backoffice/companies", Filled.Business, Color.Primary, BackOfficeCap.Customers);
+    private static readonly BackOfficeLink Customers = new("Customers", "backoffice/customers", Filled.People, Color.Primary, BackOfficeCap.Customers);
     private static readonly BackOfficeLink Payments = new("Payments", "backoffice/payments", Filled.Payments, Color.Success, BackOfficeCap.Payments);
     private static readonly BackOfficeLink Currencies = new("Currencies", "backoffice/currencies", Filled.CurrencyExchange, Color.Success, BackOfficeCap.Payments);
     private static readonly BackOfficeLink Denominations = new("Denominations", "backoffice/denominations", Filled.Money, Color.Success, BackOfficeCap.Payments);
@@ -30,15 +33,21 @@ public static class BackOfficeFnRoutes
     private static readonly BackOfficeLink StoreSettings = new("Store Settings", "backoffice/store-settings", Filled.Store, Color.Info, BackOfficeCap.StoreSettings);
     private static readonly BackOfficeLink RevenueCenters = new("Revenue Centers", "backoffice/revenuecenters", Filled.PieChart, Color.Info, BackOfficeCap.StoreSettings);
     private static readonly BackOfficeLink Permissions = new("Permissions", "backoffice/permissions", Filled.Lock, Color.Info, BackOfficeCap.StoreSettings);
+    private static readonly BackOfficeLink SecProfiles = new("Security Profiles", "backoffice/secprofiles", Filled.LockOpen, Color.Info, BackOfficeCap.StoreSettings);
+    private static readonly BackOfficeLink Terminals = new("POS Terminals", "backoffice/terminals", Filled.Computer, Color.Info, BackOfficeCap.PosTerminals);
     private static readonly BackOfficeLink Reports = new("Reports", "reports", Filled.Assessment, Color.Warning, BackOfficeCap.Reports);
     private static readonly BackOfficeLink EodHistory = new("EOD History", "backoffice/eod-history", Filled.History, Color.Warning, BackOfficeCap.AuditTrail);
     private static readonly BackOfficeLink CashupHistory = new("Cashup History", "backoffice/cashup-history", Filled.PointOfSale, Color.Warning, BackOfficeCap.AuditTrail);
     private static readonly BackOfficeLink Clockins = new("Clock In/Out History", "backoffice/clockins", Filled.AccessTime, Color.Warning, BackOfficeCap.AuditTrail);
+    private static readonly BackOfficeLink LoginHistory = new("Login History", "backoffice/login-history", Filled.Login, Color.Warning, BackOfficeCap.AuditTrail);
+    private static readonly BackOfficeLink OrderHistory = new("Order History", "backoffice/receipts", Filled.ReceiptLong, Color.Warning, BackOfficeCap.AuditTrail);
+    private static readonly BackOfficeLink TicketHistory = new("Ticket History", "backoffice/kitchen-tickets", Filled.Receipt, Color.Warning, BackOfficeCap.AuditTrail);
     private static readonly BackOfficeLink AuditTrail = new("Audit Trail History", "reports/audit-trail", Filled.ManageSearch, Color.Warning, BackOfficeCap.AuditTrail);
     private static readonly BackOfficeLink ReportSets = new("Report Sets", "backoffice/reportsets", Filled.ViewList, Color.Warning, BackOfficeCap.ReportsEdit);
     private static readonly BackOfficeLink PriceLevels = new("Price Levels", "backoffice/pricelevels", Filled.PriceChange, Color.Secondary, BackOfficeCap.FloorDesigner);
     private static readonly BackOfficeLink KitchenNotes = new("Kitchen Notes", "backoffice/kitchennotes", Filled.StickyNote2, Color.Secondary, BackOfficeCap.FloorDesigner);
     private static readonly BackOfficeLink LabelGroups = new("Label Groups", "backoffice/labelgroups", Filled.Label, Color.Secondary, BackOfficeCap.FloorDesigner);
+    private static readonly BackOfficeLink Labels = new("Labels", "backoffice/labels", Filled.LabelImportant, Color.Secondary, BackOfficeCap.FloorDesigner);
     private static readonly BackOfficeLink SupportSettings = new("Support Settings", "backoffice/support-settings", Filled.Settings, Color.Tertiary, BackOfficeCap.SupportSettings);
     private static readonly BackOfficeLink Taxes = new("Taxes", "backoffice/taxes", Filled.Percent, Color.Tertiary, BackOfficeCap.Taxes);
     private static readonly BackOfficeLink Updater = new("Updater", "backoffice/updater", Filled.SystemUpdateAlt, Color.Tertiary, BackOfficeCap.Debug);
@@ -47,11 +56,11 @@ public static class BackOfficeFnRoutes
     /// <summary>Every back office page the menus can offer, each once, in display order.</summary>
     public static readonly IReadOnlyList<BackOfficeLink> AllPages =
     [
-        Items, Menus, Modifiers, Recipes, Companies,
+        Items, Groups, Departments, Menus, Modifiers, Recipes, Companies, Customers,
         Payments, Currencies, Denominations, Discounts, DeleteCodes,
-        StoreSettings, RevenueCenters, Permissions,
-        Reports, EodHistory, CashupHistory, Clockins, AuditTrail, ReportSets,
-        PriceLevels, KitchenNotes, LabelGroups,
+        StoreSettings, RevenueCenters, Permissions, SecProfiles, Terminals,
+        Reports, EodHistory, CashupHistory, Clockins, LoginHistory, OrderHistory, TicketHistory, AuditTrail, ReportSets,
+        PriceLevels, KitchenNotes, LabelGroups, Labels,
         SupportSettings, Taxes, Updater, Help,
     ];
 
@@ -62,26 +71,35 @@ public static class BackOfficeFnRoutes
     public static readonly IReadOnlyDictionary<int, BackOfficeLink> ByFnnr = new Dictionary<int, BackOfficeLink>
     {
         [95200] = Items,
+        [95201] = Groups,
         [95202] = Recipes,
+        [95204] = Customers,
         [95205] = Companies,
         [95207] = Modifiers,
         [95220] = Menus,
+        [95221] = Labels,
         [95224] = PriceLevels,
         [95227] = KitchenNotes,
+        [95228] = TicketHistory,
         [95230] = Payments,
         [95231] = Currencies,
         [95232] = DeleteCodes,
         [95233] = Discounts,
         [95235] = Denominations,
+        [95241] = Terminals,
         [95250] = Reports,
+        [95252] = LoginHistory,
+        [95253] = OrderHistory,
         [95254] = AuditTrail,
         [95255] = Clockins,
         [95256] = EodHistory,
         [95257] = CashupHistory,
         [95270] = StoreSettings,
+        [95275] = Departments,
         [95276] = RevenueCenters,
         [95277] = Permissions,
         [95290] = SupportSettings,
+        [95292] = SecProfiles,
         [95293] = Taxes,
     };
 
