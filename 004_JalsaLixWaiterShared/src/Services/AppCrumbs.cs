@@ -34,11 +34,15 @@ public sealed class AppCrumbs
     // Back Office lists.
     public List<BreadcrumbItem> Companies() => Trail("Companies", BackOfficeLink);
     public List<BreadcrumbItem> Currencies() => Trail("Currencies", BackOfficeLink);
+    public List<BreadcrumbItem> Customers() => Trail("Customers", BackOfficeLink);
     public List<BreadcrumbItem> DeleteCodes() => Trail("Delete Codes", BackOfficeLink);
     public List<BreadcrumbItem> Denominations() => Trail("Denominations", BackOfficeLink);
+    public List<BreadcrumbItem> Departments() => Trail("Departments", BackOfficeLink);
     public List<BreadcrumbItem> Discounts() => Trail("Discounts", BackOfficeLink);
+    public List<BreadcrumbItem> Groups() => Trail("Groups", BackOfficeLink);
     public List<BreadcrumbItem> KitchenNotes() => Trail("Kitchen Notes", BackOfficeLink);
     public List<BreadcrumbItem> LabelGroups() => Trail("Label Groups", BackOfficeLink);
+    public List<BreadcrumbItem> Labels() => Trail("Labels", BackOfficeLink);
     public List<BreadcrumbItem> Menus() => Trail("Menus", BackOfficeLink);
     public List<BreadcrumbItem> ModifierTemplates() => Trail("Modifier Templates", BackOfficeLink);
     public List<BreadcrumbItem> Payments() => Trail("Payments", BackOfficeLink);
@@ -46,6 +50,7 @@ public sealed class AppCrumbs
     public List<BreadcrumbItem> PriceLevels() => Trail("Price Levels", BackOfficeLink);
     public List<BreadcrumbItem> Recipes() => Trail("Recipes", BackOfficeLink);
     public List<BreadcrumbItem> RevenueCenters() => Trail("Revenue Centers", BackOfficeLink);
+    public List<BreadcrumbItem> SecProfiles() => Trail("Security Profiles", BackOfficeLink);
     public List<BreadcrumbItem> Taxes() => Trail("Taxes", BackOfficeLink);
     public List<BreadcrumbItem> CashupHistory() => Trail("Cashup History", BackOfficeLink);
     public List<BreadcrumbItem> EodHistory() => Trail("EOD History", BackOfficeLink);

@@ -12,6 +12,14 @@ public partial class JalsaLixApi
 {
     // ---------- Customers ----------
 
+    /// <summary>
+    /// The customer filter extends the list request, so it goes through the filtered-list helper
+    /// to keep its fields in the body.
+    /// </summary>
+    public Task<ApiResult<PagedResult_Api<Customer_Api>>> GetCustomersAsync(
+        CustomerListRequest_Api request, CancellationToken ct = default)
+        => PostFilteredListAsync<CustomerListRequest_Api, Customer_Api>("GetCustomers", request, ct);
+
     public Task<ApiResult<EntityResult_Api<Customer_Api>>> GetCustomerAsync(Guid id, CancellationToken ct = default)
         => PostEntityWriteAsync<EntityByIdRequest_Api, Customer_Api>(
             "GetCustomer", new EntityByIdRequest_Api { Id = id }, ct);

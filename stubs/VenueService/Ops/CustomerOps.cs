@@ -10,6 +10,13 @@ public static class CustomerOps
 {
     public static void Map(OpRegistry ops)
     {
+        ops.Add("GetCustomers", c =>
+        {
+            var f = c.Body<CustomerListRequest_Api>();
+            var page = EntityTables.List<Customer_Api>(c, f, where: x => Filtered(x, f));
+            if (!f.IncludeAddress) page.Items.ForEach(x => x.customer_addresses = null);
+            return Reply.Ok(page);
+        });
         ops.Add("GetOrderCustomers", Customers);
         ops.Add("GetOrderCustomerAddresses", Addresses);
         ops.Add("SaveOrderCustomer", SaveOrderCustomer);
@@ -134,6 +141,13 @@ public static class CustomerOps
         });
     }
 
+    /// <summary>The customer filter's own fields (search and inactive rows are the list request's); the list and the balances read it alike.</summary>
+    private static bool Filtered(Customer_Api c, CustomerListRequest_Api f)
+        => (f.CompanyId is null || c.customer_company_id == f.CompanyId)
+           && (string.IsNullOrEmpty(f.City) || c.customer_city?.Contains(f.City, StringComparison.OrdinalIgnoreCase) == true)
+           && (string.IsNullOrEmpty(f.Tel) || c.customer_tel?.Contains(f.Tel) == true)
+           && (f.BalanceFrom is null || (c.customer_balance ?? 0) >= f.BalanceFrom) && (f.BalanceTo is null || (c.customer_balance ?? 0) <= f.BalanceTo);
+
     /// <summary>Sets every customer the filter matches to one balance; a dry run only counts.</summary>
     private static Reply AdjustBalances(OpCall call)
     {
@@ -143,10 +157,7 @@ public static class CustomerOps
         var matched = call.Store.Table<Customer_Api>().Of<Customer_Api>().Where(c =>
             (f.IncludeInactive || c.customer_is_active)
             && (string.IsNullOrEmpty(term) || EntityMeta.Of(typeof(Customer_Api)).Matches(c, term))
-            && (f.CompanyId is null || c.customer_company_id == f.CompanyId)
-            && (string.IsNullOrEmpty(f.City) || c.customer_city?.Contains(f.City, StringComparison.OrdinalIgnoreCase) == true)
-            && (string.IsNullOrEmpty(f.Tel) || c.customer_tel?.Contains(f.Tel) == true)
-            && (f.BalanceFrom is null || (c.customer_balance ?? 0) >= f.BalanceFrom) && (f.BalanceTo is null || (c.customer_balance ?? 0) <= f.BalanceTo)).ToList();
+            && Filtered(c, f)).ToList();
         var target = VenueStore.Money(req.new_balance);
         var change = matched.Sum(c => target - (c.customer_balance ?? 0));
         var answer = new AdjustCustomerBalancesResponse_Api { matched_count = matched.Count, total_change = change, max_count = matched.Count };

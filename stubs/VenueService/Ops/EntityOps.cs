@@ -57,7 +57,10 @@ public static class EntityOps
                     ? (409, $"Table {d.desk_nr} already exists.") : null,
         });
         EntityTables.Register<PrinterGroup_Api>(ops, "PrinterGroups", "PrinterGroup", "LCUDR", R.Items);
-        EntityTables.Register<Label_Api>(ops, "Labels", "Label", "LCUD", R.Items);
+        EntityTables.Register<Label_Api>(ops, "Labels", "Label", "LCUD", R.Items, new EntityHooks<Label_Api>
+        {
+            Fill = (c, l) => l.label_printer_groups_display = string.Join("; ", (l.label_printer_group_ids ?? []).Select(c.Store.NameOf)),
+        });
         EntityTables.Register<Recipe_Api>(ops, "Recipes", "Recipe", "LCUD", R.Items);
         EntityTables.Register<UserJob_Api>(ops, "UserJobs", "UserJob", "CUD", R.StoreSettings);
         EntityTables.Register<ApiAuth_Api>(ops, "ApiAuths", "ApiAuth", "LGCUD", R.SupportSettings);
