@@ -55,9 +55,13 @@ public sealed class BackOfficeListJobsTests(VenueFixture venue)
     private static void RowClick(IRenderedComponent<Routes> cut, string row, string button)
         => cut.WaitForAssertion(() => Row(cut, row).QuerySelector($"button[aria-label='{button}']")!.Click(), Wait);
 
+    /// <summary>Types into the dialog's field labelled <paramref name="label"/> (a field that is not immediate takes it on change).</summary>
     private static void Type(IRenderedComponent<Routes> cut, string label, string text)
-        => cut.WaitForAssertion(() => cut.FindAll(".mud-dialog .mud-input-control")
-            .First(c => c.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true).QuerySelector("input")!.Input(text), Wait);
+        => cut.WaitForAssertion(() =>
+        {
+            var input = cut.FindAll(".mud-dialog .mud-input-control").First(c => c.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true).QuerySelector("input")!;
+            try { input.Input(text); } catch (MissingEventHandlerException) { input.Change(text); }
+        }, Wait);
 
     /// <summary>Opens the dialog's select labelled <paramref name="label"/> and picks the entry that starts with <paramref name="item"/>.</summary>
     private static void Pick(IRenderedComponent<Routes> cut, string label, string item)
@@ -216,5 +220,21 @@ public sealed class BackOfficeListJobsTests(VenueFixture venue)
         cut.WaitForAssertion(() => Assert.All(Rows(cut), r => Assert.Contains("10.00", r.TextContent)), Wait);
         var listed = (await ui.Api.GetCustomersAsync(new CustomerListRequest_Api { Search = tag })).Value!.Items;
         Assert.Equal([10m, 10m], listed.Select(c => c.customer_balance));
+    }
+
+    /// <summary>An edit sends only what the dialog shows; the company, town and phone it did not touch stay.</summary>
+    [Fact]
+    public async Task Customers_page_edit_keeps_what_the_dialog_left_alone()
+    {
+        var (ui, cut) = await OpenAsync(95204);
+        await using var _ = ui;
+        var before = (await ui.Api.GetCustomersAsync(new CustomerListRequest_Api { Search = "Jane Doe" })).Value!.Items.Single();
+        cut.WaitForAssertion(() => Row(cut, "Jane Doe").Click(), Wait);
+        Type(cut, "Description", "Regular " + NewName());
+        Click(cut, "Save");
+        cut.WaitForAssertion(() => Assert.Contains("Customer saved.", ui.Snacks), Wait);
+        var after = (await ui.Api.GetCustomerAsync(before.customer_id)).Value!.Item!;
+        Assert.Equal((before.customer_company_id, before.customer_city, before.customer_tel), (after.customer_company_id, after.customer_city, after.customer_tel));
+        Assert.StartsWith("Regular ", after.customer_descr);
     }
 }

@@ -161,6 +161,7 @@ public static class CustomerOps
         var target = VenueStore.Money(req.new_balance);
         var change = matched.Sum(c => target - (c.customer_balance ?? 0));
         var answer = new AdjustCustomerBalancesResponse_Api { matched_count = matched.Count, total_change = change, max_count = matched.Count };
+        answer.Message = $"{matched.Count} customer{(matched.Count == 1 ? "" : "s")} found; set to {VenueStore.Amount(target)} their balances change by {VenueStore.Amount(change)} in all.";
         if (req.dry_run) return Reply.Ok(answer);
         foreach (var c in matched)
         {
@@ -170,6 +171,7 @@ public static class CustomerOps
             answer.adjusted_count++;
         }
         call.Store.Log(call.Caller, "Adjust customer balances", $"{answer.adjusted_count} set to {VenueStore.Amount(target)}", req.notes);
+        answer.Message = $"{answer.adjusted_count} balance{(answer.adjusted_count == 1 ? "" : "s")} set to {VenueStore.Amount(target)}.";
         return Reply.Ok(answer);
     }
 

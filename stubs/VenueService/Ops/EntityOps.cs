@@ -91,6 +91,25 @@ public static class EntityOps
                 x.customer_created = old?.customer_created ?? (ulong)Wire.NowUnix;
                 x.customer_modified = (ulong)Wire.NowUnix;
                 x.customer_balance = old?.customer_balance ?? 0;
+                // What the client sends as null it leaves as stored; no company comes as an empty id.
+                x.customer_addresses ??= old?.customer_addresses;
+                x.customer_company_id = (x.customer_company_id ?? old?.customer_company_id) is { } co && co != Guid.Empty ? co : null;
+                x.customer_birthday ??= old?.customer_birthday;
+                x.customer_charge_article_ids ??= old?.customer_charge_article_ids;
+                foreach (var a in x.customer_addresses ?? []) if (a.address_id == Guid.Empty) a.address_id = Guid.NewGuid();
+                // The customer's own address columns follow the default (first) address, as a till's save sets them.
+                (x.customer_address1, x.customer_city, x.customer_tel) = x.customer_addresses?.FirstOrDefault() is { } first
+                    ? (first.address_line1, first.address_city, first.address_tel ?? old?.customer_tel)
+                    : (old?.customer_address1, old?.customer_city, old?.customer_tel);
+            },
+            // The detail as a current POS sends it: a birthday ("" for none), the delivery-fee items by name, the company's limits.
+            Fill = (c, x) =>
+            {
+                x.customer_birthday ??= "";
+                x.customer_charge_articles = (x.customer_charge_article_ids ?? []).Select(id => c.Store.Article(id)).OfType<Article_Api>()
+                    .Select(a => new CustomerChargeArticle_Api { article_id = a.article_id, article_name = a.article_name, article_is_active = a.article_is_active }).ToList();
+                var company = x.customer_company_id is { } co ? c.Store.Table<Company_Api>().Find(co) as Company_Api : null;
+                (x.customer_company_creditmax, x.customer_company_creditmax_daily) = (company?.company_creditmax, company?.company_creditmax_daily);
             },
         });
         EntityTables.Register<Terminal_Api>(ops, "Terminals", "Terminal", "LCUD", R.Terminals, TerminalHooks);
