@@ -8,7 +8,8 @@
 // --choose, --screen backoffice, ...). Two options are the host's own: --directory <url> (or the
 // environment variable JALSALIX_DIRECTORY) points the app at another sign-in Directory, e.g. the
 // local stand-in http://127.0.0.1:3930/api/, through its setting directory.base; --port <n>
-// serves the page on that port instead of the copy's own.
+// serves the page on that port instead of the copy's own, and a relaunched copy keeps it (the app's
+// relaunch passes only its own flags, so the port goes on through the environment, JALSALIX_PORT).
 using JalsaLix.Host;
 using JalsaLix.Waiter.App;
 using JalsaLix.Waiter.Shared.Services;
@@ -68,7 +69,9 @@ ui.Post(async () =>
             nameof(WindowsLifecycle.OnWindowCreated), created => created(native));
         view = (window.Page as ContentPage)?.Content as BlazorWebView
             ?? throw new InvalidOperationException("The app's page holds no BlazorWebView.");
-        var address = await StartAsync(view, services, Option(args, "--port"));
+        var port = Option(args, "--port") ?? Environment.GetEnvironmentVariable("JALSALIX_PORT");
+        Environment.SetEnvironmentVariable("JALSALIX_PORT", port);
+        var address = await StartAsync(view, services, port);
         opened = true;
         Console.WriteLine($"{window.Title}: open {address}");
         Console.WriteLine($"  window: {(native.AppWindow.PresenterKind == Microsoft.UI.Windowing.AppWindowPresenterKind.FullScreen ? "full screen" : "a window")}; "
