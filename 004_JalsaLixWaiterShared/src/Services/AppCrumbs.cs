@@ -40,7 +40,9 @@ public sealed class AppCrumbs
     public List<BreadcrumbItem> KitchenNotes() => Trail("Kitchen Notes", BackOfficeLink);
     public List<BreadcrumbItem> LabelGroups() => Trail("Label Groups", BackOfficeLink);
     public List<BreadcrumbItem> Menus() => Trail("Menus", BackOfficeLink);
+    public List<BreadcrumbItem> MenuEditor(string menu) => Trail(menu, BackOfficeLink, Link("Menus", "backoffice/menus"));
     public List<BreadcrumbItem> ModifierTemplates() => Trail("Modifier Templates", BackOfficeLink);
+    public List<BreadcrumbItem> ModifierTemplateEditor(string template) => Trail(template, BackOfficeLink, Link("Modifier Templates", "backoffice/modifiertemplates"));
     public List<BreadcrumbItem> Payments() => Trail("Payments", BackOfficeLink);
     public List<BreadcrumbItem> Permissions() => Trail("Permissions", BackOfficeLink);
     public List<BreadcrumbItem> PriceLevels() => Trail("Price Levels", BackOfficeLink);

@@ -172,6 +172,24 @@ public partial class JalsaLixApi
         => PostEntityWriteAsync<MenuSetDefaultRequest_Api, Menu_Api>(
             "SetDefaultMenu", new MenuSetDefaultRequest_Api { Id = menuId, unset = cancel }, ct);
 
+    /// <summary>
+    /// Saves one category of a menu, its settings and its button grid; the category is found by
+    /// category_id.
+    /// </summary>
+    public Task<ApiResult<EntityResult_Api<MenuCategoryEdit_Api>>> UpdateMenuCategoryAsync(
+        MenuCategoryEdit_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<MenuCategoryEdit_Api, MenuCategoryEdit_Api>("UpdateMenuCategory", x, ct);
+
+    /// <summary>The menu editor's grid and font defaults for new categories and modifier steps.</summary>
+    public Task<ApiResult<EntityResult_Api<MenuEditorDefaults_Api>>> GetMenuEditorDefaultsAsync(CancellationToken ct = default)
+        => PostEntityWriteAsync<MenuEditorDefaultsRequest_Api, MenuEditorDefaults_Api>(
+            "GetMenuEditorDefaults", new MenuEditorDefaultsRequest_Api(), ct);
+
+    /// <summary>The defaults as saved come back in Item.</summary>
+    public Task<ApiResult<EntityResult_Api<MenuEditorDefaults_Api>>> SetMenuEditorDefaultsAsync(
+        MenuEditorDefaultsSet_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<MenuEditorDefaultsSet_Api, MenuEditorDefaults_Api>("SetMenuEditorDefaults", x, ct);
+
     public Task<ApiResult<PagedResult_Api<ModifierTemplate_Api>>> GetModifierTemplatesAsync(
         EntityListRequest_Api request, CancellationToken ct = default)
         => PostEntityListAsync<ModifierTemplate_Api>("GetModifierTemplates", request, ct);
@@ -193,6 +211,10 @@ public partial class JalsaLixApi
     public Task<ApiResult<EntityResult_Api<ModifierTemplate_Api>>> CreateModifierTemplateAsync(
         ModifierTemplate_Api x, CancellationToken ct = default)
         => PostEntityWriteAsync<ModifierTemplate_Api, ModifierTemplate_Api>("CreateModifierTemplate", x, ct);
+
+    public Task<ApiResult<EntityResult_Api<ModifierTemplate_Api>>> UpdateModifierTemplateAsync(
+        ModifierTemplate_Api x, CancellationToken ct = default)
+        => PostEntityWriteAsync<ModifierTemplate_Api, ModifierTemplate_Api>("UpdateModifierTemplate", x, ct);
 
     public Task<ApiResult<EntityResult_Api<ModifierTemplate_Api>>> DeleteModifierTemplateAsync(
         Guid id, CancellationToken ct = default)

@@ -59,6 +59,12 @@ public sealed class SiteStore
         _storage.SetString(SitesKey, JsonSerializer.Serialize(list));
     }
 
+    /// <summary>Forgets the site with this id and keeps the list.</summary>
+    public void Remove(string id)
+    {
+        if (Sites.RemoveAll(s => s.Id == id) > 0) _storage.SetString(SitesKey, JsonSerializer.Serialize(Sites));
+    }
+
     /// <summary>Works with <paramref name="site"/> from now on, in this run and the next, and
     /// points <paramref name="api"/> at its service.</summary>
     public void Apply(Site site, JalsaLixApi api)

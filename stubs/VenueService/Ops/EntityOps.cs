@@ -69,8 +69,17 @@ public static class EntityOps
         {
             Fill = (c, g) => g.group_item_count = c.Store.Table<Article_Api>().Of<Article_Api>().Count(a => a.article_group_id == g.group_id),
         });
-        EntityTables.Register<ModifierTemplate_Api>(ops, "ModifierTemplates", "ModifierTemplate", "LGCD", R.Items, new EntityHooks<ModifierTemplate_Api>
+        EntityTables.Register<ModifierTemplate_Api>(ops, "ModifierTemplates", "ModifierTemplate", "LGCUD", R.Items, new EntityHooks<ModifierTemplate_Api>
         {
+            // A new step or button (a copy's, an editor's) gets its id from the service.
+            Prepare = (_, t, _) =>
+            {
+                foreach (var step in t.modifier_template_steps ?? [])
+                {
+                    if (step.step_id == Guid.Empty) step.step_id = Guid.NewGuid();
+                    foreach (var b in (step.step_buttons ?? []).Where(b => b.button_id == Guid.Empty)) b.button_id = Guid.NewGuid();
+                }
+            },
             Fill = (_, t) =>
             {
                 t.modifier_template_step_count = t.modifier_template_steps?.Count ?? 0;
@@ -114,6 +123,9 @@ public static class EntityOps
             {
                 menucategory_id = k.category_id, menucategory_name = k.category_name, menucategory_menu_name = m.menu_name,
             })), c.Body<EntityListRequest_Api>())));
+        ops.Add("UpdateMenuCategory", UpdateMenuCategory, R.Items, R.Write);
+        ops.Add("GetMenuEditorDefaults", c => Reply.Ok(new EntityResult_Api<MenuEditorDefaults_Api> { Item = Wire.Copy(c.Store.MenuEditorDefaults) }));
+        ops.Add("SetMenuEditorDefaults", SetMenuEditorDefaults, R.Items, R.Write);
         ops.Add("DeleteDepartmentMoveItems", c =>
         {
             var req = c.Body<DepartmentDeleteRequest_Api>();
@@ -375,6 +387,45 @@ public static class EntityOps
         return Reply.Ok(new EntityResult_Api<Menu_Api> { Item = Wire.Copy(menu) });
     }
 
+    /// <summary>
+    /// One category of a menu, settings and buttons, written where it stands in its menu; the
+    /// names its buttons show (item, linked tab, price level, template) are the service's.
+    /// </summary>
+    private static Reply UpdateMenuCategory(OpCall call)
+    {
+        var k = call.Body<MenuCategoryEdit_Api>();
+        var store = call.Store;
+        var categories = store.Table<Menu_Api>().Of<Menu_Api>().SelectMany(m => m.menu_categories ?? []).ToList();
+        var menu = store.Table<Menu_Api>().Of<Menu_Api>().FirstOrDefault(m => m.menu_categories?.Any(c => c.category_id == k.category_id) == true);
+        if (menu is null) return Reply.Error(new EntityResult_Api<MenuCategoryEdit_Api>(), "There is no such menu category.", 404);
+        if (string.IsNullOrWhiteSpace(k.category_name)) return Reply.Error(new EntityResult_Api<MenuCategoryEdit_Api>(), "The menu category needs a name.");
+        k.category_name = k.category_name.Trim();
+        foreach (var b in k.category_buttons ?? [])
+            EntityMeta.Of(typeof(MenuButton_Api)).FillReferenceNames(b, id => store.NameOf(id) ?? categories.FirstOrDefault(c => c.category_id == id)?.category_name);
+        menu.menu_categories![menu.menu_categories.FindIndex(c => c.category_id == k.category_id)] = Wire.Copy(k);
+        store.Log(call.Caller, "Update menu category", k.category_name);
+        return Reply.Ok(new EntityResult_Api<MenuCategoryEdit_Api> { Item = k });
+    }
+
+    /// <summary>
+    /// The menu editor's grid and font defaults: a value sets its key, null takes it back to the
+    /// service's own default; fonts change only when their flag says so.
+    /// </summary>
+    private static Reply SetMenuEditorDefaults(OpCall call)
+    {
+        var req = call.Body<MenuEditorDefaultsSet_Api>();
+        var d = call.Store.MenuEditorDefaults;
+        var builtIn = VenueStore.BuiltInMenuEditorDefaults();
+        d.menucat_columns = req.menucat_columns ?? builtIn.menucat_columns;
+        d.menucat_rows = req.menucat_rows ?? builtIn.menucat_rows;
+        d.modifcat_columns = req.modifcat_columns ?? builtIn.modifcat_columns;
+        d.modifcat_rows = req.modifcat_rows ?? builtIn.modifcat_rows;
+        if (req.set_menuitem_fonts) (d.menuitem_font_size, d.menuitem_extra_font_size) = (req.menuitem_font_size, req.menuitem_extra_font_size);
+        if (req.set_modifitem_fonts) (d.modifitem_font_size, d.modifitem_extra_font_size) = (req.modifitem_font_size, req.modifitem_extra_font_size);
+        call.Store.Log(call.Caller, "Menu editor defaults", $"{d.menucat_columns} x {d.menucat_rows}, modifiers {d.modifcat_columns} x {d.modifcat_rows}");
+        return Reply.Ok(new EntityResult_Api<MenuEditorDefaults_Api> { Item = Wire.Copy(d) });
+    }
+
     private static Reply GetArticles(OpCall call)
     {
         var q = call.Body<ArticleListRequest_Api>();
@@ -528,4 +579,14 @@ public static class EntityOps
         store.Log(call.Caller, "Send articles", result.target_name, $"{result.changed} added");
         return Reply.Ok(new EntityResult_Api<ArticleBulkResult_Api> { Item = result });
     }
+}
+
+public sealed partial class VenueStore
+{
+    /// <summary>The menu editor's defaults for new categories and modifier steps.</summary>
+    public MenuEditorDefaults_Api MenuEditorDefaults { get; } = BuiltInMenuEditorDefaults();
+
+    /// <summary>The service's own defaults: a grid of 4 x 4, fonts as the till draws them.</summary>
+    public static MenuEditorDefaults_Api BuiltInMenuEditorDefaults()
+        => new() { menucat_columns = 4, menucat_rows = 4, modifcat_columns = 4, modifcat_rows = 4 };
 }
