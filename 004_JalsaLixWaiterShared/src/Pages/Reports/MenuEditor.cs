@@ -260,13 +260,13 @@ public class MenuEditor : ComponentBase
             var back = MenuGridShared.CssColor(button.button_backcolor) ?? "var(--mud-palette-primary)";
             var fore = MenuGridShared.CssColor(button.button_fontcolor)
                        ?? (button.button_backcolor is { } argb && MenuGridShared.ContrastText(argb) is var c && c != "inherit" ? c : "#fff");
-            var size = button.button_fontsize ?? fontDefault;
             b.OpenElement(8, "div");
             b.SetKey(button);
             b.AddAttribute(9, "class", "menu-button");
             b.AddAttribute(10, "style", $"grid-column:{button.button_posx + 1} / span {MenuEditorShared.ColSpan(button, cols)}; grid-row:{button.button_posy + 1} / span {MenuEditorShared.RowSpan(button, rows)};"
                 + $" background:{back}; color:{fore}; border-radius:6px; padding:4px 6px; cursor:pointer; overflow:hidden; display:flex; flex-direction:column; justify-content:center;"
-                + (size is { } s ? $" font-size:{s.ToString(System.Globalization.CultureInfo.InvariantCulture)}px;" : "")
+                + (button.button_fontsize is { } pt ? $" font-size:{pt.ToString(System.Globalization.CultureInfo.InvariantCulture)}pt;"
+                    : fontDefault is { } px ? $" font-size:{px.ToString(System.Globalization.CultureInfo.InvariantCulture)}px;" : "")
                 + (button.button_is_active ? "" : " opacity:.5;")
                 + (button == _selected ? " outline:3px solid var(--mud-palette-warning); outline-offset:1px;" : ""));
             b.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Select(button)));
@@ -531,12 +531,16 @@ public class MenuEditor : ComponentBase
         Changed(cat);
     }
 
-    private void AddFunction(MenuScreenButton f, (int X, int Y) at) => Add(new MenuButton_Api
+    private async Task AddFunction(MenuScreenButton f, (int X, int Y) at)
     {
-        button_kind = "Function", button_fnnr = f.FunctionId, button_fnnr_name = FunctionName(f.FunctionId),
-        button_name = f.Text ?? f.DefaultText, button_fnarg1 = f.QatData, button_fnarg2 = f.FtSerial,
-        button_backcolor = unchecked((int)(0xFF000000 | Convert.ToUInt32(f.Bg.TrimStart('#'), 16))), button_fontsize = f.FontSize,
-    }, at);
+        Add(new MenuButton_Api
+        {
+            button_kind = "Function", button_fnnr = f.FunctionId, button_fnnr_name = FunctionName(f.FunctionId),
+            button_name = f.Text ?? f.DefaultText, button_fnarg1 = f.QatData, button_fnarg2 = f.FtSerial,
+            button_backcolor = unchecked((int)(0xFF000000 | Convert.ToUInt32(f.Bg.TrimStart('#'), 16))), button_fontsize = f.FontSize,
+        }, at);
+        await LoadArgRowsAsync(f.FunctionId);
+    }
 
     private void AddLink(Guid? target, (int X, int Y) at)
     {
