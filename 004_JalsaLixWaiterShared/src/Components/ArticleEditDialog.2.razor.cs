@@ -72,8 +72,8 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         _baseline = Snapshot();
     }
 
-    /// <summary>True when the user has unsaved changes that leaving would lose.</summary>
-    private bool IsDirty => _baseline is not null && Snapshot() != _baseline;
+    /// <summary>True when the user has unsaved changes that leaving would lose; never once saved and closed.</summary>
+    private bool IsDirty => !_closed && _baseline is not null && Snapshot() != _baseline;
 
     /// <summary>Blocks internal navigation while there are unsaved changes.</summary>
     private Task ConfirmLeave(LocationChangingContext context)

@@ -37,6 +37,7 @@ public sealed class AppCrumbs
     public List<BreadcrumbItem> DeleteCodes() => Trail("Delete Codes", BackOfficeLink);
     public List<BreadcrumbItem> Denominations() => Trail("Denominations", BackOfficeLink);
     public List<BreadcrumbItem> Discounts() => Trail("Discounts", BackOfficeLink);
+    public List<BreadcrumbItem> Items() => Trail("Items", BackOfficeLink);
     public List<BreadcrumbItem> KitchenNotes() => Trail("Kitchen Notes", BackOfficeLink);
     public List<BreadcrumbItem> LabelGroups() => Trail("Label Groups", BackOfficeLink);
     public List<BreadcrumbItem> Menus() => Trail("Menus", BackOfficeLink);
@@ -49,6 +50,7 @@ public sealed class AppCrumbs
     public List<BreadcrumbItem> Taxes() => Trail("Taxes", BackOfficeLink);
     public List<BreadcrumbItem> CashupHistory() => Trail("Cashup History", BackOfficeLink);
     public List<BreadcrumbItem> EodHistory() => Trail("EOD History", BackOfficeLink);
+    public List<BreadcrumbItem> Clockins() => Trail("Clock In/Out History", BackOfficeLink);
     public List<BreadcrumbItem> UberEatsOrders() => Trail("Uber Eats Orders", BackOfficeLink);
 
     // Settings hubs and their pages.
