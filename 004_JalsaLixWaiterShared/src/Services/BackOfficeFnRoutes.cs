@@ -232,8 +232,6 @@ public static class BackOfficeFnRoutes
         new("reports/deleted-items", "Deleted Items", Filled.RemoveShoppingCart),
         new("reports/audit-trail", "Audit Trail", Filled.ManageSearch),
         new("reports/cashups", "Cashups Summary", Filled.PointOfSale),
-        new("reports/orders", "Active Orders", Filled.Restaurant),
-        new("reports/live-sales", "Live Sales", Filled.Insights),
         new("reports/sales-comparison", "Sales Comparison", Filled.CompareArrows),
         new("reports/growth-comparison", "Growth Comparison", Filled.TrendingUp),
         new("reports/classic/employees", "Employees", Filled.People),
