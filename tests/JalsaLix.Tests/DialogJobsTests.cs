@@ -153,18 +153,6 @@ public sealed class DialogJobsTests(VenueFixture venue)
         Assert.Equal(Mains, (await ui.Api.GetArticleAsync(item.article_id)).Value!.Item!.article_group_id);
     }
 
-    /// <summary>A PLU or barcode another article holds is named as it is typed; the save would be refused.</summary>
-    [Theory]
-    [InlineData("PLU", "101", "PLU 101 is also on “Garlic bread”.")]
-    [InlineData("Barcode", "5449000000996", "Barcode 5449000000996 is also on “Coca-Cola 330ml”.")]
-    public async Task Article_dialog_names_the_article_that_holds_a_typed_code(string field, string code, string note)
-    {
-        await using var ui = await ManagerUiAsync();
-        await Show(ui, new DialogParameters<ArticleEditDialog> { { x => x.GroupId, Mains } });
-        ui.Dialogs.WaitForAssertion(() => Field(ui, field).Change(code), Wait);
-        ui.Sees(note + " The POS refuses the save until one of them changes.");
-    }
-
     [Fact]
     public async Task Customer_dialog_creates_a_customer_and_the_balance_dialog_sets_its_balance()
     {

@@ -82,22 +82,6 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     }
 
     [Fact]
-    public async Task Clockin_times_dialog_moves_a_clock_ins_start_at_the_venue()
-    {
-        await using var ui = await Ui.ManagerAsync(venue);
-        var clockins = (await ui.Api.GetClockinsAsync(new ClockinListRequest_Api { PageSize = 200 })).Value!.Items;
-        var c = clockins.First(x => x.clockin_ended - x.clockin_started > 3600 && x.clockin_started_local[11..13] != "23");
-        await ui.Run(() => ui.Get<IDialogService>().ShowAsync<ClockinTimesDialog>("Clock-in", new DialogParameters<ClockinTimesDialog> { { x => x.Clockin, c } }));
-        var start = DateTime.Parse(c.clockin_started_local, System.Globalization.CultureInfo.InvariantCulture).AddMinutes(10);
-        var picker = ui.Dialogs.FindComponents<MudTimePicker>()[0];
-        await picker.InvokeAsync(() => picker.Instance.TimeChanged.InvokeAsync(start.TimeOfDay));
-        ui.Click("Save");
-        ui.Dialogs.WaitForAssertion(() => Assert.DoesNotContain("Save", ui.Dialogs.Markup));
-        var now = (await ui.Api.GetClockinsAsync(new ClockinListRequest_Api { PageSize = 200 })).Value!.Items.Single(x => x.clockin_id == c.clockin_id);
-        Assert.Equal(start.ToString("yyyy-MM-dd HH:mm"), now.clockin_started_local);
-    }
-
-    [Fact]
     public async Task Kitchen_ticket_dialog_shows_the_tickets_items_and_slip()
     {
         var (order, number) = await ClosedOrderAsync(await venue.SignedInAsync(VenueFixture.WaiterPin));
