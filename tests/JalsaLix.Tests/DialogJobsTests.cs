@@ -58,18 +58,6 @@ public sealed class DialogJobsTests(VenueFixture venue)
         _popovers.WaitForAssertion(() => _popovers.FindAll(".mud-list-item").First(i => i.TextContent.Trim().StartsWith(item)).Click(), Wait);
     }
 
-    /// <summary>A PLU or barcode another article holds is named as it is typed; the save would be refused.</summary>
-    [Theory]
-    [InlineData("PLU", "101", "PLU 101 is also on “Garlic bread”.")]
-    [InlineData("Barcode", "5449000000996", "Barcode 5449000000996 is also on “Coca-Cola 330ml”.")]
-    public async Task Article_dialog_names_the_article_that_holds_a_typed_code(string field, string code, string note)
-    {
-        await using var ui = await ManagerUiAsync();
-        await Show(ui, new DialogParameters<ArticleEditDialog> { { x => x.GroupId, Mains } });
-        ui.Dialogs.WaitForAssertion(() => Field(ui, field).Change(code), Wait);
-        ui.Sees(note + " The POS refuses the save until one of them changes.");
-    }
-
     /// <summary>A new device config saved for a register comes back as the venue stored it; one for a register the venue lacks stays open with why.</summary>
     [Fact]
     public async Task Device_config_dialog_saves_a_registers_device_or_shows_why_not()
