@@ -140,6 +140,8 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
 
     void ITillShell.Log(string line) => Log(line);
 
+    public void NewTicketChime() => KitchenChime.Play();
+
     public Task ToggleFullScreenAsync() => Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(TillWindow.ToggleFullScreen);
 
     public async Task ExitAsync(TillExitKind kind)

@@ -34,6 +34,7 @@ SupportOps.Map(ops);
 ApprovalOps.Map(ops);
 OrderOps.Map(ops);
 OrderListOps.Map(ops);
+KdsOps.Map(ops);
 CustomerOps.Map(ops);
 StockOps.Map(ops);
 FloorOps.Map(ops);

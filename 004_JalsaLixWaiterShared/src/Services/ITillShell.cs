@@ -28,6 +28,10 @@ public interface ITillShell
     /// <summary>Writes a line to the till's own log.</summary>
     void Log(string line);
 
+    /// <summary>Plays the kitchen screen's chime for one new ticket, PC-side (the web view plays no
+    /// sound without a user gesture); a copy without the till's program plays nothing.</summary>
+    void NewTicketChime() { }
+
     /// <summary>Switches the till window between full screen and a window.</summary>
     Task ToggleFullScreenAsync();
 

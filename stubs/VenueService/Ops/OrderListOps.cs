@@ -197,8 +197,9 @@ public static class OrderListOps
                 && (q.PriceLevelId is null || x.o.PriceLevelId == q.PriceLevelId) && (q.TicketId is null || x.k.Id == q.TicketId))
             .Select(x => new KTicket_Api
             {
-                ticket_id = x.k.Id, ticket_number = $"{x.o.Number}/{x.k.Nr}", sent = x.k.Sent, type = x.k.Kind, status = "sent",
-                created_cr_nr = x.k.CrNr, receipt_number = x.o.Number, receipt_type = x.o.IsRefund ? "Refund" : "Purchase",
+                ticket_id = x.k.Id, ticket_number = $"{x.o.Number}/{x.k.Nr}", sent = x.k.Sent, type = x.k.Kind, status = x.k.Bumped is null ? "sent" : "bumped",
+                created_cr_nr = x.k.CrNr, bumped = x.k.Bumped, bumped_cr_nr = x.k.BumpedCrNr, bumped_user_name = x.k.BumpedBy,
+                recalled = x.k.Recalled, recalled_cr_nr = x.k.RecalledCrNr, recalled_user_name = x.k.RecalledBy, receipt_number = x.o.Number, receipt_type = x.o.IsRefund ? "Refund" : "Purchase",
                 receipt_status = OrderCodes.StatusName(x.o.Status), pricelevel_name = store.PriceLevel(x.o.PriceLevelId)?.pricelevel_name,
                 receipt_total = store.TotalsOf(x.o).Due, receipt_id = x.o.Id, devgroup_name = x.k.DevGroup, order_eod_nr = x.o.EodNr,
                 order_nr = x.o.Nr, order_tag = x.o.Tag, items = q.IncludeItems ? x.k.Items : [],

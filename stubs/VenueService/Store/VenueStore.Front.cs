@@ -50,6 +50,14 @@ public sealed class KitchenTicket
     public string Kind { get; set; } = "new";
     public List<KdsItem_Api> Items { get; set; } = [];
     public string Text { get; set; } = "";
+    /// <summary>When a kitchen screen bumped it off its board (at which screen, by whom); null while it shows.</summary>
+    public ulong? Bumped { get; set; }
+    public int? BumpedCrNr { get; set; }
+    public string? BumpedBy { get; set; }
+    /// <summary>When it was last brought back onto the board.</summary>
+    public ulong? Recalled { get; set; }
+    public int? RecalledCrNr { get; set; }
+    public string? RecalledBy { get; set; }
 }
 
 /// <summary>
