@@ -156,6 +156,38 @@ public static class SupportRoutes
             }
         });
 
+        api.MapGet("/support/tickets/{id}", (string id, HttpContext http) =>
+        {
+            lock (store.Gate)
+            {
+                if (store.CallerOf(Json.Bearer(http)) is not { } user) return Json.SignInFirst;
+                return Seen(store, user, id) is { } t ? Json.Ok(TicketView(store, t, user, origin(http))) : Json.Refuse(404, "There is no such request.");
+            }
+        });
+
+        // A follow-up from the venue or from support staff; its photos get upload addresses as a
+        // new request's do. Voice notes and videos are not taken on a follow-up (null lists).
+        api.MapPost("/support/tickets/{id}/messages", async (string id, HttpContext http) =>
+        {
+            var body = await Json.BodyAsync<NewMessage>(http);
+            lock (store.Gate)
+            {
+                if (store.CallerOf(Json.Bearer(http)) is not { } user) return Json.SignInFirst;
+                if (Seen(store, user, id) is not { } t) return Json.Refuse(404, "There is no such request.");
+                if (body is null) return Json.Refuse(400, "The request could not be read.");
+                var text = body.Text?.Trim() ?? "";
+                if (text.Length == 0 && (body.Voice?.Count ?? 0) == 0 && (body.Video?.Count ?? 0) == 0) return Json.Refuse(400, "Say what you want to add.");
+                if (text.Length > cfg.ReplyMax) return Json.Refuse(400, $"That's too long - {cfg.ReplyMax} characters at most.");
+                if (body.Photos < 0 || body.Photos > cfg.MaxPhotos) return Json.Refuse(400, $"A message takes at most {cfg.MaxPhotos} photos.");
+                var message = new Message { Id = Secrets.NewId(), Kind = "followup", Author = user.DisplayName, Text = text, CreatedUtc = DateTimeOffset.UtcNow };
+                var o = origin(http);
+                var uploads = Enumerable.Range(0, body.Photos).Select(_ => PhotoSlot(store, message.Items, o)).ToList();
+                t.Messages.Add(message);
+                t.UpdatedUtc = message.CreatedUtc;
+                return Json.Ok(new { message = MessageView(store, message, o), uploads, voiceUploads = (object?)null, videoUploads = (object?)null });
+            }
+        });
+
         // ---- The staff's draft reply ---------------------------------------------------------
 
         api.MapPost("/support/tickets/{id}/draft/photos", async (string id, HttpContext http) =>
@@ -201,7 +233,40 @@ public static class SupportRoutes
                 return Json.Ok(DraftView(store, t, origin(http)));
             }
         });
+
+        // Support staff approve the reply to a request that waits for one: it goes to the venue
+        // with the draft's photos it names, the verdict on the advice is kept, and it is answered.
+        api.MapPost("/support/tickets/{id}/approve", async (string id, HttpContext http) =>
+        {
+            var body = await Json.BodyAsync<Approve>(http);
+            lock (store.Gate)
+            {
+                if (Draftable(store, http, id, out var refusal) is not { } t) return refusal!;
+                if (!AsksApproval(t)) return Json.Refuse(409, "This request doesn't wait for a reply.");
+                var text = body?.Text?.Trim() ?? "";
+                if (text.Length == 0) return Json.Refuse(400, "Write the reply.");
+                if (text.Length > cfg.ReplyMax) return Json.Refuse(400, $"That's too long - {cfg.ReplyMax} characters at most.");
+                if (body!.Verdict is not ("right" or "partly" or "wrong")) return Json.Refuse(400, "Say whether the advice was right.");
+                var user = store.CallerOf(Json.Bearer(http))!;
+                var reply = new Message { Id = Secrets.NewId(), Kind = "reply", Author = user.DisplayName, Text = text, CreatedUtc = DateTimeOffset.UtcNow };
+                foreach (var p in t.DraftPhotos.Where(p => p.Status != "rejected" && (body.Photos ?? []).Contains(p.Id)).ToList())
+                {
+                    t.DraftPhotos.Remove(p);
+                    reply.Items.Add(p);
+                }
+                t.Messages.Add(reply);
+                (t.Verdict, t.Status, t.DraftText, t.UpdatedUtc) = (body.Verdict, "answered", "", reply.CreatedUtc);
+                return Json.Ok(TicketView(store, t, user, origin(http)));
+            }
+        });
     }
+
+    /// <summary>A ticket the caller may see: their own, or any for support staff.</summary>
+    static Ticket? Seen(DirectoryStore store, SeedUser user, string id)
+        => store.Tickets.FirstOrDefault(t => t.Id == id && (t.FiledById == user.Id || user.SupportStaff));
+
+    /// <summary>A request waits for support's reply until it is answered or closed.</summary>
+    static bool AsksApproval(Ticket t) => t.Status is not ("answered" or "closed");
 
     static int FiledToday(DirectoryStore store, SeedUser user)
         => store.Tickets.Count(t => t.FiledById == user.Id && !t.FiledByStaff && t.CreatedUtc.UtcDateTime.Date == DateTime.UtcNow.Date);
@@ -274,30 +339,33 @@ public static class SupportRoutes
     static object TicketView(DirectoryStore store, Ticket t, SeedUser viewer, string o) => new
     {
         t.Id, t.SiteId, t.SiteName, t.Status, t.CreatedUtc, isMine = t.FiledById == viewer.Id,
-        messages = t.Messages.Select(m => new
-        {
-            m.Id, m.Kind, m.Author, m.Text, m.CreatedUtc,
-            photos = m.Items.Where(a => a.Kind == "photo").Select(a => PhotoView(store, a, o)).ToList(),
-            voice = m.Items.Where(a => a.Kind == "voice").Select(a => new
-            {
-                a.Id, url = Served(store, o, a.MainKey), a.Status, a.Seconds, transcriptStatus = (string?)null, transcript = (string?)null, language = (string?)null,
-            }).ToList(),
-            video = m.Items.Where(a => a.Kind == "video").Select(a => new
-            {
-                a.Id, url = Served(store, o, a.MainKey), downloadUrl = Served(store, o, a.MainKey), a.Status, a.Seconds,
-                bytes = store.Media.Get(a.MainKey)?.Bytes?.LongLength ?? 0, contentType = a.ContentType ?? "",
-                poster = a.FrameKeys.Select(k => Served(store, o, k)).FirstOrDefault(u => u is not null),
-                frames = a.FrameKeys.Select(k => Served(store, o, k)).OfType<string>().ToList(),
-                transcriptStatus = (string?)null, transcript = (string?)null, language = (string?)null,
-            }).ToList(),
-        }).ToList(),
+        messages = t.Messages.Select(m => MessageView(store, m, o)).ToList(),
         // Support staff see who filed it, from where, and the draft reply.
         staff = viewer.SupportStaff ? new
         {
             filedBy = t.FiledBy, context = t.Context, posVersion = "", t.LogsRequestedUtc, packs = Array.Empty<object>(),
             draft = DraftView(store, t, o), investigations = Array.Empty<object>(), configured = true, filedByStaff = t.FiledByStaff,
+            canApprove = AsksApproval(t),
         } : null,
         t.UpdatedUtc, type = (string?)null, number = t.Number,
+    };
+
+    static object MessageView(DirectoryStore store, Message m, string o) => new
+    {
+        m.Id, m.Kind, m.Author, m.Text, m.CreatedUtc,
+        photos = m.Items.Where(a => a.Kind == "photo").Select(a => PhotoView(store, a, o)).ToList(),
+        voice = m.Items.Where(a => a.Kind == "voice").Select(a => new
+        {
+            a.Id, url = Served(store, o, a.MainKey), a.Status, a.Seconds, transcriptStatus = (string?)null, transcript = (string?)null, language = (string?)null,
+        }).ToList(),
+        video = m.Items.Where(a => a.Kind == "video").Select(a => new
+        {
+            a.Id, url = Served(store, o, a.MainKey), downloadUrl = Served(store, o, a.MainKey), a.Status, a.Seconds,
+            bytes = store.Media.Get(a.MainKey)?.Bytes?.LongLength ?? 0, contentType = a.ContentType ?? "",
+            poster = a.FrameKeys.Select(k => Served(store, o, k)).FirstOrDefault(u => u is not null),
+            frames = a.FrameKeys.Select(k => Served(store, o, k)).OfType<string>().ToList(),
+            transcriptStatus = (string?)null, transcript = (string?)null, language = (string?)null,
+        }).ToList(),
     };
 
     static object DraftView(DirectoryStore store, Ticket t, string o) => new
@@ -333,6 +401,10 @@ public static class SupportRoutes
     sealed record MediaIn(string? ContentType, int Seconds, List<int>? Frames, string? SoundType);
 
     sealed record DraftPhotos(int Photos);
+
+    sealed record NewMessage(string? Text, int Photos, List<MediaIn>? Voice, List<MediaIn>? Video);
+
+    sealed record Approve(string? Text, string? Verdict, List<string>? Photos);
 }
 
 public sealed class Ticket
@@ -356,6 +428,8 @@ public sealed class Ticket
     public string? DraftEditedBy { get; set; }
     public DateTimeOffset? DraftEditedUtc { get; set; }
     public List<Attachment> DraftPhotos { get; } = [];
+    /// <summary>Support's verdict on the advice, given with the approved reply.</summary>
+    public string? Verdict { get; set; }
 }
 
 public sealed class Message

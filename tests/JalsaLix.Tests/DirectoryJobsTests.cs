@@ -197,11 +197,12 @@ public sealed class DirectoryJobsTests(VenueFixture venue)
         cut.Find(".support-logs input").Change(true);
         cut.FindAll("button").Single(b => b.TextContent.Trim() == "Send").Click();
 
-        cut.WaitForAssertion(() => Assert.EndsWith("/support", nav.Uri), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.DoesNotContain("/support/new", nav.Uri), TimeSpan.FromSeconds(10));
         Assert.Contains("Sent - JalsaLix support has your request. 1 photo didn't make it.",
             ctx.Services.GetRequiredService<MudBlazor.ISnackbar>().ShownSnackbars.Select(x => x.Message));
         Assert.Contains("SendTraceToAzure", net.Sent);
         var row = (await dir.ListSupportTicketsAsync("mine")).Value.Items.Single(r => r.Summary == text);
+        Assert.EndsWith("/support/" + row.Id, nav.Uri);
         Assert.Equal(1, row.PhotoCount);
     }
 }

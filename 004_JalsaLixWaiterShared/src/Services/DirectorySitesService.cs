@@ -34,10 +34,13 @@ namespace JalsaLix.Waiter.Shared.Services;
 /// GET    support/counts                                 → SupportInboxCounts
 /// GET    support/tickets?scope=&amp;show=&amp;q=&amp;skip=&amp;take=      → SupportTicketPage
 /// POST   support/tickets    SupportNewTicket            → SupportCreated
+/// GET    support/tickets/{id}                           → SupportTicket
+/// POST   support/tickets/{id}/messages  SupportNewMessage → SupportFollowUp
 /// POST   support/messages/{messageId}/uploaded          → SupportUploaded
 /// POST   support/tickets/{id}/draft/photos  SupportDraftPhotos → SupportDraftUploads
 /// POST   support/tickets/{id}/draft/photos/uploaded     → SupportDraftChecked
 /// DELETE support/tickets/{id}/draft/photos/{photoId}    → SupportDraft
+/// POST   support/tickets/{id}/approve   SupportApprove  → SupportTicket
 /// </code>
 /// SignInReply is <c>{token, expiresUtc, sessionId?, twoFactorRequired, pendingToken?, sites?, status?}</c>.
 /// Statuses: 401 not signed in, 403 not allowed, 404/410 gone, any other 4xx refused with
@@ -284,6 +287,14 @@ public class DirectorySitesService
     public Task<DirectoryCall<SupportCreated>> CreateSupportTicketAsync(SupportNewTicket ticket)
         => CallAsync<SupportCreated>(HttpMethod.Post, "support/tickets", ticket, default);
 
+    /// <summary>One ticket with its messages; support staff get its staff view (the draft reply) too.</summary>
+    public Task<DirectoryCall<SupportTicket>> GetSupportTicketAsync(string id)
+        => CallAsync<SupportTicket>(HttpMethod.Get, $"support/tickets/{Uri.EscapeDataString(id)}", null, default);
+
+    /// <summary>Adds a follow-up to a ticket. The answer holds the message and the upload addresses for its photos.</summary>
+    public Task<DirectoryCall<SupportFollowUp>> AddSupportFollowUpAsync(string ticketId, SupportNewMessage message)
+        => CallAsync<SupportFollowUp>(HttpMethod.Post, $"support/tickets/{Uri.EscapeDataString(ticketId)}/messages", message, default);
+
     /// <summary>Says a message's uploads are all in; the answer is the Directory's check of each.</summary>
     public Task<DirectoryCall<SupportUploaded>> MarkSupportUploadedAsync(string messageId)
         => CallAsync<SupportUploaded>(HttpMethod.Post, $"support/messages/{Uri.EscapeDataString(messageId)}/uploaded", null, default);
@@ -305,6 +316,13 @@ public class DirectorySitesService
     public Task<DirectoryCall<SupportDraft>> RemoveSupportDraftPhotoAsync(string ticketId, string photoId)
         => CallAsync<SupportDraft>(HttpMethod.Delete,
             $"support/tickets/{Uri.EscapeDataString(ticketId)}/draft/photos/{Uri.EscapeDataString(photoId)}", null, default);
+
+    /// <summary>
+    /// Approves a ticket's draft reply, where the ticket asks for it: the reply goes to the venue with the
+    /// photos named, with the verdict on the advice. The answer is the ticket as it now stands.
+    /// </summary>
+    public Task<DirectoryCall<SupportTicket>> ApproveSupportTicketAsync(string ticketId, SupportApprove approve)
+        => CallAsync<SupportTicket>(HttpMethod.Post, $"support/tickets/{Uri.EscapeDataString(ticketId)}/approve", approve, default);
 
     // ---- The wire --------------------------------------------------------------------------
 

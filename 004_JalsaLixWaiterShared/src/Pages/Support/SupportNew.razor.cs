@@ -495,10 +495,9 @@ public class SupportNew : ComponentBase, IAsyncDisposable
                     true, photosFailed, voiceFailed, voiceNotTaken ? voice.Count : 0,
                     kept, videosKept, videoFailed),
                 clean ? Severity.Success : Severity.Warning);
-            // With replace set, the sent form leaves the browser history, so Back from the list
-            // cannot reopen a request that was already sent. This version has no ticket page: the
-            // list shows the new ticket.
-            Nav.NavigateTo(SupportRequests.WithFrom("support", Back), forceLoad: false, replace: true);
+            // With replace set, the sent form leaves the browser history, so Back from the ticket
+            // cannot reopen a request that was already sent.
+            Nav.NavigateTo(SupportRequests.WithFrom("support/" + Uri.EscapeDataString(answer.Value.Ticket.Id), Back), forceLoad: false, replace: true);
         }
         finally { _busy = false; _step = null; }
     }
