@@ -23,8 +23,4 @@ public partial class JalsaLixApi
     /// <summary>The bumped tickets that can be recalled, newest first.</summary>
     public Task<ApiResult<KdsRecallList_Api>> GetKdsRecallListAsync(KdsTicketRequest_Api request, CancellationToken ct = default)
         => PostOrderOpsAsync<KdsTicketRequest_Api, KdsRecallList_Api>("GetKdsRecallList", request, ct);
-
-    /// <summary>Brings back one bumped ticket from the recall list.</summary>
-    public Task<ApiResult<KdsActionResponse_Api>> KdsRecallTicketAsync(KdsTicketRequest_Api request, CancellationToken ct = default)
-        => PostOrderOpsAsync<KdsTicketRequest_Api, KdsActionResponse_Api>("KdsRecallTicket", request, ct);
 }

@@ -17,7 +17,6 @@ public static class KdsOps
         ops.Add("KdsSetItems", SetItems, R.Kds);
         ops.Add("KdsRecallLast", RecallLast, R.Kds);
         ops.Add("GetKdsRecallList", RecallList, R.Kds);
-        ops.Add("KdsRecallTicket", RecallTicket, R.Kds);
     }
 
     /// <summary>The station a call is for: the one it names, else the kitchen screen it comes from.</summary>
@@ -126,14 +125,5 @@ public static class KdsOps
                 };
             }).ToList(),
         });
-    }
-
-    private static Reply RecallTicket(OpCall call)
-    {
-        var req = call.Body<KdsTicketRequest_Api>();
-        if (call.Store.KitchenTickets.FirstOrDefault(k => k.Id == req.ticket_id && k.Bumped is not null) is not { } k)
-            return Reply.Error(new KdsActionResponse_Api { ticket_id = req.ticket_id }, "That ticket is not bumped.", 404);
-        Recall(k, Station(call, req.cashregister_id), call.Caller!);
-        return Done(call.Store, k);
     }
 }

@@ -98,8 +98,11 @@ public class KdsScreen : ComponentBase, IDisposable
         return ActAsync(pin => Api.KdsRecallLastAsync(new KdsRecallLastRequest_Api { cashregister_id = Station, op_id = opId, override_pin = pin }));
     }
 
-    private Task RecallAsync(KdsBumpedTicket_Api t) => ActAsync(pin => Api.KdsRecallTicketAsync(
-        new KdsTicketRequest_Api { ticket_id = t.ticket_id, cashregister_id = Station, override_pin = pin }));
+    // A bumped ticket comes back by taking its items back to cooking.
+    private Task RecallAsync(KdsBumpedTicket_Api t) => ActAsync(pin => Api.KdsSetItemsAsync(new KdsSetItemsRequest_Api
+    {
+        ticket_id = t.ticket_id, action = KdsSetItemsRequest_Api.RecallCooking, cashregister_id = Station, override_pin = pin,
+    }));
 
     private async Task OpenRecallListAsync()
     {
