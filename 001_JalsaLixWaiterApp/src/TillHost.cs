@@ -212,7 +212,7 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
         if (spent.Answer is not { } answer)
         {
             return spent.AnswerLost
-                ? spent.Error + " If Back Office > Terminals shows this till paired, unpair it there and make a new code."
+                ? spent.Error + " If Back Office > POS Terminals shows this till paired, unpair it there and make a new code."
                 : spent.Error;
         }
         var route = DevicePairing.RouteOf(kind, answer.cr_type, DevicePairing.PlatformWindows);
@@ -228,7 +228,7 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
             return route == DevicePairing.Route.Release
                 ? DevicePairing.ReleasedText(kind, answer, released)
                 : $"This code is for a {TillScreen.KindOf(answer.cr_type ?? 0)} ({answer.cr_title}), and this screen is {TillScreen.WindowTitle}. "
-                  + (released ? "Nothing was kept." : $"Unpair {answer.cr_title} in Back Office > Terminals.");
+                  + (released ? "Nothing was kept." : $"Unpair {answer.cr_title} in Back Office > POS Terminals.");
         }
         try
         {
@@ -247,7 +247,7 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
         {
             var released = await ReleaseAtAsync(at, answer.cr_id, spent.Secret);
             return $"This till could not keep its key ({ex.Message}). "
-                + (released ? "Nothing was kept - try again." : $"Unpair {answer.cr_title} in Back Office > Terminals, then try again.");
+                + (released ? "Nothing was kept - try again." : $"Unpair {answer.cr_title} in Back Office > POS Terminals, then try again.");
         }
         Log($"Paired as {answer.cr_title} at {at}");
         return null;
@@ -266,7 +266,7 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
         }
         catch (Exception ex) when (ex is CryptographicException or FormatException or PlatformNotSupportedException)
         {
-            return $"This till cannot read its key ({ex.Message}): unpair {pairing.Title} in Back Office > Terminals and pair it again.";
+            return $"This till cannot read its key ({ex.Message}): unpair {pairing.Title} in Back Office > POS Terminals and pair it again.";
         }
         // The till's service is the venue's local site.
         _dir.EnterLocalMode();
@@ -326,7 +326,7 @@ public sealed class TillHost : ITillShell, ITillPairing, IUpdateHost
         if (error is not null)
         {
             var released = await ReleaseAtAsync(at, answer.cr_id, secret);
-            return error + " " + (released ? "Nothing was kept." : $"Unpair {answer.cr_title} in Back Office > Terminals.");
+            return error + " " + (released ? "Nothing was kept." : $"Unpair {answer.cr_title} in Back Office > POS Terminals.");
         }
         Log($"Paired as {answer.cr_title} (a tablet) at {at}");
         await LeaveAsync();

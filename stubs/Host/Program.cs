@@ -8,7 +8,9 @@
 // --choose, --screen backoffice, ...). Two options are the host's own: --directory <url> (or the
 // environment variable JALSALIX_DIRECTORY) points the app at another sign-in Directory, e.g. the
 // local stand-in http://127.0.0.1:3930/api/, through its setting directory.base; --port <n>
-// serves the page on that port instead of the copy's own.
+// serves the page on that port instead of the copy's own. A pairing link on the command line
+// (https://pair.jalsalix.app/pair#c=…) is handed to the app's PairingLinkInbox, as Windows hands
+// the app the link it was opened with.
 using JalsaLix.Host;
 using JalsaLix.Waiter.App;
 using JalsaLix.Waiter.Shared.Services;
@@ -59,6 +61,7 @@ ui.Post(async () =>
         {
             services.GetRequiredService<IAppStorage>().SetString(DirectorySitesService.BaseKey, directory);
         }
+        foreach (var arg in args) PairingLinkInbox.Offer(arg);
         var app = (Application)services.GetRequiredService<IApplication>();
         app.Handler = new ApplicationHandler(() => ui.Post(async () => await QuitAsync(0)));
         var window = (Microsoft.Maui.Controls.Window)((IApplication)app).CreateWindow(new ActivationState(new MauiContext(services)));

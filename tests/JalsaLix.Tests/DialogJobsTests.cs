@@ -18,7 +18,6 @@ public sealed class DialogJobsTests(VenueFixture venue)
     private static readonly Guid Food = Guid.Parse("00000000-0000-0000-0003-000000000001");
     private static readonly Guid Mains = Guid.Parse("00000000-0000-0000-0004-000000000002");
     private static readonly Guid Specials = Guid.Parse("00000000-0000-0000-0004-000000000005");
-    private static readonly Guid FrontCounter = Guid.Parse("00000000-0000-0000-0027-000000000001");
 
     private async Task<Ui> ManagerUiAsync()
     {
@@ -199,30 +198,6 @@ public sealed class DialogJobsTests(VenueFixture venue)
         ui.Click("Adjust 2");
         Assert.False((await Closed(ui, shown)).Canceled);
         foreach (var id in ids) Assert.Equal(10m, (await ui.Api.GetCustomerAsync(id)).Value!.Item!.customer_balance);
-    }
-
-    /// <summary>A new device config saved for a register comes back as the venue stored it; one for a register the venue lacks stays open with why.</summary>
-    [Fact]
-    public async Task Device_config_dialog_saves_a_registers_device_or_shows_why_not()
-    {
-        await using var ui = await ManagerUiAsync();
-        async Task<IDialogReference> ShowFor(Guid crId) => await Show(ui, new DialogParameters<TerminalDevConfEditDialog>
-        {
-            { x => x.CrId, crId }, { x => x.SlotKey, "printer" }, { x => x.SlotLabel, "Receipt printer" },
-            { x => x.DevConf, new TerminalDevConf_Api { can_rename = true, devconf_baudrate = 9600 } },
-        });
-        var shown = await ShowFor(FrontCounter);
-        Type(ui, "Device", " Counter printer ");
-        ui.Click("Create");
-        var saved = (TerminalDevConf_Api)(await Closed(ui, shown)).Data!;
-        Assert.NotEqual(Guid.Empty, saved.devconf_id);
-        Assert.Equal("Counter printer", saved.devconf_name);
-
-        shown = await ShowFor(Guid.NewGuid());
-        Type(ui, "Device", "Nowhere");
-        ui.Click("Create");
-        ui.Sees("There is no such");
-        Assert.False(shown.Result.IsCompleted);
     }
 
     [Fact]

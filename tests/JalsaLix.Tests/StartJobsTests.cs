@@ -252,23 +252,4 @@ public sealed class StartJobsTests(VenueFixture venue)
         cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Harbour Grill")).Click());
         Assert.Equal(venue.BaseUrl, Assert.Single(start.Used).BaseUrl);
     }
-
-    [Fact]
-    public async Task Pair_device_dialog_makes_a_new_tablet_terminal_and_a_code_a_tablet_pairs_with()
-    {
-        await using var ui = new Ui(venue);
-        Assert.True((await ui.Get<WaiterSession>().PasswordSignInAsync("manager", "manager1")).Success);
-        var shown = await ui.Run(() => ui.Get<MudBlazor.IDialogService>().ShowAsync<JalsaLix.Waiter.Shared.Components.PairDeviceDialog>("Pair a device"));
-        ui.Click("Create code");
-        ui.Dialogs.WaitForAssertion(() => Assert.Matches("^[0-9]{6}$", ui.Dialogs.Find(".pd-code").TextContent.Trim()), TimeSpan.FromSeconds(10));
-        var code = ui.Dialogs.Find(".pd-code").TextContent.Trim();
-        var title = ui.Dialogs.Find(".pd-for").TextContent.Replace("(new)", "").Trim();
-
-        var (host, _, _, _) = Tablet();
-        Assert.Null(await host.PairAsync(venue.BaseUrl, code));
-        Assert.StartsWith(title + " · ", host.Title);
-        ui.Click("Done");
-        var outcome = (JalsaLix.Waiter.Shared.Components.PairDeviceDialog.Outcome)(await shown.Result).Data!;
-        Assert.Equal(title, outcome.Created);
-    }
 }

@@ -173,7 +173,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
             var where = status.Value?.prints_at;
             // An empty or missing prints_at falls back to the own-printers message.
             Snackbar.Add(!string.IsNullOrEmpty(where)
-                ? $"This till prints at {where} (set in Back Office > Terminals)."
+                ? $"This till prints at {where} (set in Back Office > POS Terminals)."
                 : "This till prints on its own printers.", Severity.Info);
             return;
         }

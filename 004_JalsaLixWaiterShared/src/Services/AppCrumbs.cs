@@ -47,6 +47,7 @@ public sealed class AppCrumbs
     public List<BreadcrumbItem> Recipes() => Trail("Recipes", BackOfficeLink);
     public List<BreadcrumbItem> RevenueCenters() => Trail("Revenue Centers", BackOfficeLink);
     public List<BreadcrumbItem> Taxes() => Trail("Taxes", BackOfficeLink);
+    public List<BreadcrumbItem> Terminals() => Trail("POS Terminals", BackOfficeLink);
     public List<BreadcrumbItem> CashupHistory() => Trail("Cashup History", BackOfficeLink);
     public List<BreadcrumbItem> EodHistory() => Trail("EOD History", BackOfficeLink);
     public List<BreadcrumbItem> UberEatsOrders() => Trail("Uber Eats Orders", BackOfficeLink);

@@ -62,7 +62,7 @@ public static class DevicePairing
     /// nothing was kept; otherwise the user is told to unpair the terminal in Back Office.</summary>
     public static string ReleasedText(string? kind, TillPairResponse_Api answer, bool released) =>
         $"This code is not for this device ({answer.cr_title}). "
-        + (released ? "Nothing was kept." : $"Unpair {answer.cr_title} in Back Office > Terminals.") + " "
+        + (released ? "Nothing was kept." : $"Unpair {answer.cr_title} in Back Office > POS Terminals.") + " "
         + (string.Equals(kind, KindAny, StringComparison.OrdinalIgnoreCase)
             ? "Make a code on a POS number (Pair a till), a KDS number (Pair a kitchen screen) or a Tablet terminal (Pair a tablet)."
             : "Make a code on a Tablet terminal (a site service of this version or newer).");

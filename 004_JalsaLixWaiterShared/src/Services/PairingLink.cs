@@ -398,6 +398,6 @@ namespace JalsaLix.Waiter.Shared.Services
         /// <summary>Bound for the internet route's hello.</summary>
         public static readonly TimeSpan InternetHelloTimeout = TimeSpan.FromSeconds(6);
 
-        public const string InternetLanOnlyText = "This link pairs on the venue Wi-Fi only: the tablet works on the venue network only. Open the link on the venue's Wi-Fi and choose Open in this browser, or ask a manager to set the tablet's Web access to Also over the internet (Back Office > Terminals > the tablet) and make a new link.";
+        public const string InternetLanOnlyText = "This link pairs on the venue Wi-Fi only: the tablet works on the venue network only. Open the link on the venue's Wi-Fi and choose Open in this browser, or ask a manager to set the tablet's Web access to Also over the internet (Back Office > POS Terminals > the tablet) and make a new link.";
     }
 }

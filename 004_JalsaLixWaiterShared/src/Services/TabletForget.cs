@@ -9,7 +9,7 @@ public static class TabletForget
 {
     public static string PinMessage(ITabletShell tablet) =>
         "A manager's PIN forgets " + tablet.Title +
-        ": it then needs a new code from Back Office > Terminals.";
+        ": it then needs a new code from Back Office > POS Terminals.";
 
     // true = the pairing was removed; false = the manager walked away or the PIN was refused.
     public static async Task<bool> RunAsync(

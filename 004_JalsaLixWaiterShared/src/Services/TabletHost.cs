@@ -67,7 +67,7 @@ public sealed class TabletHost : ITabletShell, IDisposable
     // The name a pairing request carries in this shell.
     public const string InternetDeviceName = "Browser tablet (internet)";
     // Told when the service went silent mid-pairing over the internet.
-    public const string LostAnswerText = "The answer did not arrive. If Back Office > Terminals shows this tablet paired, unpair it there";
+    public const string LostAnswerText = "The answer did not arrive. If Back Office > POS Terminals shows this tablet paired, unpair it there";
 
     public bool IsPaired => _cfg is not null;
     /// <summary>
@@ -187,7 +187,7 @@ public sealed class TabletHost : ITabletShell, IDisposable
             var released = await ReleaseAtAsync(at, res.Value.cr_id, secret);
             return $"This code is not a tablet's ({res.Value.cr_title}). " +
                 (released ? "Nothing was kept. "
-                          : $"Unpair {res.Value.cr_title} in Back Office > Terminals. ") +
+                          : $"Unpair {res.Value.cr_title} in Back Office > POS Terminals. ") +
                 "Make a code on a Tablet terminal (a site service of this version or newer).";
         }
         var cfg = await configOf(at, res.Value, secret);
@@ -199,7 +199,7 @@ public sealed class TabletHost : ITabletShell, IDisposable
             var released = await ReleaseAtAsync(at, cfg.CrId, secret);
             return $"This device could not keep its key ({ex.Message}). " +
                 (released ? "Nothing was kept - try again."
-                          : $"Unpair Tablet #{cfg.CrNr} in Back Office > Terminals, then try again.");
+                          : $"Unpair Tablet #{cfg.CrNr} in Back Office > POS Terminals, then try again.");
         }
         Kept(cfg);
         // Null is the success value of the contract. Every failure path above returns text
@@ -225,7 +225,7 @@ public sealed class TabletHost : ITabletShell, IDisposable
         {
             // The pairing was already redeemed elsewhere, so say which unpair to use.
             return $"This device could not keep its key ({ex.Message}). " +
-                $"Unpair Tablet #{cfg.CrNr} in Back Office > Terminals, then make a new code.";
+                $"Unpair Tablet #{cfg.CrNr} in Back Office > POS Terminals, then make a new code.";
         }
         Kept(cfg);
         return null;
@@ -389,7 +389,7 @@ public sealed class TabletHost : ITabletShell, IDisposable
         if (_session.TabletRelayBaseUrl is not { Length: > 0 })
         {
             _session.Logout();
-            return $"{Title} is set to the venue network only (Back Office > Terminals > Tablet #{cfg.CrNr} > Web access): it can't be used " +
+            return $"{Title} is set to the venue network only (Back Office > POS Terminals > Tablet #{cfg.CrNr} > Web access): it can't be used " +
                 "over the internet. Ask a manager to set Web access to Also over the internet, or use it on the venue's Wi-Fi.";
         }
         // When the service names a different internet address, adopt it.
@@ -559,13 +559,13 @@ public sealed class TabletHost : ITabletShell, IDisposable
         ? $"Tablet #{cfg.CrNr} was unpaired, paired again or switched off in Back Office - or this browser lost its key. " +
           "Pair it again with a new link from Back Office > POS Terminals > Pair a device."
         : $"Tablet #{cfg.CrNr} was unpaired, paired again or switched off in Back Office - or this device lost its key. " +
-          "Pair it again with a new code from Back Office > Terminals.";
+          "Pair it again with a new code from Back Office > POS Terminals.";
 
     private string LostKeyText => InternetOnly
         ? "This browser lost its tablet key (its site data was cleared), or could not read it just now. " +
-          "Unpair the tablet in Back Office > Terminals if it is still listed, then pair it again with a new link."
+          "Unpair the tablet in Back Office > POS Terminals if it is still listed, then pair it again with a new link."
         : "This device lost its tablet key (its app data was cleared or moved), or could not read it just now. " +
-          "Close and reopen the app first; if this stays, unpair the tablet in Back Office > Terminals if it is " +
+          "Close and reopen the app first; if this stays, unpair the tablet in Back Office > POS Terminals if it is " +
           "still listed, then pair it again.";
 
     private static string Host(string baseUrl) => Uri.TryCreate(baseUrl, UriKind.Absolute, out var u) ? u.Host : baseUrl;

@@ -51,9 +51,12 @@ public static class SupportOps
         ops.Add("SetUberEatsHours", SetUberEatsHours, R.SupportSettings, R.Write);
     }
 
+    /// <summary>A licence or device call for a terminal the venue does not have.</summary>
+    private static Reply NoTerminal<T>() => Reply.Error(new EntityResult_Api<T>(), "There is no such terminal.", 404);
+
     private static Reply Licence(OpCall call, Guid id)
     {
-        if (call.Store.Table<Terminal_Api>().Find(id) is not Terminal_Api t) return EntityTables.NotFound<TerminalLicense_Api>();
+        if (call.Store.Table<Terminal_Api>().Find(id) is not Terminal_Api t) return NoTerminal<TerminalLicense_Api>();
         return Reply.Ok(new EntityResult_Api<TerminalLicense_Api>
         {
             Item = new TerminalLicense_Api
@@ -69,7 +72,7 @@ public static class SupportOps
     private static Reply SetLicence(OpCall call)
     {
         var req = call.Body<TerminalLicense_Api>();
-        if (call.Store.Table<Terminal_Api>().Find(req.terminal_id) is not Terminal_Api t) return EntityTables.NotFound<TerminalLicense_Api>();
+        if (call.Store.Table<Terminal_Api>().Find(req.terminal_id) is not Terminal_Api t) return NoTerminal<TerminalLicense_Api>();
         if (!string.IsNullOrWhiteSpace(req.license_base64))
         {
             call.Store.Log(call.Caller, "Licence refused", VenueStore.TerminalTitle(t));
@@ -83,7 +86,7 @@ public static class SupportOps
     private static Reply SaveDevConf(OpCall call)
     {
         var req = call.Body<SaveTerminalDevConfRequest_Api>();
-        if (call.Store.Table<Terminal_Api>().Find(req.cr_id) is not Terminal_Api t) return EntityTables.NotFound<TerminalDevConf_Api>();
+        if (call.Store.Table<Terminal_Api>().Find(req.cr_id) is not Terminal_Api t) return NoTerminal<TerminalDevConf_Api>();
         if (string.IsNullOrWhiteSpace(req.slot_key) || req.devconf is null)
             return Reply.Error(new EntityResult_Api<TerminalDevConf_Api>(), "Name the device slot and its settings.");
         var conf = req.devconf;

@@ -234,7 +234,7 @@ public class TabletStart : ComponentBase, IDisposable
         {
             EndLink("This link pairs on the venue Wi-Fi only: the tablet works on the venue network only. Open the "
                 + "link on the venue's Wi-Fi and choose Open in this browser, or ask a manager to set the tablet's Web "
-                + "access to Also over the internet (Back Office > Terminals > the tablet) and make a new link.");
+                + "access to Also over the internet (Back Office > POS Terminals > the tablet) and make a new link.");
             return;
         }
 
@@ -645,7 +645,7 @@ public class TabletStart : ComponentBase, IDisposable
         bool? yes = await PosDialogs.ConfirmAsync(DialogService, null, "Pair again",
             Tablet.InternetOnly
                 ? "Forget this tablet's pairing? You will need a new link from Back Office > POS Terminals > Pair a device."
-                : "Forget this tablet's pairing? You will need a new code from Back Office > Terminals.",
+                : "Forget this tablet's pairing? You will need a new code from Back Office > POS Terminals.",
             "Forget pairing", null, "Cancel");
         if (yes != true)
         {
@@ -992,7 +992,7 @@ public class TabletStart : ComponentBase, IDisposable
         }
 
         Text(builder, 2, Typo.body2, b => b.AddMarkupContent(0,
-            "In Back Office &gt; Terminals, add a terminal of type <b>Tablet</b> (or open it) and choose <b>Pair a tablet</b>. "
+            "In Back Office &gt; POS Terminals, add a terminal of type <b>Tablet</b> (or open it) and choose <b>Pair a tablet</b>. "
             + "Enter the 6-digit code shown there. Staff then sign in on this tablet with their PIN."), "mb-4");
 
         if (_searching)
