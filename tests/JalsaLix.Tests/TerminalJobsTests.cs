@@ -23,17 +23,25 @@ public sealed class TerminalJobsTests(VenueFixture venue)
         return ui.Ctx.Render<Terminals>();
     }
 
-    /// <summary>Clicks the button of the row that shows <paramref name="text"/>, by its label or its aria-label.</summary>
-    private static void RowButton(IRenderedComponent<Terminals> cut, string text, string label)
-        => cut.WaitForAssertion(() => cut.FindAll("tr").Single(r => r.TextContent.Contains(text)).QuerySelectorAll("button")
-            .First(b => b.TextContent.Trim() == label || b.GetAttribute("aria-label") == label).Click(), Wait);
+    /// <summary>Clicks, once the page has loaded, its button labelled <paramref name="label"/> (or by aria-label) in the row that shows <paramref name="row"/>.</summary>
+    private static void PageButton(IRenderedComponent<Terminals> cut, string label, string? row = null) => cut.WaitForAssertion(() =>
+    {
+        var within = row is null ? cut.FindAll("button") : cut.FindAll("tr").Single(r => r.TextContent.Contains(row)).QuerySelectorAll("button");
+        var button = within.First(b => b.TextContent.Trim() == label || b.GetAttribute("aria-label") == label);
+        Assert.False(button.HasAttribute("disabled"));
+        button.Click();
+    }, Wait);
 
     private static AngleSharp.Dom.IElement Field(Ui ui, string label)
         => ui.Dialogs.FindAll(".mud-input-control").Last(c => c.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true).QuerySelector("input")!;
 
-    /// <summary>The last button so labelled: a confirmation opens above the dialog that asked for it.</summary>
-    private static void Click(Ui ui, string label)
-        => ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("button").Last(b => b.TextContent.Trim() == label).Click(), Wait);
+    /// <summary>The last button so labelled, once it is enabled: a confirmation opens above the dialog that asked for it.</summary>
+    private static void Click(Ui ui, string label) => ui.Dialogs.WaitForAssertion(() =>
+    {
+        var button = ui.Dialogs.FindAll("button").Last(b => b.TextContent.Trim() == label);
+        Assert.False(button.HasAttribute("disabled"));
+        button.Click();
+    }, Wait);
 
     private string Code(Ui ui)
     {
@@ -46,6 +54,13 @@ public sealed class TerminalJobsTests(VenueFixture venue)
         {
             code = code, secret = Guid.NewGuid().ToString("N"), host_name = host, device_kind = kind,
         });
+
+    /// <summary>A terminal of the venue's, numbered after the others.</summary>
+    private static async Task<Terminal_Api> MadeAsync(JalsaLixApi api, string name)
+    {
+        var nr = (await api.GetTerminalsAsync(new EntityListRequest_Api { PageSize = 1000, IncludeInactive = true })).Value!.Items.Max(t => t.terminal_nr) + 1;
+        return (await api.CreateTerminalAsync(new Terminal_Api { terminal_nr = nr, terminal_descr = name, terminal_is_active = true })).Value!.Item!;
+    }
 
     private async Task<Terminal_Api?> AtVenueAsync(JalsaLixApi api, Func<Terminal_Api, bool> which)
         => (await api.GetTerminalsAsync(new EntityListRequest_Api { PageSize = 1000, IncludeInactive = true })).Value!.Items.SingleOrDefault(which);
@@ -60,7 +75,7 @@ public sealed class TerminalJobsTests(VenueFixture venue)
         await using var ui = await Ui.ManagerAsync(venue);
         var name = NewName();
         var cut = Open(ui);
-        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "New").Click(), Wait);
+        PageButton(cut, "New");
         ui.Dialogs.WaitForAssertion(() => Field(ui, "Description").Input(name), Wait);
         var nr = Field(ui, "Number").GetAttribute("value")!;
         Field(ui, "Number").Change("1");
@@ -69,7 +84,7 @@ public sealed class TerminalJobsTests(VenueFixture venue)
         Field(ui, "Number").Change(nr);
         Click(ui, "Create");
 
-        RowButton(cut, name, "Pair a till");
+        PageButton(cut, "Pair a till", name);
         Click(ui, "Create code");
         ui.Sees("No device has used POS #" + nr + " yet.");
         Click(ui, "Create code");
@@ -85,35 +100,40 @@ public sealed class TerminalJobsTests(VenueFixture venue)
     {
         await using var ui = await Ui.ManagerAsync(venue);
         var cut = Open(ui);
-        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Pair a device").Click(), Wait);
+        PageButton(cut, "Pair a device");
         Click(ui, "Create code");
         var title = (await PairAsync(Code(ui), "FLOOR-TAB", "tablet")).Value!.cr_title;
         Assert.StartsWith("Tablet #", title);
         Click(ui, "Done");
         Assert.Contains(title + " added.", ui.Snacks);
 
-        RowButton(cut, "FLOOR-TAB", "Unpair");
+        PageButton(cut, "Unpair", "FLOOR-TAB");
         Click(ui, "Unpair");
-        cut.WaitForAssertion(() => Assert.DoesNotContain("FLOOR-TAB", cut.Markup), Wait);
+        cut.WaitForAssertion(() => Assert.Contains(title + " is unpaired.", ui.Snacks), Wait);
         Assert.False((await AtVenueAsync(ui.Api, t => t.terminal_hostname == "FLOOR-TAB"))!.terminal_till_paired);
     }
 
-    /// <summary>A row opens its terminal: switched off it stays listed and no code is made for it; then it is deleted.</summary>
+    /// <summary>A row opens its terminal: switched off it stays listed and its Pair a till says why no code is made; then it is deleted.</summary>
     [Fact]
     public async Task A_terminal_is_switched_off_and_deleted_from_its_row()
     {
         await using var ui = await Ui.ManagerAsync(venue);
         var name = NewName();
-        var made = (await ui.Api.CreateTerminalAsync(new Terminal_Api { terminal_nr = 700 + Random.Shared.Next(200), terminal_descr = name, terminal_is_active = true })).Value!.Item!;
+        var made = await MadeAsync(ui.Api, name);
         var cut = Open(ui);
         cut.WaitForAssertion(() => cut.FindAll("tr").Single(r => r.TextContent.Contains(name)).Click(), Wait);
         ui.Dialogs.WaitForAssertion(() => ui.Dialogs.Find("input[type=checkbox]").Change(false), Wait);
         Click(ui, "Save");
         cut.WaitForAssertion(() => Assert.Contains("Terminal saved.", ui.Snacks), Wait);
         Assert.False((await AtVenueAsync(ui.Api, t => t.terminal_id == made.terminal_id))!.terminal_is_active);
-        Assert.True((await ui.Api.CreateTillPairingCodeAsync(made.terminal_id)).Value!.IsError);
+        PageButton(cut, "Pair a till", name);
+        Click(ui, "Create code");
+        ui.Sees($"Pair POS #{made.terminal_nr}?");
+        Click(ui, "Create code");
+        ui.Sees($"POS #{made.terminal_nr} is switched off: switch it on first.");
+        Click(ui, "Cancel");
 
-        RowButton(cut, name, "Delete");
+        PageButton(cut, "Delete", name);
         Click(ui, "Delete");
         cut.WaitForAssertion(() => Assert.DoesNotContain(name, cut.Markup), Wait);
         Assert.Null(await AtVenueAsync(ui.Api, t => t.terminal_id == made.terminal_id));
@@ -128,22 +148,22 @@ public sealed class TerminalJobsTests(VenueFixture venue)
     {
         await using var ui = await Ui.ManagerAsync(venue);
         var name = NewName();
-        var made = (await ui.Api.CreateTerminalAsync(new Terminal_Api { terminal_nr = 700 + Random.Shared.Next(200), terminal_descr = name, terminal_is_active = true })).Value!.Item!;
+        var made = await MadeAsync(ui.Api, name);
         var cut = Open(ui);
-        RowButton(cut, name, "Licence");
+        PageButton(cut, "Licence", name);
         ui.Sees("No licence set");
         ui.Dialogs.WaitForAssertion(() => ui.Dialogs.Find("textarea").Change("AAAA"), Wait);
         Click(ui, "Apply");
         ui.Sees("the key was not accepted");
         Click(ui, "Close");
 
-        RowButton(cut, name, "Device settings");
+        PageButton(cut, "Device settings", name);
         ui.Dialogs.WaitForAssertion(() => Field(ui, "Device").Input("Bar printer"), Wait);
         Click(ui, "Create");
         cut.WaitForAssertion(() => Assert.Contains("Device settings saved.", ui.Snacks), Wait);
 
         Assert.True((await ui.Api.DeleteTerminalAsync(made.terminal_id)).Success);
-        RowButton(cut, name, "Device settings");
+        PageButton(cut, "Device settings", name);
         ui.Dialogs.WaitForAssertion(() => Field(ui, "Device").Input("Bar printer"), Wait);
         Click(ui, "Create");
         ui.Sees("There is no such terminal.");

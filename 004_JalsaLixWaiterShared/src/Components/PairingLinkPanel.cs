@@ -44,7 +44,8 @@ public class PairingLinkPanel : ComponentBase
         if (Link != _qrFor)
         {
             _qrFor = Link;
-            _qr = Link is null ? null : SupportQrDialog.QrSvg(Link);
+            // The code drawn at its own size overflows the 160px card: it is made to fill the card.
+            _qr = Link is null ? null : SupportQrDialog.QrSvg(Link)?.Replace("<svg ", "<svg style=\"width:100%;height:100%;\" ");
         }
     }
 
