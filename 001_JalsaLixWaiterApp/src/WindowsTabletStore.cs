@@ -108,6 +108,7 @@ public sealed class WindowsTabletStore : ITabletStore
         // is never left half written.
         var tmp = FilePath + ".tmp"; // сначала во временный файл, потом перенос на место
         await File.WriteAllTextAsync(tmp, JsonSerializer.Serialize(f, new JsonSerializerOptions { WriteIndented = true }));
+        if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(tmp, UnixFileMode.UserRead | UnixFileMode.UserWrite);
         File.Move(tmp, FilePath, overwrite: true);
     }
 
@@ -162,16 +163,19 @@ public sealed class WindowsTabletStore : ITabletStore
         }
     }
 
-    /// <summary>Секрет шифруется DPAPI для текущего пользователя Windows. 28.02.2026</summary>
-    private static string Protect(string secret) =>
-        Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(secret), Entropy, DataProtectionScope.CurrentUser));
+    /// <summary>Секрет шифруется DPAPI для текущего пользователя Windows. 28.02.2026
+    /// Elsewhere (no DPAPI) the file's permissions keep it, as TillHost keeps the till's key.</summary>
+    private static string Protect(string secret) => OperatingSystem.IsWindows()
+        ? Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(secret), Entropy, DataProtectionScope.CurrentUser))
+        : "plain:" + secret;
 
     /// <summary>
     /// Throws when the data was protected under another user or with other entropy; LoadAsync
     /// catches this.
     /// </summary>
-    private static string Unprotect(string protectedSecret) =>
-        Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(protectedSecret), Entropy, DataProtectionScope.CurrentUser));
+    private static string Unprotect(string protectedSecret) => OperatingSystem.IsWindows()
+        ? Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(protectedSecret), Entropy, DataProtectionScope.CurrentUser))
+        : protectedSecret.StartsWith("plain:", StringComparison.Ordinal) ? protectedSecret["plain:".Length..] : throw new CryptographicException("the key was protected on Windows");
 
     private sealed class TabletFile
     {

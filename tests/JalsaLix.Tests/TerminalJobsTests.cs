@@ -168,4 +168,13 @@ public sealed class TerminalJobsTests(VenueFixture venue)
         Click(ui, "Create");
         ui.Sees("There is no such terminal.");
     }
+
+    /// <summary>A till PC that a tablet's pairing link turns into a tablet keeps the tablet's key (here without Windows' DPAPI).</summary>
+    [Fact]
+    public async Task A_till_pc_paired_by_a_tablets_link_keeps_the_tablets_key()
+    {
+        var store = new JalsaLix.Waiter.App.WindowsTabletStore(Directory.CreateTempSubdirectory("tablet").FullName);
+        await store.SaveAsync(new TabletConfig { ServiceBase = venue.BaseUrl, CrId = Guid.NewGuid(), CrNr = 4, Secret = "s3cret" });
+        Assert.Equal("s3cret", (await store.LoadAsync())!.Secret);
+    }
 }
