@@ -10,6 +10,8 @@
 // local stand-in http://127.0.0.1:3930/api/, through its setting directory.base; --port <n>
 // serves the page on that port instead of the copy's own, and a relaunched copy keeps it (the app's
 // relaunch passes only its own flags, so the port goes on through the environment, JALSALIX_PORT).
+// A pairing link on the command line (https://pair.jalsalix.app/pair#c=…) is handed to the app's
+// PairingLinkInbox, as Windows hands the app the link it was opened with.
 using JalsaLix.Host;
 using JalsaLix.Waiter.App;
 using JalsaLix.Waiter.Shared.Services;
@@ -60,6 +62,7 @@ ui.Post(async () =>
         {
             services.GetRequiredService<IAppStorage>().SetString(DirectorySitesService.BaseKey, directory);
         }
+        foreach (var arg in args) PairingLinkInbox.Offer(arg);
         var app = (Application)services.GetRequiredService<IApplication>();
         app.Handler = new ApplicationHandler(() => ui.Post(async () => await QuitAsync(0)));
         var window = (Microsoft.Maui.Controls.Window)((IApplication)app).CreateWindow(new ActivationState(new MauiContext(services)));
