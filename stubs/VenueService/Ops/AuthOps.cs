@@ -296,11 +296,8 @@ public static class AuthOps
     private static Reply LoginHistory(OpCall call)
     {
         var req = call.Body<SessionListRequest_Api>();
-        var zone = call.Store.VenueZone();
-        ulong? Unix(DateTime? venueTime) => venueTime is { } d
-            ? (ulong)new DateTimeOffset(DateTime.SpecifyKind(d, DateTimeKind.Unspecified), zone.GetUtcOffset(d)).ToUnixTimeSeconds() : null;
-        var from = Unix(req.FromDate);
-        var to = Unix(req.ToDate);
+        // Venue dates as the receipts and clock-ins read them: a "to" at midnight counts its whole day.
+        var (from, to) = OrderListOps.Range(call.Store, req.FromDate, req.ToDate);
         var rows = call.Store.Sessions
             .Where(s => req.UserId is null || s.UserId == req.UserId)
             .Select(s => s.Row)

@@ -91,7 +91,11 @@ public static class EntityOps
             },
         });
         EntityTables.Register<Terminal_Api>(ops, "Terminals", "Terminal", "LCUD", R.Terminals, TerminalHooks);
-        EntityTables.Register<ReportSet_Api>(ops, "ReportSets", "ReportSet", "CU", R.ReportsEdit);
+        // The set's form sends no reports: an edit keeps the set's own.
+        EntityTables.Register<ReportSet_Api>(ops, "ReportSets", "ReportSet", "CU", R.ReportsEdit, new()
+        {
+            Prepare = (_, x, old) => x.reportset_reports ??= old?.reportset_reports ?? [],
+        });
 
         EntityTables.Register<Article_Api>(ops, "Articles", "Article", "GCU", R.Items, ArticleHooks);
         ops.Add("GetArticles", GetArticles);

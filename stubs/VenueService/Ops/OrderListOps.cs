@@ -56,6 +56,8 @@ public static class OrderListOps
                 status = p.Voided ? "Voided" : "Paid", name = p.Name, payment_type = p.IsCash ? "Cash" : "Other", total_brutto = p.Base,
                 tip_brutto = p.Tip, cashback_brutto = p.Cashback, created = When(p.Created),
             }).ToList(),
+            ktickets = store.KitchenTickets.Where(k => k.OrderId == o.Id).Select(k => Ticket(store, k, o, false, false)).ToList(),
+            print_jobs = store.PrintJobs.Where(j => j.OrderId == o.Id).OrderBy(j => j.Created).Select(j => PrintOps.Row(store, j)).ToList(),
         });
     }
 
@@ -195,15 +197,18 @@ public static class OrderListOps
                 && (q.CrId is null || x.k.CrNr == cr) && (q.UserId is null || x.o.UserId == q.UserId)
                 && (q.CustomerId is null || x.o.CustomerId == q.CustomerId) && (q.DeskId is null || x.o.TableNr == desk)
                 && (q.PriceLevelId is null || x.o.PriceLevelId == q.PriceLevelId) && (q.TicketId is null || x.k.Id == q.TicketId))
-            .Select(x => new KTicket_Api
-            {
-                ticket_id = x.k.Id, ticket_number = $"{x.o.Number}/{x.k.Nr}", sent = x.k.Sent, type = x.k.Kind, status = "sent",
-                created_cr_nr = x.k.CrNr, receipt_number = x.o.Number, receipt_type = x.o.IsRefund ? "Refund" : "Purchase",
-                receipt_status = OrderCodes.StatusName(x.o.Status), pricelevel_name = store.PriceLevel(x.o.PriceLevelId)?.pricelevel_name,
-                receipt_total = store.TotalsOf(x.o).Due, receipt_id = x.o.Id, devgroup_name = x.k.DevGroup, order_eod_nr = x.o.EodNr,
-                order_nr = x.o.Nr, order_tag = x.o.Tag, items = q.IncludeItems ? x.k.Items : [],
-                slips = q.IncludeSlip ? [new KTicketSlip_Api { title = x.k.DevGroup, text = x.k.Text }] : null,
-            });
+            .Select(x => Ticket(store, x.k, x.o, q.IncludeItems, q.IncludeSlip));
         return Reply.Ok(Listing.Page(rows, null, "sent", true, q.PageIndex, q.PageSize));
     }
+
+    /// <summary>One kitchen ticket of an order, as the ticket list and the receipt's details show it.</summary>
+    private static KTicket_Api Ticket(VenueStore store, KitchenTicket k, VenueOrder o, bool items, bool slip) => new()
+    {
+        ticket_id = k.Id, ticket_number = $"{o.Number}/{k.Nr}", sent = k.Sent, type = k.Kind, status = "sent",
+        created_cr_nr = k.CrNr, receipt_number = o.Number, receipt_type = o.IsRefund ? "Refund" : "Purchase",
+        receipt_status = OrderCodes.StatusName(o.Status), pricelevel_name = store.PriceLevel(o.PriceLevelId)?.pricelevel_name,
+        receipt_total = store.TotalsOf(o).Due, receipt_id = o.Id, devgroup_name = k.DevGroup, order_eod_nr = o.EodNr,
+        order_nr = o.Nr, order_tag = o.Tag, items = items ? k.Items : [],
+        slips = slip ? [new KTicketSlip_Api { title = k.DevGroup, text = k.Text }] : null,
+    };
 }

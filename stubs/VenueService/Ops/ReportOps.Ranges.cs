@@ -59,6 +59,8 @@ public static partial class ReportOps
                 ["seclog_RItemArticleName"] = r.item, ["seclog_FunctionInfoA"] = info, ["seclog_FunctionInfoB"] = r.info_b, ["seclog_FunctionInfoT"] = r.info_t,
                 ["seclog_FunctionInfoABT"] = string.Join(" · ", new[] { info, r.info_b, r.info_t, r.payment }.Where(s => !string.IsNullOrEmpty(s))),
                 ["seclog_comment"] = r.comment, ["seclog_CrNr"] = r.pos,
+                // The line's id, made from its number: GetSecLogChildren is asked by it.
+                ["seclog_Id"] = new Guid((int)r.idx, 0, 0, new byte[8]),
             };
         }).ToList();
 
