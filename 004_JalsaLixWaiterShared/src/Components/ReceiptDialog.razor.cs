@@ -8,7 +8,8 @@ namespace JalsaLix.Waiter.Shared.Components;
 /// <summary>
 /// One receipt, read only: its slip as printed, its labelled facts, items, payments, kitchen
 /// tickets, activity log, delivery messages and print jobs, one tab each where there is any.
-/// A kitchen ticket, delivery message or print job opens its own dialog.
+/// A kitchen ticket, delivery message or print job opens its own dialog. The receipt is printed
+/// again, re-sent to the kitchen or invoiced from here, as the back office prints it.
 /// </summary>
 public partial class ReceiptDialog : ComponentBase
 {
@@ -16,6 +17,7 @@ public partial class ReceiptDialog : ComponentBase
     [Inject] private JalsaLixApi Api { get; set; } = default!;
     [Inject] private IDialogService Dialog { get; set; } = default!;
     [Inject] private WaiterSession Session { get; set; } = default!;
+    [Inject] private ISnackbar Snackbar { get; set; } = default!;
 
     [Parameter] public Guid ReceiptId { get; set; }
     /// <summary>Shown while the receipt loads and when the reply names none.</summary>
@@ -24,6 +26,10 @@ public partial class ReceiptDialog : ComponentBase
     private ReceiptDetailsResponse_Api? _receipt;
     private string? _error;
     private bool _loading = true;
+    private bool _printing;
+
+    /// <summary>The back office's prints of one receipt.</summary>
+    private static readonly BoReceiptPrint.Kind[] Prints = [BoReceiptPrint.Kind.Copy, BoReceiptPrint.Kind.KitchenResend, BoReceiptPrint.Kind.Invoice];
 
     protected override Task OnInitializedAsync() => LoadAsync();
 
@@ -64,6 +70,18 @@ public partial class ReceiptDialog : ComponentBase
     private Task OpenOutOrderAsync(OutOrder_Api o) => Dialog.ShowAsync<OutOrderDialog>(o.out_msgname ?? o.out_type_name ?? "Delivery message",
         new DialogParameters<OutOrderDialog> { { x => x.OutOrderId, o.out_id } },
         new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true });
+
+    /// <summary>Prints the receipt the back office's way (a manager's PIN where the POS asks for
+    /// one), says how it went and reads the receipt again, so its new print jobs show.</summary>
+    private async Task PrintAsync(BoReceiptPrint.Kind kind)
+    {
+        _printing = true;
+        var outcome = await BoReceiptPrint.RunAsync(Api, Dialog, kind, [new(ReceiptId, Number)]);
+        _printing = false;
+        if (outcome is null) return;
+        Snackbar.Add(BoReceiptPrint.Summary(kind, outcome), outcome.Failed > 0 || outcome.Cancelled ? Severity.Warning : Severity.Success);
+        if (kind != BoReceiptPrint.Kind.Invoice) await LoadAsync();
+    }
 
     private Task OpenJobAsync(PrintJob_Api job)
         => PrintJobPreviewDialog.CanOpen(job, Session) ? PrintJobPreviewDialog.OpenAsync(Dialog, job) : Task.CompletedTask;

@@ -49,6 +49,9 @@ public sealed class AppCrumbs
     public List<BreadcrumbItem> Taxes() => Trail("Taxes", BackOfficeLink);
     public List<BreadcrumbItem> CashupHistory() => Trail("Cashup History", BackOfficeLink);
     public List<BreadcrumbItem> EodHistory() => Trail("EOD History", BackOfficeLink);
+    public List<BreadcrumbItem> OrderHistory() => Trail("Order History", BackOfficeLink);
+    public List<BreadcrumbItem> TicketHistory() => Trail("Ticket History", BackOfficeLink);
+    public List<BreadcrumbItem> LoginHistory() => Trail("Login History", BackOfficeLink);
     public List<BreadcrumbItem> UberEatsOrders() => Trail("Uber Eats Orders", BackOfficeLink);
 
     // Settings hubs and their pages.
