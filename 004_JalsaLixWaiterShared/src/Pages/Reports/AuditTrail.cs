@@ -3,14 +3,18 @@ using JalsaLix.Waiter.Shared.Layout;
 using JalsaLix.Waiter.Shared.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using MudBlazor;
 
 namespace JalsaLix.Waiter.Shared.Pages.Reports;
 
-/// <summary>Audit Trail: who did what at the tills, and when, over the dates or EODs chosen.</summary>
+/// <summary>Audit Trail: who did what at the tills, and when, over the dates or EODs chosen. A row
+/// opens the log line with its details.</summary>
 [Layout(typeof(LoginLayout))]
 [Route("/reports/audit-trail")]
 public sealed class AuditTrail : ReportPage
 {
+    [Inject] private IDialogService Dialog { get; set; } = null!;
+
     private static readonly SectionColumn<AuditSumDto>[] Columns =
     [
         SectionColumn<AuditSumDto>.Date("Date", x => x.Created.DateTime, "g"),
@@ -38,7 +42,13 @@ public sealed class AuditTrail : ReportPage
                 ("Entries", rows.Count.ToString()),
                 ("Employees", rows.Select(x => x.User).Distinct().Count().ToString()),
             ]));
-            content.AddContent(1, Table($"Audit Trail ({rows.Count})", rows, Columns));
+            // A shared copy has no venue to ask for a line's details.
+            content.AddContent(1, Table($"Audit Trail ({rows.Count})", rows, Columns,
+                IsShared ? default : EventCallback.Factory.Create<AuditSumDto>(this, OpenAsync)));
         });
     }
+
+    private Task OpenAsync(AuditSumDto row) => Dialog.ShowAsync<AuditLogDialog>(row.Function ?? Title,
+        new DialogParameters<AuditLogDialog> { { x => x.Row, row } },
+        new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Medium, FullWidth = true });
 }
