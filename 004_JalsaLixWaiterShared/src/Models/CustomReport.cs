@@ -112,6 +112,11 @@ namespace JalsaLix.Waiter.Shared.Models;
         [JsonIgnore]
         public IReadOnlyList<string>? RequestedSections { get; set; }
 
+        // The request this report was made with, so the same report can be printed on the
+        // receipt printer. Null for a report that was not fetched here (a shared copy).
+        [JsonIgnore]
+        public CustomReportRequest? Request { get; set; }
+
         // -- DataSections accessors ------------------------------------------------
         //
         // Each accessor decodes one section and records its outcome (State +

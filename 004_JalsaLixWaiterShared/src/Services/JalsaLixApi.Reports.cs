@@ -280,6 +280,7 @@ public partial class JalsaLixApi
         }
 
         reply.RequestedSections = request.IncludeSections;
+        reply.Request = request;
         if (returnTimes)
             reply.Timing = new ReportTiming { WaitMs = clock.ElapsedMilliseconds, QueuedSeconds = queued };
         return ApiResult<CustomReportResponse>.Ok(reply);

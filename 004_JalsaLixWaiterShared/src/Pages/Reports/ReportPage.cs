@@ -109,6 +109,10 @@ public abstract class ReportPage : ComponentBase
 
     private bool HasReport => _replies?.Any(r => r.Result.Success && r.Result.Value is not null) == true;
 
+    /// <summary>The request the selected store's report was made with: the receipt printer prints
+    /// that report again. Null for a shared copy.</summary>
+    private CustomReportRequest? SlipRequest => _replies?.FirstOrDefault(r => r.SiteId == (Sites.GetSelected()?.Id ?? ""))?.Result.Value?.Request;
+
     /// <summary>The service that answers for one store: the app's own.</summary>
     protected virtual Task<(JalsaLixApi? Api, string? Error)> ApiForAsync(Site site)
         => Task.FromResult<(JalsaLixApi?, string?)>((Api, null));
@@ -282,6 +286,12 @@ public abstract class ReportPage : ComponentBase
         builder.AddComponentParameter(28, "Snapshot", (Func<ReportSnapshot?>)BuildSnapshot);
         builder.AddComponentParameter(29, "Disabled", _loading);
         builder.CloseComponent();
+        builder.OpenComponent<ReceiptPrinterButton>(76);
+        builder.AddComponentParameter(77, "Ready", !IsShared && SlipRequest is not null);
+        builder.AddComponentParameter(78, "Run", (Func<CustomReportRequest>)(() => SlipRequest!));
+        builder.AddComponentParameter(79, "ShownDescription", Heading);
+        builder.AddComponentParameter(80, "Disabled", _loading);
+        builder.CloseComponent();
         builder.CloseElement();
 
         if (_shared?.Snapshot is { } snapshot)
@@ -414,8 +424,10 @@ public abstract class ReportPage : ComponentBase
         builder.CloseComponent();
     };
 
-    /// <summary>One section's rows as a table; a long one scrolls within the page.</summary>
-    protected static RenderFragment Table<T>(string title, IReadOnlyList<T> rows, IReadOnlyList<SectionColumn<T>> columns) => builder =>
+    /// <summary>One section's rows as a table; a long one scrolls within the page. A row opens
+    /// through <paramref name="rowClick"/> where it is set.</summary>
+    protected static RenderFragment Table<T>(string title, IReadOnlyList<T> rows, IReadOnlyList<SectionColumn<T>> columns,
+        EventCallback<T> rowClick = default) => builder =>
     {
         builder.OpenComponent<SectionTable<T>>(0);
         builder.AddComponentParameter(1, "Title", title);
@@ -423,6 +435,7 @@ public abstract class ReportPage : ComponentBase
         builder.AddComponentParameter(3, "Columns", columns);
         builder.AddComponentParameter(4, "Virtualize", true);
         builder.AddComponentParameter(5, "MaxHeight", "70vh");
+        builder.AddComponentParameter(6, "RowClick", rowClick);
         builder.CloseComponent();
     };
 

@@ -279,6 +279,15 @@ public class SalesSummaryRange : ComponentBase
         builder.AddComponentParameter(28, "Snapshot", (Func<ReportSnapshot>)BuildSnapshot);
         builder.AddComponentParameter(29, "Disabled", _loading);
         builder.CloseComponent();
+        // The till's receipt printer prints the report made here again; a shared copy has none.
+        builder.OpenRegion(300);
+        builder.OpenComponent<ReceiptPrinterButton>(0);
+        builder.AddComponentParameter(1, "Ready", !IsShared && _report?.Request is not null);
+        builder.AddComponentParameter(2, "Run", (Func<CustomReportRequest>)(() => _report!.Request!));
+        builder.AddComponentParameter(3, "ShownDescription", "Sales Summary — Date Range");
+        builder.AddComponentParameter(4, "Disabled", _loading);
+        builder.CloseComponent();
+        builder.CloseRegion();
         builder.CloseElement();
 
         if (_shared?.Snapshot is { } snapshot)
