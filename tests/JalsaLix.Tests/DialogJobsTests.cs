@@ -224,18 +224,4 @@ public sealed class DialogJobsTests(VenueFixture venue)
         ui.Sees("There is no such");
         Assert.False(shown.Result.IsCompleted);
     }
-
-    [Fact]
-    public async Task Report_set_dialog_creates_a_set_visible_from_a_profile_up()
-    {
-        await using var ui = await ManagerUiAsync();
-        var name = NewName();
-        var shown = await Show<ReportSetEditDialog>(ui);
-        Type(ui, "Name", name);
-        Pick(ui, "Visible for", "Supervisor");
-        ui.Click("Create");
-        Assert.False((await Closed(ui, shown)).Canceled);
-        var set = (await ui.Api.GetReportSetsAsync()).Value!.Items.Single(s => s.reportset_name == name);
-        Assert.Equal(Guid.Parse("00000000-0000-0000-0001-000000000003"), set.reportset_secprofile_id);
-    }
 }

@@ -21,7 +21,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     private static readonly Guid Cash = Guid.Parse("00000000-0000-0000-0012-000000000001");
 
     /// <summary>A waiter's order of a burger, sent to the kitchen, paid cash and closed.</summary>
-    private static async Task<(Guid Id, string Number)> ClosedOrderAsync(JalsaLixApi waiter)
+    internal static async Task<(Guid Id, string Number)> ClosedOrderAsync(JalsaLixApi waiter)
     {
         var id = await VenueFixture.OpenOrderAsync(waiter);
         async Task<OrderOpsResponse_Api> Op(OrderOpCommand_Api cmd)
@@ -38,47 +38,15 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         return (id, done.Order.order_number);
     }
 
-    private static async Task<string> ShownAsync(Ui ui, string gone)
-    {
-        ui.Dialogs.WaitForAssertion(() => Assert.DoesNotContain(gone, ui.Dialogs.Markup), TimeSpan.FromSeconds(10));
-        return ui.Dialogs.Markup;
-    }
-
+    /// <summary>A log line without an id (an older POS) has nothing to ask the venue for.</summary>
     [Fact]
-    public async Task Audit_log_dialog_shows_the_entry_and_asks_the_venue_for_its_details()
+    public async Task Audit_log_dialog_without_an_id_asks_for_no_details()
     {
         await using var ui = await Ui.ManagerAsync(venue);
-        var row = new AuditSumDto { Id = Guid.NewGuid(), Function = "Back-office print", User = "Mia Manager", Receipt = "1042", ReceiptId = Guid.NewGuid() };
-        await ui.Run(() => ui.Get<IDialogService>().ShowAsync<AuditLogDialog>("Log", new DialogParameters<AuditLogDialog> { { x => x.Row, row } }));
-        ui.Sees("No detail logs.");
-        Assert.Contains("Back-office print", ui.Dialogs.Markup);
-        Assert.Contains("Order #1042", ui.Dialogs.Markup);
-
-        // Without an id there is nothing to ask for.
-        ui.Click("Close");
-        row.Id = null;
+        var row = new AuditSumDto { Function = "Back-office print", User = "Mia Manager", Receipt = "1042", ReceiptId = Guid.NewGuid() };
         await ui.Run(() => ui.Get<IDialogService>().ShowAsync<AuditLogDialog>("Log", new DialogParameters<AuditLogDialog> { { x => x.Row, row } }));
         ui.Sees("This site's POS doesn't send the log's details yet.");
-    }
-
-    [Fact]
-    public async Task Session_audit_dialog_lists_what_a_sign_in_did()
-    {
-        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
-        var (order, number) = await ClosedOrderAsync(waiter);
-        await using var ui = await Ui.ManagerAsync(venue);
-        // The login history's row for the waiter's sign-in that closed the order.
-        var sessions = (await ui.Api.GetLoginHistoryAsync(new SessionListRequest_Api { UserId = waiter.UserId, PageSize = 20 })).Value!.Items;
-        Guid session = default;
-        foreach (var s in sessions)
-            if ((await ui.Api.GetSessionAuditLogsAsync(new SessionAuditLogsRequest_Api { session_id = s.session_id, PageSize = 100 })).Value!.Items.Any(l => l.receipt_id == order))
-                session = s.session_id;
-
-        await ui.Run(() => ui.Get<IDialogService>().ShowAsync<SessionAuditDialog>("Login", new DialogParameters<SessionAuditDialog> { { x => x.SessionId, session } }));
-        var shown = await ShownAsync(ui, "mud-progress-circular");
-        Assert.Contains(OrderOpNames.FinalizeOrder, shown);
-        Assert.Contains(OrderOpNames.SendToKitchen, shown);
-        Assert.Contains(">" + number + "<", shown);
+        Assert.Contains("Order #1042", ui.Dialogs.Markup);
     }
 
     [Fact]
@@ -95,18 +63,6 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         ui.Dialogs.WaitForAssertion(() => Assert.DoesNotContain("Save", ui.Dialogs.Markup));
         var now = (await ui.Api.GetClockinsAsync(new ClockinListRequest_Api { PageSize = 200 })).Value!.Items.Single(x => x.clockin_id == c.clockin_id);
         Assert.Equal(start.ToString("yyyy-MM-dd HH:mm"), now.clockin_started_local);
-    }
-
-    [Fact]
-    public async Task Kitchen_ticket_dialog_shows_the_tickets_items_and_slip()
-    {
-        var (order, number) = await ClosedOrderAsync(await venue.SignedInAsync(VenueFixture.WaiterPin));
-        await using var ui = await Ui.ManagerAsync(venue);
-        var ticket = (await ui.Api.GetKitchenTicketsAsync(new KTicketListRequest_Api { PageSize = 500 })).Value!.Items.First(t => t.receipt_id == order);
-        await ui.Run(() => ui.Get<IDialogService>().ShowAsync<KTicketDialog>("Ticket", new DialogParameters<KTicketDialog> { { x => x.TicketId, ticket.ticket_id } }));
-        var shown = await ShownAsync(ui, "mud-progress-linear");
-        Assert.Contains("Beef burger", shown);
-        Assert.Contains("Receipt #" + number, shown);
     }
 
     /// <summary>Copy and kitchen re-send of two closed orders: one YES/NO, then one print each, previewable.</summary>
@@ -144,18 +100,6 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         ui.Click("Continue");
         ui.Type(VenueFixture.ManagerPin);
         ui.Click("Continue");
-        Assert.Equal(1, (await run.WaitAsync(TimeSpan.FromSeconds(10)))!.Printed);
-    }
-
-    [Fact]
-    public async Task Back_office_invoice_opens_the_receipts_invoice()
-    {
-        var (order, number) = await ClosedOrderAsync(await venue.SignedInAsync(VenueFixture.WaiterPin));
-        await using var ui = await Ui.ManagerAsync(venue);
-        var run = ui.Run(() => BoReceiptPrint.RunAsync(ui.Api, ui.Get<IDialogService>(), BoReceiptPrint.Kind.Invoice, [new(order, number)]));
-        ui.Sees("TAX INVOICE");
-        Assert.Contains(number, ui.Dialogs.Markup);
-        ui.Click("Close");
         Assert.Equal(1, (await run.WaitAsync(TimeSpan.FromSeconds(10)))!.Printed);
     }
 

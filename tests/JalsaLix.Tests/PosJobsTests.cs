@@ -311,7 +311,7 @@ public sealed class PosJobsTests(VenueFixture venue)
     }
 
     /// <summary>The till program's shell (not a kiosk): what differs on a till is that it is one.</summary>
-    private sealed class TillShell : ITillShell
+    internal sealed class TillShell : ITillShell
     {
         public bool IsTill => true;
         public bool Familiar => false;
@@ -332,7 +332,7 @@ public sealed class PosJobsTests(VenueFixture venue)
     /// A new till paired and signed in as its terminal, with the manager signed in on it by PIN.
     /// Under a <paramref name="till"/> shell the session signs the till in, so the manager is its operator.
     /// </summary>
-    private async Task<Ui> ManagerAtTillAsync(VenueNetwork? net = null, TillShell? till = null)
+    internal async Task<Ui> ManagerAtTillAsync(VenueNetwork? net = null, TillShell? till = null)
     {
         var manager = await venue.SignedInAsync();
         // Terminal numbers are unique: a number another test took is drawn again.
