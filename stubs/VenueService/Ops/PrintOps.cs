@@ -145,7 +145,7 @@ public static class PrintOps
             default:
                 return Reply.Error(answer, $"There is no print action \"{req.action}\".");
         }
-        store.Log(call.Caller, "Back-office print", o.Number, req.action);
+        store.Log(call.Caller, "Back-office print", o.Number, req.action, o);
         if (req.op_id != Guid.Empty) store.Replies[req.op_id] = answer;
         return Reply.Ok(answer);
     }
