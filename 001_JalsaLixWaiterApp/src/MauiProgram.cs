@@ -206,14 +206,21 @@ public static class MauiProgram
         });
         builder.Services.AddSingleton<ReportHttpClient>(_ => new ReportHttpClient());
         builder.Services.AddSingleton<JalsaLixApi>();
-        // ImageCacheService, PosMenuService, PosNavMenuService, PosRestaurantView, CompareFilters and
-        // DashboardAlertService are not registered: no such class is left in this app, and nothing asks for one.
+        builder.Services.AddSingleton<ImageCacheService>();
+        // CompareFilters and DashboardAlertService are not registered: no such class is left in
+        // this app, and nothing asks for one.
         builder.Services.AddSingleton<SiteStore>();
         builder.Services.AddSingleton<PrintAreaService>();
 
         builder.Services.AddSingleton<DirectorySitesService>();
         builder.Services.AddSingleton<DirectorySession>();
         builder.Services.AddSingleton<AppCrumbs>();
+
+        builder.Services.AddSingleton<PosMenuService>();
+
+        builder.Services.AddSingleton<PosNavMenuService>();
+
+        builder.Services.AddSingleton<PosRestaurantView>();
 
         builder.Services.AddSingleton<FloorDesignerClipboard>();
 

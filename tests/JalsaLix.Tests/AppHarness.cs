@@ -25,11 +25,15 @@ public static class AppHarness
         services.AddSingleton(new HttpClient { Timeout = TimeSpan.FromSeconds(100) });
         services.AddSingleton(_ => new ReportHttpClient());
         services.AddSingleton(api);
+        services.AddSingleton<ImageCacheService>();
         services.AddSingleton<SiteStore>();
         services.AddSingleton<PrintAreaService>();
         services.AddSingleton<DirectorySitesService>();
         services.AddSingleton<DirectorySession>();
         services.AddSingleton<AppCrumbs>();
+        services.AddSingleton<PosMenuService>();
+        services.AddSingleton<PosNavMenuService>();
+        services.AddSingleton<PosRestaurantView>();
         services.AddSingleton<FloorDesignerClipboard>();
         services.AddSingleton<PosOrderSession>();
         services.AddSingleton<PosClientLog>();

@@ -28,6 +28,8 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
         [Inject] private ISnackbar Snackbar { get; set; } = default!;
         [Inject] private PosOpRunner Runner { get; set; } = default!;
         [Inject] private IJSRuntime JS { get; set; } = default!;
+        [Inject] private PosRestaurantView View { get; set; } = default!;
+        [Inject] private PosNavMenuService NavMenus { get; set; } = default!;
 
         /// <summary>One filter chip: an order state or a group, with its count and colour.</summary>
         private sealed record Chip(string Key, string Label, int Count, int? Backcolor);
@@ -68,6 +70,10 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
             _fn = new PosFnDispatcher(DialogService);
             DrawerPosFunctions.Register(_fn, Till);
             WaiterSession.OperatorChanged += OnOperatorChanged;
+            // The view as it was left when an order was opened.
+            (_floorId, _groupBy, _groupKey, _stateKey, _sortBy) = (View.FloorId, View.GroupBy, View.GroupKey, View.StateKey, View.SortBy);
+            (_showTables, _showTabs, _myArea, _noTimeoutThisVisit) = (View.ShowTables, View.ShowTabs, View.MyArea, View.NoTimeout);
+            View.NoTimeout = false;
             if (!WaiterSession.CanEnterPos)
             {
                 _loading = false;
@@ -89,6 +95,8 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
         {
             _disposed = true;
             _timer?.Dispose();
+            (View.FloorId, View.GroupBy, View.GroupKey, View.StateKey, View.SortBy) = (_floorId, _groupBy, _groupKey, _stateKey, _sortBy);
+            (View.ShowTables, View.ShowTabs, View.MyArea) = (_showTables, _showTabs, _myArea);
             WaiterSession.OperatorChanged -= OnOperatorChanged;
             _ = _idleWatch?.DisposeAsync().AsTask();
         }
@@ -118,10 +126,7 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
 
         private async Task LoadNavAsync()
         {
-            var bottom = Api.GetPosMenuAsync(new PosMenuRequest_Api { menu_type = PosMenuType.NavigationBottom, ctrlmode = PosCtrlMode.Restaurant });
-            var right = Api.GetPosMenuAsync(new PosMenuRequest_Api { menu_type = PosMenuType.NavigationRight, ctrlmode = PosCtrlMode.Restaurant });
-            _navBottom = await bottom is { Success: true, Value: { IsError: false } b } ? b : null;
-            _navRight = await right is { Success: true, Value: { IsError: false } r } ? r : null;
+            (_navBottom, _navRight) = await NavMenus.GetAsync(PosCtrlMode.Restaurant);
             _navLoaded = true;
         }
 
@@ -677,6 +682,7 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
                     case PosFn.Customer_Lookup: await PickStartupCustomerAsync(call.Arg1); break;
                     case PosFn.Customer_Clear: ClearStartupCustomer(); break;
                     case PosFn.UserCashup_My: Nav.NavigateTo("my-cash"); break;
+                    case PosFn.UserCashup_Manage: await ManageStaffCashAsync(); break;
                     case PosFn.Minimize_Application: await TillExitFlow.MinimizeAsync(Api, DialogService, Till, Snackbar); break;
                     case PosFn.Exit_Application: await TillExitFlow.ExitAsync(Api, DialogService, Till, Snackbar); break;
                     default:
@@ -720,6 +726,31 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
             if (result.Outcome != PosOpOutcome.NotSent) _reorderIds.Remove(pick.SourceId);
             if ((result.Notice ?? PosOpNotice.For(result.Envelope)) is { } n)
                 await PosDialogs.InfoAsync(DialogService, Till, PosReorder.Title, n.Text, n.Severity == Severity.Error);
+        }
+
+        /// <summary>A staff cash-up: opened (or found) for the employee picked, then a cash in or
+        /// cash out on it if one is wanted.</summary>
+        private async Task ManageStaffCashAsync()
+        {
+            var employees = await Api.GetEmployeesAsync(new EntityListRequest_Api { PageIndex = 0, PageSize = 500 });
+            var open = await (await DialogService.ShowAsync<StaffCashMoveDialog>("Staff cash-up", new DialogParameters<StaffCashMoveDialog>
+            {
+                { x => x.Mode, StaffCashMoveDialog.ModeOpen },
+                { x => x.Employees, employees.Value?.Items ?? [] },
+            }, new DialogOptions { CloseOnEscapeKey = true, MaxWidth = MaxWidth.ExtraSmall, FullWidth = true })).Result;
+            if (open is not { Canceled: false, Data: UserCashupActionResponse_Api { cashup: { } cashup } }) return;
+            var modes = new[] { StaffCashMoveDialog.ModeDrop, StaffCashMoveDialog.ModeFloat };
+            var pick = await PosDialogs.ChooseAsync(DialogService, "Staff cash-up",
+                [new TillChoice.Option("CASH IN", "", "#008000"), new TillChoice.Option("CASH OUT", "", "#a52a2a")],
+                $"Cash-up #{cashup.nr} of {cashup.user_name}");
+            if (pick is not { } i) return;
+            var moved = await (await DialogService.ShowAsync<StaffCashMoveDialog>(i == 0 ? "Cash in" : "Cash out", new DialogParameters<StaffCashMoveDialog>
+            {
+                { x => x.Mode, modes[i] },
+                { x => x.UserCashupId, cashup.user_cashup_id },
+                { x => x.Intro, $"Cash-up #{cashup.nr} of {cashup.user_name}" },
+            }, new DialogOptions { CloseOnEscapeKey = true, MaxWidth = MaxWidth.ExtraSmall, FullWidth = true })).Result;
+            if (moved is { Canceled: false }) Snackbar.Add(i == 0 ? "Cash in booked." : "Cash out booked.", Severity.Success);
         }
 
         /// <summary>The customer new orders from the board start with.</summary>
