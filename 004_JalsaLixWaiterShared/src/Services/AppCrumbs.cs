@@ -71,4 +71,5 @@ public sealed class AppCrumbs
     // The POS side.
     public List<BreadcrumbItem> PosRestaurant() => [Here("Restaurant")];
     public List<BreadcrumbItem> MyCash() => Trail("My Cash", Link("Restaurant", PosHref));
+    public List<BreadcrumbItem> PosOrder() => Trail("Order", Link("Restaurant", PosHref));
 }

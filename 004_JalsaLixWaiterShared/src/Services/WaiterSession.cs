@@ -83,6 +83,11 @@ public sealed class WaiterSession
     /// <summary>Seconds of no use after which the POS board signs the operator out; 0 for never.</summary>
     public int BoardIdleLogoutSec => _login?.TillIdleLogout?.board_sec is > 0 and var s ? s : _login?.OperatorIdleLogoutSec ?? 0;
 
+    /// <summary>The same inside an order, and in its settlement; as on the board, the operator's
+    /// idle time stands in for a service that sends no times of its own.</summary>
+    public int OrderIdleLogoutSec => _login?.TillIdleLogout?.order_sec is > 0 and var s ? s : _login?.OperatorIdleLogoutSec ?? 0;
+    public int SettleIdleLogoutSec => _login?.TillIdleLogout?.settle_sec is > 0 and var s ? s : _login?.OperatorIdleLogoutSec ?? 0;
+
     private bool Granted(bool? right) => Current is not null && right != false;
 
     /// <summary>Whose rights apply: the operator's while one works on the till or tablet, else the sign-in's.</summary>

@@ -2,6 +2,7 @@ using System.Globalization;
 using JalsaLix.ApiContracts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 
 namespace JalsaLix.Waiter.Shared.Components.Pos;
 
@@ -14,6 +15,9 @@ public class PosReceiptPanel : ComponentBase
 {
     [Parameter, EditorRequired] public OrderSnapshot_Api Order { get; set; } = null!;
     [Parameter] public bool ReadOnly { get; set; }
+    /// <summary>The lines drawn as picked; a tap on a line goes to <see cref="OnLineClick"/>.</summary>
+    [Parameter] public ICollection<Guid>? Selected { get; set; }
+    [Parameter] public EventCallback<PendingOrderItem_Api> OnLineClick { get; set; }
 
     private string Money(decimal v) => (Order.order_currency_symbol ?? "") + v.ToString("N2", CultureInfo.CurrentCulture);
 
@@ -41,8 +45,16 @@ public class PosReceiptPanel : ComponentBase
                 + (i.item_is_modifier || i.item_parent_id != null ? " padding-left:1.5em; font-size:.9em;" : "")
                 + (!i.item_is_sent && !i.item_is_voided ? " font-style:italic;" : "");
             var qty = i.item_is_modifier ? "" : $"{i.item_qty} x ";
-            Row(builder, 0, qty + i.item_name + (i.item_is_kitchen_hold ? " (hold)" : ""),
+            var line = i;
+            builder.OpenElement(0, "div");
+            if (OnLineClick.HasDelegate)
+            {
+                builder.AddAttribute(1, "class", "pos-receipt-line" + (Selected?.Contains(i.item_id) == true ? " pos-receipt-line--on" : ""));
+                builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnLineClick.InvokeAsync(line)));
+            }
+            Row(builder, 3, qty + i.item_name + (i.item_is_kitchen_hold ? " (hold)" : ""),
                 i.item_total != 0 ? Money(i.item_total) : null, style);
+            builder.CloseElement();
             builder.CloseRegion();
         }
 
