@@ -35,6 +35,7 @@ public static partial class OrderOps
         if (a is null && plu is { } p) a = arts.FirstOrDefault(x => x.article_plu == p);
         if (a is null && Text(code) is { } c)
             a = arts.FirstOrDefault(x => x.article_plu?.ToString() == c || x.article_barcode?.ToString() == c || x.article_online_code == c);
+        if (a is null && buttonId is null && articleId is null && Text(code) is { } typed) throw OrderCtx.Fail($"No item has the PLU or barcode {typed}.");
         if (a is null) throw OrderCtx.Fail("That item is not on the menu: reload the menu.");
         if (!a.article_is_active) throw OrderCtx.Fail($"{a.article_name} is not for sale.");
         return (a, price, template);

@@ -302,6 +302,7 @@ public sealed partial class VenueStore
             order_is_printed = o.Printed is not null,
             order_is_kitchen_hold = o.KitchenHold,
             order_void_reason_always = SettingsOps.Value(this, "restaurant", "void_reason_always") == "1",
+            order_zapper_active = SettingsOps.Value(this, "zapper", "zapper_enabled") == "1",
             stamp = o.Stamp,
             content_stamp = o.ContentStamp,
             order_total_due = t.Due,
