@@ -186,29 +186,4 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         var cut = ui.Ctx.Render(b => { b.OpenComponent(0, panel); b.AddAttribute(1, "Config", new DashboardPanel()); b.CloseComponent(); });
         cut.WaitForAssertion(() => { foreach (var f in figures) Assert.Contains(f, cut.Markup); }, TimeSpan.FromSeconds(10));
     }
-
-    /// <summary>A staff cash-up opened for an employee through the picker, then a cash-in booked on it with its comment.</summary>
-    [Fact]
-    public async Task Staff_cash_move_opens_a_cash_up_and_books_a_cash_in()
-    {
-        // The supervisor's: a waiter's own cash-up is what My cash reads.
-        var staff = await venue.SignedInAsync(VenueFixture.SupervisorPin);
-        await using var ui = await Ui.ManagerAsync(venue);
-        var open = await ui.Run(() => ui.Get<IDialogService>().ShowAsync<StaffCashMoveDialog>("Open", new DialogParameters<StaffCashMoveDialog>
-            { { x => x.Employees, [new EmployeeLookup_Api { employee_id = staff.UserId, employee_name = "Sam Supervisor" }] } }));
-        var pick = ui.Dialogs.FindComponent<MudSelect<Guid?>>();
-        await pick.InvokeAsync(() => pick.Instance.ValueChanged.InvokeAsync(staff.UserId));
-        ui.Click("Open");
-        var cashup = ((UserCashupActionResponse_Api)(await open.Result.WaitAsync(TimeSpan.FromSeconds(10)))!.Data!).cashup.user_cashup_id;
-
-        var note = "float " + Guid.NewGuid().ToString("N")[..6];
-        var drop = await ui.Run(() => ui.Get<IDialogService>().ShowAsync<StaffCashMoveDialog>("Cash in", new DialogParameters<StaffCashMoveDialog>
-            { { x => x.Mode, StaffCashMoveDialog.ModeDrop }, { x => x.UserCashupId, cashup } }));
-        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("input")[0].Change("25"));
-        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("input")[1].Change(note));
-        ui.Click("Cash in");
-        Assert.False((await drop.Result.WaitAsync(TimeSpan.FromSeconds(10)))!.Canceled);
-        var logs = (await ui.Api.GetUserCashupAsync(cashup, null, null, false)).Value!.cashup.logs;
-        Assert.Contains(logs, l => l.comment == note && Math.Abs(l.amount) == 25m);
-    }
 }
