@@ -332,7 +332,8 @@ public sealed partial class VenueStore
             order_payments = o.Payments.Select(p => new OrderPayment_Api
             {
                 rp_id = p.Id, payment_id = p.PaymentId, payment_name = p.Name, base_brutto = p.Base, tip_brutto = p.Tip,
-                cashback_brutto = p.Cashback, total_brutto = p.Total, is_voided = p.Voided, created = p.Created,
+                // What the row pays back, the change of cash included: the till's settle question shows it as the change due.
+                cashback_brutto = p.Cashback + p.Change, total_brutto = p.Total, is_voided = p.Voided, created = p.Created,
                 customer_name = Customer(p.CustomerId)?.customer_name,
                 allow_cashback = (Table<Payment_Api>().Find(p.PaymentId) as Payment_Api)?.payment_allow_cashback,
                 is_external = false,
