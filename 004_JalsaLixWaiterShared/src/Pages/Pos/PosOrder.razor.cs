@@ -42,7 +42,7 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
         [SupplyParameterFromQuery(Name = "address")] public Guid? Address { get; set; }
 
         /// <summary>Shown when opening a new order gets no answer; the next tap opens the same order.</summary>
-        private const string OpenUnknownText = "No answer from the POS — tap TRY AGAIN: it won't open the order twice.";
+        private const string OpenUnknownText = "No answer from the POS — tap Retry: it won't open the order twice.";
 
         private bool _loading = true;
         private string? _error;
@@ -50,7 +50,7 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
         private Guid _shownId;
         /// <summary>The id a new order is opened under, kept so a retry asks for the same order.</summary>
         private Guid _newId;
-        private bool _newRetry;
+        private bool _openAsked;
         private int _mode = PosCtrlMode.Order;
         private List<PendingOrder_Api> _pending = [];
         private PosMenuResponse_Api? _navBottom;
@@ -80,7 +80,9 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
             }
             if (OrderId == Guid.Empty)
             {
-                if (_newId == Guid.Empty) await OpenNewAsync();
+                if (_openAsked) return;
+                _openAsked = true;
+                await OpenNewAsync();
                 return;
             }
             if (OrderId == _shownId) return;
@@ -111,7 +113,6 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
             if (_newId == Guid.Empty) _newId = Guid.NewGuid();
             _loading = true;
             _error = null;
-            _newRetry = false;
             var id = _newId;
             var allowClockIn = false;
             Task<PosOpResult> Send() => Runner.RunCreateAsync(OrderOpNames.OpenOrder, $"Open:{id:N}",
@@ -146,8 +147,7 @@ namespace JalsaLix.Waiter.Shared.Pages.Pos
             _loading = false;
             _error = (result.Notice ?? PosOpNotice.For(result.Envelope))?.Text ?? result.Envelope?.Message ?? "The order could not be opened.";
             // Without an answer the same order is asked for again; a refusal starts afresh.
-            _newRetry = result.Outcome is PosOpOutcome.NotSent or PosOpOutcome.Cancelled;
-            if (!_newRetry) _newId = Guid.Empty;
+            if (result.Outcome is not (PosOpOutcome.NotSent or PosOpOutcome.Cancelled)) _newId = Guid.Empty;
         }
 
         private Task RetryAsync() => OrderId == Guid.Empty ? OpenNewAsync() : LoadAsync();
