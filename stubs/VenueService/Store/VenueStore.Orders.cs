@@ -302,6 +302,7 @@ public sealed partial class VenueStore
             order_is_printed = o.Printed is not null,
             order_is_kitchen_hold = o.KitchenHold,
             order_void_reason_always = SettingsOps.Value(this, "restaurant", "void_reason_always") == "1",
+            order_zapper_active = SettingsOps.Value(this, "zapper", "zapper_enabled") == "1",
             stamp = o.Stamp,
             content_stamp = o.ContentStamp,
             order_total_due = t.Due,
@@ -331,7 +332,8 @@ public sealed partial class VenueStore
             order_payments = o.Payments.Select(p => new OrderPayment_Api
             {
                 rp_id = p.Id, payment_id = p.PaymentId, payment_name = p.Name, base_brutto = p.Base, tip_brutto = p.Tip,
-                cashback_brutto = p.Cashback, total_brutto = p.Total, is_voided = p.Voided, created = p.Created,
+                // What the row pays back, the change of cash included: the till's settle question shows it as the change due.
+                cashback_brutto = p.Cashback + p.Change, total_brutto = p.Total, is_voided = p.Voided, created = p.Created,
                 customer_name = Customer(p.CustomerId)?.customer_name,
                 allow_cashback = (Table<Payment_Api>().Find(p.PaymentId) as Payment_Api)?.payment_allow_cashback,
                 is_external = false,
