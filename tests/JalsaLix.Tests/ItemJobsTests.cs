@@ -121,6 +121,8 @@ public sealed class ItemJobsTests(VenueFixture venue)
         Click(cut, "Tick this page");
         Click(cut, "Change ticked items");
         Click(popovers, "Send to a menu tab…", ".mud-menu-item");
+        // Other tests add menus (a copy of the main menu), so the menu is picked, not taken as the only one.
+        Pick(ui.Dialogs, popovers, "Menu", "Main menu (Any screen)");
         Pick(ui.Dialogs, popovers, "Tab", "Drinks");
         Click(ui.Dialogs, "Send 2 items");
         cut.WaitForAssertion(() => Assert.Contains("2 items have been changed.", ui.Snacks), Wait);
