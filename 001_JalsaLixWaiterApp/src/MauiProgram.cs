@@ -206,8 +206,8 @@ public static class MauiProgram
         });
         builder.Services.AddSingleton<ReportHttpClient>(_ => new ReportHttpClient());
         builder.Services.AddSingleton<JalsaLixApi>();
-        // ImageCacheService, PosMenuService, PosNavMenuService, PosRestaurantView, CompareFilters and
-        // DashboardAlertService are not registered: no such class is left in this app, and nothing asks for one.
+        // ImageCacheService, PosMenuService, PosNavMenuService and PosRestaurantView are not
+        // registered: no such class is left in this app, and nothing asks for one.
         builder.Services.AddSingleton<SiteStore>();
         builder.Services.AddSingleton<PrintAreaService>();
 
@@ -296,10 +296,12 @@ public static class MauiProgram
             : new PosDoorNavigation(localDoor)));
 
         builder.Services.AddSingleton<LocaleService>();
+        builder.Services.AddSingleton<CompareFilters>();
         builder.Services.AddSingleton<ReportShares>();
         builder.Services.AddSingleton<ReportPrint>();
         builder.Services.AddSingleton<ReportExport>();
         builder.Services.AddSingleton<DashboardLayoutService>();
+        builder.Services.AddSingleton<DashboardAlertService>();
         builder.Services.AddSingleton<GridColumnLayoutService>();
         builder.Services.AddSingleton<BackOfficeSearchService>();
         builder.Services.AddSingleton<BackOfficeNav>();

@@ -78,20 +78,22 @@ public static class ShareRoutes
             }
         });
 
+        api.MapGet("/report-shares", (HttpContext http) =>
+        {
+            lock (store.Gate)
+            {
+                if (store.CallerOf(Json.Bearer(http)) is not { } user) return Json.SignInFirst;
+                return Json.Ok(store.Shares.Where(s => s.OwnerId == user.Id).OrderByDescending(s => s.CreatedUtc)
+                    .Select(s => Info(store, s, user.Id)).ToList());
+            }
+        });
+
         api.MapGet("/report-shares/{id}", (string id, HttpContext http) =>
         {
             lock (store.Gate)
             {
                 if (Readable(store, http, id, out var refusal) is not { } share) return refusal!;
-                var owner = store.UserById(share.OwnerId);
-                return Json.Ok(new
-                {
-                    share.Id, share.Kind, share.RouteKey, share.Title, share.Period, share.StoresText, share.SiteIds,
-                    ownerName = owner?.DisplayName ?? "", isMine = store.CallerOf(Json.Bearer(http))?.Id == share.OwnerId,
-                    share.CreatedUtc, share.ExpiresUtc, share.UploadedUtc, revokedUtc = (DateTimeOffset?)null, share.SizeBytes, share.AppVersion,
-                    viewCount = share.Views.Count, lastViewedUtc = share.Views.Count == 0 ? (DateTimeOffset?)null : share.Views[^1].At,
-                    share.Access, share.LinkIssuedUtc, failedTries = share.FailedTries, share.LockedUntilUtc,
-                });
+                return Json.Ok(Info(store, share, store.CallerOf(Json.Bearer(http))?.Id));
             }
         });
 
@@ -185,6 +187,16 @@ public static class ShareRoutes
             }
         });
     }
+
+    /// <summary>A share's row as the client reads it (ReportShareInfo), for the caller <paramref name="callerId"/>.</summary>
+    static object Info(DirectoryStore store, Share share, string? callerId) => new
+    {
+        share.Id, share.Kind, share.RouteKey, share.Title, share.Period, share.StoresText, share.SiteIds,
+        ownerName = store.UserById(share.OwnerId)?.DisplayName ?? "", isMine = callerId == share.OwnerId,
+        share.CreatedUtc, share.ExpiresUtc, share.UploadedUtc, revokedUtc = (DateTimeOffset?)null, share.SizeBytes, share.AppVersion,
+        viewCount = share.Views.Count, lastViewedUtc = share.Views.Count == 0 ? (DateTimeOffset?)null : share.Views[^1].At,
+        share.Access, share.LinkIssuedUtc, failedTries = share.FailedTries, share.LockedUntilUtc,
+    };
 
     /// <summary>The share while it lasts; otherwise <paramref name="gone"/> says 404 or 410.</summary>
     static Share? Live(DirectoryStore store, string id, out IResult? gone)

@@ -43,10 +43,12 @@ public static class AppHarness
         services.AddSingleton<IAppStartMode, WebStartMode>();
         services.AddScoped(sp => new LocalHostMode(sp.GetRequiredService<NavigationManager>()));
         services.AddSingleton<LocaleService>();
+        services.AddSingleton<CompareFilters>();
         services.AddSingleton<ReportShares>();
         services.AddSingleton<ReportPrint>();
         services.AddSingleton<ReportExport>();
         services.AddSingleton<DashboardLayoutService>();
+        services.AddSingleton<DashboardAlertService>();
         services.AddSingleton<GridColumnLayoutService>();
         services.AddSingleton<BackOfficeSearchService>();
         services.AddSingleton<BackOfficeNav>();

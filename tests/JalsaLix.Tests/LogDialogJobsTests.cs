@@ -1,7 +1,6 @@
 using Bunit;
 using JalsaLix.ApiContracts;
 using JalsaLix.Waiter.Shared.Components;
-using JalsaLix.Waiter.Shared.Components.Dashboard;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -21,7 +20,7 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
     private static readonly Guid Cash = Guid.Parse("00000000-0000-0000-0012-000000000001");
 
     /// <summary>A waiter's order of a burger, sent to the kitchen, paid cash and closed.</summary>
-    private static async Task<(Guid Id, string Number)> ClosedOrderAsync(JalsaLixApi waiter)
+    internal static async Task<(Guid Id, string Number)> ClosedOrderAsync(JalsaLixApi waiter)
     {
         var id = await VenueFixture.OpenOrderAsync(waiter);
         async Task<OrderOpsResponse_Api> Op(OrderOpCommand_Api cmd)
@@ -157,34 +156,6 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         Assert.Contains(number, ui.Dialogs.Markup);
         ui.Click("Close");
         Assert.Equal(1, (await run.WaitAsync(TimeSpan.FromSeconds(10)))!.Printed);
-    }
-
-    /// <summary>What each panel must show of the venue's figures, read back through the client.</summary>
-    private static readonly Dictionary<Type, Func<JalsaLixApi, Task<string[]>>> Figures = new()
-    {
-        [typeof(TodaySalesPanel)] = async a => (await a.GetCurrentEodAsync()).Value! is var e ? [$"EOD #{e.eod_nr} (", e.total_brutto.ToString("N2")] : [],
-        [typeof(TaxBreakdownPanel)] = async a => (await a.GetCurrentEodSalesSummaryAsync()).Value!.Section<TaxSumDto>("TaxSums").Where(t => t.TotalBrutto != 0)
-            .SelectMany(t => new[] { (t.Rate * 100).ToString("0.##") + "%", t.TotalBrutto.ToString("N2") }).ToArray(),
-        [typeof(LabourTodayPanel)] = async a => (await a.GetCurrentEodAttendanceAsync()).Value!.Section<AttendanceLogDto>("LogSums")
-            .GroupBy(l => l.User).OrderByDescending(g => g.Sum(l => l.Worked.Ticks)).Take(1).Select(g => g.Key!).ToArray(),
-        [typeof(RecentEodsPanel)] = async a => (await a.GetEodsSummaryAsync(0, 1, "eod_nr_DESC", default)).Value![0] is var e ? [$"EOD #{e.eod_nr}", e.total_brutto.ToString("N2")] : [],
-    };
-
-    /// <summary>Each dashboard panel as the (missing) dashboard hosts it: its configuration and the venue's figures.</summary>
-    [Theory]
-    [InlineData(typeof(TodaySalesPanel))]
-    [InlineData(typeof(TaxBreakdownPanel))]
-    [InlineData(typeof(LabourTodayPanel))]
-    [InlineData(typeof(RecentEodsPanel))]
-    public async Task Dashboard_panel_shows_the_venues_figures(Type panel)
-    {
-        var waiter = await venue.SignedInAsync(VenueFixture.WaiterPin);
-        await ClosedOrderAsync(waiter);
-        await using var ui = await Ui.ManagerAsync(venue);
-        var figures = await Figures[panel](ui.Api);
-        Assert.NotEmpty(figures);
-        var cut = ui.Ctx.Render(b => { b.OpenComponent(0, panel); b.AddAttribute(1, "Config", new DashboardPanel()); b.CloseComponent(); });
-        cut.WaitForAssertion(() => { foreach (var f in figures) Assert.Contains(f, cut.Markup); }, TimeSpan.FromSeconds(10));
     }
 
     /// <summary>A staff cash-up opened for an employee through the picker, then a cash-in booked on it with its comment.</summary>

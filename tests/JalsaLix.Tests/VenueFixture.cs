@@ -69,14 +69,9 @@ public sealed class VenueFixture : IAsyncLifetime
         return id;
     }
 
-    /// <summary>A manager answers a remote approval request (the Authorize page is not in the build yet).</summary>
+    /// <summary>A manager answers a remote approval request, as the Authorize page does.</summary>
     public async Task AnswerAsync(Guid requestId, bool approve)
-    {
-        var manager = await SignedInAsync();
-        using var http = new HttpClient();
-        http.DefaultRequestHeaders.Authorization = new("Bearer", manager.BearerToken);
-        (await http.PostAsJsonAsync(BaseUrl + "/AnswerAuthRequest", new AnswerAuthRequestRequest_Api { Id = requestId, Approve = approve })).EnsureSuccessStatusCode();
-    }
+        => Assert.True((await (await SignedInAsync()).AnswerAuthRequestAsync(requestId, approve)).Success);
 
     /// <summary>A client pointed at the stand-in, as SiteStore.Apply leaves it, not signed in.</summary>
     public JalsaLixApi NewApi()

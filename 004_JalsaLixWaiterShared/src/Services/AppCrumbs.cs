@@ -62,6 +62,8 @@ public sealed class AppCrumbs
 
     // Reports.
     public List<BreadcrumbItem> Eods() => Trail("EOD Sales Summary", ReportsLink);
+    public List<BreadcrumbItem> Cashups() => Trail("Cashups Summary", ReportsLink);
+    public List<BreadcrumbItem> SharedReports() => Trail("Shared Reports", ReportsLink);
     public List<BreadcrumbItem> EodList() => Trail("EODs", ReportsLink);
     public List<BreadcrumbItem> SalesSummaryRange() => Trail("Sales Summary — Date Range", ReportsLink);
 

@@ -24,6 +24,7 @@ namespace JalsaLix.Waiter.Shared.Services;
 /// GET    report-shares/config                           → ReportShareConfig
 /// POST   report-shares      ReportShareNew              → ReportShareCreated
 /// PUT    report-shares/{id}/content   (octet-stream)    → 204
+/// GET    report-shares                                  → ReportShareInfo[]  (the account's own, newest first)
 /// GET    report-shares/{id}                             → ReportShareInfo
 /// GET    report-shares/{id}/content                     → the snapshot's bytes
 /// GET    report-shares/{id}/views                       → ReportShareView[]
@@ -221,6 +222,10 @@ public class DirectorySitesService
 
     public Task<DirectoryCall<bool>> UploadReportShareAsync(string id, byte[] bytes, CancellationToken ct = default)
         => CallAsync(HttpMethod.Put, $"report-shares/{Uri.EscapeDataString(id)}/content", bytes, ct, (_, _) => Task.FromResult(true));
+
+    /// <summary>The shares this account made, newest first.</summary>
+    public Task<DirectoryCall<List<ReportShareInfo>>> ListReportSharesAsync(CancellationToken ct = default)
+        => CallAsync<List<ReportShareInfo>>(HttpMethod.Get, "report-shares", null, ct);
 
     public Task<DirectoryCall<ReportShareInfo>> GetReportShareAsync(string id, CancellationToken ct = default)
         => CallAsync<ReportShareInfo>(HttpMethod.Get, $"report-shares/{Uri.EscapeDataString(id)}", null, ct);

@@ -303,6 +303,11 @@ public partial class JalsaLixApi
         => PostOrderOpsAsync<AuthRequestsListRequest_Api, GetAuthRequestsResponse_Api>(
             "GetAuthRequests", new AuthRequestsListRequest_Api(), ct);
 
+    /// <summary>A manager's answer to a pending request: approves it, or rejects it when <paramref name="approve"/> is false.</summary>
+    public Task<ApiResult<AnswerAuthRequestResponse_Api>> AnswerAuthRequestAsync(Guid id, bool approve, CancellationToken ct = default)
+        => PostOrderOpsAsync<AnswerAuthRequestRequest_Api, AnswerAuthRequestResponse_Api>(
+            "AnswerAuthRequest", new AnswerAuthRequestRequest_Api { Id = id, Approve = approve }, ct);
+
     /// <summary>The requester's view of one request it filed: answered yet? Request is null for an unknown id.</summary>
     public Task<ApiResult<GetAuthRequestStatusResponse_Api>> GetAuthRequestStatusAsync(Guid id, CancellationToken ct = default)
         => PostOrderOpsAsync<GetAuthRequestStatusRequest_Api, GetAuthRequestStatusResponse_Api>(

@@ -19,6 +19,8 @@ public abstract class DashboardPanelBase : ComponentBase, IDisposable
     /// <summary>Bumped by the dashboard on each auto-refresh; a new value reloads the panel.</summary>
     [Parameter] public int RefreshTick { get; set; }
 
+    [Inject] private DashboardAlertService Alerts { get; set; } = default!;
+
     /// <summary>True once a load has succeeded; the figures then stay shown across failed refreshes.</summary>
     protected bool Loaded { get; private set; }
 
@@ -54,7 +56,10 @@ public abstract class DashboardPanelBase : ComponentBase, IDisposable
     /// </summary>
     protected virtual TimeSpan MinRefresh => TimeSpan.Zero;
 
-    /// <summary>The panel's measurements its alert rules are checked against (see <see cref="PanelAlertMetrics"/>); null when none.</summary>
+    /// <summary>
+    /// The panel's measurements its alert rules are checked against (see <see cref="PanelAlertMetrics"/>)
+    /// by <see cref="DashboardAlertService"/> after each good load; null when none.
+    /// </summary>
     protected virtual IReadOnlyDictionary<string, decimal>? AlertValues => null;
 
     /// <summary>Fetches the panel's data and calls <see cref="Ok"/> or <see cref="Fail"/>.</summary>
@@ -95,6 +100,7 @@ public abstract class DashboardPanelBase : ComponentBase, IDisposable
         try
         {
             await LoadAsync(cts.Token);
+            if (Error is null) Alerts.Report(Config, AlertValues);
         }
         catch (OperationCanceledException) when (cts.IsCancellationRequested)
         {

@@ -19,9 +19,7 @@ public sealed class SalesComparison : ReportPage
 {
     [Inject] private DirectorySitesService DirSites { get; set; } = null!;
     [Inject] private ReportHttpClient ReportHttp { get; set; } = null!;
-
-    /// <summary>The stores ticked; null until the page first lists them, which ticks them all.</summary>
-    private IReadOnlyCollection<string>? _picked;
+    [Inject] private CompareFilters Filters { get; set; } = null!;
 
     protected override string Kind => ReportKinds.SalesComparison;
     protected override string Title => "Sales Comparison";
@@ -32,7 +30,7 @@ public sealed class SalesComparison : ReportPage
     /// <summary>Only a store with a reports address can be asked.</summary>
     private List<Site> Reachable => Sites.GetAll().Where(s => !string.IsNullOrWhiteSpace(s.ReportsBaseUrl)).ToList();
 
-    private IReadOnlyCollection<string> Picked => _picked ??= Reachable.Select(s => s.Id).ToList();
+    private IReadOnlyCollection<string> Picked => Filters.Stores ??= Reachable.Select(s => s.Id).ToList();
 
     protected override IReadOnlyList<Site> Stores => Reachable.Where(s => Picked.Contains(s.Id)).ToList();
 
@@ -56,7 +54,7 @@ public sealed class SalesComparison : ReportPage
         builder.AddComponentParameter(5, "Class", "mb-2");
         builder.AddComponentParameter(6, "SelectedValues", Picked);
         builder.AddComponentParameter(7, "SelectedValuesChanged",
-            EventCallback.Factory.Create<IReadOnlyCollection<string>>(this, v => _picked = v));
+            EventCallback.Factory.Create<IReadOnlyCollection<string>>(this, v => Filters.Stores = v));
         builder.AddComponentParameter(8, "ToStringFunc", new Func<string?, string?>(id => Sites.GetById(id ?? "")?.Name ?? id));
         builder.AddAttribute(9, "ChildContent", (RenderFragment)(items =>
         {
