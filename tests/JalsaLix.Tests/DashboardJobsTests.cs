@@ -1,5 +1,6 @@
 using Bunit;
 using JalsaLix.ApiContracts;
+using JalsaLix.Waiter.Shared.Components;
 using JalsaLix.Waiter.Shared.Models;
 using JalsaLix.Waiter.Shared.Pages;
 using JalsaLix.Waiter.Shared.Pages.Reports;
@@ -19,8 +20,6 @@ namespace JalsaLix.Tests;
 [Collection(VenueCollection.Name)]
 public sealed class DashboardJobsTests(VenueFixture venue)
 {
-    private static readonly Guid ManagerId = Guid.Parse("00000000-0000-0000-0002-000000000001");
-
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private static void Sees<T>(IRenderedComponent<T> cut, params string[] texts) where T : IComponent
@@ -59,6 +58,9 @@ public sealed class DashboardJobsTests(VenueFixture venue)
         _ = ui.Dialogs;
         var page = Page<Dashboard>(ui);
         Sees(page, "Reports", "Compare sites");
+        // The built-in tab's list of report sets loads once and says nothing went wrong.
+        page.WaitForAssertion(() => Assert.DoesNotContain("Loading report sets", page.Markup), Wait);
+        Assert.DoesNotContain("Couldn't", page.Markup);
 
         Press(page, "New tab");
         ui.Dialogs.WaitForAssertion(() => ui.Dialogs.Find("[data-key=today]").Click(), Wait);
@@ -133,30 +135,13 @@ public sealed class DashboardJobsTests(VenueFixture venue)
         else Sees(page, Alarm, "(below 1,000,000,000.00)");
     }
 
-    /// <summary>A drawer cash-up on a till paired for the test, the venue's newest.</summary>
-    private async Task<Cashups_Api> CashupAsync()
-    {
-        var manager = await venue.SignedInAsync();
-        Terminal_Api? till = null;
-        for (var i = 0; i < 20 && till is null; i++)
-            till = (await manager.CreateTerminalAsync(new Terminal_Api { terminal_nr = Random.Shared.Next(500, 999), terminal_type = 0, terminal_is_active = true })).Value?.Item;
-        var at = venue.NewApi();
-        var secret = Guid.NewGuid().ToString("N");
-        var code = (await manager.CreateTillPairingCodeAsync(till!.terminal_id)).Value!.code;
-        await at.PairTillAtAsync(venue.BaseUrl, new TillPairRequest_Api { code = code, secret = secret, host_name = "test", device_kind = "till" });
-        await at.TerminalSignInAsync(till.terminal_id, secret);
-        await at.AssignCashDrawerAsync(ManagerId, 0, false, null);
-        await at.AssignCashDrawerAsync(ManagerId, 1, true, null);
-        return (await manager.GetCashupsSummaryAsync(0, 1, "cashup_nr_DESC")).Value![0];
-    }
-
     [Theory]
     [InlineData("reports/cashups", "reports/cashups/{0}?nr={1}")]
     [InlineData("reports/classic/cashups", "reports/classic/cashups/{0}?nr={1}")]
     public async Task Cashups_summary_opens_a_cashup_report_or_its_classic_hub(string list, string opens)
     {
-        var cashup = await CashupAsync();
         await using var ui = await Ui.ManagerAsync(venue);
+        var cashup = (await ui.Api.GetCashupsSummaryAsync(0, 1, "cashup_nr_DESC")).Value![0];
         var nav = ui.Get<NavigationManager>();
         nav.NavigateTo(list);
         var page = Page<CashupsSummary>(ui);
@@ -215,6 +200,12 @@ public sealed class DashboardJobsTests(VenueFixture venue)
 
         await using var first = await TillAsync();
         var entered = Ask(first);
+        // The page is reached from the bell's menu.
+        var bell = manager.Ctx.Render<RemoteAuthBell>();
+        var menus = manager.Ctx.Render<MudPopoverProvider>();
+        bell.WaitForAssertion(() => bell.Find("button").Click(), Wait);
+        menus.WaitForAssertion(() => menus.FindAll(".mud-menu-item").First(i => i.TextContent.Contains("Open Remote Authorization")).Click(), Wait);
+        Assert.EndsWith("/authorize", manager.Get<NavigationManager>().Uri);
         var page = Page<Authorize>(manager);
         Sees(page, "Walt Waiter", "Open the back office");
         Press(page, "Approve");
