@@ -60,7 +60,8 @@ public sealed class Dashboard : ComponentBase, IDisposable
         _user = Session.Current?.Id.ToString() ?? "";
         _tabs = Layouts.Load(_site, _user);
         // The tab chosen to open first; the built-in one when none was, or it is gone.
-        _active = _tabs.FindIndex(t => t.Id == Layouts.First(_site, _user)) + 1;
+        var first = Layouts.First(_site, _user);
+        _active = _tabs.FindIndex(t => t.Id == first) + 1;
         Alerts.Changed += OnAlertsChanged;
         _timer = new Timer(_ => InvokeAsync(() => { _tick++; StateHasChanged(); }), null, Refresh, Refresh);
     }
