@@ -147,7 +147,7 @@ public class EodsSummary : ComponentBase
             builder.AddComponentParameter(33, "DefaultDescending", true);
             builder.AddComponentParameter(34, "Loader",
                 new Func<int, int, string, Task<ApiResult<List<Eods_Api>>>>(
-                    (pageIdx, pageSize, sort) => Api.GetEodsSummaryAsync(pageIdx, pageSize, sort, default)));
+                    (pageIdx, pageSize, sort) => Api.GetEodsSummaryAsync(pageIdx * pageSize, pageSize, sort, default)));
             builder.AddAttribute(35, "Row", (RenderFragment<Eods_Api>)(eod => b => RenderRow(b, eod)));
             // Captures the list so the refresh button can call ReloadAsync; the reference stays
             // null when the permission warning is shown, which the refresh handler allows for.
