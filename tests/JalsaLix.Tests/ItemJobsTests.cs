@@ -19,6 +19,9 @@ public sealed class ItemJobsTests(VenueFixture venue)
 {
     private static readonly Guid Mains = Guid.Parse("00000000-0000-0000-0004-000000000002");
     private static readonly Guid Food = Guid.Parse("00000000-0000-0000-0003-000000000001");
+    private static readonly Guid EatIn = Guid.Parse("00000000-0000-0000-0006-000000000001");
+    private static readonly Guid Takeaway = Guid.Parse("00000000-0000-0000-0006-000000000002");
+    private static readonly Guid Vat = Guid.Parse("00000000-0000-0000-0005-000000000001");
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
     private static string NewName() => "T" + Guid.NewGuid().ToString("N")[..8];
@@ -35,6 +38,19 @@ public sealed class ItemJobsTests(VenueFixture venue)
 
     private static async Task<IEnumerable<string?>> PosButtonsAsync(JalsaLixApi api) =>
         (await api.GetPosMenuAsync(new PosMenuRequest_Api { menu_type = 0 })).Value!.menu.menu_categories.SelectMany(c => c.category_buttons).Select(b => b.button_name);
+
+    /// <summary>Lists the items named <paramref name="name"/> and gives the page with them.</summary>
+    private static IRenderedComponent<Items> ListedAs(Ui ui, string name)
+    {
+        var cut = ui.Ctx.Render<Items>();
+        cut.WaitForAssertion(() => cut.Find("input").Input(name), Wait);
+        Click(cut, "Search");
+        return cut;
+    }
+
+    /// <summary>Types into a grid cell's box (labelled e.g. "Name of Garlic bread") and leaves it.</summary>
+    private static void TypeInCell(IRenderedComponent<Items> cut, string label, string text)
+        => cut.WaitForAssertion(() => cut.Find($"input[aria-label='{label}']").Change(text), Wait);
 
     /// <summary>The input of the dialog's field labelled <paramref name="label"/>.</summary>
     private static AngleSharp.Dom.IElement Field(Ui ui, string label)
@@ -85,6 +101,69 @@ public sealed class ItemJobsTests(VenueFixture venue)
         Click(cut, "New");
         ui.Dialogs.WaitForAssertion(() => Field(ui, field).Change(code), Wait);
         ui.Sees(note + " The POS refuses the save until one of them changes.");
+    }
+
+    /// <summary>A price and a name typed into their cells save in place; the item's other fields and other level's price stay.</summary>
+    [Fact]
+    public async Task Items_page_saves_a_price_and_a_name_typed_in_their_cells_and_keeps_the_rest()
+    {
+        var (ui, _) = await ManagerUiAsync(venue);
+        await using var __ = ui;
+        var name = NewName();
+        var item = (await ui.Api.CreateArticleAsync(new Article_Api
+        {
+            article_name = name, article_group_id = Mains, article_department_id = Food, article_is_active = true, article_kitchen_name = "Kitchen " + name,
+            article_prices = [new() { pricelevel_id = EatIn, brutto = 40m, tax_id = Vat }, new() { pricelevel_id = Takeaway, brutto = 42m, tax_id = Vat }],
+        })).Value!.Item!;
+        var cut = ListedAs(ui, name);
+        TypeInCell(cut, "Eat in of " + name, "45,50");
+        cut.WaitForAssertion(() => Assert.Contains("Item saved.", ui.Snacks), Wait);
+        TypeInCell(cut, "Name of " + name, name + " renamed");
+        // The row shows the saved name without a reload.
+        cut.WaitForAssertion(() => cut.Find($"input[aria-label='Name of {name} renamed']"), Wait);
+
+        var saved = (await ui.Api.GetArticleAsync(item.article_id)).Value!.Item!;
+        Assert.Equal((name + " renamed", "Kitchen " + name), (saved.article_name, saved.article_kitchen_name));
+        Assert.Equal([45.50m, 42m], saved.article_prices.Select(p => p.brutto));
+    }
+
+    /// <summary>The item dialog's save is whole: a removed level and a cleared extended field go, unlike a cell's save.</summary>
+    [Fact]
+    public async Task Items_dialog_save_drops_a_removed_price_level_and_a_cleared_kitchen_text()
+    {
+        var (ui, _) = await ManagerUiAsync(venue);
+        await using var __ = ui;
+        var item = (await ui.Api.CreateArticleAsync(new Article_Api
+        {
+            article_name = NewName(), article_group_id = Mains, article_department_id = Food, article_is_active = true, article_kitchen_name = "Kitchen",
+            article_prices = [new() { pricelevel_id = EatIn, brutto = 40m, tax_id = Vat }, new() { pricelevel_id = Takeaway, brutto = 42m, tax_id = Vat }],
+        })).Value!.Item!;
+        ui.Ctx.Render<Items>(p => p.Add(x => x.Id, item.article_id));
+        Click(ui.Dialogs, "Prices", ".mud-tab");
+        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("[aria-label='Remove price']")[1].Click(), Wait);
+        Click(ui.Dialogs, "Modifier & Printer", ".mud-tab");
+        ui.Dialogs.WaitForAssertion(() => Field(ui, "Kitchen text").Input(""), Wait);
+        Click(ui.Dialogs, "Save");
+        ui.Dialogs.WaitForAssertion(() => Assert.Contains("Item saved.", ui.Snacks), Wait);
+
+        var saved = (await ui.Api.GetArticleAsync(item.article_id)).Value!.Item!;
+        Assert.Null(saved.article_kitchen_name);
+        Assert.Equal([EatIn], saved.article_prices.Select(p => p.pricelevel_id));
+    }
+
+    [Fact]
+    public async Task Items_pages_plu_cell_refuses_letters_and_saves_nothing()
+    {
+        var (ui, _) = await ManagerUiAsync(venue);
+        await using var __ = ui;
+        var name = NewName();
+        var plu = (await ui.Api.GetItemDefaultsAsync()).Value!.Item!.next_plu;
+        var item = (await ui.Api.CreateArticleAsync(new Article_Api { article_name = name, article_plu = plu, article_group_id = Mains, article_department_id = Food })).Value!.Item!;
+        var cut = ListedAs(ui, name);
+        TypeInCell(cut, "PLU of " + name, "12a");
+        cut.WaitForAssertion(() => Assert.Contains("The PLU is a whole number.", ui.Snacks), Wait);
+        Assert.DoesNotContain("Item saved.", ui.Snacks);
+        Assert.Equal(plu, (await ui.Api.GetArticleAsync(item.article_id)).Value!.Item!.article_plu);
     }
 
     /// <summary>A modifier template's "where used" links to <c>backoffice/menu/items/{id}/edit</c>.</summary>

@@ -429,7 +429,8 @@ public partial class ArticleEditDialog
         article_stock_set_qty = _isStock ? _stockNewQty : null,
         article_restricted_order_type = _restrictedOrderType,
         article_recipe_id = _recipeId,
-        article_apply_extended = _extended,
+        // The whole form goes, so the venue applies the extended fields too (a cell saved in place sends it off).
+        article_apply_extended = true,
     };
 
     /// <summary>Saves and closes with the article as the till now holds it.</summary>

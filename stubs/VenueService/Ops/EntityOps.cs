@@ -260,6 +260,9 @@ public static class EntityOps
     /// An article with its prices, printer groups and stock. Prices or printer groups sent as null
     /// stay as stored; each price takes its level's name and order and its tax's rate, and is kept
     /// gross with the net part worked out. A stock quantity sent to set becomes the stock left.
+    /// An update with article_apply_extended off (a cell saved in place) carries only the item's
+    /// own fields: the extended ones stay as stored and its prices set only the levels they name.
+    /// The switch says what one save carries; the item keeps none.
     /// </summary>
     private static readonly EntityHooks<Article_Api> ArticleHooks = new()
     {
@@ -279,6 +282,11 @@ public static class EntityOps
             var store = c.Store;
             a.article_created = old?.article_created ?? VenueStore.Now;
             a.article_modified = VenueStore.Now;
+            var partial = old is not null && !a.article_apply_extended;
+            if (partial) KeepExtended(a, old!);
+            if (partial && a.article_prices is { } named)
+                a.article_prices = (old!.article_prices ?? []).Where(p => named.All(n => n.pricelevel_id != p.pricelevel_id)).Concat(named).ToList();
+            a.article_apply_extended = false;
             a.article_prices = a.article_prices is null ? old?.article_prices ?? [] : a.article_prices.Select(p =>
             {
                 var level = store.PriceLevel(p.pricelevel_id)!;
@@ -296,6 +304,24 @@ public static class EntityOps
             a.article_stock_qty = !a.article_is_stock ? null : a.article_stock_set_qty ?? old?.article_stock_qty ?? 0;
         },
     };
+
+    /// <summary>The fields beyond the item's name, codes, group, department and prices.</summary>
+    private static void KeepExtended(Article_Api a, Article_Api old)
+    {
+        (a.article_receipt_name, a.article_type, a.article_image_id, a.article_open_text, a.article_is_scale) =
+            (old.article_receipt_name, old.article_type, old.article_image_id, old.article_open_text, old.article_is_scale);
+        (a.article_online_code, a.article_loyalty_code, a.article_recommended_price, a.article_is_master, a.article_display_descr) =
+            (old.article_online_code, old.article_loyalty_code, old.article_recommended_price, old.article_is_master, old.article_display_descr);
+        (a.article_tag, a.article_tag_print, a.article_tag_kitchen_print, a.article_kitchen_name) =
+            (old.article_tag, old.article_tag_print, old.article_tag_kitchen_print, old.article_kitchen_name);
+        (a.article_modifier_template_id, a.article_free_modifier_max_qty, a.article_dev_group_ids) =
+            (old.article_modifier_template_id, old.article_free_modifier_max_qty, old.article_dev_group_ids);
+        (a.article_consolidate, a.article_print, a.article_kitchen_print, a.article_display_print, a.article_alcohol, a.article_block_discount) =
+            (old.article_consolidate, old.article_print, old.article_kitchen_print, old.article_display_print, old.article_alcohol, old.article_block_discount);
+        (a.article_comm_enabled, a.article_comm_priority, a.article_comm_override, a.article_comm_is_fixed, a.article_comm_value) =
+            (old.article_comm_enabled, old.article_comm_priority, old.article_comm_override, old.article_comm_is_fixed, old.article_comm_value);
+        (a.article_restricted_order_type, a.article_recipe_id) = (old.article_restricted_order_type, old.article_recipe_id);
+    }
 
     /// <summary>How new items and groups are numbered: one after another when the restaurant settings say so.</summary>
     private static Reply GetItemDefaults(OpCall call)

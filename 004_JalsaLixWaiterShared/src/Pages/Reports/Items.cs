@@ -42,6 +42,10 @@ public class Items : ComponentBase
     private PagedResult_Api<Article_Api>? _result;
     private List<Group_Api> _groups = new();
     private List<PriceLevel_Api> _levels = new();
+    // What a cell edited in place needs, read where the item dialog reads them: whether a blanked
+    // PLU takes the next one, and the tax a first price on a level takes.
+    private bool _pluIncremental;
+    private Guid? _defaultTaxId;
     private List<EntityColumn<Article_Api>> _columns = new();
     // The ticked items with their names, kept across pages so one bulk change acts on them all.
     private readonly Dictionary<Guid, string> _picked = new();
@@ -315,13 +319,13 @@ public class Items : ComponentBase
     {
         _columns =
         [
-            EntityColumn<Article_Api>.Text("name", "Name", a => a.article_name, Article_Api.SortFields.article_name, clip: true),
-            EntityColumn<Article_Api>.Int("plu", "PLU", a => a.article_plu, Article_Api.SortFields.article_plu),
-            EntityColumn<Article_Api>.Long("barcode", "Barcode", a => a.article_barcode, Article_Api.SortFields.article_barcode),
+            Editable(EntityColumn<Article_Api>.Text("name", "Name", a => a.article_name, Article_Api.SortFields.article_name, clip: true)),
+            Editable(EntityColumn<Article_Api>.Int("plu", "PLU", a => a.article_plu, Article_Api.SortFields.article_plu)),
+            Editable(EntityColumn<Article_Api>.Long("barcode", "Barcode", a => a.article_barcode, Article_Api.SortFields.article_barcode)),
             EntityColumn<Article_Api>.Text("group", "Group", a => a.article_group_name, Article_Api.SortFields.article_group_name),
             EntityColumn<Article_Api>.Text("department", "Department", a => a.article_department_name, Article_Api.SortFields.article_department_name),
-            .. _levels.Select(l => EntityColumn<Article_Api>.Num("price:" + l.pricelevel_id, l.pricelevel_name ?? "Price",
-                a => a.article_prices?.FirstOrDefault(p => p.pricelevel_id == l.pricelevel_id)?.brutto)),
+            .. _levels.Select(l => Editable(EntityColumn<Article_Api>.Num("price:" + l.pricelevel_id, l.pricelevel_name ?? "Price",
+                a => a.article_prices?.FirstOrDefault(p => p.pricelevel_id == l.pricelevel_id)?.brutto))),
             EntityColumn<Article_Api>.Bool("active", "Active", a => a.article_is_active),
         ];
         if (CanEdit) _columns.Insert(0, SelectColumn);
@@ -341,6 +345,53 @@ public class Items : ComponentBase
         b.CloseComponent();
         b.CloseElement();
     }, hideable: false);
+
+    // For editors the cell is a box that saves what is typed in place, without opening the item.
+    private EntityColumn<Article_Api> Editable(EntityColumn<Article_Api> shown) => !CanEdit ? shown : EntityColumn<Article_Api>.Custom(shown.Key, shown.Label, a => b =>
+    {
+        b.OpenElement(0, "span");
+        b.AddEventStopPropagationAttribute(1, "onclick", true);
+        b.OpenComponent<MudTextField<string>>(2);
+        b.AddComponentParameter(3, "Value", ArticleInlineEdit.TextOf(a, shown.Key));
+        b.AddComponentParameter(4, "ValueChanged", EventCallback.Factory.Create<string>(this, v => CommitCell(a, shown.Key, v)));
+        b.AddComponentParameter(5, "Margin", Margin.Dense);
+        b.AddComponentParameter(6, "aria-label", shown.Label + " of " + a.article_name);
+        b.CloseComponent();
+        b.CloseElement();
+    }, sortField: shown.SortField, rightAlign: shown.RightAlign, clip: shown.Clip);
+
+    /// <summary>Saves what a cell's box says, as the item update the dialog uses, and shows it on the row.</summary>
+    private async Task CommitCell(Article_Api row, string key, string typed)
+    {
+        var change = ArticleInlineEdit.Parse(row, key, typed, _pluIncremental);
+        if (change.Error is { } error) { Snackbar.Add(error, Severity.Error); return; }
+        if (!change.Changed) return;
+        if (change.WantsNextPlu)
+        {
+            var defaults = await Api.GetItemDefaultsAsync();
+            if (defaults.Value?.Item?.next_plu is not { } next)
+            {
+                Snackbar.Add(defaults.Value?.Message ?? defaults.Error ?? "The site has no next PLU to give.", Severity.Error);
+                return;
+            }
+            change = change with { Plu = next };
+        }
+        var stored = await Api.GetArticleAsync(row.article_id);
+        if (stored.Value is not { IsError: false, Item: { } item })
+        {
+            Snackbar.Add(stored.Value?.Message ?? stored.Error ?? "Couldn't load the item.", Severity.Error);
+            return;
+        }
+        var (payload, missing) = ArticleInlineEdit.BuildPayload(item, key, change, _defaultTaxId);
+        if (payload is null) { Snackbar.Add(missing, Severity.Warning); return; }
+        var r = await Api.UpdateArticleAsync(payload);
+        if (r.Success && r.Value is { IsError: false })
+        {
+            ArticleInlineEdit.Apply(row, key, payload);
+            Snackbar.Add("Item saved.", Severity.Success);
+        }
+        else Snackbar.Add(r.Value?.Message ?? r.Error ?? "Couldn't save the item.", Severity.Error);
+    }
 
     private void TogglePick(Article_Api a, bool on)
     {
@@ -364,9 +415,13 @@ public class Items : ComponentBase
         {
             var groups = Api.GetGroupsAsync(new EntityListRequest_Api { PageSize = 1000, SortBy = "group_name" });
             var levels = Api.GetPriceLevelsAsync(new EntityListRequest_Api { PageSize = 1000, SortBy = "pricelevel_display_weight" });
-            await Task.WhenAll(groups, levels);
+            var defaults = Api.GetItemDefaultsAsync();
+            var taxes = Api.GetTaxesAsync(new EntityListRequest_Api { PageSize = 1000, SortBy = "tax_name" });
+            await Task.WhenAll(groups, levels, defaults, taxes);
             _groups = (groups.Result.Value?.Items ?? new()).Where(g => g.group_type == GroupType_Api.group).ToList();
             _levels = levels.Result.Value?.Items ?? new();
+            _pluIncremental = defaults.Result.Value?.Item?.plu_incremental ?? false;
+            _defaultTaxId = taxes.Result.Value?.Items?.FirstOrDefault(t => t.tax_is_default)?.tax_id;
         }
         RebuildColumns();
         await LoadAsync(0);
