@@ -200,6 +200,8 @@ public sealed class ItemJobsTests(VenueFixture venue)
         Click(cut, "Tick this page");
         Click(cut, "Change ticked items");
         Click(popovers, "Send to a menu tab…", ".mud-menu-item");
+        // The seed's menu, listed first: another test may have added its copy.
+        Pick(ui.Dialogs, popovers, "Menu", "Main menu");
         Pick(ui.Dialogs, popovers, "Tab", "Drinks");
         Click(ui.Dialogs, "Send 2 items");
         cut.WaitForAssertion(() => Assert.Contains("2 items have been changed.", ui.Snacks), Wait);
