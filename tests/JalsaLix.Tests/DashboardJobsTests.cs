@@ -57,7 +57,9 @@ public sealed class DashboardJobsTests(VenueFixture venue)
         var figures = await FiguresAsync(ui.Api);
         _ = ui.Dialogs;
         var page = Page<Dashboard>(ui);
-        Sees(page, "Reports", "Compare sites");
+        Sees(page, "Reports", "Compare sites", "Sales Comparison");
+        // The template's button for a report page the app no longer has is left out.
+        Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent.Trim() == "Live Sales");
         // The built-in tab's list of report sets loads once and says nothing went wrong.
         page.WaitForAssertion(() => Assert.DoesNotContain("Loading report sets", page.Markup), Wait);
         Assert.DoesNotContain("Couldn't", page.Markup);

@@ -57,6 +57,12 @@ public static class ReportCatalog
         ]),
     ];
 
+    /// <summary>True for a built-in report page the groups above name but the application no
+    /// longer has, which a link to it skips as the directory does.</summary>
+    public static bool IsGone(string route) =>
+        PageGroups.Any(g => g.Pages.Any(p => p.Route == route))
+        && BackOfficeFnRoutes.ReportsHomePages.All(p => p.Route != route);
+
     /// <summary>The heading the pages a venue set up are filed under.</summary>
     public const string VenueSection = "Your venue's reports";
 

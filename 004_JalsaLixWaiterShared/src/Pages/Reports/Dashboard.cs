@@ -388,7 +388,8 @@ public sealed class Dashboard : ComponentBase, IDisposable
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "dashboard-buttons mb-2");
         builder.AddAttribute(2, "style", asList ? "display:flex; flex-direction:column; gap:4px;" : ReportButtonsPanel.GridStyle(m.Columns));
-        foreach (var button in panel.Buttons ?? [])
+        // A template's button for a report page the application no longer has is left out.
+        foreach (var button in (panel.Buttons ?? []).Where(b => !ReportCatalog.IsGone(b.Route)))
         {
             if (!string.IsNullOrWhiteSpace(button.Caption))
             {
