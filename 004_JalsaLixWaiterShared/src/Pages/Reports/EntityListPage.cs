@@ -11,11 +11,11 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports;
 
 /// <summary>
 /// What the back-office lists of one table (labels, security profiles, departments, groups,
-/// customers) share, drawn as the Taxes and Label Groups pages draw theirs: title and crumbs, New,
-/// a search, the column picker, the spinner, error, sign-in and no-right states, and one page of
-/// rows in an <see cref="EntityGrid{T}"/> between two pagers. A page names its table, columns and
-/// rights, loads one page of rows and says what New, a row click and a row's buttons open.
-/// Inactive rows are listed too, so one switched off can be opened and switched on again.
+/// customers, terminals) share, drawn as the Taxes and Label Groups pages draw theirs: title and
+/// crumbs, New, a search, the column picker, the spinner, error, sign-in and no-right states, and
+/// one page of rows in an <see cref="EntityGrid{T}"/> between two pagers. A page names its table,
+/// columns and rights, loads one page of rows and says what New, a row click and a row's buttons
+/// open. Inactive rows are listed too, so one switched off can be opened and switched on again.
 /// </summary>
 public abstract class EntityListPage<T> : ComponentBase
 {
@@ -40,12 +40,16 @@ public abstract class EntityListPage<T> : ComponentBase
     protected string? Search { get; private set; }
     /// <summary>True while a page of rows is loading; the buttons are disabled meanwhile.</summary>
     protected bool Loading { get; private set; }
+    /// <summary>The rows of the page on screen; none before the first load.</summary>
+    protected IReadOnlyList<T> Rows => _result?.Items ?? [];
 
     protected abstract string Title { get; }
     protected abstract List<BreadcrumbItem> Trail { get; }
     /// <summary>One row in words, e.g. "label": the count line and the messages use it.</summary>
     protected abstract string Noun { get; }
     protected virtual string Nouns => Noun + "s";
+    /// <summary>What a failed load says when the service gives no reason.</summary>
+    protected virtual string LoadError => $"Couldn't load {Nouns}.";
     /// <summary>The key the column layout is saved under.</summary>
     protected abstract string GridId { get; }
     protected abstract GridSort DefaultSort { get; }
@@ -258,8 +262,9 @@ public abstract class EntityListPage<T> : ComponentBase
         }
     }
 
-    /// <summary>One small icon button of a row, off while a load runs.</summary>
-    protected void RowButton(RenderTreeBuilder builder, int sequence, string icon, Color color, string label, Func<Task> onClick)
+    /// <summary>One small icon button of a row, off while a load runs; a <paramref name="title"/> shows on hover.</summary>
+    protected void RowButton(RenderTreeBuilder builder, int sequence, string icon, Color color, string label, Func<Task> onClick,
+        string? title = null)
     {
         builder.OpenRegion(sequence);
         builder.OpenComponent<MudIconButton>(0);
@@ -269,6 +274,7 @@ public abstract class EntityListPage<T> : ComponentBase
         builder.AddComponentParameter(4, "aria-label", label);
         builder.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
         builder.AddComponentParameter(6, "Disabled", Loading);
+        if (title is not null) builder.AddComponentParameter(7, "title", title);
         builder.CloseComponent();
         builder.CloseRegion();
     }
@@ -282,6 +288,24 @@ public abstract class EntityListPage<T> : ComponentBase
     {
         var dialog = await Dialog.ShowAsync<TDialog>(title, parameters, new DialogOptions { CloseButton = true, MaxWidth = width, FullWidth = true });
         await AfterAsync(dialog, done);
+    }
+
+    /// <summary>
+    /// Asks <paramref name="question"/> first; on <paramref name="yes"/> makes the call, and when the
+    /// service takes it says <paramref name="done"/> and reloads, else says why not.
+    /// </summary>
+    protected async Task ConfirmAsync<TResponse>(string title, string question, string yes,
+        Func<Task<ApiResult<TResponse>>> call, Func<TResponse, string> done, string failed) where TResponse : BaseApiResponse
+    {
+        var confirm = await Dialog.ShowMessageBoxAsync(title, question, yesText: yes, cancelText: "Cancel");
+        if (confirm != true) return;
+        var r = await call();
+        if (r.Success && r.Value is { IsError: false } taken)
+        {
+            Snackbar.Add(done(taken), Severity.Success);
+            await ReloadAsync();
+        }
+        else Snackbar.Add(r.Value?.Message ?? r.Error ?? failed, Severity.Error);
     }
 
     /// <summary>The end of a dialog this page opened: a cancel changes nothing.</summary>
@@ -341,7 +365,7 @@ public abstract class EntityListPage<T> : ComponentBase
         });
         // A failed load keeps the last rows, hidden behind the error until a load succeeds.
         if (r.Success && r.Value is not null) _result = r.Value;
-        else _error = r.Error ?? $"Couldn't load {Nouns}.";
+        else _error = r.Error ?? LoadError;
         Loading = false;
         StateHasChanged();
     }

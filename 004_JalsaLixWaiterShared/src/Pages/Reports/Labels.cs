@@ -53,17 +53,10 @@ public sealed class Labels : EntityListPage<Label_Api>
     private Task Open(string title, Label_Api? label, bool duplicate, string done)
         => ShowAsync(title, new DialogParameters<LabelEditDialog> { { x => x.Label, label }, { x => x.Duplicate, duplicate } }, done, MaxWidth.Medium);
 
-    private async Task DeleteItem(Label_Api label)
+    private Task DeleteItem(Label_Api label)
     {
         var name = string.IsNullOrWhiteSpace(label.label_name) ? "this label" : $"\"{label.label_name}\"";
-        var confirm = await Dialog.ShowMessageBoxAsync("Delete label", $"Delete {name}? This can't be undone.", yesText: "Delete", cancelText: "Cancel");
-        if (confirm != true) return;
-        var r = await Api.DeleteLabelAsync(label.label_id);
-        if (r.Success && r.Value is { IsError: false })
-        {
-            Snackbar.Add("Label deleted.", Severity.Success);
-            await ReloadAsync();
-        }
-        else Snackbar.Add(r.Value?.Message ?? r.Error ?? "Couldn't delete the label.", Severity.Error);
+        return ConfirmAsync("Delete label", $"Delete {name}? This can't be undone.", "Delete",
+            () => Api.DeleteLabelAsync(label.label_id), _ => "Label deleted.", "Couldn't delete the label.");
     }
 }
