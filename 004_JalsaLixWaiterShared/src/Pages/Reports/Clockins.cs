@@ -17,25 +17,14 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports;
 /// </summary>
 [Layout(typeof(LoginLayout))]
 [Route("/backoffice/clockins")]
-public class Clockins : ComponentBase
+public class Clockins : ListPageFrame<Clockin_Api>
 {
-    [Inject] private IDialogService Dialog { get; set; } = default!;
-    [Inject] private ISnackbar Snackbar { get; set; } = default!;
-    [Inject] private WaiterSession Session { get; set; } = default!;
-    [Inject] private AppCrumbs Crumbs { get; set; } = default!;
-    [Inject] private NavigationManager Nav { get; set; } = default!;
-    [Inject] private JalsaLixApi Api { get; set; } = default!;
-
     /// <summary>The EOD whose time window the list starts narrowed to.</summary>
     [SupplyParameterFromQuery(Name = "eod")] public Guid? EodId { get; set; }
 
     private DateTime? _from, _to;
     // The EOD window in force; a date picked by hand replaces it.
     private Eod_Api? _eod;
-    private int _pageSize = 50;
-    private bool _loading, _needsLogin;
-    private string? _error;
-    private PagedResult_Api<Clockin_Api>? _result;
 
     private static readonly List<EntityColumn<Clockin_Api>> Columns =
     [
@@ -50,86 +39,13 @@ public class Clockins : ComponentBase
     // Correcting times needs write access.
     private bool CanEdit => Session.CanWrite;
 
-    protected override void BuildRenderTree(RenderTreeBuilder b)
-    {
-        b.OpenComponent<PageTitle>(0);
-        b.AddAttribute(1, "ChildContent", (RenderFragment)(t => t.AddContent(2, "Clock In/Out History")));
-        b.CloseComponent();
+    protected override string Title => "Clock In/Out History";
+    protected override List<BreadcrumbItem> Trail => Crumbs.Clockins();
+    protected override bool CanView => Session.CanAccessAuditTrail;
+    protected override string LoadError => "Couldn't load the clock-ins.";
+    protected override int FirstPageSize => 50;
 
-        b.OpenElement(3, "div");
-        b.AddAttribute(4, "style", "padding:16px;");
-        b.OpenComponent<AppBreadcrumbs>(5);
-        b.AddComponentParameter(6, "Items", Crumbs.Clockins());
-        b.CloseComponent();
-
-        b.OpenElement(7, "div");
-        b.AddAttribute(8, "class", "d-flex align-center mb-3");
-        b.AddAttribute(9, "style", "gap:8px;");
-        b.OpenComponent<BackButton>(10);
-        b.AddComponentParameter(11, "IconOnly", true);
-        b.CloseComponent();
-        b.OpenComponent<MudText>(12);
-        b.AddComponentParameter(13, "Typo", Typo.h6);
-        b.AddComponentParameter(14, "Class", "flex-grow-1");
-        b.AddAttribute(15, "ChildContent", (RenderFragment)(t => t.AddContent(16, "Clock In/Out History")));
-        b.CloseComponent();
-        b.CloseElement();
-
-        if (!_needsLogin && Session.CanAccessAuditTrail)
-        {
-            b.OpenComponent<MudPaper>(17);
-            b.AddComponentParameter(18, "Class", "pa-4 mb-3");
-            b.AddComponentParameter(19, "Elevation", 1);
-            b.AddAttribute(20, "ChildContent", (RenderFragment)RenderSearchBar);
-            b.CloseComponent();
-        }
-
-        // One state is shown, in this order: loading, error, sign-in, no permission, the list.
-        if (_loading)
-        {
-            b.OpenComponent<MudProgressLinear>(21);
-            b.AddComponentParameter(22, "Indeterminate", true);
-            b.CloseComponent();
-        }
-        else if (_error is not null)
-        {
-            b.OpenComponent<ApiErrorAlert>(23);
-            b.AddComponentParameter(24, "Error", _error);
-            b.AddComponentParameter(25, "OnRetry", EventCallback.Factory.Create(this, () => LoadAsync(0)));
-            b.CloseComponent();
-        }
-        else if (_needsLogin)
-        {
-            b.OpenComponent<MudAlert>(26);
-            b.AddComponentParameter(27, "Severity", Severity.Info);
-            b.AddComponentParameter(28, "Variant", Variant.Outlined);
-            b.AddComponentParameter(29, "Class", "mb-3");
-            b.AddAttribute(30, "ChildContent", (RenderFragment)(t => t.AddContent(31, "Sign in to load this page.")));
-            b.CloseComponent();
-            b.OpenComponent<MudButton>(32);
-            b.AddComponentParameter(33, "Variant", Variant.Filled);
-            b.AddComponentParameter(34, "Color", Color.Primary);
-            b.AddComponentParameter(35, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                () => Nav.NavigateTo("login?returnUrl=" + Uri.EscapeDataString(Nav.ToBaseRelativePath(Nav.Uri)))));
-            b.AddAttribute(36, "ChildContent", (RenderFragment)(t => t.AddContent(37, "Sign in")));
-            b.CloseComponent();
-        }
-        else if (!Session.CanAccessAuditTrail)
-        {
-            b.OpenComponent<MudAlert>(38);
-            b.AddComponentParameter(39, "Severity", Severity.Warning);
-            b.AddComponentParameter(40, "Variant", Variant.Outlined);
-            b.AddAttribute(41, "ChildContent", (RenderFragment)(t => t.AddContent(42, "You do not have permission to view this.")));
-            b.CloseComponent();
-        }
-        else if (_result is not null)
-        {
-            RenderResults(b);
-        }
-        b.CloseElement();
-    }
-
-    private void RenderSearchBar(RenderTreeBuilder b)
+    protected override void RenderSearchBar(RenderTreeBuilder b)
     {
         b.OpenElement(0, "div");
         b.AddAttribute(1, "class", "d-flex flex-wrap align-end");
@@ -156,22 +72,21 @@ public class Clockins : ComponentBase
         b.AddComponentParameter(17, "Color", Color.Primary);
         b.AddComponentParameter(18, "StartIcon", Icons.Material.Filled.Search);
         b.AddComponentParameter(19, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LoadAsync(0)));
-        b.AddComponentParameter(20, "Disabled", _loading);
+        b.AddComponentParameter(20, "Disabled", Loading);
         b.AddAttribute(21, "ChildContent", (RenderFragment)(t => t.AddContent(22, "Search")));
         b.CloseComponent();
 
         b.OpenComponent<MudButton>(23);
         b.AddComponentParameter(24, "Variant", Variant.Text);
         b.AddComponentParameter(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _from = _to = null; _eod = null; return LoadAsync(0); }));
-        b.AddComponentParameter(26, "Disabled", _loading);
+        b.AddComponentParameter(26, "Disabled", Loading);
         b.AddAttribute(27, "ChildContent", (RenderFragment)(t => t.AddContent(28, "Reset")));
         b.CloseComponent();
         b.CloseElement();
     }
 
-    private void RenderResults(RenderTreeBuilder b)
+    protected override void RenderResults(RenderTreeBuilder b, PagedResult_Api<Clockin_Api> result)
     {
-        var result = _result!;
         var of = _eod is { } e
             ? $" in EOD #{e.eod_nr} ({VenueTime.Fmt(e.eod_started)} – {VenueTime.Fmt(e.eod_ended, empty: "now")})"
             : "";
@@ -183,15 +98,7 @@ public class Clockins : ComponentBase
         b.CloseComponent();
         if (result.Items is not { Count: > 0 }) return;
 
-        b.OpenComponent<EntityPager>(5);
-        b.AddComponentParameter(6, "PageIndex", result.PageIndex);
-        b.AddComponentParameter(7, "PageSize", _pageSize);
-        b.AddComponentParameter(8, "TotalCount", result.TotalCount);
-        b.AddComponentParameter(9, "Disabled", _loading);
-        b.AddComponentParameter(10, "ShowPageSize", true);
-        b.AddComponentParameter(11, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-        b.AddComponentParameter(12, "PageSizeChanged", EventCallback.Factory.Create<int>(this, size => { _pageSize = size; return LoadAsync(0); }));
-        b.CloseComponent();
+        RenderPager(b, 5, result, top: true);
 
         b.OpenComponent<EntityGrid<Clockin_Api>>(13);
         b.AddComponentParameter(14, "Items", result.Items);
@@ -200,13 +107,7 @@ public class Clockins : ComponentBase
         b.AddComponentParameter(17, "RowClickEnabled", CanEdit);
         b.CloseComponent();
 
-        b.OpenComponent<EntityPager>(18);
-        b.AddComponentParameter(19, "PageIndex", result.PageIndex);
-        b.AddComponentParameter(20, "PageSize", _pageSize);
-        b.AddComponentParameter(21, "TotalCount", result.TotalCount);
-        b.AddComponentParameter(22, "Disabled", _loading);
-        b.AddComponentParameter(23, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-        b.CloseComponent();
+        RenderPager(b, 18, result, top: false);
     }
 
     protected override async Task OnInitializedAsync()
@@ -219,34 +120,22 @@ public class Clockins : ComponentBase
             _eod = eods.Value?.Items?.FirstOrDefault(x => x.eod_id == eodId);
             if (_eod is null)
             {
-                _error = eods.Success ? "This EOD isn't among the latest ones." : eods.Error ?? "Couldn't load the EOD.";
+                Error = eods.Success ? "This EOD isn't among the latest ones." : eods.Error ?? "Couldn't load the EOD.";
                 return;
             }
         }
         await LoadAsync(0);
     }
 
-    private async Task LoadAsync(int pageIndex)
-    {
-        if (string.IsNullOrEmpty(Api.BearerToken))
+    protected override Task<ApiResult<PagedResult_Api<Clockin_Api>>> FetchAsync(int pageIndex, int pageSize)
+        => Api.GetClockinsAsync(new ClockinListRequest_Api
         {
-            _needsLogin = true; _result = null; _error = null;
-            return;
-        }
-        _needsLogin = false;
-        _loading = true; _error = null; StateHasChanged();
-        var res = await Api.GetClockinsAsync(new ClockinListRequest_Api
-        {
-            PageIndex = pageIndex < 0 ? 0 : pageIndex,
-            PageSize = _pageSize,
+            PageIndex = pageIndex,
+            PageSize = pageSize,
             FromDate = _eod is { } e ? VenueTime.FromUnix(e.eod_started) : _from,
             // An EOD still open runs up to now.
             ToDate = _eod is { } f ? VenueTime.FromUnix(f.eod_ended) : _to,
         });
-        if (res.Success && res.Value is not null) _result = res.Value;
-        else _error = res.Error ?? "Couldn't load the clock-ins.";
-        _loading = false; StateHasChanged();
-    }
 
     private async Task OpenTimes(Clockin_Api c)
     {
@@ -256,7 +145,7 @@ public class Clockins : ComponentBase
         if (await dialog.Result is { Canceled: false })
         {
             Snackbar.Add("Clock-in times changed.", Severity.Success);
-            await LoadAsync(_result?.PageIndex ?? 0);
+            await ReloadAsync();
         }
     }
 

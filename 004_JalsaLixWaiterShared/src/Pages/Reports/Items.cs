@@ -19,15 +19,8 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports;
 [Layout(typeof(LoginLayout))]
 [Route("/backoffice/menu/items")]
 [Route("/backoffice/menu/items/{Id:guid}/edit")]
-public class Items : ComponentBase
+public class Items : ListPageFrame<Article_Api>
 {
-    [Inject] private IDialogService Dialog { get; set; } = default!;
-    [Inject] private ISnackbar Snackbar { get; set; } = default!;
-    [Inject] private WaiterSession Session { get; set; } = default!;
-    [Inject] private AppCrumbs Crumbs { get; set; } = default!;
-    [Inject] private NavigationManager Nav { get; set; } = default!;
-    [Inject] private JalsaLixApi Api { get; set; } = default!;
-
     /// <summary>The item a link opens for editing.</summary>
     [Parameter] public Guid? Id { get; set; }
 
@@ -35,11 +28,7 @@ public class Items : ComponentBase
 
     private string? _search;
     private Guid? _groupId;
-    private int _pageSize = 100;
     private GridSort _sort = new(Article_Api.SortFields.article_name, false);
-    private bool _loading, _needsLogin;
-    private string? _error;
-    private PagedResult_Api<Article_Api>? _result;
     private List<Group_Api> _groups = new();
     private List<PriceLevel_Api> _levels = new();
     // What a cell edited in place needs, read where the item dialog reads them: whether a blanked
@@ -70,98 +59,27 @@ public class Items : ComponentBase
     // Editing needs write access and the Items permission.
     private bool CanEdit => Session.CanWrite && Session.CanAccessItems;
 
-    protected override void BuildRenderTree(RenderTreeBuilder b)
+    protected override string Title => "Items";
+    protected override List<BreadcrumbItem> Trail => Crumbs.Items();
+    protected override bool CanView => Session.CanAccessItems;
+    protected override string LoadError => "Couldn't load the items.";
+    protected override int FirstPageSize => 100;
+
+    protected override void RenderHeaderButtons(RenderTreeBuilder b)
     {
-        b.OpenComponent<PageTitle>(0);
-        b.AddAttribute(1, "ChildContent", (RenderFragment)(t => t.AddContent(2, "Items")));
+        if (!CanEdit) return;
+        b.OpenComponent<MudButton>(0);
+        b.AddComponentParameter(1, "Variant", Variant.Filled);
+        b.AddComponentParameter(2, "Color", Color.Primary);
+        b.AddComponentParameter(3, "Size", Size.Small);
+        b.AddComponentParameter(4, "StartIcon", Icons.Material.Filled.Add);
+        b.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenEdit(null)));
+        b.AddComponentParameter(6, "Disabled", Loading);
+        b.AddAttribute(7, "ChildContent", (RenderFragment)(t => t.AddContent(8, "New")));
         b.CloseComponent();
-
-        b.OpenElement(3, "div");
-        b.AddAttribute(4, "style", "padding:16px;");
-        b.OpenComponent<AppBreadcrumbs>(5);
-        b.AddComponentParameter(6, "Items", Crumbs.Items());
-        b.CloseComponent();
-
-        b.OpenElement(7, "div");
-        b.AddAttribute(8, "class", "d-flex align-center mb-3");
-        b.AddAttribute(9, "style", "gap:8px;");
-        b.OpenComponent<BackButton>(10);
-        b.AddComponentParameter(11, "IconOnly", true);
-        b.CloseComponent();
-        b.OpenComponent<MudText>(12);
-        b.AddComponentParameter(13, "Typo", Typo.h6);
-        b.AddComponentParameter(14, "Class", "flex-grow-1");
-        b.AddAttribute(15, "ChildContent", (RenderFragment)(t => t.AddContent(16, "Items")));
-        b.CloseComponent();
-        if (!_needsLogin && CanEdit)
-        {
-            b.OpenComponent<MudButton>(17);
-            b.AddComponentParameter(18, "Variant", Variant.Filled);
-            b.AddComponentParameter(19, "Color", Color.Primary);
-            b.AddComponentParameter(20, "Size", Size.Small);
-            b.AddComponentParameter(21, "StartIcon", Icons.Material.Filled.Add);
-            b.AddComponentParameter(22, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenEdit(null)));
-            b.AddComponentParameter(23, "Disabled", _loading);
-            b.AddAttribute(24, "ChildContent", (RenderFragment)(t => t.AddContent(25, "New")));
-            b.CloseComponent();
-        }
-        b.CloseElement();
-
-        if (!_needsLogin && Session.CanAccessItems)
-        {
-            b.OpenComponent<MudPaper>(26);
-            b.AddComponentParameter(27, "Class", "pa-4 mb-3");
-            b.AddComponentParameter(28, "Elevation", 1);
-            b.AddAttribute(29, "ChildContent", (RenderFragment)RenderSearchBar);
-            b.CloseComponent();
-        }
-
-        // One state is shown, in this order: loading, error, sign-in, no permission, the list.
-        if (_loading)
-        {
-            b.OpenComponent<MudProgressLinear>(30);
-            b.AddComponentParameter(31, "Indeterminate", true);
-            b.CloseComponent();
-        }
-        else if (_error is not null)
-        {
-            b.OpenComponent<ApiErrorAlert>(32);
-            b.AddComponentParameter(33, "Error", _error);
-            b.AddComponentParameter(34, "OnRetry", EventCallback.Factory.Create(this, () => LoadAsync(0)));
-            b.CloseComponent();
-        }
-        else if (_needsLogin)
-        {
-            b.OpenComponent<MudAlert>(35);
-            b.AddComponentParameter(36, "Severity", Severity.Info);
-            b.AddComponentParameter(37, "Variant", Variant.Outlined);
-            b.AddComponentParameter(38, "Class", "mb-3");
-            b.AddAttribute(39, "ChildContent", (RenderFragment)(t => t.AddContent(40, "Sign in to load this page.")));
-            b.CloseComponent();
-            b.OpenComponent<MudButton>(41);
-            b.AddComponentParameter(42, "Variant", Variant.Filled);
-            b.AddComponentParameter(43, "Color", Color.Primary);
-            b.AddComponentParameter(44, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                () => Nav.NavigateTo("login?returnUrl=" + Uri.EscapeDataString(Nav.ToBaseRelativePath(Nav.Uri)))));
-            b.AddAttribute(45, "ChildContent", (RenderFragment)(t => t.AddContent(46, "Sign in")));
-            b.CloseComponent();
-        }
-        else if (!Session.CanAccessItems)
-        {
-            b.OpenComponent<MudAlert>(47);
-            b.AddComponentParameter(48, "Severity", Severity.Warning);
-            b.AddComponentParameter(49, "Variant", Variant.Outlined);
-            b.AddAttribute(50, "ChildContent", (RenderFragment)(t => t.AddContent(51, "You do not have permission to view this.")));
-            b.CloseComponent();
-        }
-        else if (_result is not null)
-        {
-            RenderResults(b);
-        }
-        b.CloseElement();
     }
 
-    private void RenderSearchBar(RenderTreeBuilder b)
+    protected override void RenderSearchBar(RenderTreeBuilder b)
     {
         b.OpenElement(0, "div");
         b.AddAttribute(1, "class", "d-flex flex-wrap align-end");
@@ -209,22 +127,21 @@ public class Items : ComponentBase
         b.AddComponentParameter(30, "Color", Color.Primary);
         b.AddComponentParameter(31, "StartIcon", Icons.Material.Filled.Search);
         b.AddComponentParameter(32, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LoadAsync(0)));
-        b.AddComponentParameter(33, "Disabled", _loading);
+        b.AddComponentParameter(33, "Disabled", Loading);
         b.AddAttribute(34, "ChildContent", (RenderFragment)(t => t.AddContent(35, "Search")));
         b.CloseComponent();
 
         b.OpenComponent<MudButton>(36);
         b.AddComponentParameter(37, "Variant", Variant.Text);
         b.AddComponentParameter(38, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _search = null; _groupId = null; return LoadAsync(0); }));
-        b.AddComponentParameter(39, "Disabled", _loading);
+        b.AddComponentParameter(39, "Disabled", Loading);
         b.AddAttribute(40, "ChildContent", (RenderFragment)(t => t.AddContent(41, "Reset")));
         b.CloseComponent();
         b.CloseElement();
     }
 
-    private void RenderResults(RenderTreeBuilder b)
+    protected override void RenderResults(RenderTreeBuilder b, PagedResult_Api<Article_Api> result)
     {
-        var result = _result!;
         if (result.Items is not { Count: > 0 })
         {
             b.OpenComponent<MudAlert>(0);
@@ -285,15 +202,7 @@ public class Items : ComponentBase
             b.CloseElement();
         }
 
-        b.OpenComponent<EntityPager>(38);
-        b.AddComponentParameter(39, "PageIndex", result.PageIndex);
-        b.AddComponentParameter(40, "PageSize", _pageSize);
-        b.AddComponentParameter(41, "TotalCount", result.TotalCount);
-        b.AddComponentParameter(42, "Disabled", _loading);
-        b.AddComponentParameter(43, "ShowPageSize", true);
-        b.AddComponentParameter(44, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-        b.AddComponentParameter(45, "PageSizeChanged", EventCallback.Factory.Create<int>(this, size => { _pageSize = size; return LoadAsync(0); }));
-        b.CloseComponent();
+        RenderPager(b, 38, result, top: true);
 
         b.OpenComponent<EntityGrid<Article_Api>>(46);
         b.AddComponentParameter(47, "Items", result.Items);
@@ -305,13 +214,7 @@ public class Items : ComponentBase
         b.AddComponentParameter(53, "Virtualize", true);
         b.CloseComponent();
 
-        b.OpenComponent<EntityPager>(54);
-        b.AddComponentParameter(55, "PageIndex", result.PageIndex);
-        b.AddComponentParameter(56, "PageSize", _pageSize);
-        b.AddComponentParameter(57, "TotalCount", result.TotalCount);
-        b.AddComponentParameter(58, "Disabled", _loading);
-        b.AddComponentParameter(59, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-        b.CloseComponent();
+        RenderPager(b, 54, result, top: false);
     }
 
     /// <summary>The columns: the tick (for editors), the item's codes and places, a price per level.</summary>
@@ -399,11 +302,11 @@ public class Items : ComponentBase
         else _picked.Remove(a.article_id);
     }
 
-    private bool PageAllPicked => _result?.Items is { Count: > 0 } items && items.All(a => _picked.ContainsKey(a.article_id));
+    private bool PageAllPicked => Result?.Items is { Count: > 0 } items && items.All(a => _picked.ContainsKey(a.article_id));
 
     private void TogglePage()
     {
-        if (_result?.Items is not { } items) return;
+        if (Result?.Items is not { } items) return;
         var all = PageAllPicked;
         foreach (var a in items) TogglePick(a, !all);
     }
@@ -425,7 +328,7 @@ public class Items : ComponentBase
         }
         RebuildColumns();
         await LoadAsync(0);
-        if (Id is { } id && _result is not null)
+        if (Id is { } id && Result is not null)
         {
             await OpenEdit(id);
             // The list stays; its address no longer names the item.
@@ -433,31 +336,17 @@ public class Items : ComponentBase
         }
     }
 
-    private async Task LoadAsync(int pageIndex)
-    {
-        if (string.IsNullOrEmpty(Api.BearerToken))
-        {
-            _needsLogin = true; _result = null; _error = null;
-            return;
-        }
-        _needsLogin = false;
-        _loading = true; _error = null; StateHasChanged();
-        var res = await Api.GetArticlesAsync(new ArticleListRequest_Api
+    protected override Task<ApiResult<PagedResult_Api<Article_Api>>> FetchAsync(int pageIndex, int pageSize)
+        => Api.GetArticlesAsync(new ArticleListRequest_Api
         {
             Search = _search,
             GroupId = _groupId,
             SortBy = _sort.Field, SortDesc = _sort.Desc,
-            PageIndex = pageIndex < 0 ? 0 : pageIndex,
-            PageSize = _pageSize,
+            PageIndex = pageIndex,
+            PageSize = pageSize,
             IncludeInactive = true,
             IncludePrices = true,
         });
-        if (res.Success && res.Value is not null) _result = res.Value;
-        else _error = res.Error ?? "Couldn't load the items.";
-        _loading = false; StateHasChanged();
-    }
-
-    private Task ReloadAsync() => LoadAsync(_result?.PageIndex ?? 0);
 
     /// <summary>The item dialog: a new item (in the picked group) or the item with this id.</summary>
     private async Task OpenEdit(Guid? id)
