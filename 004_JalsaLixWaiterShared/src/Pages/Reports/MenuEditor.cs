@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
+using static JalsaLix.Waiter.Shared.Pages.Reports.EditorParts;
 
 namespace JalsaLix.Waiter.Shared.Pages.Reports;
 
@@ -108,10 +109,10 @@ public class MenuEditor : ComponentBase
         builder.CloseElement();
         if (_menu is not null && Session.CanAccessItems)
         {
-            Button(builder, 16, "Sort", Icons.Material.Filled.SortByAlpha, OpenSortAsync, Variant.Outlined, _cat is null);
-            Button(builder, 17, "Defaults", Icons.Material.Filled.GridOn, ToggleDefaults, Variant.Outlined);
+            Button(this, builder, 16, "Sort", Icons.Material.Filled.SortByAlpha, OpenSortAsync, Variant.Outlined, _cat is null);
+            Button(this, builder, 17, "Defaults", Icons.Material.Filled.GridOn, ToggleDefaults, Variant.Outlined);
             if (Session.CanWrite)
-                Button(builder, 18, _saving ? "Saving…" : "Save", Icons.Material.Filled.Save, SaveAsync, Variant.Filled, _saving || _changed.Count == 0);
+                Button(this, builder, 18, _saving ? "Saving…" : "Save", Icons.Material.Filled.Save, SaveAsync, Variant.Filled, _saving || _changed.Count == 0);
         }
         builder.CloseElement();
 
@@ -131,7 +132,7 @@ public class MenuEditor : ComponentBase
         else if (_needsLogin)
         {
             Alert(builder, 24, Severity.Info, "Sign in to load this page.");
-            Button(builder, 25, "Sign in", Icons.Material.Filled.Login,
+            Button(this, builder, 25, "Sign in", Icons.Material.Filled.Login,
                 () => Nav.NavigateTo("login?returnUrl=" + Uri.EscapeDataString(Nav.ToBaseRelativePath(Nav.Uri))), Variant.Filled);
         }
         else if (!Session.CanAccessItems) Alert(builder, 26, Severity.Warning, "You do not have permission to view this.");
@@ -336,8 +337,8 @@ public class MenuEditor : ComponentBase
             p.OpenElement(20, "div");
             p.AddAttribute(21, "class", "d-flex mt-2");
             p.AddAttribute(22, "style", "gap:8px;");
-            Button(p, 23, "Remove", Icons.Material.Filled.Delete, () => { cat.category_buttons?.Remove(button); _selected = null; Changed(cat); }, Variant.Outlined, color: Color.Error);
-            Button(p, 24, "Done", Icons.Material.Filled.Check, () => _selected = null, Variant.Text);
+            Button(this, p, 23, "Remove", Icons.Material.Filled.Delete, () => { cat.category_buttons?.Remove(button); _selected = null; Changed(cat); }, Variant.Outlined, color: Color.Error);
+            Button(this, p, 24, "Done", Icons.Material.Filled.Check, () => _selected = null, Variant.Text);
             p.CloseElement();
         }));
         b.CloseComponent();
@@ -455,7 +456,7 @@ public class MenuEditor : ComponentBase
             p.AddComponentParameter(20, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, v => AddLink(v, at)));
             p.AddAttribute(21, "ChildContent", (RenderFragment)LinkOptions);
             p.CloseComponent();
-            Button(p, 22, "Cancel", Icons.Material.Filled.Close, () => _addAt = null, Variant.Text);
+            Button(this, p, 22, "Cancel", Icons.Material.Filled.Close, () => _addAt = null, Variant.Text);
         }));
         b.CloseComponent();
     }
@@ -482,7 +483,7 @@ public class MenuEditor : ComponentBase
             Optional(p, 10, "Modifier font (px)", d.modifitem_font_size, v => d.modifitem_font_size = v);
             Optional(p, 11, "Modifier extra font (px)", d.modifitem_extra_font_size, v => d.modifitem_extra_font_size = v);
             p.CloseElement();
-            if (Session.CanWrite) Button(p, 12, "Save defaults", Icons.Material.Filled.Save, SaveDefaultsAsync, Variant.Filled);
+            if (Session.CanWrite) Button(this, p, 12, "Save defaults", Icons.Material.Filled.Save, SaveDefaultsAsync, Variant.Filled);
         }));
         builder.CloseComponent();
         builder.CloseRegion();
@@ -672,36 +673,6 @@ public class MenuEditor : ComponentBase
         b.CloseComponent();
         b.CloseRegion();
     }
-
-    private static void Alert(RenderTreeBuilder b, int seq, Severity severity, string text)
-    {
-        b.OpenRegion(seq);
-        b.OpenComponent<MudAlert>(0);
-        b.AddComponentParameter(1, "Severity", severity);
-        b.AddComponentParameter(2, "Variant", Variant.Outlined);
-        b.AddComponentParameter(3, "Class", "mb-2");
-        b.AddAttribute(4, "ChildContent", (RenderFragment)(t => t.AddContent(5, text)));
-        b.CloseComponent();
-        b.CloseRegion();
-    }
-
-    private void Button(RenderTreeBuilder b, int seq, string text, string icon, Func<Task> onClick, Variant variant, bool disabled = false, Color color = Color.Primary)
-    {
-        b.OpenRegion(seq);
-        b.OpenComponent<MudButton>(0);
-        b.AddComponentParameter(1, "Variant", variant);
-        b.AddComponentParameter(2, "Color", color);
-        b.AddComponentParameter(3, "Size", Size.Small);
-        b.AddComponentParameter(4, "StartIcon", icon);
-        b.AddComponentParameter(5, "Disabled", disabled);
-        b.AddComponentParameter(6, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
-        b.AddAttribute(7, "ChildContent", (RenderFragment)(t => t.AddContent(8, text)));
-        b.CloseComponent();
-        b.CloseRegion();
-    }
-
-    private void Button(RenderTreeBuilder b, int seq, string text, string icon, Action onClick, Variant variant, bool disabled = false, Color color = Color.Primary)
-        => Button(b, seq, text, icon, () => { onClick(); return Task.CompletedTask; }, variant, disabled, color);
 
     private void Check(RenderTreeBuilder b, int seq, string label, bool value, Action<bool> changed)
     {

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
+using static JalsaLix.Waiter.Shared.Pages.Reports.EditorParts;
 
 namespace JalsaLix.Waiter.Shared.Pages.Reports;
 
@@ -94,7 +95,7 @@ public class ModifierTemplateEditor : ComponentBase
         builder.AddAttribute(15, "ChildContent", (RenderFragment)(b => b.AddContent(16, Title)));
         builder.CloseComponent();
         if (_template is not null && Session.CanWrite && Session.CanAccessItems)
-            Button(builder, 17, _saving ? "Saving…" : "Save", Icons.Material.Filled.Save, SaveAsync, Variant.Filled, _saving || Id is not null && !_changed);
+            Button(this, builder, 17, _saving ? "Saving…" : "Save", Icons.Material.Filled.Save, SaveAsync, Variant.Filled, _saving || Id is not null && !_changed);
         builder.CloseElement();
 
         if (_loading)
@@ -113,7 +114,7 @@ public class ModifierTemplateEditor : ComponentBase
         else if (_needsLogin)
         {
             Alert(builder, 23, Severity.Info, "Sign in to load this page.");
-            Button(builder, 24, "Sign in", Icons.Material.Filled.Login,
+            Button(this, builder, 24, "Sign in", Icons.Material.Filled.Login,
                 () => Nav.NavigateTo("login?returnUrl=" + Uri.EscapeDataString(Nav.ToBaseRelativePath(Nav.Uri))), Variant.Filled);
         }
         else if (!Session.CanAccessItems) Alert(builder, 25, Severity.Warning, "You do not have permission to view this.");
@@ -151,7 +152,7 @@ public class ModifierTemplateEditor : ComponentBase
         b.AddComponentParameter(8, "Class", "flex-grow-1");
         b.AddAttribute(9, "ChildContent", (RenderFragment)(x => x.AddContent(10, t.modifier_template_steps.Count == 1 ? "1 step" : $"{t.modifier_template_steps.Count} steps")));
         b.CloseComponent();
-        Button(b, 11, "Add step", Icons.Material.Filled.Add, AddStepAsync, Variant.Outlined);
+        Button(this, b, 11, "Add step", Icons.Material.Filled.Add, AddStepAsync, Variant.Outlined);
         b.CloseElement();
 
         foreach (var s in t.modifier_template_steps)
@@ -177,10 +178,10 @@ public class ModifierTemplateEditor : ComponentBase
         p.AddComponentParameter(5, "Class", "flex-grow-1 step-header");
         p.AddAttribute(6, "ChildContent", (RenderFragment)(x => x.AddContent(7, MenuEditorShared.StepHeader(step.step_name, step.step_min_selected, step.step_max_selected))));
         p.CloseComponent();
-        Button(p, 8, "Edit", Icons.Material.Filled.Edit, () => EditStepAsync(step), Variant.Text);
-        Button(p, 9, "A-Z", Icons.Material.Filled.SortByAlpha, () => Sort(step, true), Variant.Text);
-        Button(p, 10, "Z-A", Icons.Material.Filled.SortByAlpha, () => Sort(step, false), Variant.Text);
-        Button(p, 11, "Remove", Icons.Material.Filled.Delete, () => { t.modifier_template_steps.Remove(step); _changed = true; }, Variant.Text, color: Color.Error);
+        Button(this, p, 8, "Edit", Icons.Material.Filled.Edit, () => EditStepAsync(step), Variant.Text);
+        Button(this, p, 9, "A-Z", Icons.Material.Filled.SortByAlpha, () => Sort(step, true), Variant.Text);
+        Button(this, p, 10, "Z-A", Icons.Material.Filled.SortByAlpha, () => Sort(step, false), Variant.Text);
+        Button(this, p, 11, "Remove", Icons.Material.Filled.Delete, () => { t.modifier_template_steps.Remove(step); _changed = true; }, Variant.Text, color: Color.Error);
         p.CloseElement();
 
         var buttons = step.step_buttons ?? new();
@@ -271,36 +272,6 @@ public class ModifierTemplateEditor : ComponentBase
     }
 
     // ── Small builders ──────────────────────────────────────────
-
-    private static void Alert(RenderTreeBuilder b, int seq, Severity severity, string text)
-    {
-        b.OpenRegion(seq);
-        b.OpenComponent<MudAlert>(0);
-        b.AddComponentParameter(1, "Severity", severity);
-        b.AddComponentParameter(2, "Variant", Variant.Outlined);
-        b.AddComponentParameter(3, "Class", "mb-2");
-        b.AddAttribute(4, "ChildContent", (RenderFragment)(t => t.AddContent(5, text)));
-        b.CloseComponent();
-        b.CloseRegion();
-    }
-
-    private void Button(RenderTreeBuilder b, int seq, string text, string icon, Func<Task> onClick, Variant variant, bool disabled = false, Color color = Color.Primary)
-    {
-        b.OpenRegion(seq);
-        b.OpenComponent<MudButton>(0);
-        b.AddComponentParameter(1, "Variant", variant);
-        b.AddComponentParameter(2, "Color", color);
-        b.AddComponentParameter(3, "Size", Size.Small);
-        b.AddComponentParameter(4, "StartIcon", icon);
-        b.AddComponentParameter(5, "Disabled", disabled);
-        b.AddComponentParameter(6, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
-        b.AddAttribute(7, "ChildContent", (RenderFragment)(t => t.AddContent(8, text)));
-        b.CloseComponent();
-        b.CloseRegion();
-    }
-
-    private void Button(RenderTreeBuilder b, int seq, string text, string icon, Action onClick, Variant variant, bool disabled = false, Color color = Color.Primary)
-        => Button(b, seq, text, icon, () => { onClick(); return Task.CompletedTask; }, variant, disabled, color);
 
     private void Field(RenderTreeBuilder b, int seq, string label, string? value, Action<string> changed)
     {
