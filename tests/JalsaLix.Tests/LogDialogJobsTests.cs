@@ -80,9 +80,9 @@ public sealed class LogDialogJobsTests(VenueFixture venue)
         var run = ui.Run(() => BoReceiptPrint.RunAsync(ui.Api, ui.Get<IDialogService>(), BoReceiptPrint.Kind.Copy, [new(order, number)]));
         ui.Sees("Manager PIN");
         ui.Type("0000");
-        ui.Click("Continue");
+        ui.Click("AUTHORIZE");
         ui.Type(VenueFixture.ManagerPin);
-        ui.Click("Continue");
+        ui.Click("AUTHORIZE");
         Assert.Equal(1, (await run.WaitAsync(TimeSpan.FromSeconds(10)))!.Printed);
     }
 }

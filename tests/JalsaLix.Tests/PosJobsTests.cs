@@ -314,7 +314,7 @@ public sealed class PosJobsTests(VenueFixture venue)
     internal sealed class TillShell : ITillShell
     {
         public bool IsTill => true;
-        public bool Familiar => false;
+        public bool Familiar { get; init; }
         public bool IsKitchenScreen => false;
         public bool HasWindow => false;
         public bool CanPair => true;
@@ -385,6 +385,28 @@ public sealed class PosJobsTests(VenueFixture venue)
         Assert.True(session.IsTill);
         Assert.NotEqual(managerToken, ui.Api.BearerToken);
         Assert.Equal(403, (await ui.Api.GetCashupsAsync(new EntityListRequest_Api())).HttpStatus);
+    }
+
+    /// <summary>
+    /// A familiar till's own PIN pad, which the layout opens when an op needs a manager: it says
+    /// AUTHORIZE and offers asking a manager remotely, whose approval carries the op out.
+    /// </summary>
+    [Fact]
+    public async Task Familiar_till_pin_pad_asks_a_manager_remotely_and_the_approval_carries_the_op()
+    {
+        await using var ui = new Ui(venue, platform: s => s.AddSingleton<ITillShell>(new TillShell { Familiar = true }));
+        Assert.True((await ui.Get<WaiterSession>().PinSignInAsync(VenueFixture.WaiterPin)).Success);
+        var order = await VenueFixture.OpenOrderAsync(ui.Api);
+        ui.Ctx.Render<JalsaLix.Waiter.Shared.Layout.MainLayout>(p => p.Add(x => x.Body, b => b.AddContent(0, "Order")));
+        var refund = ui.Run(() => ui.Api.SendOrderOpAsync(order, new OrderOpCommand_Api { Op = OrderOpNames.SetOrderRefund, OpId = Guid.NewGuid(),
+            SetOrderRefund = new SetOrderRefundArgs_Api { refund = true } }, allowOverridePrompt: true));
+        ui.Sees("AUTHORIZE");
+        ui.Click("Ask a manager remotely");
+        ui.Sees("Waiting for a manager to approve");
+        var asked = (await (await venue.SignedInAsync()).GetAuthRequestsAsync()).Value!.Pending.Last(p => p.OrderId == order);
+        await venue.AnswerAsync(asked.Id, approve: true);
+        var res = await refund.WaitAsync(TimeSpan.FromSeconds(20));
+        Assert.Equal(OrderOpStatus.OK, res.Value!.Results[0].Status);
     }
 
     private static readonly Guid Manager = Guid.Parse("00000000-0000-0000-0002-000000000001");

@@ -110,7 +110,7 @@ public sealed class ShellJobsTests(VenueFixture venue)
         // The waiter may not close it alone.
         ui.Sees("close the till");
         ui.Type(VenueFixture.ManagerPin);
-        ui.Click("Continue");
+        ui.Click("AUTHORIZE");
         for (var i = 0; i < 100 && shell.Exits.Count == 0; i++) await Task.Delay(50);
         Assert.Equal([TillExitKind.Exit], shell.Exits);
         Assert.Contains("Kiosk: exit allowed by Mia Manager", shell.Lines);

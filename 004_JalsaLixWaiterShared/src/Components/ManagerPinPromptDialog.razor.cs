@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using JalsaLix.Waiter.Shared.Components.Pos;
 using MudBlazor;
 
 namespace JalsaLix.Waiter.Shared.Components;
@@ -13,6 +14,12 @@ public class ManagerPinPromptDialog : ComponentBase
     [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = null!;
 
     [Parameter] public string Message { get; set; } = "";
+
+    /// <summary>The confirm key's wording.</summary>
+    [Parameter] public string ConfirmText { get; set; } = "Continue";
+
+    /// <summary>Offers asking a manager remotely, which closes with a <see cref="PosPinDialog.RemoteRequested"/>.</summary>
+    [Parameter] public bool ShowRemoteOption { get; set; }
 
     private string? _pin;
 
@@ -75,6 +82,19 @@ public class ManagerPinPromptDialog : ComponentBase
             content.AddAttribute(17, "Value", _pin);
             content.AddAttribute(18, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => _pin = value));
             content.CloseComponent();
+
+            if (ShowRemoteOption)
+            {
+                content.OpenComponent<MudButton>(32);
+                content.AddAttribute(33, "Variant", Variant.Text);
+                content.AddAttribute(34, "Color", Color.Secondary);
+                content.AddAttribute(35, "Class", "mt-3");
+                content.AddAttribute(36, "StartIcon", Icons.Material.Filled.PhonelinkRing);
+                content.AddAttribute(37, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this,
+                    () => MudDialog.Close(DialogResult.Ok(new PosPinDialog.RemoteRequested()))));
+                content.AddAttribute(38, "ChildContent", (RenderFragment)(text => text.AddContent(39, "Ask a manager remotely")));
+                content.CloseComponent();
+            }
         }));
         builder.AddAttribute(19, "DialogActions", (RenderFragment)(actions =>
         {
@@ -90,7 +110,7 @@ public class ManagerPinPromptDialog : ComponentBase
             // targets this component.
             actions.AddAttribute(28, "Disabled", string.IsNullOrEmpty(_pin));
             actions.AddAttribute(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => MudDialog.Close(DialogResult.Ok(_pin))));
-            actions.AddAttribute(30, "ChildContent", (RenderFragment)(text => text.AddContent(31, "Continue")));
+            actions.AddAttribute(30, "ChildContent", (RenderFragment)(text => text.AddContent(31, ConfirmText)));
             actions.CloseComponent();
         }));
         builder.CloseComponent();

@@ -76,15 +76,16 @@ public static class PosDialogs
 
     /// <summary>
     /// Opens the manager PIN prompt for a till and returns it unawaited, so the caller reads the
-    /// result as it reads its other PIN dialogs: the typed PIN as a string, or a cancel. The prompt
-    /// is the <see cref="ManagerPinPromptDialog"/>, which has neither a remote-approval choice nor
-    /// its own button wording, so <paramref name="confirmText"/> and
-    /// <paramref name="offerRemote"/> show nothing on it.
+    /// result as it reads its other PIN dialogs: the typed PIN as a string, a
+    /// <see cref="Components.Pos.PosPinDialog.RemoteRequested"/> when <paramref name="offerRemote"/>
+    /// let the user ask a manager remotely, or a cancel. The confirm key says <paramref name="confirmText"/>.
     /// </summary>
     public static Task<IDialogReference> ShowTillPinPadAsync(IDialogService dialogs, string title, string? message,
         string confirmText, bool offerRemote)
         => dialogs.ShowAsync<ManagerPinPromptDialog>(title, new DialogParameters<ManagerPinPromptDialog>
         {
             { x => x.Message, message ?? "" },
+            { x => x.ConfirmText, confirmText },
+            { x => x.ShowRemoteOption, offerRemote },
         }, new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.ExtraSmall, FullWidth = true });
 }
