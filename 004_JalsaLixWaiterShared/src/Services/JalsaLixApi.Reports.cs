@@ -33,26 +33,27 @@ public partial class JalsaLixApi
     private static readonly TimeSpan ReportPollDelay = TimeSpan.FromSeconds(1);
 
     /// <summary>
-    /// The tax section of the current EOD's Sales Summary (the dashboard's tax panel).
+    /// The sections named of the current EOD's Sales Summary, the tax section when none is (the
+    /// dashboard's tax and breakdown panels).
     /// </summary>
-    public Task<ApiResult<CustomReportResponse>> GetCurrentEodSalesSummaryAsync(CancellationToken ct = default)
-        => GetCurrentEodReportAsync("Sales Summary", SalesSummaryReportType, "TaxSums", ct);
+    public Task<ApiResult<CustomReportResponse>> GetCurrentEodSalesSummaryAsync(CancellationToken ct = default, params string[] sections)
+        => GetCurrentEodReportAsync("Sales Summary", SalesSummaryReportType, sections is [] ? ["TaxSums"] : sections, ct);
 
     /// <summary>
     /// The clock-in section of the current EOD's Employee Attendance (the dashboard's labour
     /// panel). That report is asked for by name.
     /// </summary>
     public Task<ApiResult<CustomReportResponse>> GetCurrentEodAttendanceAsync(CancellationToken ct = default)
-        => GetCurrentEodReportAsync("Employee Attendance", 0, "LogSums", ct);
+        => GetCurrentEodReportAsync("Employee Attendance", 0, ["LogSums"], ct);
 
     private async Task<ApiResult<CustomReportResponse>> GetCurrentEodReportAsync(
-        string reportName, int reportType, string section, CancellationToken ct)
+        string reportName, int reportType, string[] sections, CancellationToken ct)
     {
         var eod = await GetCurrentEodAsync(ct);
         if (!eod.Success || eod.Value is not { } current)
             return ApiResult<CustomReportResponse>.Fail(eod.Error ?? NoCurrentEodError, eod.HttpStatus);
         return await GetEodRangeReportAsync(reportName, reportType, current, current, ct,
-            includeSections: new List<string> { section });
+            includeSections: [.. sections]);
     }
 
     /// <summary>

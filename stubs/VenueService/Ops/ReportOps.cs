@@ -293,6 +293,12 @@ public static partial class ReportOps
                 Add("PriceLevelSums", () => PriceLevelSums(store, sold));
                 Add("HourSums", () => HourSums(store, sold));
                 Add("UserSums", () => UserSums(store, sold));
+                Add("CustomerSums", () => CustomerSums(store, sold));
+                Add("OnAccountSums", () => OnAccountSums(store, sold));
+                Add("CashdueSums", () => CashdueSums(store, scope, sold));
+                Add("DiscountCheckSums", () => DiscountCheckSums(store, sold));
+                Add("DiscountItemSums", () => DiscountItemSums(store, sold));
+                Add("RefundSums", () => RefundSums(store, sold));
                 Add("PendingSums", () => PendingSums(store, scope.Orders.Where(x => x.IsOpen)));
                 Add("VoidSums", () => VoidSums(store, scope.Orders));
                 Add("ItemSums", () => ItemSums(store, sold));
@@ -397,6 +403,62 @@ public static partial class ReportOps
                 ["brutto_divby_guests_count"] = Div(brutto, guests),
             };
         }).ToList();
+
+    private static object CustomerSums(VenueStore store, List<VenueOrder> sold)
+        => sold.Where(o => o.CustomerId is not null).GroupBy(o => o.CustomerId).Select(g =>
+        {
+            var (c, t) = (store.Customer(g.Key), g.Select(store.TotalsOf).ToList());
+            return new Dictionary<string, object?>
+            {
+                ["customer_name"] = c?.customer_name, ["customer_nr"] = c?.customer_nr, ["total_receipts_count"] = g.Count(), ["total_tip_brutto"] = t.Sum(x => x.Gratuity),
+                ["total_brutto"] = t.Sum(x => x.Subtotal), ["total_discount_brutto"] = t.Sum(x => x.Discount), ["total_nodiscount_brutto"] = t.Sum(x => x.Goods),
+            };
+        }).ToList();
+
+    /// <summary>Payments keyed to a customer, per customer: the nearest this stand-in holds to sales put on account.</summary>
+    private static object OnAccountSums(VenueStore store, List<VenueOrder> sold)
+        => sold.SelectMany(o => o.LivePayments).Where(p => p.CustomerId is not null).GroupBy(p => p.CustomerId).Select(g => new Dictionary<string, object?>
+        {
+            ["customer_name"] = store.Customer(g.Key)?.customer_name, ["customer_nr"] = store.Customer(g.Key)?.customer_nr, ["total_rp_tip_brutto"] = g.Sum(p => p.Tip),
+            ["total_rp_base_brutto"] = g.Sum(p => p.Base), ["total_rp_total_brutto"] = g.Sum(p => p.Total), ["total_rp_balance_payment_brutto"] = 0m,
+        }).ToList();
+
+    /// <summary>The cash the drawers should hold, as name and amount: cash taken, cashback paid out and the cash logs of the EODs.</summary>
+    private static object CashdueSums(VenueStore store, Scope scope, List<VenueOrder> sold)
+    {
+        var pays = sold.SelectMany(o => o.LivePayments).ToList();
+        return new[] { ("Cash sales", pays.Where(p => p.IsCash).Sum(p => p.Base + p.Tip)), ("Cashback", -pays.Sum(p => p.Cashback)) }
+            .Concat(store.CashLogs.Where(l => scope.EodNrs.Contains(l.EodNr)).GroupBy(l => l.Type).Select(g => (CashLog.TypeName(g.Key), g.Sum(l => l.Amount))))
+            .Select(r => new Dictionary<string, object?> { ["name"] = r.Item1, ["amount_brutto"] = r.Item2 }).ToList();
+    }
+
+    private static int? DiscountWeight(VenueStore store, Guid? id) => id is { } g && store.Table<Discount_Api>().Find(g) is Discount_Api d ? d.discount_display_weight : null;
+
+    private static object DiscountCheckSums(VenueStore store, List<VenueOrder> sold)
+        => sold.Select(o => (o, t: store.TotalsOf(o))).Where(x => x.t.CheckDiscount != 0).Select(x => new Dictionary<string, object?>
+        {
+            ["receipt_id"] = x.o.Id, ["receipt_Number"] = x.o.Number, ["receipt_DiscountId"] = x.o.DiscountId, ["receipt_DiscountName"] = store.NameOf(x.o.DiscountId!.Value),
+            ["receipt_DiscountDisplayweight"] = DiscountWeight(store, x.o.DiscountId), ["receipt_discount_brutto"] = x.t.CheckDiscount,
+            ["receipt_discount_Info"] = store.NameOf(x.o.DiscountId!.Value), ["receipt_DiscountUserName"] = x.o.DiscountBy, ["receipt_DiscountExeUserName"] = x.o.DiscountMgr,
+            ["receipt_discountcomment"] = x.o.DiscountComment, ["receipt_finalized"] = Local(store, x.o.Finalized!.Value), ["receipt_total_brutto"] = x.t.Due,
+        }).ToList();
+
+    private static object DiscountItemSums(VenueStore store, List<VenueOrder> sold)
+        => sold.SelectMany(o => o.Live.Where(l => store.LineDiscount(o, l) != 0).Select(l => new Dictionary<string, object?>
+        {
+            ["receipt_id"] = o.Id, ["receipt_Number"] = o.Number, ["ritem_articlename"] = l.Name, ["ritem_DiscountId"] = l.DiscountId,
+            ["ritem_DiscountName"] = store.NameOf(l.DiscountId!.Value), ["ritem_DiscountDisplayweight"] = DiscountWeight(store, l.DiscountId),
+            ["ritem_discount_brutto"] = store.LineDiscount(o, l), ["ritem_discount_Info"] = store.NameOf(l.DiscountId!.Value), ["ritem_DiscountUserName"] = l.DiscountBy,
+            ["ritem_discountcomment"] = l.DiscountComment, ["receipt_finalized"] = Local(store, o.Finalized!.Value),
+        })).ToList();
+
+    /// <summary>The lines of the refunds, their amounts negative as the refunds' takings are.</summary>
+    private static object RefundSums(VenueStore store, List<VenueOrder> sold)
+        => sold.Where(o => o.IsRefund).SelectMany(o => o.Live.Select(l => new Dictionary<string, object?>
+        {
+            ["ritem_articlename"] = (l.IsModifier ? "+ " : "") + l.Name, ["ritem_total_qty"] = l.Qty, ["ritem_total_brutto"] = store.TotalsOf(o).LineNet[l.Id],
+            ["receipt_Number"] = o.Number, ["receipt_UserName"] = o.UserName, ["receipt_finalized"] = Local(store, o.Finalized!.Value),
+        })).ToList();
 
     private static object PendingSums(VenueStore store, IEnumerable<VenueOrder> open)
         => open.Select(o => new Dictionary<string, object?>
