@@ -121,7 +121,7 @@ public class TaxBreakdownPanel : DashboardPanelBase
     /// Opening a region gives the KPI its own sequence numbers starting at 0, so two calls with the
     /// same inner numbers don't collide; the outer sequence must still differ per call.
     /// </summary>
-    private static void AddKpi(RenderTreeBuilder builder, int sequence, string value, string label)
+    internal static void AddKpi(RenderTreeBuilder builder, int sequence, string value, string label)
     {
         builder.OpenRegion(sequence);
         builder.OpenElement(0, "div");
@@ -142,7 +142,7 @@ public class TaxBreakdownPanel : DashboardPanelBase
     /// <summary>
     /// Net, tax and gross are right-aligned with two decimals, matching the header cells.
     /// </summary>
-    private static void AddAmountCell(RenderTreeBuilder builder, int sequence, decimal amount)
+    internal static void AddAmountCell(RenderTreeBuilder builder, int sequence, decimal amount)
     {
         builder.OpenRegion(sequence);
         builder.OpenElement(0, "td");
