@@ -164,6 +164,7 @@ public sealed class Dashboard : ComponentBase, IDisposable
         DashboardPanelType.LabourToday => typeof(LabourTodayPanel),
         DashboardPanelType.RecentEods => typeof(RecentEodsPanel),
         DashboardPanelType.LiveSales => typeof(LiveSalesPanel),
+        DashboardPanelType.SalesTrend => typeof(SalesTrendPanel),
         _ when SummaryBreakdownPanel.Draws(type) => typeof(SummaryBreakdownPanel),
         _ => null,
     };
