@@ -164,6 +164,12 @@ public sealed class Dashboard : ComponentBase, IDisposable
         DashboardPanelType.LabourToday => typeof(LabourTodayPanel),
         DashboardPanelType.RecentEods => typeof(RecentEodsPanel),
         DashboardPanelType.LiveSales => typeof(LiveSalesPanel),
+        DashboardPanelType.ActiveOrders => typeof(ActiveOrdersPanel),
+        DashboardPanelType.RecentReceipts => typeof(RecentReceiptsPanel),
+        DashboardPanelType.Cashups => typeof(CashupsPanel),
+        DashboardPanelType.OnShift => typeof(OnShiftPanel),
+        DashboardPanelType.DeletedToday => typeof(DeletedTodayPanel),
+        DashboardPanelType.AuditTrail => typeof(AuditTrailPanel),
         _ => null,
     };
 
