@@ -26,7 +26,7 @@ public partial class JalsaLixApi
     /// </summary>
     public static JsonSerializerOptions JsonOptions { get; } = new() { PropertyNameCaseInsensitive = true };
 
-    public const string NoCurrentEodError = "No EOD is open at the venue right now.";
+    public const string NoCurrentEodError = "No EODs yet.";
     private const string NoSiteError = "No venue service is selected.";
 
     #region Where calls go and as whom
