@@ -900,6 +900,14 @@ public partial class JalsaLixApi
             "GetPosPrintStatus", new PosPrintStatusRequest_Api { area_cr_id = ActingCrIdProvider?.Invoke() }, ct);
 
     /// <summary>
+    /// The venue's print queue for the dashboard: slips waiting, failing and given up, and the
+    /// oldest still waiting (its counts only: no job rows are asked for).
+    /// </summary>
+    public Task<ApiResult<PrintQueueStatusResponse_Api>> GetPrintQueueStatusAsync(CancellationToken ct = default)
+        => PostOrderOpsAsync<PrintQueueStatusRequest_Api, PrintQueueStatusResponse_Api>(
+            "GetPrintQueueStatus", new PrintQueueStatusRequest_Api(), ct);
+
+    /// <summary>
     /// The print jobs one order op (opId) queued for a receipt, for the printed / failed toast.
     /// </summary>
     public Task<ApiResult<PrintJobsResponse_Api>> GetPrintJobsAsync(

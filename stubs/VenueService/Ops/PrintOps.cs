@@ -7,7 +7,8 @@ namespace VenueService;
 
 /// <summary>
 /// Every print the service makes is recorded as a job with its text. No printer is attached to
-/// this venue service, so jobs go to the screen-preview printer and count as printed at once;
+/// this venue service, so jobs go to the screen-preview printer and count as printed at once
+/// (at a switched-off area they fail);
 /// the till reads their status and the back office previews their text.
 /// </summary>
 public static class PrintOps
@@ -17,6 +18,7 @@ public static class PrintOps
         ops.Add("GetPrintJobs", GetPrintJobs);
         ops.Add("GetPrintJobText", GetPrintJobText);
         ops.Add("GetPosPrintStatus", GetPosPrintStatus);
+        ops.Add("GetPrintQueueStatus", GetPrintQueueStatus);
         ops.Add("GetCashRegisters", c => Reply.Ok(Listing.Page(c.Store.Table<Terminal_Api>().Of<Terminal_Api>().Select(CashRegister), c.Body<EntityListRequest_Api>())));
         ops.Add("BackOfficeReceiptPrint", BackOfficeReceiptPrint);
     }
@@ -98,6 +100,27 @@ public static class PrintOps
             bo_area_title = area is null ? null : VenueStore.TerminalTitle(area),
             bo_area_usable = area is not null,
             prints_at = area is null ? null : $"{VenueStore.TerminalTitle(area)} ({VenueStore.PreviewPrinter})",
+        });
+    }
+
+    /// <summary>
+    /// The whole venue's queue: what waits, what failed (a slip for a switched-off area) and the
+    /// oldest slip not yet printed (counts only: no job rows). This service never gives up on a
+    /// slip, so none is abandoned.
+    /// </summary>
+    private static Reply GetPrintQueueStatus(OpCall call)
+    {
+        var store = call.Store;
+        var open = store.PrintJobs.Where(j => j.Status != PrintJob.Done).OrderBy(j => j.Created).ToList();
+        return Reply.Ok(new PrintQueueStatusResponse_Api
+        {
+            printing_enabled = true,
+            server_now = When(store, VenueStore.Now),
+            waiting = open.Count(j => j.Status is PrintJob.Waiting or PrintJob.Printing),
+            failing = open.Count(j => j.Status == PrintJob.Failed),
+            oldest_waiting = open.FirstOrDefault() is { } first ? When(store, first.Created) : null,
+            oldest_waiting_host = open.FirstOrDefault()?.AreaTitle,
+            done = store.PrintJobs.Count - open.Count,
         });
     }
 

@@ -137,7 +137,8 @@ public sealed partial class VenueStore
         var area = PrintArea(caller, acting);
         var job = new PrintJob
         {
-            Id = Guid.NewGuid(), DocType = docType, Status = PrintJob.Done, Title = title, Text = text,
+            // A switched-off area prints nothing: its slip fails.
+            Id = Guid.NewGuid(), DocType = docType, Status = area is { terminal_is_active: false } ? PrintJob.Failed : PrintJob.Done, Title = title, Text = text,
             OrderId = order?.Id, OrderNumber = order?.Number, OrderNr = order?.Nr ?? 0, OpId = opId,
             AreaCrId = area?.terminal_id, AreaTitle = area is null ? "Back office" : TerminalTitle(area),
             DevGroup = devGroup, Created = Now,
