@@ -164,6 +164,8 @@ public sealed class Dashboard : ComponentBase, IDisposable
         DashboardPanelType.LabourToday => typeof(LabourTodayPanel),
         DashboardPanelType.RecentEods => typeof(RecentEodsPanel),
         DashboardPanelType.LiveSales => typeof(LiveSalesPanel),
+        DashboardPanelType.PrintQueue => typeof(PrintQueuePanel),
+        DashboardPanelType.PrintQueueStores => typeof(PrintQueueStoresPanel),
         _ => null,
     };
 
