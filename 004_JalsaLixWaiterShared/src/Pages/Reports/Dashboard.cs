@@ -166,6 +166,7 @@ public sealed class Dashboard : ComponentBase, IDisposable
         DashboardPanelType.LiveSales => typeof(LiveSalesPanel),
         DashboardPanelType.PrintQueue => typeof(PrintQueuePanel),
         DashboardPanelType.PrintQueueStores => typeof(PrintQueueStoresPanel),
+        DashboardPanelType.ReportSearch => typeof(ReportSearchPanel),
         _ => null,
     };
 
@@ -368,6 +369,8 @@ public sealed class Dashboard : ComponentBase, IDisposable
                 card.OpenComponent(28, component);
                 card.AddComponentParameter(29, "Config", panel);
                 card.AddComponentParameter(30, "RefreshTick", _tick);
+                // A search hit opens its report as a button here does.
+                if (panel.Type == DashboardPanelType.ReportSearch) card.AddComponentParameter(36, "OnOpen", EventCallback.Factory.Create<ReportButton>(this, Open));
                 card.CloseComponent();
             }
             else
