@@ -171,6 +171,9 @@ public sealed class Dashboard : ComponentBase, IDisposable
         DashboardPanelType.DeletedToday => typeof(DeletedTodayPanel),
         DashboardPanelType.AuditTrail => typeof(AuditTrailPanel),
         DashboardPanelType.SalesTrend => typeof(SalesTrendPanel),
+        DashboardPanelType.PrintQueue => typeof(PrintQueuePanel),
+        DashboardPanelType.PrintQueueStores => typeof(PrintQueueStoresPanel),
+        DashboardPanelType.ReportSearch => typeof(ReportSearchPanel),
         _ when SummaryBreakdownPanel.Draws(type) => typeof(SummaryBreakdownPanel),
         _ => null,
     };
@@ -374,6 +377,8 @@ public sealed class Dashboard : ComponentBase, IDisposable
                 card.OpenComponent(28, component);
                 card.AddComponentParameter(29, "Config", panel);
                 card.AddComponentParameter(30, "RefreshTick", _tick);
+                // A search hit opens its report as a button here does.
+                if (panel.Type == DashboardPanelType.ReportSearch) card.AddComponentParameter(36, "OnOpen", EventCallback.Factory.Create<ReportButton>(this, Open));
                 card.CloseComponent();
             }
             else
