@@ -31,8 +31,7 @@ public partial class LiveSalesTable : ComponentBase, IDisposable
     private int _loadedTick = -1;
     private string _loadedSites = "";
     private CancellationTokenSource? _cts;
-    /// <summary>POS tokens per store, reused until they run out.</summary>
-    private readonly Dictionary<string, (string Token, DateTimeOffset? Expires)> _tokens = [];
+    private StoreClients? _clients;
 
     private IReadOnlyList<Eods_Api> Open => _rows.Where(r => r.Eod is not null).Select(r => r.Eod!).ToList();
 
@@ -60,27 +59,13 @@ public partial class LiveSalesTable : ComponentBase, IDisposable
     {
         try
         {
-            var api = await ClientForAsync(site, ct);
+            var api = await (_clients ??= new(Api, SiteStore, Directory, Http)).ForAsync(site, ct);
             if (api.Error is not null) return new(site, null, api.Error);
             var r = await api.Client!.GetCurrentEodAsync(ct);
             return r.Success ? new(site, r.Value, null) : new(site, null, ApiErrorText.Friendly(r.Error) ?? r.Error);
         }
         catch (OperationCanceledException) { return new(site, null, null); }
         catch (Exception ex) { return new(site, null, ex.Message); }
-    }
-
-    private async Task<(JalsaLixApi? Client, string? Error)> ClientForAsync(Site site, CancellationToken ct)
-    {
-        if (site.Id == SiteStore.GetSelectedId()) return (Api, null);
-        if (!_tokens.TryGetValue(site.Id, out var held) || held.Expires is { } end && end <= DateTimeOffset.UtcNow.AddMinutes(1))
-        {
-            var t = await Directory.GetPosTokenAsync(site.Id, ct);
-            if (!t.IsOk) return (null, t.Error);
-            _tokens[site.Id] = held = (t.Token!, t.ExpiresUtc);
-        }
-        var client = new JalsaLixApi(Http) { BearerToken = held.Token };
-        client.UseBaseUrl(site.ReportsBaseUrl);
-        return (client, null);
     }
 
     public void Dispose() => _cts?.Cancel();

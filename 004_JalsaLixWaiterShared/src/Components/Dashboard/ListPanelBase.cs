@@ -72,21 +72,7 @@ public abstract class ListPanelBase : DashboardPanelBase
         {
             b.OpenElement(0, "div");
             b.AddAttribute(1, "class", "kpi-row mb-3");
-            foreach (var (value, label) in Figures)
-            {
-                b.OpenElement(2, "div");
-                b.AddAttribute(3, "class", "kpi");
-                b.OpenElement(4, "span");
-                b.AddAttribute(5, "class", "kpi__value");
-                b.AddContent(6, value);
-                b.CloseElement();
-                b.AddMarkupContent(7, " ");
-                b.OpenElement(8, "span");
-                b.AddAttribute(9, "class", "kpi__label");
-                b.AddContent(10, label);
-                b.CloseElement();
-                b.CloseElement();
-            }
+            foreach (var (value, label) in Figures) TaxBreakdownPanel.AddKpi(b, 2, value, label);
             b.CloseElement();
         }
 

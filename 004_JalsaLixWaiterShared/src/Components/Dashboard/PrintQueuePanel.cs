@@ -52,31 +52,12 @@ public class PrintQueuePanel : DashboardPanelBase
         {
             body.OpenElement(8, "div");
             body.AddAttribute(9, "class", "kpi-row");
-            Kpi(body, 10, _queue!.waiting.ToString("N0"), "waiting");
-            Kpi(body, 11, _queue.failing.ToString("N0"), "failing");
-            Kpi(body, 12, _queue.abandoned.ToString("N0"), "given up");
-            Kpi(body, 13, When(_queue.oldest_waiting)?.ToString("t") ?? "—", "oldest waiting");
+            TaxBreakdownPanel.AddKpi(body, 10, _queue!.waiting.ToString("N0"), "waiting");
+            TaxBreakdownPanel.AddKpi(body, 11, _queue.failing.ToString("N0"), "failing");
+            TaxBreakdownPanel.AddKpi(body, 12, _queue.abandoned.ToString("N0"), "given up");
+            TaxBreakdownPanel.AddKpi(body, 13, When(_queue.oldest_waiting)?.ToString("t") ?? "—", "oldest waiting");
             body.CloseElement();
         }));
         builder.CloseComponent();
-    }
-
-    /// <summary>One figure over its label, as the other panels draw theirs.</summary>
-    private static void Kpi(RenderTreeBuilder b, int sequence, string value, string label)
-    {
-        b.OpenRegion(sequence);
-        b.OpenElement(0, "div");
-        b.AddAttribute(1, "class", "kpi");
-        b.OpenElement(2, "span");
-        b.AddAttribute(3, "class", "kpi__value");
-        b.AddContent(4, value);
-        b.CloseElement();
-        b.AddMarkupContent(5, " ");
-        b.OpenElement(6, "span");
-        b.AddAttribute(7, "class", "kpi__label");
-        b.AddContent(8, label);
-        b.CloseElement();
-        b.CloseElement();
-        b.CloseRegion();
     }
 }

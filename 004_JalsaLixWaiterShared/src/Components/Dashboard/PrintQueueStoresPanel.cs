@@ -25,8 +25,7 @@ public class PrintQueueStoresPanel : DashboardPanelBase
     private sealed record StoreRow(Site Site, PrintQueueStatusResponse_Api? Queue, string? Error);
 
     private List<StoreRow> _rows = [];
-    /// <summary>POS tokens per store, reused until they run out.</summary>
-    private readonly Dictionary<string, (string Token, DateTimeOffset? Expires)> _tokens = [];
+    private StoreClients? _clients;
 
     /// <summary>The stores with a reports endpoint.</summary>
     private List<Site> All => [.. Sites.GetAll().Where(s => !string.IsNullOrWhiteSpace(s.ReportsBaseUrl))];
@@ -59,26 +58,12 @@ public class PrintQueueStoresPanel : DashboardPanelBase
     {
         try
         {
-            var api = await ClientForAsync(site, ct);
+            var api = await (_clients ??= new(Api, Sites, Directory, Http)).ForAsync(site, ct);
             if (api.Error is not null) return new(site, null, api.Error);
             var r = await api.Client!.GetPrintQueueStatusAsync(ct);
             return r.Value is { IsError: false } q ? new(site, q, null) : new(site, null, ApiErrorText.Friendly(r.Value?.Message ?? r.Error, null, r.HttpStatus));
         }
         catch (Exception ex) when (ex is not OperationCanceledException) { return new(site, null, ex.Message); }
-    }
-
-    private async Task<(JalsaLixApi? Client, string? Error)> ClientForAsync(Site site, CancellationToken ct)
-    {
-        if (site.Id == Sites.GetSelectedId()) return (Api, null);
-        if (!_tokens.TryGetValue(site.Id, out var held) || held.Expires is { } end && end <= DateTimeOffset.UtcNow.AddMinutes(1))
-        {
-            var t = await Directory.GetPosTokenAsync(site.Id, ct);
-            if (!t.IsOk) return (null, t.Error);
-            _tokens[site.Id] = held = (t.Token!, t.ExpiresUtc);
-        }
-        var client = new JalsaLixApi(Http) { BearerToken = held.Token };
-        client.UseBaseUrl(site.ReportsBaseUrl);
-        return (client, null);
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
