@@ -52,7 +52,7 @@ public sealed class Customers : EntityListPage<Customer_Api>
         EntityColumn<Customer_Api>.Bool("active", "Active", c => c.customer_is_active),
     ];
 
-    protected override void RenderHeaderButtons(RenderTreeBuilder builder)
+    protected override void RenderMoreButtons(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudButton>(0);
         builder.AddComponentParameter(1, "Variant", Variant.Outlined);

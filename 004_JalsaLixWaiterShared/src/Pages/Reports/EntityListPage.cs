@@ -11,26 +11,16 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports;
 
 /// <summary>
 /// What the back-office lists of one table (labels, security profiles, departments, groups,
-/// customers, terminals) share, drawn as the Taxes and Label Groups pages draw theirs: title and
-/// crumbs, New, a search, the column picker, the spinner, error, sign-in and no-right states, and
-/// one page of rows in an <see cref="EntityGrid{T}"/> between two pagers. A page names its table,
+/// customers, terminals) add to the <see cref="ListPageFrame{T}"/>, drawn as the Taxes and Label
+/// Groups pages draw theirs: New, a search, the column picker, and one page of rows in an
+/// <see cref="EntityGrid{T}"/> between two pagers. A page names its table,
 /// columns and rights, loads one page of rows and says what New, a row click and a row's buttons
 /// open. Inactive rows are listed too, so one switched off can be opened and switched on again.
 /// </summary>
-public abstract class EntityListPage<T> : ComponentBase
+public abstract class EntityListPage<T> : ListPageFrame<T>
 {
     [Inject] private GridColumnLayoutService Layouts { get; set; } = default!;
-    [Inject] private NavigationManager Nav { get; set; } = default!;
-    [Inject] protected WaiterSession Session { get; set; } = default!;
-    [Inject] protected ISnackbar Snackbar { get; set; } = default!;
-    [Inject] protected IDialogService Dialog { get; set; } = default!;
-    [Inject] protected AppCrumbs Crumbs { get; set; } = default!;
-    [Inject] protected JalsaLixApi Api { get; set; } = default!;
 
-    private int _pageSize = 20;
-    private bool _needsLogin;
-    private string? _error;
-    private PagedResult_Api<T>? _result;
     private ColumnLayout _layout = new();
     private List<EntityColumn<T>> _allColumns = [];
     private List<EntityColumn<T>> _visibleColumns = [];
@@ -38,27 +28,23 @@ public abstract class EntityListPage<T> : ComponentBase
 
     /// <summary>The search box's text, sent as the list request's Search.</summary>
     protected string? Search { get; private set; }
-    /// <summary>True while a page of rows is loading; the buttons are disabled meanwhile.</summary>
-    protected bool Loading { get; private set; }
     /// <summary>The rows of the page on screen; none before the first load.</summary>
-    protected IReadOnlyList<T> Rows => _result?.Items ?? [];
+    protected IReadOnlyList<T> Rows => Result?.Items ?? [];
 
-    protected abstract string Title { get; }
-    protected abstract List<BreadcrumbItem> Trail { get; }
     /// <summary>One row in words, e.g. "label": the count line and the messages use it.</summary>
     protected abstract string Noun { get; }
     protected virtual string Nouns => Noun + "s";
-    /// <summary>What a failed load says when the service gives no reason.</summary>
-    protected virtual string LoadError => $"Couldn't load {Nouns}.";
+    protected override string LoadError => $"Couldn't load {Nouns}.";
+    protected override int FirstPageSize => 20;
     /// <summary>The key the column layout is saved under.</summary>
     protected abstract string GridId { get; }
     protected abstract GridSort DefaultSort { get; }
-    /// <summary>The right that shows the page (the route table's capability).</summary>
-    protected abstract bool CanView { get; }
     /// <summary>The right that shows New, opens rows and shows the row buttons.</summary>
     protected virtual bool CanEdit => Session.CanWrite;
     /// <summary>False for a table without an edit dialog: no New, and rows do not open.</summary>
     protected virtual bool HasEditor => true;
+    /// <summary>Without the right to view, the venue is not asked.</summary>
+    protected override bool CanLoad => CanView;
 
     protected abstract List<EntityColumn<T>> AllColumns();
     protected abstract Task<ApiResult<PagedResult_Api<T>>> FetchAsync(EntityListRequest_Api request);
@@ -67,199 +53,106 @@ public abstract class EntityListPage<T> : ComponentBase
     /// <summary>The buttons of one row, drawn with <see cref="RowButton"/>.</summary>
     protected abstract void RenderRowActions(RenderTreeBuilder builder, T row);
     /// <summary>More header buttons beside New (customers: adjust the listed balances).</summary>
-    protected virtual void RenderHeaderButtons(RenderTreeBuilder builder) { }
+    protected virtual void RenderMoreButtons(RenderTreeBuilder builder) { }
 
-    protected override void BuildRenderTree(RenderTreeBuilder builder)
-    {
-        builder.OpenComponent<PageTitle>(0);
-        builder.AddAttribute(1, "ChildContent", (RenderFragment)(b => b.AddContent(2, Title)));
-        builder.CloseComponent();
-
-        builder.OpenElement(3, "div");
-        builder.AddAttribute(4, "style", "padding:16px;");
-
-        builder.OpenComponent<AppBreadcrumbs>(5);
-        builder.AddComponentParameter(6, "Items", Trail);
-        builder.CloseComponent();
-
-        builder.OpenElement(7, "div");
-        builder.AddAttribute(8, "class", "d-flex align-center mb-3");
-        builder.AddAttribute(9, "style", "gap:8px;");
-        builder.OpenComponent<BackButton>(10);
-        builder.AddComponentParameter(11, "IconOnly", true);
-        builder.CloseComponent();
-        builder.OpenComponent<MudText>(12);
-        builder.AddComponentParameter(13, "Typo", Typo.h6);
-        builder.AddComponentParameter(14, "Class", "flex-grow-1");
-        builder.AddAttribute(15, "ChildContent", (RenderFragment)(b => b.AddContent(16, Title)));
-        builder.CloseComponent();
-        if (!_needsLogin && CanView && CanEdit)
+    protected sealed override Task<ApiResult<PagedResult_Api<T>>> FetchAsync(int pageIndex, int pageSize)
+        => FetchAsync(new EntityListRequest_Api
         {
-            builder.OpenRegion(17);
-            RenderHeaderButtons(builder);
-            builder.CloseRegion();
-            if (HasEditor)
-            {
-                builder.OpenComponent<MudButton>(18);
-                builder.AddComponentParameter(19, "Variant", Variant.Filled);
-                builder.AddComponentParameter(20, "Color", Color.Primary);
-                builder.AddComponentParameter(21, "Size", Size.Small);
-                builder.AddComponentParameter(22, "StartIcon", Icons.Material.Filled.Add);
-                builder.AddComponentParameter(23, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenCreate));
-                builder.AddComponentParameter(24, "Disabled", Loading);
-                builder.AddAttribute(25, "ChildContent", (RenderFragment)(b => b.AddContent(26, "New")));
-                builder.CloseComponent();
-            }
-        }
-        builder.CloseElement();
+            Search = Search,
+            SortBy = _sort?.Field,
+            SortDesc = _sort?.Desc ?? false,
+            PageIndex = pageIndex,
+            PageSize = pageSize,
+            IncludeInactive = true,
+        });
 
-        if (!_needsLogin && CanView) RenderFilters(builder);
-        RenderBody(builder);
-
-        builder.CloseElement();
-    }
-
-    private void RenderFilters(RenderTreeBuilder builder)
+    protected sealed override void RenderHeaderButtons(RenderTreeBuilder builder)
     {
-        builder.OpenComponent<MudPaper>(30);
-        builder.AddComponentParameter(31, "Class", "pa-4 mb-3");
-        builder.AddComponentParameter(32, "Elevation", 1);
-        builder.AddAttribute(33, "ChildContent", (RenderFragment)(b =>
-        {
-            b.OpenElement(34, "div");
-            b.AddAttribute(35, "class", "d-flex flex-wrap align-end");
-            b.AddAttribute(36, "style", "gap:12px;");
-
-            b.OpenComponent<MudTextField<string>>(37);
-            b.AddComponentParameter(38, "Label", "Search");
-            b.AddComponentParameter(39, "Margin", Margin.Dense);
-            b.AddComponentParameter(40, "Class", "flex-grow-1");
-            b.AddComponentParameter(41, "Style", "min-width:160px;");
-            b.AddComponentParameter(42, "Value", Search);
-            b.AddComponentParameter(43, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Search = value));
-            b.CloseComponent();
-
-            b.OpenComponent<MudButton>(44);
-            b.AddComponentParameter(45, "Variant", Variant.Filled);
-            b.AddComponentParameter(46, "Color", Color.Primary);
-            b.AddComponentParameter(47, "StartIcon", Icons.Material.Filled.Search);
-            // A new search starts from the first page.
-            b.AddComponentParameter(48, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LoadAsync(0)));
-            b.AddComponentParameter(49, "Disabled", Loading);
-            b.AddAttribute(50, "ChildContent", (RenderFragment)(c => c.AddContent(51, "Search")));
-            b.CloseComponent();
-
-            b.OpenComponent<ColumnPickerButton<T>>(52);
-            b.AddComponentParameter(53, "Columns", (IReadOnlyList<EntityColumn<T>>)_allColumns);
-            b.AddComponentParameter(54, "Layout", _layout);
-            b.AddComponentParameter(55, "Changed", EventCallback.Factory.Create(this, OnColumnsChanged));
-            b.CloseComponent();
-
-            b.CloseElement();
-        }));
+        if (!CanView || !CanEdit) return;
+        builder.OpenRegion(0);
+        RenderMoreButtons(builder);
+        builder.CloseRegion();
+        if (!HasEditor) return;
+        builder.OpenComponent<MudButton>(1);
+        builder.AddComponentParameter(2, "Variant", Variant.Filled);
+        builder.AddComponentParameter(3, "Color", Color.Primary);
+        builder.AddComponentParameter(4, "Size", Size.Small);
+        builder.AddComponentParameter(5, "StartIcon", Icons.Material.Filled.Add);
+        builder.AddComponentParameter(6, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenCreate));
+        builder.AddComponentParameter(7, "Disabled", Loading);
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)(b => b.AddContent(9, "New")));
         builder.CloseComponent();
     }
 
-    private void RenderBody(RenderTreeBuilder builder)
+    protected sealed override void RenderSearchBar(RenderTreeBuilder b)
     {
-        // As on the other list pages: the spinner wins, then an error, then the sign-in prompt,
-        // then the missing right, and the rows only when none of those apply.
-        if (Loading)
-        {
-            builder.OpenElement(60, "div");
-            builder.AddAttribute(61, "style", "display:flex; flex-direction:column; align-items:center; padding:32px 0;");
-            builder.OpenComponent<MudProgressCircular>(62);
-            builder.AddComponentParameter(63, "Indeterminate", true);
-            builder.CloseComponent();
-            builder.OpenComponent<MudText>(64);
-            builder.AddComponentParameter(65, "Class", "mt-2");
-            builder.AddAttribute(66, "ChildContent", (RenderFragment)(b => b.AddContent(67, "Loading…")));
-            builder.CloseComponent();
-            builder.CloseElement();
-        }
-        else if (_error is not null)
-        {
-            builder.OpenComponent<ApiErrorAlert>(70);
-            builder.AddComponentParameter(71, "Error", _error);
-            builder.AddComponentParameter(72, "OnRetry", EventCallback.Factory.Create(this, () => LoadAsync(0)));
-            builder.CloseComponent();
-        }
-        else if (_needsLogin)
-        {
-            builder.OpenComponent<MudAlert>(75);
-            builder.AddComponentParameter(76, "Severity", Severity.Info);
-            builder.AddComponentParameter(77, "Variant", Variant.Outlined);
-            builder.AddComponentParameter(78, "Class", "mb-3");
-            builder.AddAttribute(79, "ChildContent", (RenderFragment)(b => b.AddContent(80, "Sign in to load this page.")));
-            builder.CloseComponent();
+        b.OpenElement(0, "div");
+        b.AddAttribute(1, "class", "d-flex flex-wrap align-end");
+        b.AddAttribute(2, "style", "gap:12px;");
 
-            builder.OpenComponent<MudButton>(81);
-            builder.AddComponentParameter(82, "Variant", Variant.Filled);
-            builder.AddComponentParameter(83, "Color", Color.Primary);
-            builder.AddComponentParameter(84, "StartIcon", Icons.Material.Filled.Login);
-            builder.AddComponentParameter(85, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                () => Nav.NavigateTo("login?returnUrl=" + Uri.EscapeDataString(Nav.ToBaseRelativePath(Nav.Uri)))));
-            builder.AddAttribute(86, "ChildContent", (RenderFragment)(b => b.AddContent(87, "Sign in")));
-            builder.CloseComponent();
-        }
-        else if (!CanView)
+        b.OpenComponent<MudTextField<string>>(37);
+        b.AddComponentParameter(3, "Label", "Search");
+        b.AddComponentParameter(4, "Margin", Margin.Dense);
+        b.AddComponentParameter(5, "Class", "flex-grow-1");
+        b.AddComponentParameter(6, "Style", "min-width:160px;");
+        b.AddComponentParameter(7, "Value", Search);
+        b.AddComponentParameter(8, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Search = value));
+        b.CloseComponent();
+
+        b.OpenComponent<MudButton>(9);
+        b.AddComponentParameter(10, "Variant", Variant.Filled);
+        b.AddComponentParameter(11, "Color", Color.Primary);
+        b.AddComponentParameter(12, "StartIcon", Icons.Material.Filled.Search);
+        // A new search starts from the first page.
+        b.AddComponentParameter(13, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LoadAsync(0)));
+        b.AddComponentParameter(14, "Disabled", Loading);
+        b.AddAttribute(15, "ChildContent", (RenderFragment)(c => c.AddContent(16, "Search")));
+        b.CloseComponent();
+
+        b.OpenComponent<ColumnPickerButton<T>>(52);
+        b.AddComponentParameter(17, "Columns", (IReadOnlyList<EntityColumn<T>>)_allColumns);
+        b.AddComponentParameter(18, "Layout", _layout);
+        b.AddComponentParameter(19, "Changed", EventCallback.Factory.Create(this, OnColumnsChanged));
+        b.CloseComponent();
+
+        b.CloseElement();
+    }
+
+    protected sealed override void RenderResults(RenderTreeBuilder builder, PagedResult_Api<T> result)
+    {
+        if (result.Items is null || result.Items.Count == 0)
         {
-            builder.OpenComponent<MudAlert>(90);
-            builder.AddComponentParameter(91, "Severity", Severity.Warning);
-            builder.AddComponentParameter(92, "Variant", Variant.Outlined);
-            builder.AddAttribute(93, "ChildContent", (RenderFragment)(b => b.AddContent(94, "You do not have permission to view this.")));
+            builder.OpenComponent<MudAlert>(0);
+            builder.AddComponentParameter(1, "Severity", Severity.Info);
+            builder.AddComponentParameter(2, "Variant", Variant.Outlined);
+            builder.AddAttribute(3, "ChildContent", (RenderFragment)(b => b.AddContent(4, $"No {Nouns} found.")));
             builder.CloseComponent();
+            return;
         }
-        else if (_result is { } result)
-        {
-            if (result.Items is null || result.Items.Count == 0)
-            {
-                builder.OpenComponent<MudAlert>(100);
-                builder.AddComponentParameter(101, "Severity", Severity.Info);
-                builder.AddComponentParameter(102, "Variant", Variant.Outlined);
-                builder.AddAttribute(103, "ChildContent", (RenderFragment)(b => b.AddContent(104, $"No {Nouns} found.")));
-                builder.CloseComponent();
-                return;
-            }
 
-            builder.OpenComponent<MudText>(110);
-            builder.AddComponentParameter(111, "Typo", Typo.subtitle2);
-            builder.AddComponentParameter(112, "Class", "mb-2");
-            builder.AddAttribute(113, "ChildContent", (RenderFragment)(b =>
-                b.AddContent(114, $"{result.TotalCount} {(result.TotalCount == 1 ? Noun : Nouns)}")));
-            builder.CloseComponent();
+        builder.OpenComponent<MudText>(5);
+        builder.AddComponentParameter(6, "Typo", Typo.subtitle2);
+        builder.AddComponentParameter(7, "Class", "mb-2");
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)(b =>
+            b.AddContent(9, $"{result.TotalCount} {(result.TotalCount == 1 ? Noun : Nouns)}")));
+        builder.CloseComponent();
 
-            builder.OpenComponent<EntityPager>(120);
-            builder.AddComponentParameter(121, "PageIndex", result.PageIndex);
-            builder.AddComponentParameter(122, "PageSize", _pageSize);
-            builder.AddComponentParameter(123, "TotalCount", result.TotalCount);
-            builder.AddComponentParameter(124, "Disabled", Loading);
-            builder.AddComponentParameter(125, "ShowPageSize", true);
-            builder.AddComponentParameter(126, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-            builder.AddComponentParameter(127, "PageSizeChanged", EventCallback.Factory.Create<int>(this, OnPageSizeChanged));
-            builder.CloseComponent();
+        RenderPager(builder, 19, result, top: true);
 
-            builder.OpenComponent<EntityGrid<T>>(130);
-            builder.AddComponentParameter(131, "Items", (IReadOnlyList<T>)result.Items);
-            builder.AddComponentParameter(132, "Columns", (IReadOnlyList<EntityColumn<T>>)_visibleColumns);
-            builder.AddComponentParameter(133, "Sort", _sort);
-            builder.AddComponentParameter(134, "SortChanged", EventCallback.Factory.Create<GridSort>(this, OnSortChanged));
-            if (HasEditor) builder.AddComponentParameter(135, "RowClick", EventCallback.Factory.Create<T>(this, OpenEdit));
-            // Without the right to edit, rows do not open and the buttons column is hidden.
-            builder.AddComponentParameter(136, "RowClickEnabled", CanEdit);
-            builder.AddComponentParameter(137, "RowActions", (RenderFragment<T>)(row => b => RenderRowActions(b, row)));
-            builder.AddComponentParameter(138, "ShowRowActions", CanEdit);
-            builder.AddComponentParameter(139, "Virtualize", true);
-            builder.CloseComponent();
+        builder.OpenComponent<EntityGrid<T>>(130);
+        builder.AddComponentParameter(10, "Items", (IReadOnlyList<T>)result.Items);
+        builder.AddComponentParameter(11, "Columns", (IReadOnlyList<EntityColumn<T>>)_visibleColumns);
+        builder.AddComponentParameter(12, "Sort", _sort);
+        builder.AddComponentParameter(13, "SortChanged", EventCallback.Factory.Create<GridSort>(this, OnSortChanged));
+        if (HasEditor) builder.AddComponentParameter(14, "RowClick", EventCallback.Factory.Create<T>(this, OpenEdit));
+        // Without the right to edit, rows do not open and the buttons column is hidden.
+        builder.AddComponentParameter(15, "RowClickEnabled", CanEdit);
+        builder.AddComponentParameter(16, "RowActions", (RenderFragment<T>)(row => b => RenderRowActions(b, row)));
+        builder.AddComponentParameter(17, "ShowRowActions", CanEdit);
+        builder.AddComponentParameter(18, "Virtualize", true);
+        builder.CloseComponent();
 
-            builder.OpenComponent<EntityPager>(140);
-            builder.AddComponentParameter(141, "PageIndex", result.PageIndex);
-            builder.AddComponentParameter(142, "PageSize", _pageSize);
-            builder.AddComponentParameter(143, "TotalCount", result.TotalCount);
-            builder.AddComponentParameter(144, "Disabled", Loading);
-            builder.AddComponentParameter(145, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-            builder.CloseComponent();
-        }
+        RenderPager(builder, 20, result, top: false);
     }
 
     /// <summary>One small icon button of a row, off while a load runs; a <paramref name="title"/> shows on hover.</summary>
@@ -343,39 +236,5 @@ public abstract class EntityListPage<T> : ComponentBase
         _layout = Layouts.Load(GridId);
         RebuildColumns();
         await LoadAsync(0);
-    }
-
-    private async Task LoadAsync(int pageIndex)
-    {
-        // Without a token nothing is asked: the page shows the sign-in prompt alone.
-        if (string.IsNullOrEmpty(Api.BearerToken)) { _needsLogin = true; _result = null; _error = null; return; }
-        _needsLogin = false;
-        if (!CanView) return;
-        Loading = true;
-        _error = null;
-        StateHasChanged();
-        var r = await FetchAsync(new EntityListRequest_Api
-        {
-            Search = Search,
-            SortBy = _sort?.Field,
-            SortDesc = _sort?.Desc ?? false,
-            PageIndex = pageIndex < 0 ? 0 : pageIndex,
-            PageSize = _pageSize,
-            IncludeInactive = true,
-        });
-        // A failed load keeps the last rows, hidden behind the error until a load succeeds.
-        if (r.Success && r.Value is not null) _result = r.Value;
-        else _error = r.Error ?? LoadError;
-        Loading = false;
-        StateHasChanged();
-    }
-
-    /// <summary>Loads the page of rows the user is on again.</summary>
-    protected Task ReloadAsync() => LoadAsync(_result?.PageIndex ?? 0);
-
-    private Task OnPageSizeChanged(int size)
-    {
-        _pageSize = size;
-        return LoadAsync(0);
     }
 }

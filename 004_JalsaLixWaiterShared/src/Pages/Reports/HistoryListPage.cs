@@ -13,35 +13,21 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports;
 /// What the back office's history lists (orders, kitchen tickets, logins) have in common: the
 /// venue's rows over the dates chosen, newest first, a page at a time, for those allowed to read
 /// the audit trail; a row opens its own dialog. A list names its columns, asks the venue for one
-/// page and opens a row; the rest is here, the way the entity list pages (Taxes) do it.
+/// page and opens a row; the rest is here and in the <see cref="ListPageFrame{T}"/>, the way the
+/// entity list pages (Taxes) do it.
 /// </summary>
-public abstract class HistoryListPage<T> : ComponentBase
+public abstract class HistoryListPage<T> : ListPageFrame<T>
 {
-    [Inject] protected JalsaLixApi Api { get; set; } = default!;
-    [Inject] protected IDialogService Dialog { get; set; } = default!;
-    [Inject] protected AppCrumbs Crumbs { get; set; } = default!;
     [Inject] private GridColumnLayoutService Layouts { get; set; } = default!;
-    [Inject] private WaiterSession Session { get; set; } = default!;
-    [Inject] private NavigationManager Nav { get; set; } = default!;
 
     // The last seven days, as the report pages start.
     private DateTime? _from = VenueTime.Today.AddDays(-7);
     private DateTime? _to = VenueTime.Today;
     private string? _search;
-    private int _pageSize = 50;
     private GridSort? _sort;
     private ColumnLayout _layout = new();
     private List<EntityColumn<T>> _allColumns = new();
     private List<EntityColumn<T>> _visibleColumns = new();
-    private bool _loading;
-    private bool _needsLogin;
-    private string? _error;
-    private PagedResult_Api<T>? _result;
-
-    /// <summary>The page's heading.</summary>
-    protected abstract string Title { get; }
-
-    protected abstract List<BreadcrumbItem> Trail { get; }
 
     /// <summary>The key the column choice is saved under.</summary>
     protected abstract string GridId { get; }
@@ -57,10 +43,18 @@ public abstract class HistoryListPage<T> : ComponentBase
     /// <summary>The label of the search box; null for a list without one.</summary>
     protected virtual string? SearchLabel => null;
 
+    protected override bool CanView => Session.CanAccessAuditTrail;
+    protected override string LoadError => $"Couldn't load the {Noun.Many}.";
+    protected override int FirstPageSize => 50;
+    protected override bool CanLoad => RangeValid;
+
     /// <summary>One page of the rows from <paramref name="from"/> to <paramref name="to"/> (venue
     /// dates, the last one whole) or, with a search, the rows it finds.</summary>
     protected abstract Task<ApiResult<PagedResult_Api<T>>> FetchAsync(DateTime? from, DateTime? to, string? search,
         GridSort? sort, int pageIndex, int pageSize);
+
+    protected sealed override Task<ApiResult<PagedResult_Api<T>>> FetchAsync(int pageIndex, int pageSize)
+        => FetchAsync(_from, _to, _search, _sort, pageIndex, pageSize);
 
     /// <summary>Opens one row.</summary>
     protected abstract Task OpenAsync(T row);
@@ -77,36 +71,9 @@ public abstract class HistoryListPage<T> : ComponentBase
         await LoadAsync(0);
     }
 
-    private async Task LoadAsync(int pageIndex)
-    {
-        if (string.IsNullOrEmpty(Api.BearerToken))
-        {
-            _needsLogin = true;
-            _result = null;
-            _error = null;
-            return;
-        }
-        if (!RangeValid) return;
-        _needsLogin = false;
-        _loading = true;
-        _error = null;
-        StateHasChanged();
-        var r = await FetchAsync(_from, _to, _search, _sort, Math.Max(0, pageIndex), _pageSize);
-        if (r.Success && r.Value is not null) _result = r.Value;
-        else _error = r.Error ?? $"Couldn't load the {Noun.Many}.";
-        _loading = false;
-        StateHasChanged();
-    }
-
     private Task OnSortChanged(GridSort sort)
     {
         _sort = sort;
-        return LoadAsync(0);
-    }
-
-    private Task OnPageSizeChanged(int size)
-    {
-        _pageSize = size;
         return LoadAsync(0);
     }
 
@@ -116,139 +83,41 @@ public abstract class HistoryListPage<T> : ComponentBase
         _visibleColumns = _allColumns.Where(c => _layout.IsVisible(c.Key, c.DefaultVisible)).ToList();
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    protected sealed override void RenderResults(RenderTreeBuilder builder, PagedResult_Api<T> result)
     {
-        builder.OpenComponent<PageTitle>(0);
-        builder.AddAttribute(1, "ChildContent", (RenderFragment)(b => b.AddContent(2, Title)));
+        if (result.Items is not { Count: > 0 })
+        {
+            builder.OpenComponent<MudAlert>(0);
+            builder.AddComponentParameter(1, "Severity", Severity.Info);
+            builder.AddComponentParameter(2, "Variant", Variant.Outlined);
+            builder.AddAttribute(3, "ChildContent", (RenderFragment)(b => b.AddContent(4, $"No {Noun.Many} found.")));
+            builder.CloseComponent();
+            return;
+        }
+
+        builder.OpenComponent<MudText>(5);
+        builder.AddComponentParameter(6, "Typo", Typo.subtitle2);
+        builder.AddComponentParameter(7, "Class", "mb-2");
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)(b =>
+            b.AddContent(9, $"{result.TotalCount} {(result.TotalCount == 1 ? Noun.One : Noun.Many)} · click one to open it")));
         builder.CloseComponent();
 
-        builder.OpenElement(3, "div");
-        builder.AddAttribute(4, "style", "padding:16px;");
+        RenderPager(builder, 10, result, top: true);
 
-        builder.OpenComponent<AppBreadcrumbs>(5);
-        builder.AddComponentParameter(6, "Items", Trail);
+        builder.OpenComponent<EntityGrid<T>>(11);
+        builder.AddComponentParameter(12, "Items", result.Items);
+        builder.AddComponentParameter(13, "Columns", _visibleColumns);
+        builder.AddComponentParameter(14, "Sort", _sort);
+        builder.AddComponentParameter(15, "SortChanged", EventCallback.Factory.Create<GridSort>(this, OnSortChanged));
+        builder.AddComponentParameter(16, "RowClick", EventCallback.Factory.Create<T>(this, OpenAsync));
+        builder.AddComponentParameter(17, "Virtualize", true);
         builder.CloseComponent();
 
-        builder.OpenElement(7, "div");
-        builder.AddAttribute(8, "class", "d-flex align-center mb-3");
-        builder.AddAttribute(9, "style", "gap:8px;");
-        builder.OpenComponent<BackButton>(10);
-        builder.AddComponentParameter(11, "IconOnly", true);
-        builder.CloseComponent();
-        builder.OpenComponent<MudText>(12);
-        builder.AddComponentParameter(13, "Typo", Typo.h6);
-        builder.AddComponentParameter(14, "Class", "flex-grow-1");
-        builder.AddAttribute(15, "ChildContent", (RenderFragment)(b => b.AddContent(16, Title)));
-        builder.CloseComponent();
-        builder.CloseElement();
-
-        if (!_needsLogin && Session.CanAccessAuditTrail)
-        {
-            builder.OpenComponent<MudPaper>(17);
-            builder.AddComponentParameter(18, "Class", "pa-4 mb-3");
-            builder.AddComponentParameter(19, "Elevation", 1);
-            builder.AddAttribute(20, "ChildContent", (RenderFragment)RenderFilters);
-            builder.CloseComponent();
-        }
-
-        if (_loading)
-        {
-            builder.OpenElement(21, "div");
-            builder.AddAttribute(22, "style", "display:flex; flex-direction:column; align-items:center; padding:32px 0;");
-            builder.OpenComponent<MudProgressCircular>(23);
-            builder.AddComponentParameter(24, "Indeterminate", true);
-            builder.CloseComponent();
-            builder.OpenComponent<MudText>(25);
-            builder.AddComponentParameter(26, "Class", "mt-2");
-            builder.AddAttribute(27, "ChildContent", (RenderFragment)(b => b.AddContent(28, "Loading…")));
-            builder.CloseComponent();
-            builder.CloseElement();
-        }
-        else if (_error is not null)
-        {
-            builder.OpenComponent<ApiErrorAlert>(29);
-            builder.AddComponentParameter(30, "Error", _error);
-            builder.AddComponentParameter(31, "OnRetry", EventCallback.Factory.Create(this, () => LoadAsync(0)));
-            builder.CloseComponent();
-        }
-        else if (_needsLogin)
-        {
-            builder.OpenComponent<MudAlert>(32);
-            builder.AddComponentParameter(33, "Severity", Severity.Info);
-            builder.AddComponentParameter(34, "Variant", Variant.Outlined);
-            builder.AddComponentParameter(35, "Class", "mb-3");
-            builder.AddAttribute(36, "ChildContent", (RenderFragment)(b => b.AddContent(37, "Sign in to load this page.")));
-            builder.CloseComponent();
-            builder.OpenComponent<MudButton>(38);
-            builder.AddComponentParameter(39, "Variant", Variant.Filled);
-            builder.AddComponentParameter(40, "Color", Color.Primary);
-            builder.AddComponentParameter(41, "StartIcon", Icons.Material.Filled.Login);
-            builder.AddComponentParameter(42, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                () => Nav.NavigateTo("login?returnUrl=" + Uri.EscapeDataString(Nav.ToBaseRelativePath(Nav.Uri)))));
-            builder.AddAttribute(43, "ChildContent", (RenderFragment)(b => b.AddContent(44, "Sign in")));
-            builder.CloseComponent();
-        }
-        else if (!Session.CanAccessAuditTrail)
-        {
-            builder.OpenComponent<MudAlert>(45);
-            builder.AddComponentParameter(46, "Severity", Severity.Warning);
-            builder.AddComponentParameter(47, "Variant", Variant.Outlined);
-            builder.AddAttribute(48, "ChildContent", (RenderFragment)(b => b.AddContent(49, "You do not have permission to view this.")));
-            builder.CloseComponent();
-        }
-        else if (_result is { } result)
-        {
-            if (result.Items is not { Count: > 0 })
-            {
-                builder.OpenComponent<MudAlert>(50);
-                builder.AddComponentParameter(51, "Severity", Severity.Info);
-                builder.AddComponentParameter(52, "Variant", Variant.Outlined);
-                builder.AddAttribute(53, "ChildContent", (RenderFragment)(b => b.AddContent(54, $"No {Noun.Many} found.")));
-                builder.CloseComponent();
-            }
-            else
-            {
-                builder.OpenComponent<MudText>(55);
-                builder.AddComponentParameter(56, "Typo", Typo.subtitle2);
-                builder.AddComponentParameter(57, "Class", "mb-2");
-                builder.AddAttribute(58, "ChildContent", (RenderFragment)(b =>
-                    b.AddContent(59, $"{result.TotalCount} {(result.TotalCount == 1 ? Noun.One : Noun.Many)} · click one to open it")));
-                builder.CloseComponent();
-
-                builder.OpenComponent<EntityPager>(60);
-                builder.AddComponentParameter(61, "PageIndex", result.PageIndex);
-                builder.AddComponentParameter(62, "PageSize", _pageSize);
-                builder.AddComponentParameter(63, "TotalCount", result.TotalCount);
-                builder.AddComponentParameter(64, "Disabled", _loading);
-                builder.AddComponentParameter(65, "ShowPageSize", true);
-                builder.AddComponentParameter(66, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-                builder.AddComponentParameter(67, "PageSizeChanged", EventCallback.Factory.Create<int>(this, OnPageSizeChanged));
-                builder.CloseComponent();
-
-                builder.OpenComponent<EntityGrid<T>>(68);
-                builder.AddComponentParameter(69, "Items", result.Items);
-                builder.AddComponentParameter(70, "Columns", _visibleColumns);
-                builder.AddComponentParameter(71, "Sort", _sort);
-                builder.AddComponentParameter(72, "SortChanged", EventCallback.Factory.Create<GridSort>(this, OnSortChanged));
-                builder.AddComponentParameter(73, "RowClick", EventCallback.Factory.Create<T>(this, OpenAsync));
-                builder.AddComponentParameter(74, "Virtualize", true);
-                builder.CloseComponent();
-
-                builder.OpenComponent<EntityPager>(75);
-                builder.AddComponentParameter(76, "PageIndex", result.PageIndex);
-                builder.AddComponentParameter(77, "PageSize", _pageSize);
-                builder.AddComponentParameter(78, "TotalCount", result.TotalCount);
-                builder.AddComponentParameter(79, "Disabled", _loading);
-                builder.AddComponentParameter(80, "PageChanged", EventCallback.Factory.Create<int>(this, LoadAsync));
-                builder.CloseComponent();
-            }
-        }
-
-        builder.CloseElement();
+        RenderPager(builder, 18, result, top: false);
     }
 
     /// <summary>The dates, the search where the list has one, Search and the column choice.</summary>
-    private void RenderFilters(RenderTreeBuilder b)
+    protected sealed override void RenderSearchBar(RenderTreeBuilder b)
     {
         b.OpenElement(0, "div");
         b.AddAttribute(1, "class", "d-flex flex-wrap align-end");
@@ -287,7 +156,7 @@ public abstract class HistoryListPage<T> : ComponentBase
         b.AddComponentParameter(24, "Color", Color.Primary);
         b.AddComponentParameter(25, "StartIcon", Icons.Material.Filled.Search);
         b.AddComponentParameter(26, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LoadAsync(0)));
-        b.AddComponentParameter(27, "Disabled", _loading || !RangeValid);
+        b.AddComponentParameter(27, "Disabled", Loading || !RangeValid);
         b.AddAttribute(28, "ChildContent", (RenderFragment)(c => c.AddContent(29, "Search")));
         b.CloseComponent();
 

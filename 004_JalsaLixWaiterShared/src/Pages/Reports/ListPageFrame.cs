@@ -9,9 +9,10 @@ using MudBlazor;
 namespace JalsaLix.Waiter.Shared.Pages.Reports;
 
 /// <summary>
-/// What the Items and Clock In/Out History pages share: title, crumbs and back button, the page's
-/// search bar for those with its right, then one state, in this order: loading, error, sign-in, no
-/// permission, the list; and the loading of one page of rows. A page names its right, asks the
+/// What the back office's list pages (Items, Clock In/Out History, the history lists and the lists
+/// of one table) share: title, crumbs and back button, the page's search bar for those with its
+/// right, then one state, in this order: loading, error, sign-in, no permission, the list; and the
+/// loading of one page of rows. A page names its right, asks the
 /// venue for a page of rows and draws its search bar and its rows (with <see cref="RenderPager"/>).
 /// </summary>
 public abstract class ListPageFrame<T> : ComponentBase
@@ -41,6 +42,8 @@ public abstract class ListPageFrame<T> : ComponentBase
     protected abstract string LoadError { get; }
     /// <summary>The rows a page holds until the user picks another size.</summary>
     protected abstract int FirstPageSize { get; }
+    /// <summary>Whether the venue is asked for rows now (e.g. not with a date range the wrong way round).</summary>
+    protected virtual bool CanLoad => true;
     private int PageSize => _pageSize ?? FirstPageSize;
 
     protected abstract Task<ApiResult<PagedResult_Api<T>>> FetchAsync(int pageIndex, int pageSize);
@@ -91,44 +94,52 @@ public abstract class ListPageFrame<T> : ComponentBase
 
         if (Loading)
         {
-            b.OpenComponent<MudProgressLinear>(22);
-            b.AddComponentParameter(23, "Indeterminate", true);
+            b.OpenElement(22, "div");
+            b.AddAttribute(23, "style", "display:flex; flex-direction:column; align-items:center; padding:32px 0;");
+            b.OpenComponent<MudProgressCircular>(24);
+            b.AddComponentParameter(25, "Indeterminate", true);
             b.CloseComponent();
+            b.OpenComponent<MudText>(26);
+            b.AddComponentParameter(27, "Class", "mt-2");
+            b.AddAttribute(28, "ChildContent", (RenderFragment)(t => t.AddContent(29, "Loading…")));
+            b.CloseComponent();
+            b.CloseElement();
         }
         else if (Error is not null)
         {
-            b.OpenComponent<ApiErrorAlert>(24);
-            b.AddComponentParameter(25, "Error", Error);
-            b.AddComponentParameter(26, "OnRetry", EventCallback.Factory.Create(this, () => LoadAsync(0)));
+            b.OpenComponent<ApiErrorAlert>(30);
+            b.AddComponentParameter(31, "Error", Error);
+            b.AddComponentParameter(32, "OnRetry", EventCallback.Factory.Create(this, () => LoadAsync(0)));
             b.CloseComponent();
         }
         else if (_needsLogin)
         {
-            b.OpenComponent<MudAlert>(27);
-            b.AddComponentParameter(28, "Severity", Severity.Info);
-            b.AddComponentParameter(29, "Variant", Variant.Outlined);
-            b.AddComponentParameter(30, "Class", "mb-3");
-            b.AddAttribute(31, "ChildContent", (RenderFragment)(t => t.AddContent(32, "Sign in to load this page.")));
+            b.OpenComponent<MudAlert>(33);
+            b.AddComponentParameter(34, "Severity", Severity.Info);
+            b.AddComponentParameter(35, "Variant", Variant.Outlined);
+            b.AddComponentParameter(36, "Class", "mb-3");
+            b.AddAttribute(37, "ChildContent", (RenderFragment)(t => t.AddContent(38, "Sign in to load this page.")));
             b.CloseComponent();
-            b.OpenComponent<MudButton>(33);
-            b.AddComponentParameter(34, "Variant", Variant.Filled);
-            b.AddComponentParameter(35, "Color", Color.Primary);
-            b.AddComponentParameter(36, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this,
+            b.OpenComponent<MudButton>(39);
+            b.AddComponentParameter(40, "Variant", Variant.Filled);
+            b.AddComponentParameter(41, "Color", Color.Primary);
+            b.AddComponentParameter(42, "StartIcon", Icons.Material.Filled.Login);
+            b.AddComponentParameter(43, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this,
                 () => Nav.NavigateTo("login?returnUrl=" + Uri.EscapeDataString(Nav.ToBaseRelativePath(Nav.Uri)))));
-            b.AddAttribute(37, "ChildContent", (RenderFragment)(t => t.AddContent(38, "Sign in")));
+            b.AddAttribute(44, "ChildContent", (RenderFragment)(t => t.AddContent(45, "Sign in")));
             b.CloseComponent();
         }
         else if (!CanView)
         {
-            b.OpenComponent<MudAlert>(39);
-            b.AddComponentParameter(40, "Severity", Severity.Warning);
-            b.AddComponentParameter(41, "Variant", Variant.Outlined);
-            b.AddAttribute(42, "ChildContent", (RenderFragment)(t => t.AddContent(43, "You do not have permission to view this.")));
+            b.OpenComponent<MudAlert>(46);
+            b.AddComponentParameter(47, "Severity", Severity.Warning);
+            b.AddComponentParameter(48, "Variant", Variant.Outlined);
+            b.AddAttribute(49, "ChildContent", (RenderFragment)(t => t.AddContent(50, "You do not have permission to view this.")));
             b.CloseComponent();
         }
         else if (Result is { } result)
         {
-            b.OpenRegion(44);
+            b.OpenRegion(51);
             RenderResults(b, result);
             b.CloseRegion();
         }
@@ -159,6 +170,7 @@ public abstract class ListPageFrame<T> : ComponentBase
             return;
         }
         _needsLogin = false;
+        if (!CanLoad) return;
         Loading = true; Error = null; StateHasChanged();
         var res = await FetchAsync(pageIndex < 0 ? 0 : pageIndex, PageSize);
         if (res.Success && res.Value is not null) Result = res.Value;

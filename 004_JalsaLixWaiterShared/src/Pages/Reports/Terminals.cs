@@ -58,7 +58,7 @@ public sealed class Terminals : EntityListPage<Terminal_Api>
         _ => "Pair a tablet",
     };
 
-    protected override void RenderHeaderButtons(RenderTreeBuilder builder)
+    protected override void RenderMoreButtons(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudButton>(0);
         builder.AddComponentParameter(1, "Variant", Variant.Outlined);
