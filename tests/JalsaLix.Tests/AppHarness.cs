@@ -218,7 +218,9 @@ public sealed class Ui : IAsyncDisposable
     public Task Run(Func<Task> flow) { _ = Dialogs; return Ctx.Renderer.Dispatcher.InvokeAsync(flow); }
 
     public void Type(string text, int input = 0) => Dialogs.WaitForAssertion(() => Dialogs.FindAll("input")[input].Input(text));
-    public void Click(string label) => Dialogs.WaitForAssertion(() => Dialogs.FindAll("button").First(b => b.TextContent.Trim() == label).Click());
+    /// <summary>Finds and clicks on the renderer's dispatcher, so no render in between drops the button's handler.</summary>
+    public void Click(string label) => Dialogs.WaitForAssertion(() =>
+        Dialogs.InvokeAsync(() => Dialogs.FindAll("button").First(b => b.TextContent.Trim() == label).Click()).GetAwaiter().GetResult());
     public void Sees(string text)
     {
         try { Dialogs.WaitForAssertion(() => Xunit.Assert.Contains(text, Dialogs.Markup), TimeSpan.FromSeconds(5)); }

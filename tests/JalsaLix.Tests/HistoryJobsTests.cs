@@ -42,11 +42,13 @@ public sealed class HistoryJobsTests(VenueFixture venue)
 
         ui.Click("Receipt copy");
         ui.Dialogs.WaitForAssertion(() => Assert.Contains("1 receipt copy printed.", ui.Snacks), Wait);
-        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll(".mud-tab").First(t => t.TextContent.StartsWith("Print jobs")).Click(), Wait);
-        ui.Dialogs.WaitForAssertion(() => ui.Dialogs.FindAll("tr").First(r => r.TextContent.Contains("Copy " + number)).Click(), Wait);
+        // Each find and click runs on the dispatcher, so a render in between can't drop the handler.
+        void Tap(Func<AngleSharp.Dom.IElement> find) => ui.Dialogs.WaitForAssertion(() => ui.Dialogs.InvokeAsync(() => find().Click()).GetAwaiter().GetResult(), Wait);
+        Tap(() => ui.Dialogs.FindAll(".mud-tab").First(t => t.TextContent.StartsWith("Print jobs")));
+        Tap(() => ui.Dialogs.FindAll("tr").First(r => r.TextContent.Contains("Copy " + number)));
         ui.Dialogs.WaitForAssertion(() => Assert.Contains("COPY", ui.Dialogs.Find("pre.slip-text").TextContent), Wait);
         // The preview's Close, above the receipt.
-        ui.Dialogs.FindAll("button").Last(b => b.TextContent.Trim() == "Close").Click();
+        Tap(() => ui.Dialogs.FindAll("button").Last(b => b.TextContent.Trim() == "Close"));
 
         ui.Click("Invoice");
         ui.Sees("TAX INVOICE");
