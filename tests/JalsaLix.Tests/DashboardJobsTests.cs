@@ -148,7 +148,7 @@ public sealed class DashboardJobsTests(VenueFixture venue)
         nav.NavigateTo(list);
         var page = Page<CashupsSummary>(ui);
         Sees(page, $"Cash-up #{cashup.cashup_nr}");
-        page.FindAll(".report-card--tappable").First(c => c.TextContent.Contains($"Cash-up #{cashup.cashup_nr} ")).Click();
+        page.InvokeAsync(() => page.FindAll(".report-card--tappable").First(c => c.TextContent.Contains($"Cash-up #{cashup.cashup_nr} ")).Click()).GetAwaiter().GetResult();
         Assert.Equal(nav.BaseUri + string.Format(opens, cashup.cashup_id, cashup.cashup_nr), nav.Uri);
     }
 
