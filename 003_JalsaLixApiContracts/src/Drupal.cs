@@ -25,16 +25,16 @@ namespace JalsaLix.ApiContracts
             }
             public long GetPing()
             {
-                // Gives 0 when the value is missing or not a number; an empty und list throws,
-                // since it is indexed without a count check.
-                if (long.TryParse(field_ping?.und?[0].value, out var x))
+                // Gives 0 when the value is missing or not a number; an empty und list also gives 0,
+                // since only the first entry is used.
+                if (long.TryParse(field_ping?.und?.Count > 0 ? field_ping.und[0].value : null, out var x))
                     return x;
                 return 0;
             }
             public long GetPingExpire()
             {
                 // Same rules as GetPing: 0 when missing or unparsable.
-                if (long.TryParse(field_pingexpire?.und?[0].value, out var x))
+                if (long.TryParse(field_pingexpire?.und?.Count > 0 ? field_pingexpire.und[0].value : null, out var x))
                     return x;
                 return 0;
             }
