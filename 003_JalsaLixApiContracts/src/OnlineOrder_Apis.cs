@@ -225,10 +225,9 @@ public class OnlineOrder
 			// passed, so the current culture is used for parsing.
 			if (!date.IsNotNOE() || !DateTime.TryParseExact(date, "dd.MM.yyyy HH:mm:ss", null, DateTimeStyles.AssumeLocal, out var dt))
 				return null;
-			// Only the legacy local value is converted with ToUniversalTime. The UTC field is
-			// returned as parsed, so it keeps Kind=Local even though its wall-clock value is
-			// already UTC.
-			return OrderDate.IsNotNOE() ? dt.ToUniversalTime() : dt;
+			// Only the legacy local value is converted with ToUniversalTime. The UTC field's
+			// wall-clock value is already UTC, so it is only marked with Kind=Utc.
+			return OrderDate.IsNotNOE() ? dt.ToUniversalTime() : DateTime.SpecifyKind(dt, DateTimeKind.Utc);
 		}
 		/// <summary>
 		/// Same precedence and format rules as OrderDateUTC_DateTime: PromiseDate first, then
@@ -239,7 +238,7 @@ public class OnlineOrder
 			string date = PromiseDate.IsNotNOE() ? PromiseDate : PromiseDateUTC;
 			if (!date.IsNotNOE() || !DateTime.TryParseExact(date, "dd.MM.yyyy HH:mm:ss", null, DateTimeStyles.AssumeLocal, out var dt))
 				return null;
-			return PromiseDate.IsNotNOE() ? dt.ToUniversalTime() : dt;
+			return PromiseDate.IsNotNOE() ? dt.ToUniversalTime() : DateTime.SpecifyKind(dt, DateTimeKind.Utc);
 		}
 		/// <summary>
 		/// Same precedence and format rules as OrderDateUTC_DateTime: ScheduledDate first, then
@@ -250,7 +249,7 @@ public class OnlineOrder
 			string date = ScheduledDate.IsNotNOE() ? ScheduledDate : ScheduledDateUTC;
 			if (!date.IsNotNOE() || !DateTime.TryParseExact(date, "dd.MM.yyyy HH:mm:ss", null, DateTimeStyles.AssumeLocal, out var dt))
 				return null;
-			return ScheduledDate.IsNotNOE() ? dt.ToUniversalTime() : dt;
+			return ScheduledDate.IsNotNOE() ? dt.ToUniversalTime() : DateTime.SpecifyKind(dt, DateTimeKind.Utc);
 		}
 	}
 	
