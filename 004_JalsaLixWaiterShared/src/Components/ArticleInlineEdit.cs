@@ -222,8 +222,12 @@ public static class ArticleInlineEdit
         else if (key == Barcode)
             row.article_barcode = payload.article_barcode;
         else if (LevelOf(key) is { } lvl
-                 && payload.article_prices?.FirstOrDefault() is { } p
-                 && row.article_prices?.FirstOrDefault(x => x.pricelevel_id == lvl) is { } shown)
-            shown.brutto = p.brutto;
+                 && payload.article_prices?.FirstOrDefault() is { } p)
+        {
+            if (row.article_prices?.FirstOrDefault(x => x.pricelevel_id == lvl) is { } shown)
+                shown.brutto = p.brutto;
+            else
+                row.article_prices = [.. (row.article_prices ?? []), p];
+        }
     }
 }
