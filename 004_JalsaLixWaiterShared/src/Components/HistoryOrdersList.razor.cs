@@ -30,10 +30,24 @@ public class HistoryOrdersList : ComponentBase
     private bool _notSupported;
     private string? _error;
 
+    private (Guid?, Guid?, Guid?, Guid?) _loadedKey;
+
     /// <summary>
-    /// Only the first page is loaded on init.
+    /// The first page is loaded on init, and again whenever the cashup, clock-in, EOD or session id changes.
     /// </summary>
-    protected override Task OnInitializedAsync() => LoadAsync(0);
+    protected override Task OnInitializedAsync()
+    {
+        _loadedKey = (CashupId, ClockinId, EodId, SessionId);
+        return LoadAsync(0);
+    }
+
+    protected override Task OnParametersSetAsync()
+    {
+        var key = (CashupId, ClockinId, EodId, SessionId);
+        if (key == _loadedKey) return Task.CompletedTask;
+        _loadedKey = key;
+        return LoadAsync(0);
+    }
 
     private async Task LoadAsync(int page)
     {
