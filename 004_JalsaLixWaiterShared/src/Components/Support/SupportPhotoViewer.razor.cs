@@ -145,7 +145,7 @@ public class SupportPhotoViewer : ComponentBase, IAsyncDisposable
         if (_disposed || Current is null) return;
         try
         {
-            if (firstRender)
+            if (_opening is null)
             {
                 // The open task is stored before it is awaited so DisposeAsync can wait for it.
                 // Otherwise "close" might run before "open" has returned an id.
