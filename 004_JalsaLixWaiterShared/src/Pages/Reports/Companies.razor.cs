@@ -497,7 +497,10 @@ public class Companies : ComponentBase
         if (result.Success && result.Value is { IsError: false })
         {
             Snackbar.Add("Company deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else
         {
