@@ -337,10 +337,13 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
             return LoadAsync(0);
         }
 
+        // True when the loaded list was filtered by search text or the active-only choice.
+        private bool _loadedFiltered;
+
         // Arrow reordering is only offered on the complete, unfiltered list in display
         // order, and needs write permission.
         private bool CanReorder => Session.CanWrite && _result?.Items is not null
-            && string.IsNullOrWhiteSpace(_search)
+            && string.IsNullOrWhiteSpace(_search) && _includeInactive && !_loadedFiltered
             && _result.TotalCount == _result.Items.Count
             && _sort.Field == "deletecode_display_weight" && !_sort.Desc;
 
@@ -507,6 +510,7 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
             if (result.Success && result.Value is not null)
             {
                 _result = result.Value;
+                _loadedFiltered = !string.IsNullOrWhiteSpace(req.Search) || !req.IncludeInactive;
             }
             else
             {
