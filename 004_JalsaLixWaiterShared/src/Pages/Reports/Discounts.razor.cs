@@ -63,12 +63,17 @@ public class Discounts : ComponentBase
     /// </summary>
     private Dictionary<Guid, int> _rowIndex = new();
     /// <summary>
+    /// True when the loaded result was filtered by search text or the active-only choice.
+    /// </summary>
+    private bool _loadedFiltered;
+    /// <summary>
     /// Reordering sends the complete id list, so it is offered only when every discount is on
-    /// screen in stored order: write access, no search text, one page holding the whole total, and
+    /// screen in stored order: write access, no search text or active-only filter (typed or behind
+    /// the loaded list), one page holding the whole total, and
     /// sort by display weight ascending. With 120 discounts and a page size of 50, TotalCount 120
     /// differs from Items.Count 50, so the arrows stay hidden.
     /// </summary>
-    private bool CanReorder => Session.CanWrite && _result?.Items != null && string.IsNullOrWhiteSpace(_search)
+    private bool CanReorder => Session.CanWrite && _result?.Items != null && string.IsNullOrWhiteSpace(_search) && !_loadedFiltered
                                && _result.TotalCount == _result.Items.Count
                                && _sort.Field == "discount_display_weight" && !_sort.Desc;
 
@@ -463,7 +468,11 @@ public class Discounts : ComponentBase
         var result = await Api.GetDiscountsAsync(request);
         // On failure the previous _result stays set, but the error branch in BuildRenderTree is
         // checked before the result, so the error alert shows instead of stale rows.
-        if (result.Success && result.Value is not null) _result = result.Value;
+        if (result.Success && result.Value is not null)
+        {
+            _result = result.Value;
+            _loadedFiltered = !string.IsNullOrWhiteSpace(request.Search) || !request.IncludeInactive;
+        }
         else _error = result.Error ?? "Couldn't load discounts.";
 
         // The index has to match the new items before the render below, or the arrows would use
