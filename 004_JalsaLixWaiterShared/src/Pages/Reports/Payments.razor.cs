@@ -42,6 +42,10 @@ public class Payments : ComponentBase
 
 	private bool _includeInactive = true;
 
+	// Filters that produced the rows in _result, which can differ from the unsearched inputs above.
+	private string? _loadedSearch;
+	private bool _loadedIncludeInactive;
+
 	private bool _loading;
 	private bool _needsLogin;
 	private string? _error;
@@ -333,7 +337,8 @@ public class Payments : ComponentBase
 	private bool CanReorder =>
 		Session.CanWrite
 		&& _result?.Items is not null
-		&& string.IsNullOrWhiteSpace(_search)
+		&& string.IsNullOrWhiteSpace(_loadedSearch)
+		&& _loadedIncludeInactive
 		&& _result.TotalCount == _result.Items.Count
 		&& _sort.Field == "payment_display_weight"
 		&& !_sort.Desc;
@@ -543,6 +548,8 @@ public class Payments : ComponentBase
 		if (r.Success && r.Value is not null)
 		{
 			_result = r.Value;
+			_loadedSearch = req.Search;
+			_loadedIncludeInactive = req.IncludeInactive;
 		}
 		else
 		{
