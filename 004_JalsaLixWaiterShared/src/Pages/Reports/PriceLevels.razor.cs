@@ -35,6 +35,8 @@ public class PriceLevels : ComponentBase
     private string? _search;
     private int _pageSize = 100;
     private bool _includeInactive = true;
+    private string? _appliedSearch;
+    private bool _appliedIncludeInactive = true;
     /// <summary>
     /// The default sort is weight ascending, which is one of CanReorder's conditions, so the page
     /// opens reorderable.
@@ -191,7 +193,7 @@ public class PriceLevels : ComponentBase
         panel.AddAttribute(7, "Style", "min-width:160px;");
         panel.AddAttribute(8, "Value", _search);
         // Typing only updates the field. The list is not reloaded until Search is pressed, so
-        // CanReorder reads the typed text even before it is applied.
+        // CanReorder reads the filters of the last successful load, not the typed text.
         panel.AddAttribute(9, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _search = value));
         panel.CloseComponent();
 
@@ -334,7 +336,7 @@ public class PriceLevels : ComponentBase
     /// <summary>Orderable only with no active search/filter.</summary>
     private bool CanReorder =>
         Session.CanWrite && _result?.Items is not null
-        && string.IsNullOrWhiteSpace(_search) && _includeInactive
+        && string.IsNullOrWhiteSpace(_appliedSearch) && _appliedIncludeInactive
         && _result.TotalCount == _result.Items.Count
         && _sort.Field == "pricelevel_display_weight" && !_sort.Desc;
 
@@ -518,21 +520,27 @@ public class PriceLevels : ComponentBase
         // disable during the request.
         _loading = true; _error = null;
         StateHasChanged();
+        var appliedSearch = _search;
+        var appliedIncludeInactive = _includeInactive;
 
         var request = new EntityListRequest_Api
         {
-            Search = _search,
+            Search = appliedSearch,
             SortBy = _sort.Field,
             SortDesc = _sort.Desc,
             PageIndex = pageIndex < 0 ? 0 : pageIndex,
             PageSize = _pageSize,
-            IncludeInactive = _includeInactive,
+            IncludeInactive = appliedIncludeInactive,
         };
         var r = await Api.GetPriceLevelsAsync(request);
         // On failure the previous _result is kept, but the error takes precedence in the render
         // order, so the stale grid is hidden.
         if (r.Success && r.Value is not null)
+        {
             _result = r.Value;
+            _appliedSearch = appliedSearch;
+            _appliedIncludeInactive = appliedIncludeInactive;
+        }
         else
             _error = r.Error ?? "Couldn't load price levels.";
 
