@@ -252,7 +252,7 @@ public class Taxes : ComponentBase
         {
             // A blank or whitespace name shows a dash so the cell is never empty.
             b.AddContent(0, string.IsNullOrWhiteSpace(t.tax_name) ? "—" : t.tax_name);
-        }, sortField: "tax_rate"),
+        }, sortField: "tax_name"),
         EntityColumn<Tax_Api>.Text("descr", "Description", t => t.tax_descr, sortField: "tax_descr"),
         EntityColumn<Tax_Api>.Bool("default", "Default", t => t.tax_is_default),
     ];
