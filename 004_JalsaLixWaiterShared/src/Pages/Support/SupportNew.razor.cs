@@ -409,6 +409,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
                 // A refusal because the user is no longer signed in swaps the gate to sign-in. The
                 // form then gives way to the sign-in alert instead of only showing the error.
                 if (answer.Status == DirectoryCallStatus.NotSignedIn) _gate = new SupportGate(SupportGateKind.SignIn, null);
+                SaveLater(); // the request stays on the page, so the save cancelled above is queued again
                 return;
             }
 
