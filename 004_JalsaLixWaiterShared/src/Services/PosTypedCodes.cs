@@ -75,7 +75,7 @@ public static class PosTypedCodes
         if (orderScreen && t.Length >= 2 && t[0] is 'A' or 'a' && t[1] is 'A' or 'a')
             return new Code(Kind.ItemSearch, t[2..]);
 
-        if (t.StartsWith("%%") && t.EndsWith("%%") && t.Length > 4)       // %%<fn>%%;<arg1>;<arg2>;<arg3>;<1|>
+        if (t.StartsWith("%%") && (t.EndsWith("%%") || t.Split(';')[0].EndsWith("%%")) && t.Length > 4)       // %%<fn>%%;<arg1>;<arg2>;<arg3>;<1|>
         {
             var args = t.Split(';');
             // Only the first token is stripped of '%', so "%%Name%%;a;b" gives the name "Name". A
