@@ -126,7 +126,7 @@ public static class SignInReturn
         // The shared-query test looks at the whole page, query included, because the shared filter
         // is carried as a parameter.
         if (path.StartsWith("reports/shared", StringComparison.OrdinalIgnoreCase)
-            || SharedQuery.IsMatch(page)) return null;
+            || SharedQuery.IsMatch(Uri.UnescapeDataString(page))) return null;
 
         // The page must be one of the known pages or areas, or a Back Office page.
         var onSite = Pages.Any(p => path.Equals(p, StringComparison.OrdinalIgnoreCase))
