@@ -386,9 +386,12 @@ public class KitchenNotes : ComponentBase
     // Editing needs write access and the Items permission.
     private bool CanEdit => Session.CanWrite && Session.CanAccessItems;
 
+    // True when the loaded list was filtered by search text or the active-only choice.
+    private bool _loadedFiltered;
+
     // A note's display order can only follow an unfiltered, complete, weight-sorted list.
     private bool CanReorder => CanEdit && _result?.Items is not null
-        && string.IsNullOrWhiteSpace(_search) && _result.TotalCount == _result.Items.Count
+        && string.IsNullOrWhiteSpace(_search) && !_loadedFiltered && _result.TotalCount == _result.Items.Count
         && _sort.Field == "kitchennote_display_weight" && !_sort.Desc;
 
     // Report-style advanced-filter summary badge (a count, one per non-default filter).
@@ -639,7 +642,11 @@ public class KitchenNotes : ComponentBase
         var result = await Api.GetKitchenNotesAsync(req);
         // On failure the previous _result is kept, but the render chain shows the error first, so
         // the stale rows stay hidden until a load succeeds.
-        if (result.Success && result.Value is not null) _result = result.Value;
+        if (result.Success && result.Value is not null)
+        {
+            _result = result.Value;
+            _loadedFiltered = !string.IsNullOrWhiteSpace(req.Search) || !req.IncludeInactive;
+        }
         else _error = result.Error ?? "Couldn't load kitchen notes.";
 
         _loading = false;

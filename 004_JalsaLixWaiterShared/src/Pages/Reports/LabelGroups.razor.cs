@@ -50,12 +50,15 @@ public class LabelGroups : ComponentBase
 
     private bool CanEdit => Session.CanWrite && Session.CanAccessItems;
 
+    // True when the loaded list was filtered by search text.
+    private bool _loadedFiltered;
+
     // Reordering only makes sense on the full, unfiltered list in its own order — moving a
     // row within a half-loaded or re-sorted grid just gets clobbered by the next Save.
     private bool CanReorder =>
         CanEdit
         && _result?.Items is not null
-        && string.IsNullOrWhiteSpace(_search)
+        && string.IsNullOrWhiteSpace(_search) && !_loadedFiltered
         && _result.TotalCount == _result.Items.Count
         && _sort.Field == "labelgroup_display_weight"
         && !_sort.Desc;
@@ -461,6 +464,7 @@ public class LabelGroups : ComponentBase
         if (result.Success && result.Value is not null)
         {
             _result = result.Value;
+            _loadedFiltered = !string.IsNullOrWhiteSpace(request.Search);
         }
         else
         {
