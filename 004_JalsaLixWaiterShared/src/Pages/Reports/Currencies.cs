@@ -442,7 +442,10 @@ public partial class Currencies : ComponentBase
         if (res.Success && res.Value is { IsError: false })
         {
             Snackbar.Add("Currency deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else
         {

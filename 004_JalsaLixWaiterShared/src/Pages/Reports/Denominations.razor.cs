@@ -494,7 +494,10 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
             if (result.Success && result.Value is { IsError: false })
             {
                 Snackbar.Add("Denomination deleted.", Severity.Success);
-                await ReloadAsync();
+                if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                    await LoadAsync(_result.PageIndex - 1);
+                else
+                    await ReloadAsync();
             }
             else
                 Snackbar.Add(result.Value?.Message ?? result.Error ?? "Couldn't delete the denomination.", Severity.Error);

@@ -541,7 +541,10 @@ public class Discounts : ComponentBase
         if (result.Success && result.Value is not null && !result.Value.IsError)
         {
             Snackbar.Add("Discount deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else
         {

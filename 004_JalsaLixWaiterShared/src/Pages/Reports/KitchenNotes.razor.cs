@@ -711,7 +711,10 @@ public class KitchenNotes : ComponentBase
         if (result.Success && result.Value is { IsError: false })
         {
             Snackbar.Add("Kitchen note deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else
         {

@@ -178,6 +178,11 @@ public abstract class ListPageFrame<T> : ComponentBase
         Loading = false; StateHasChanged();
     }
 
-    /// <summary>Loads the page of rows the user is on again.</summary>
-    protected Task ReloadAsync() => LoadAsync(Result?.PageIndex ?? 0);
+    /// <summary>Loads the page of rows the user is on again, or the one before it when a delete
+    /// left that page empty.</summary>
+    protected async Task ReloadAsync()
+    {
+        await LoadAsync(Result?.PageIndex ?? 0);
+        if (Result is { PageIndex: > 0, Items: { Count: 0 } }) await LoadAsync(Result.PageIndex - 1);
+    }
 }

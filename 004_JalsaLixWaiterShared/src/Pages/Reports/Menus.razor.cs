@@ -769,7 +769,10 @@ public class Menus : ComponentBase
         if (result.Success)
         {
             Snackbar.Add("Menu deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else
         {

@@ -619,7 +619,10 @@ public class ModifierTemplates : ComponentBase
         if (r.Success)
         {
             Snackbar.Add("Modifier template deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else Snackbar.Add(r.Error ?? "Couldn't delete the modifier template.", Severity.Error);
     }

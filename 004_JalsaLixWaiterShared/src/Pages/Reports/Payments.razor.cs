@@ -651,7 +651,10 @@ public class Payments : ComponentBase
 		if (r.Success)
 		{
 			Snackbar.Add("Payment deleted.", Severity.Success);
-			await ReloadAsync();
+			if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+				await LoadAsync(_result.PageIndex - 1);
+			else
+				await ReloadAsync();
 		}
 		else
 		{

@@ -387,7 +387,13 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
 			// Both the transport result and the server's own IsError flag must indicate success; a
 			// response with Success but a null Value or IsError set falls to the error branch.
 			if (res.Success && res.Value is { IsError: false })
-				{ Snackbar.Add("Recipe deleted.", Severity.Success); await ReloadAsync(); }
+			{
+				Snackbar.Add("Recipe deleted.", Severity.Success);
+				if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+					await LoadAsync(_result.PageIndex - 1);
+				else
+					await ReloadAsync();
+			}
 			else Snackbar.Add(res.Value?.Message ?? res.Error ?? "Couldn't delete the recipe.", Severity.Error);
 		}
 	}

@@ -508,7 +508,10 @@ public class RevenueCenters : ComponentBase
         if (r2.Success && r2.Value is { IsError: false })
         {
             Snackbar.Add("Revenue center deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else
         {

@@ -400,7 +400,10 @@ public class Taxes : ComponentBase
         if (r.Success && r.Value is { IsError: false })
         {
             Snackbar.Add("Tax deleted.", Severity.Success);
-            await ReloadAsync();
+            if (_result is { PageIndex: > 0, Items: { Count: 1 } })
+                await LoadAsync(_result.PageIndex - 1);
+            else
+                await ReloadAsync();
         }
         else
         {
