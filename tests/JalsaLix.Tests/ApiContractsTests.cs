@@ -113,7 +113,7 @@ public class PrintAndDrupalTests
         Assert.Equal(1700000000L, node.GetPing());
         Assert.Equal(0L, node.GetPingExpire()); // not a number
 
-        var empty = new Drupal.NodeSite { field_url = new Drupal.FieldUrl { und = new List<Drupal.UndString>() } };
+        var empty = new Drupal.NodeSite { field_url = new Drupal.FieldUrl { und = new List<Drupal.UndString>() }, field_ping = new Drupal.FieldPing { und = new List<Drupal.UndString>() } };
         Assert.Null(empty.GetUrl());
         Assert.Equal(0L, empty.GetPing());
     }

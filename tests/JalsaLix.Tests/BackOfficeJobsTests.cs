@@ -260,6 +260,14 @@ public sealed class BackOfficeJobsTests(VenueFixture venue)
         List<Guid> after = [];
         for (var i = 0; i < 50 && (after = await OrderAsync()).SequenceEqual(before); i++) await Task.Delay(100);
         Assert.Equal([before[1], before[0], .. before.Skip(2)], after);
+
+        // A search's rows stay after its box is cleared without pressing Search: no arrows then,
+        // or a move would send the searched ids as the whole order.
+        cut.WaitForAssertion(() => cut.Find("input").Change("Staff"));
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Search").Click());
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Birthday dessert", cut.Markup));
+        cut.WaitForAssertion(() => cut.Find("input").Change(""));
+        Assert.Empty(cut.FindAll("button[aria-label='Move down']"));
     }
 
     [Fact]

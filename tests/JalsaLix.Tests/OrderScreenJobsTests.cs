@@ -278,6 +278,7 @@ public sealed class OrderScreenRulesTests
     public void Typed_function_codes_carry_their_arguments()
     {
         Assert.Equal(new PosFnCall(PosFn.Item_Void, null, null, null, false), PosTypedCodes.Parse("%%item_void%%", orderScreen: true).Call);
+        Assert.Equal(new PosFnCall(PosFn.Item_Void, "2", null, null, true), PosTypedCodes.Parse("%%item_void%%;2;;;1", orderScreen: true).Call);
         Assert.Equal(new PosFnCall(1131, "a", null, "c", true), PosTypedCodes.Parse("%1131;a;;c;1%", orderScreen: false).Call);
     }
 }
