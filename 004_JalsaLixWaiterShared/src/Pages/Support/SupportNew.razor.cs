@@ -17,11 +17,11 @@ using MudBlazor;
 
 namespace JalsaLix.Waiter.Shared.Pages.Support;
 
-/// <summary>The whole of "Get help" until a request is asked for (spec 1057): the place, the text, any pictures.
-/// What it sends is the same thing JalsaLix support writes every request in - spec 1042 - so a request typed here and
+/// <summary>The whole of "Get help" until a request is asked for: the place, the text, any pictures.
+/// What it sends is the same thing JalsaLix support writes every request in - so a request typed here and
 /// a request typed on the site's own PC land side by side in one queue, told apart only by <c>origin</c>.</summary>
 [Route("/support/new")]
-[Layout(typeof(LoginLayout))] // works before signing in (spec 174) - stay-signed-in works, so taking the picture and relogging is a pain
+[Layout(typeof(LoginLayout))] // works before signing in - stay-signed-in works, so taking the picture and relogging is a pain
 public class SupportNew : ComponentBase, IAsyncDisposable
 {
     [Inject] private NavigationManager Nav { get; set; } = null!;
@@ -34,15 +34,15 @@ public class SupportNew : ComponentBase, IAsyncDisposable
     [Inject] private DirectorySession DirSession { get; set; } = null!;
     [Inject] private DirectorySitesService DirSites { get; set; } = null!;
 
-    /// <summary>Where to come back to (spec 177) - where the linking user arrived from. A relative path, like every
+    /// <summary>Where to come back to - where the linking user arrived from. A relative path, like every
     /// <c>from</c> in this family. Threaded through the whole flow so Back and Cancel always bring them home.</summary>
     [SupplyParameterFromQuery(Name = "from")] public string? From { get; set; }
 
-    /// <summary>Carried over from a closed sort (spec 1057): <c>continue</c> reopens the unsent request the tile meant
+    /// <summary>Carried over from a closed sort: <c>continue</c> reopens the unsent request the tile meant
     /// without asking.</summary>
     [SupplyParameterFromQuery(Name = "draft")] public string? Draft { get; set; }
 
-    /// <summary>Carried over from a closed sort (spec 1057): which site the tile was asking about - useful when the
+    /// <summary>Carried over from a closed sort: which site the tile was asking about - useful when the
     /// site kept no name of its own at all.</summary>
     [SupplyParameterFromQuery(Name = "site")] public string? Site { get; set; }
 
@@ -72,13 +72,13 @@ public class SupportNew : ComponentBase, IAsyncDisposable
     private SupportPhotoPicker? _picker => _bar?.Photos;
     private VoiceNoteRecorder? _recorder => _bar?.Voice;
 
-    /// <summary>The unsent request this page found on this phone for the signed-in user (spec 1057), offered until
+    /// <summary>The unsent request this page found on this phone for the signed-in user, offered until
     /// <see cref="ContinueAsync"/> or <see cref="DiscardOfferAsync"/> is pressed (or the navigation that opened this
     /// page was <c>continue</c>d, <see cref="_restorePending"/>).</summary>
     private DraftInfo? _offer;
 
     /// <summary>The navigation that opened this page asked for the unsent request to be reopened by itself
-    /// (spec 1057, <c>?draft=continue</c>). Restored once, after first render, once the site list is loaded (the
+    /// (<c>?draft=continue</c>). Restored once, after first render, once the site list is loaded (the
     /// request may name a site).</summary>
     private bool _restorePending;
 
@@ -120,7 +120,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
 
     private string? FromPage => SupportRequests.PathOnly(From);
     private string? Back => SupportRequests.BackPath(From);
-    /// <summary>What the Back button calls the page it returns to (spec 177).</summary>
+    /// <summary>What the Back button calls the page it returns to.</summary>
     private string BackWords => Back == null ? "Back to Get help" : SupportRequests.BackLabel(Back);
 
     /// <summary>The note on what is typed out for support, when this account's support transcribes recordings.</summary>
@@ -145,7 +145,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         _siteId != null && Session.Current != null && Session.CanReadDebug
         && string.Equals(SiteStore.GetSelectedId(), _siteId, StringComparison.OrdinalIgnoreCase);
 
-    /// <summary>The site combobox's search (spec 270): narrows on the site's name only (never its id), ignoring case;
+    /// <summary>The site combobox's search: narrows on the site's name only (never its id), ignoring case;
     /// a blank box lists every site.</summary>
     private Task<IEnumerable<Site>> SearchSites(string? typed, CancellationToken _)
     {
@@ -165,7 +165,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         _gate = await SupportRequests.GateAsync(DirSites, DirSession, Local.IsActive, false);
         // Leaving here keeps the site list empty and the drafts unread. The gate alert's retry
         // runs this whole load again.
-        if (!_gate.Ready) return; // hold-for-sign-in / not this account's site, spec 624-632 - reacted to below once they sign in
+        if (!_gate.Ready) return; // hold-for-sign-in / not this account's site - reacted to below once they sign in
 
         // Every site a directory account can see - the queue a request lands in is the site's own. Name order
         // mirrors the server's own listing.
@@ -184,7 +184,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
             ?? _sites.FirstOrDefault(s => s.Id == selected)?.Id
             ?? (_sites.Count == 1 ? _sites[0].Id : null);
 
-        // The request on this phone is looked at here, at first load (spec 1057), now the site list is here.
+        // The request on this phone is looked at here, at first load, now the site list is here.
         _drafts ??= new SupportDrafts(JS, DirSession.UserName);
         // Drafts are looked at only when there are sites. With no sites the page shows only the
         // no-sites note, so there is nothing to reopen.
@@ -219,7 +219,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         await RestoreAsync();
     }
 
-    /// <summary>Throws the unsent request away (spec 1057); whatever is already on the page is then saved in its place.</summary>
+    /// <summary>Throws the unsent request away; whatever is already on the page is then saved in its place.</summary>
     private async Task DiscardOfferAsync()
     {
         _offer = null;
@@ -232,7 +232,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         if (HasContent) await SaveNowAsync(); // the request this page opens empty is the one being thrown away
     }
 
-    /// <summary>Puts the unsent request back in front of the page (spec 1057) - the site it was aimed at, the words,
+    /// <summary>Puts the unsent request back in front of the page - the site it was aimed at, the words,
     /// and any media it was still staging. Media that could not be read back is reported.</summary>
     private async Task RestoreAsync()
     {
@@ -263,7 +263,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         await SaveNowAsync();
     }
 
-    /// <summary>The request as this page holds it right now, for the drafts file (spec 1057) - or null while busy
+    /// <summary>The request as this page holds it right now, for the drafts file - or null while busy
     /// (the send that set it busy is the path that puts it away).</summary>
     private DraftContent? Content() => _busy ? null : SupportDrafts.Content(_siteId, _text, _picker, _recorder, _videos);
 
@@ -282,7 +282,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         }
     }
 
-    /// <summary>The debounced save (spec 1057) for edits typed by hand - an immediate save after each would write
+    /// <summary>The debounced save for edits typed by hand - an immediate save after each would write
     /// every keystroke.</summary>
     private void SaveLater()
     {
@@ -300,7 +300,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>The picked site changed - the draft is saved with it right away. Also called with null when the
-    /// picker is cleared (Clearable, spec 270).</summary>
+    /// picker is cleared (Clearable).</summary>
     private async Task SiteChangedAsync(string? siteId)
     {
         _siteId = siteId;
@@ -308,11 +308,11 @@ public class SupportNew : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>The MudAutocomplete's <c>ValueChanged</c> carries the full <see cref="Site"/>, not just the id - take
-    /// the id; a null Site is the picker clearing itself (Clearable, spec 270) and becomes a null site id here.</summary>
+    /// the id; a null Site is the picker clearing itself (Clearable) and becomes a null site id here.</summary>
     private Task SitePickedAsync(Site? site) => SiteChangedAsync(site?.Id);
 
     /// <summary>A picture, voice note or video was added or removed - which changes what is there to keep, so the
-    /// request is saved on this phone (spec 1057).</summary>
+    /// request is saved on this phone.</summary>
     private async Task MediaChangedAsync()
     {
         await SaveNowAsync();
@@ -334,7 +334,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
     /// <summary>Dictation is starting - any voice or video recording stops first.</summary>
     private Task StopRecordingAsync() => _bar?.StopRecordingAsync() ?? Task.CompletedTask;
 
-    /// <summary>Leaves the page (spec 1057/1060): stops any recording, lets queued saves finish, says the work is kept
+    /// <summary>Leaves the page: stops any recording, lets queued saves finish, says the work is kept
     /// on this phone when there is some, and goes back where the user came from (or to Get help).</summary>
     private async Task CancelAsync()
     {
@@ -343,7 +343,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         if (_videos?.Recording ?? false) await _videos.StopAsync();
         // Queued saves are flushed before the notice and the navigation. The notice then matches
         // what was written.
-        if (_drafts != null) await _drafts.FlushAsync(); // autosaved edits still queued get in first (spec 1057)
+        if (_drafts != null) await _drafts.FlushAsync(); // autosaved edits still queued get in first
         if (_drafts is { Available: true } && _draftsReady && HasContent)
             Snackbar.Add("Saved on this phone - continue any time from Get help", Severity.Info);
         // With no page to return to, Cancel lands on the Get help list.
@@ -351,7 +351,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>Sends the request. Creates the ticket first; then - while the same form is still in front of the user
-    /// (not navigating away) - uploads the picked pictures (spec 143), the voice notes (spec 278) and the videos, and
+    /// (not navigating away) - uploads the picked pictures, the voice notes and the videos, and
     /// finally marks the ticket's uploads as all in. Identical to what a site's own tablet sends.</summary>
     private async Task SendAsync()
     {
@@ -445,8 +445,8 @@ public class SupportNew : ComponentBase, IAsyncDisposable
                 }
             }
 
-            // The recorded media that did not make it is kept in the drafts file as a follow-up to the new ticket
-            // (spec 1057); the words were already accepted, so they are not kept again.
+            // The recorded media that did not make it is kept in the drafts file as a follow-up to the new ticket;
+            // the words were already accepted, so they are not kept again.
             var unsentVideo = videoNotTaken ? _videos!.Videos.Select(v => v.Handle).ToList() : failedVideo;
             var kept = false;
             var videosKept = 0;
@@ -468,7 +468,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
                     // TakeVideoDropped reports whether the video could not be kept on this phone.
                     // Videos count as kept only when none were dropped, and a dropped video falls
                     // into the failed count instead.
-                    if (keepVideo && !_drafts.TakeVideoDropped()) videosKept = unsentVideo.Count; // (spec 1057)
+                    if (keepVideo && !_drafts.TakeVideoDropped()) videosKept = unsentVideo.Count;
                 }
                 // The "new" draft is thrown away whatever happened to the media, since the request
                 // itself now exists on the server.
@@ -503,7 +503,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         finally { _busy = false; _step = null; }
     }
 
-    /// <summary>One line naming what is being done right now (spec 1057/1062).</summary>
+    /// <summary>One line naming what is being done right now.</summary>
     private void Step(string what)
     {
         _step = what;
@@ -511,10 +511,10 @@ public class SupportNew : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>Origin of the app the person is using (scheme + host) - this page's own base URI, since the tablet and
-    /// this browser page are served from the same place (spec 1057).</summary>
+    /// this browser page are served from the same place.</summary>
     private string? AppOrigin() => new Uri(Nav.BaseUri).GetLeftPart(UriPartial.Authority);
 
-    /// <summary>The device/browser to record on the request (spec 1057): what the employee did not have to fill in -
+    /// <summary>The device/browser to record on the request: what the employee did not have to fill in -
     /// device, browser, screen, language and time zone - from one browser call. Missing values are simply left out.</summary>
     private async Task<SupportContext> ContextAsync()
     {
