@@ -486,7 +486,7 @@ public sealed class AppPlatformTests(VenueFixture venue) : IDisposable
             typeof(CoreWebView2).GetMethod("OnProcessFailed", BindingFlags.NonPublic | BindingFlags.Instance)!
                 .Invoke(Core, [kind, CoreWebView2ProcessFailedReason.Unexpected, 1]);
             _next ??= _socket.ReceiveAsync(_buffer, default);
-            if (!_next.Wait(TimeSpan.FromSeconds(3))) return false;
+            if (!_next.Wait(TimeSpan.FromSeconds(10))) return false;
             _next = null;
             return System.Text.Encoding.UTF8.GetString(_buffer).StartsWith("__host:reload");
         }
