@@ -50,7 +50,7 @@ public class OrderOpsRequest_Api
 	/// ReceiptId addresses the receipt the whole batch acts on. Other receipts an op touches are
 	/// named inside its args together with their stamps.
 	/// </summary>
-	public Guid ReceiptId { get; set; } //sole UI/device identifier (Adr-5)
+	public Guid ReceiptId { get; set; } //sole UI/device identifier
 	public List<OrderOpCommand_Api> Ops { get; set; }
 	public OrderOpsExpect_Api Expect { get; set; }
 	
@@ -71,7 +71,7 @@ public class OrderOpsExpect_Api
 	/// </summary>
 	public long? ExpectedStamp { get; set; }
 	public long? ExpectedContentStamp { get; set; }
-	public Guid? ClaimSessionId { get; set; } //required for op batches (Adr-2)
+	public Guid? ClaimSessionId { get; set; } //required for op batches
 }
 
 /// <summary>
