@@ -25,7 +25,7 @@ namespace JalsaLix.Waiter.Shared.Components
         private bool _loading = true;
         private string? _notice;
         private string? _error;
-        private PrintJobTextResponse_Api? _d;
+        private PrintJobTextResponse_Api? _slip;
 
         /// <summary>
         /// The first load runs on open; later loads come only from the retry button.
@@ -70,9 +70,9 @@ namespace JalsaLix.Waiter.Shared.Components
                 StateHasChanged();
                 return;
             }
-            // _d is set only on a full success and never cleared, so a later failed retry still
+            // _slip is set only on a full success and never cleared, so a later failed retry still
             // leaves the last good slip behind the notice or error.
-            _d = r.Value;
+            _slip = r.Value;
             StateHasChanged();
         }
 
@@ -108,7 +108,7 @@ namespace JalsaLix.Waiter.Shared.Components
         /// time"; with neither, the caption is empty.
         /// </summary>
         private string Caption() => string.Join(" · ",
-            new[] { _d?.printer_name, _d?.created }
+            new[] { _slip?.printer_name, _slip?.created }
                 .Where(s => !string.IsNullOrWhiteSpace(s)));
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -151,7 +151,7 @@ namespace JalsaLix.Waiter.Shared.Components
                     content.CloseComponent();
                     return;
                 }
-                if (_d != null)
+                if (_slip != null)
                 {
                     content.OpenComponent<MudText>(19);
                     content.AddComponentParameter(20, "Typo", Typo.caption);
@@ -161,7 +161,7 @@ namespace JalsaLix.Waiter.Shared.Components
                     content.CloseComponent();
                     content.OpenElement(25, "pre");
                     content.AddAttribute(26, "class", "slip-text");
-                    content.AddContent(27, _d.text);
+                    content.AddContent(27, _slip.text);
                     content.CloseElement();
                 }
             }));
