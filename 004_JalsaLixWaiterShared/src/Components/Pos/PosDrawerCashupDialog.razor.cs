@@ -221,10 +221,9 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
             send: (id, ct) => Api.DrawerCashupActionAsync(action, cashupId, declared, null, id, pin ?? _pin, ct),
             keepOpId: v =>
             {
-                var code = v.code;
                 // Any other code passes through as a normal answer, left for RunGatedAsync to
                 // report.
-                return code is "PIN_REQUIRED" or "PIN_WRONG";
+                return v.code is "PIN_REQUIRED" or "PIN_WRONG";
             });
         return _lastRun.Raw;
     }
@@ -274,14 +273,14 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
     /// </summary>
     private async Task<bool> CheckOutAsync(DrawerCashupRow_Api row)
     {
-        var kicked = await RunGatedAsync("checkout", row.cashup_id, null,
+        var checkedOut = await RunGatedAsync("checkout", row.cashup_id, null,
             "Check Out");
         // Null covers a cancelled PIN and every failure. RunGatedAsync has already told the
         // cashier why.
-        if (kicked is null) return false;
+        if (checkedOut is null) return false;
 
         await PosDialogs.InfoAsync(DialogService, Till,
-            "Check Out", kicked.Message ?? $"{row.label} has been checked out", false, "OK");
+            "Check Out", checkedOut.Message ?? $"{row.label} has been checked out", false, "OK");
         return true;
     }
 
@@ -351,8 +350,8 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
     /// </summary>
     private async Task CountAsync()
     {
-        var row = _count;
-        if (row is null || _busy) return;
+        var count = _count;
+        if (count is null || _busy) return;
 
         _busy = true;
         try
@@ -372,7 +371,7 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
                     declared.Add(new DeclaredAmount_Api { payment_id = t.payment_id, amount = Math.Round(amount, 2) });
             }
 
-            var r = await RunGatedAsync("count", row.cashup_id, declared, "Cashup");
+            var r = await RunGatedAsync("count", count.cashup_id, declared, "Cashup");
             if (r is null) return;
 
             // Amounts that do not match ask for a comment, saved on
@@ -391,21 +390,21 @@ public partial class PosDrawerCashupDialog : ComponentBase, IHardwareBackAware
             {
                 // Sent directly with an empty operation id rather than through the runner. A
                 // failure only warns, because the count has already gone through.
-                var saved = await Api.DrawerCashupActionAsync("comment", row.cashup_id, null, comment.Trim(), Guid.Empty, _pin);
+                var saved = await Api.DrawerCashupActionAsync("comment", count.cashup_id, null, comment.Trim(), Guid.Empty, _pin);
                 if (saved is not { Success: true, Value.IsError: false })
                     Snackbar.Add(saved.Value?.Message ?? "The comment could not be saved.", Severity.Warning);
             }
 
             // Shown even when the comment could not be saved, since the count itself succeeded.
-            Snackbar.Add(r.Message ?? $"{row.label} has been counted", Severity.Success);
+            Snackbar.Add(r.Message ?? $"{count.label} has been counted", Severity.Success);
 
             // Print the report - where the server offers it and the
             // cashier wants it.
             if (r.report_offer &&
                 await PosDialogs.ConfirmAsync(DialogService, Till,
-                    "Cashup", $"Print Drawer Cashup #{row.cashup_nr}?", "Yes", "No") == true)
+                    "Cashup", $"Print Drawer Cashup #{count.cashup_nr}?", "Yes", "No") == true)
             {
-                var printed = await Api.PrintDrawerCashupReportAsync(row.cashup_id, _pin);
+                var printed = await Api.PrintDrawerCashupReportAsync(count.cashup_id, _pin);
                 if (!printed.Success || printed.Value is null)
                     await PosDialogs.InfoAsync(DialogService, Till,
                         "Cashup", ApiErrorText.Friendly(printed.Error, null, null) +
