@@ -27,11 +27,11 @@ public class PosNeedsDeviceCard : ComponentBase
         get
         {
             // Desktop START: a fresh machine -> the choice screen.
-            var si = Services.GetService(typeof(JalsaLix.Waiter.Shared.Services.IAppStartMode))
+            var startMode = Services.GetService(typeof(JalsaLix.Waiter.Shared.Services.IAppStartMode))
                      as JalsaLix.Waiter.Shared.Services.IAppStartMode;
             // Order matters: a desktop shell that can choose its start mode wins before the phone
             // check and the tablet lookup, so it never gets the tablet form.
-            if (si is { CanChoose: true }) return ("start", "Start this PC as a Till…");
+            if (startMode is { CanChoose: true }) return ("start", "Start this PC as a Till…");
 
             // Phone/Android apps: Till is the job.
             if (OperatingSystem.IsAndroid() || OperatingSystem.IsIOS()) return ("till", "Pair this device…");
