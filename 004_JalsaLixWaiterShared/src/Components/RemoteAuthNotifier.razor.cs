@@ -51,11 +51,11 @@ public class RemoteAuthNotifier : ComponentBase, IDisposable
 				options.DuplicatesBehavior = SnackbarDuplicatesBehavior.Allow;
 				options.Action = "Review";
 				options.ActionColor = Color.Primary;
-				options.OnClick = (Func<Snackbar, Task>)((Snackbar _) =>
+				options.OnClick = (Snackbar _) =>
 				{
 					Nav.NavigateTo("authorize");
 					return Task.CompletedTask;
-				});
+				};
 			}, Key(req.Id));
 		});
 	}
@@ -66,10 +66,10 @@ public class RemoteAuthNotifier : ComponentBase, IDisposable
 		{
 			HashSet<Guid> pending = AuthMonitor.Pending.Select((AuthRequestDto_Api p) => p.Id).ToHashSet();
 			// ToList snapshots the ids first, because the loop removes from the set it reads.
-			foreach (Guid id2 in _shown.Where((Guid id) => !pending.Contains(id)).ToList())
+			foreach (Guid staleId in _shown.Where((Guid id) => !pending.Contains(id)).ToList())
 			{
-				Snackbar.RemoveByKey(Key(id2));
-				_shown.Remove(id2);
+				Snackbar.RemoveByKey(Key(staleId));
+				_shown.Remove(staleId);
 			}
 		});
 	}
