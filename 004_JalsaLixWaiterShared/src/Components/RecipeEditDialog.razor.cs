@@ -53,14 +53,13 @@ public class RecipeEditDialog : ComponentBase
 		StateHasChanged();
 		try
 		{
-			Recipe_Api recipe_Api = new Recipe_Api();
+			Recipe_Api request = new Recipe_Api();
 			// Sending Guid.Empty on create lets the server assign the id.
-			recipe_Api.recipe_id = (IsEdit ? Recipe.recipe_id : Guid.Empty);
+			request.recipe_id = (IsEdit ? Recipe.recipe_id : Guid.Empty);
 			// Name and description are trimmed, so a name of only spaces goes out empty; the Save
 			// button is disabled for such names.
-			recipe_Api.recipe_name = _name?.Trim();
-			recipe_Api.recipe_descr = _descr?.Trim();
-			Recipe_Api request = recipe_Api;
+			request.recipe_name = _name?.Trim();
+			request.recipe_descr = _descr?.Trim();
 			ApiResult<EntityResult_Api<Recipe_Api>> result;
 			if (!IsEdit)
 				result = await Api.CreateRecipeAsync(request);
