@@ -94,8 +94,7 @@ namespace JalsaLix.Waiter.Shared.Components
                         {
                             // The title and stamp are computed only after BeginAsync succeeds, so
                             // a declined print never calls the Snapshot delegate.
-                            var js = await _module.InvokeAsync<bool>("compose", _el, new { title = PrintTitle(), stamp = Stamp(), css = SheetPath });
-                            composed = js;
+                            composed = await _module.InvokeAsync<bool>("compose", _el, new { title = PrintTitle(), stamp = Stamp(), css = SheetPath });
                         }
                         finally { await Print.EndAsync(); }
                     }
