@@ -121,8 +121,8 @@ public class PaymentChangeWebView : ComponentBase
                         __builder2.AddComponentParameter(28, "Columns", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IReadOnlyList<SectionColumn<JalsaLix.Waiter.Shared.Models.PaymentChangeSumDto>>>(_lineCols));
                         // The explicit Func casts pick out the method group so it matches the
                         // table's parameter types.
-                        __builder2.AddComponentParameter(29, "GroupBy", (Func<JalsaLix.Waiter.Shared.Models.PaymentChangeSumDto, object>)((Func<PaymentChangeSumDto, object>)ByChange));
-                        __builder2.AddComponentParameter(30, "GroupTitle", (Func<IReadOnlyList<JalsaLix.Waiter.Shared.Models.PaymentChangeSumDto>, string>)((Func<IReadOnlyList<PaymentChangeSumDto>, string>)GroupTitle));
+                        __builder2.AddComponentParameter(29, "GroupBy", (Func<PaymentChangeSumDto, object>)ByChange);
+                        __builder2.AddComponentParameter(30, "GroupTitle", (Func<IReadOnlyList<PaymentChangeSumDto>, string>)GroupTitle);
                         __builder2.AddComponentParameter(31, "GroupTotals", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(true));
                         __builder2.AddComponentParameter(32, "RowClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<JalsaLix.Waiter.Shared.Models.PaymentChangeSumDto>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<JalsaLix.Waiter.Shared.Models.PaymentChangeSumDto>(this, this.Link<JalsaLix.Waiter.Shared.Models.PaymentChangeSumDto>(new Func<PaymentChangeSumDto, Task>(OpenOrderAsync)))));
                         __builder2.AddComponentParameter(33, "IndexLabel", "Payment Changes Details");

@@ -83,7 +83,7 @@ namespace JalsaLix.Waiter.Shared.Components.Pos
                         __builder2.AddAttribute(14, "type", "button");
                         __builder2.AddAttribute(15, "class", "tkey tno-level");
                         __builder2.AddAttribute(16, "style", FamiliarStateStyle(st));
-                        __builder2.AddAttribute(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (System.Action)(() => Pick(st))));
+                        __builder2.AddAttribute(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Pick(st)));
                         __builder2.OpenElement(18, "span");
                         __builder2.AddAttribute(19, "class", "tno-name");
                         __builder2.AddContent(20, StateName(st));
@@ -104,7 +104,7 @@ namespace JalsaLix.Waiter.Shared.Components.Pos
                 __builder2.OpenElement(23, "button");
                 __builder2.AddAttribute(24, "type", "button");
                 __builder2.AddAttribute(25, "class", "tkey tkey--red tno-cancel");
-                __builder2.AddAttribute(26, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (System.Action)(() => Cancel())));
+                __builder2.AddAttribute(26, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Cancel()));
                 __builder2.AddContent(27, "CANCEL");
                 __builder2.CloseElement();
             }
