@@ -39,7 +39,7 @@ public partial class ReceiptLinesPasteDialog : ComponentBase
         // The insert index runs from 0 (top) to CurrentLines.Count (end), so a caller's default
         // outside that range is clamped rather than offered as a missing select item.
         _index = Math.Clamp(DefaultIndex, 0, CurrentLines.Count);
-        var raw = Storage.GetCacheString("receiptlines.copied");
+        var raw = Storage.GetCacheString(ReceiptLinesTransfer.CopiedKey);
         if (!string.IsNullOrWhiteSpace(raw))
         {
             var copied = ReceiptLinesTransfer.Parse(raw);

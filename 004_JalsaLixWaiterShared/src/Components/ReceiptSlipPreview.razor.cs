@@ -101,5 +101,5 @@ public partial class ReceiptSlipPreview : ComponentBase
     /// the decimal point a dot in CSS.
     /// </summary>
     private static string QrWidth(ReceiptQr.Code qr) =>
-        (qr.PaperShare * 42d).ToString("0.##", CultureInfo.InvariantCulture) + "ch";
+        (qr.PaperShare * ReceiptSlipLayout.PaperColumns).ToString("0.##", CultureInfo.InvariantCulture) + "ch";
 }
