@@ -282,7 +282,7 @@ public sealed class ReportTiming
     {
         // Replies that are null or carry no Timing are dropped, so the later Timing! accesses only
         // ever see stamped replies.
-        var stamped = replies.Where(r => r?.Timing is not null).Select(r => r).ToList();
+        var stamped = replies.Where(r => r?.Timing is not null).ToList();
         if (stamped.Count == 0)
             return null;
         // Stays null unless at least one reply reported a POS duration; replies without one count

@@ -245,9 +245,9 @@ public class MyCash : ComponentBase, IDisposable
         builder.AddAttribute(1, "class", "d-flex justify-center align-center mb-1");
         builder.AddAttribute(2, "style", "gap:8px;");
         builder.OpenComponent<MudChip<string>>(3);
-        builder.AddAttribute(4, "Size", (Size?)Size.Small);
-        builder.AddAttribute(5, "Color", (Color?)(open ? Color.Primary : Color.Success));
-        builder.AddAttribute(6, "Variant", (Variant?)Variant.Filled);
+        builder.AddAttribute(4, "Size", Size.Small);
+        builder.AddAttribute(5, "Color", open ? Color.Primary : Color.Success);
+        builder.AddAttribute(6, "Variant", Variant.Filled);
         builder.AddAttribute(7, "ChildContent", (RenderFragment)(t => t.AddContent(0, open ? "OPEN" : "RECONCILED")));
         builder.CloseComponent();
         AddText(builder, 10, Typo.caption,

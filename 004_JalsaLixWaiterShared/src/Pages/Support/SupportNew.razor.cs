@@ -741,7 +741,7 @@ public class SupportNew : ComponentBase, IAsyncDisposable
         b.AddAttribute(44, "Sizing", InputSizing.Auto);
         b.AddAttribute(45, "MaxLines", 20);
         b.AddAttribute(46, "MaxLength", cfg.TextMax);
-        b.AddAttribute(47, "Counter", (int?)cfg.TextMax);
+        b.AddAttribute(47, "Counter", cfg.TextMax);
         b.AddAttribute(48, "Immediate", true);
         b.AddAttribute(49, "Disabled", _busy);
         // The placeholder changes once the first render has captured the attach bar.
