@@ -119,11 +119,11 @@ public class SecLogSumDto
     {
         // A null comment becomes the empty string, which never matches, so the result is null
         // instead of an exception.
-        var M = MovedLine.Match(Comment ?? "");
+        var m = MovedLine.Match(Comment ?? "");
         // The first receipt in the comment must equal From; otherwise the comment belongs to a
         // different move and is ignored.
-        return M.Success && M.Groups[1].Value == From
-            ? (M.Groups[3].Value, M.Groups[2].Value, M.Groups[4].Value)
+        return m.Success && m.Groups[1].Value == From
+            ? (m.Groups[3].Value, m.Groups[2].Value, m.Groups[4].Value)
             : null;
     }
 }
@@ -219,7 +219,7 @@ public class UserCashupSumDto
         {
             Commission != 0 ? $"Commission: {-Commission:N2}" : null,
             PaidInOut != 0 ? $"Paid in/out: {PaidInOut:N2}" : null,
-        }.Where(S => S != null));
+        }.Where(s => s != null));
     /// <summary>
     /// Drops are stored as a negative total, so negating gives a positive amount received, e.g. -80
     /// becomes 80.
