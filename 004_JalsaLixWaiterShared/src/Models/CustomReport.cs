@@ -128,11 +128,11 @@ namespace JalsaLix.Waiter.Shared.Models;
         public bool TrySection<T>(string name, out IReadOnlyList<T> rows)
         {
             rows = System.Array.Empty<T>();
-            var raw = Raw(name, out var body, out var error);
+            var state = Raw(name, out var body, out var error);
             // When Raw yields no body, a null state (section never requested) records nothing and
             // returns true; Missing and NoData also return true with no rows, so only Unparseable
             // reports failure.
-            if (body == null) { Record<T>(name, raw, error); return raw != SectionReadState.Unparseable; }
+            if (body == null) { Record<T>(name, state, error); return state != SectionReadState.Unparseable; }
 
             try
             {
@@ -228,8 +228,8 @@ namespace JalsaLix.Waiter.Shared.Models;
         // A section whose body is a single object.
         public T? SectionObject<T>(string name) where T : class
         {
-            var raw = Raw(name, out var body, out var error);
-            if (body == null) { Record<T>(name, raw, error); return null; }
+            var state = Raw(name, out var body, out var error);
+            if (body == null) { Record<T>(name, state, error); return null; }
 
             try
             {
@@ -249,8 +249,8 @@ namespace JalsaLix.Waiter.Shared.Models;
         // Nested dictionary (outer key -> inner key -> row), flattened in order.
         public IReadOnlyList<T> SectionNested<T>(string name)
         {
-            var raw = Raw(name, out var body, out var error);
-            if (body == null) { Record<T>(name, raw, error); return System.Array.Empty<T>(); }
+            var state = Raw(name, out var body, out var error);
+            if (body == null) { Record<T>(name, state, error); return System.Array.Empty<T>(); }
 
             try
             {
