@@ -164,7 +164,7 @@ public class TabletStart : ComponentBase, IDisposable
     {
         int frag = Nav.Uri.IndexOf('#');
         // A link needs at least one character after '#'. A bare trailing '#' counts as no link,
-        // but line 162 still strips it.
+        // but it is still stripped below.
         bool linked = frag >= 0 && frag < Nav.Uri.Length - 1;
         PairingLink link = linked ? PairingLink.TryParseFragment(Nav.Uri[(frag + 1)..]) : null;
 
