@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace JalsaLix.Waiter.App;
 
 /// <summary>
-/// One new kitchen ticket per signal (ADR-0078): the local kitchen screen watches its station's
+/// One new kitchen ticket per signal: the local kitchen screen watches its station's
 /// orders, and the chime is the whole point on that screen. A rising two-note chime, generated
 /// once and replayed from memory: the webview cannot play sound without a user gesture, which
 /// this app never gets, so the chime is played PC-side. Windows only.

@@ -9,7 +9,7 @@ using Velopack.Sources;
 namespace JalsaLix.Waiter.App;
 
 /// <summary>
-/// The till's self-update feed over the venue WiFi (ADR-0011): the feed is the SERVICE (GetTillUpdate
+/// The till's self-update feed over the venue WiFi: the feed is the SERVICE (GetTillUpdate
 /// describes the package the service serves for the till), and the file downloads from the service too.
 /// Velopack checks the downloaded package against the sha256 the service handed in the feed. A till
 /// working over the internet relay waits for the venue network.
@@ -65,7 +65,7 @@ internal sealed class ServiceUpdateSource : IUpdateSource
             return none;
         }
 
-        // An older service keeps this copy on its version unless both the service and this client follow a rollback (ADR-0036).
+        // An older service keeps this copy on its version unless both the service and this client follow a rollback.
         var follows = _followsRollback();
         // An older service is skipped unless both sides follow a rollback; an unparsable own
         // version lets the check through.

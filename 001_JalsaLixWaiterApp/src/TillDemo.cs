@@ -3,7 +3,7 @@ using Microsoft.Maui.ApplicationModel;
 namespace JalsaLix.Waiter.App;
 
 /// <summary>
-/// The first environment (ADR-0071): when the service runs in Demo mode, this PC's window marks that - the window
+/// The first environment: when the service runs in Demo mode, this PC's window marks that - the window
 /// title and the title bar read DEMO, and the window icon and title bar emblem switch to their DEMO files. Live,
 /// nothing is marked: the marks are for the inspector who must never confuse a sandbox window with the real one.
 /// </summary>

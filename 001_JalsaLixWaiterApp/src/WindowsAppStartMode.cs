@@ -6,7 +6,7 @@ namespace JalsaLix.Waiter.App;
 /// <summary>
 /// This MAUI app is one area in three places: the till, the waiter's web app on her phone, and the Back Office
 /// that lives on the till only in venues where she does not use the till for payments. Three webviews of one
-/// cashier front, one copy, switchable (ADR-0055: one codebase, three projections): the saved mode opens on
+/// cashier front, one copy, switchable (one codebase, three projections): the saved mode opens on
 /// launch, and the role choice is the ToolBar switch that sits next to the devices icon wherever Back Office
 /// lives. Kiosks and screen roles stay on their screen.
 /// </summary>
