@@ -214,7 +214,7 @@ public static class TillScreen
 
     /// <summary>The other copy of this PC that holds this credential, as its folder
     /// and its title.</summary>
-    public static (string MutexName, string Title)? PairedElsewhere(Guid crId)
+    public static (string Folder, string Title)? PairedElsewhere(Guid crId)
     {
         // Prepending null checks the copy without a screen name, whose folder is Home itself,
         // before any role folder.
@@ -222,8 +222,7 @@ public static class TillScreen
         {
             if (name == Name) continue;
             string folder = FolderOf(name);
-            // The first item returned is the folder, not a mutex name, though the tuple calls it
-            // MutexName.
+            // The first item returned is the folder.
             if (TillHost.PairingIn(folder) is (var id, _, _) && id == crId) return (folder, TitleOrPlain(name));
         }
         return null;
@@ -235,7 +234,7 @@ public static class TillScreen
     /// registration, if any.</summary>
     public static string CopiedEarlier(Guid crId, string secretProtected)
     {
-        var earlier = new List<(string Mutex, (Guid Id, string Secret) Identity)>();
+        var earlier = new List<(string Name, (Guid Id, string Secret) Identity)>();
         // The copy without a screen name first, then the role names in order; only
         // copies before this one count.
         foreach (string name in TillRoleCopyNames().Prepend(null))
@@ -245,9 +244,9 @@ public static class TillScreen
             if (name == Name) break;                                   // only earlier copies count
             if (TillHost.IdentityIn(FolderOf(name)) is { } idn) earlier.Add((name, idn));
         }
-        foreach (var (mutex, identity) in earlier)
+        foreach (var (name, identity) in earlier)
             if (TillCopiesPolicy.IsCopyOfEarlier(crId, secretProtected, new[] { identity }))
-                return TitleOrPlain(mutex);
+                return TitleOrPlain(name);
         return null;
     }
 
@@ -278,11 +277,11 @@ public static class TillScreen
         try
         {
             var copies = new HashSet<Guid>();
-            if (TillHost.PairingIn(TillHost.Home) is (var z, _, _))
+            if (TillHost.PairingIn(TillHost.Home) is (var plainId, _, _))
             {
                 // A paired plain copy outside web mode means no copy here applies updates.
                 if (AppStartMode.PcModeIn(TillHost.Home) != StartMode.Web) return null;
-                copies.Add(z);
+                copies.Add(plainId);
             }
             foreach (string name in TillRoleCopyNames())
                 if (TillHost.PairingIn(FolderOf(name)) is (var id, _, var k))
