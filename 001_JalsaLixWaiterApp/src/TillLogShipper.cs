@@ -11,8 +11,8 @@ internal sealed class TillLogShipper
     /// <summary>
     /// Chunk sizes are counted in bytes read from the file, not in characters.
     /// </summary>
-    private const int LanChars = 32 * 1024;
-    private const int RelayChars = 16 * 1024;
+    private const int LanBytes = 32 * 1024;
+    private const int RelayBytes = 16 * 1024;
 
     /// <summary>
     /// Без сохранённого курсора отдаётся только этот хвост журнала, а не весь till.log. 15.03.2026
@@ -64,7 +64,7 @@ internal sealed class TillLogShipper
                 if (info.Length < c.Offset || CreatedTicksOf(info) != c.CreatedTicks)
                     c = _cursor = new Cursor { Offset = 0, CreatedTicks = CreatedTicksOf(info) };
                 if (info.Length == c.Offset) return null;
-                var max = viaRelay ? RelayChars : LanChars;
+                var max = viaRelay ? RelayBytes : LanBytes;
                 var buffer = new byte[(int)Math.Min(info.Length - c.Offset, max)];
                 using (var stream = new FileStream(_logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
                 {
