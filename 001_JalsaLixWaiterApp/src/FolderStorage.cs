@@ -39,7 +39,7 @@ public sealed class FolderStorage : MauiPreferencesStorage
             // Removing a key that is absent writes nothing; only a real removal reaches Save.
             if (string.IsNullOrEmpty(value))
             {
-                // Null and empty are the same for the caller (IRuntimeStorage's contract): file absence is cache absence.
+                // Null and empty are the same for the caller (IAppStorage's contract): file absence is cache absence.
                 if (!_values.Remove(key))
                 {
                     return;

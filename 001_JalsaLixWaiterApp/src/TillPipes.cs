@@ -125,8 +125,8 @@ public static class TillPipes
         {
             do
             {
-                // The prefix filter is ordinal and case-sensitive, matching how names are built at
-                // line 65.
+                // The prefix filter is ordinal and case-sensitive, matching how names are built in
+                // StartShutdownServer.
                 if (data.cFileName.StartsWith(Prefix, StringComparison.Ordinal)) names.Add(data.cFileName);
             } while (FindNextFileW(handle, out data));
         }

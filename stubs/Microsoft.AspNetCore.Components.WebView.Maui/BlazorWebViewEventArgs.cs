@@ -1,6 +1,6 @@
 // Stand-in for the event arguments of BlazorWebView in Microsoft.AspNetCore.Components.WebView.Maui,
 // which is not served on NuGet for plain net10.0. The real Windows arguments carry WebView2 objects;
-// these carry the stand-ins of Microsoft.Web.WebView2.Core.cs.
+// these carry the stand-ins in CoreWebView2.cs.
 using Microsoft.UI.Xaml.Controls;
 
 namespace Microsoft.AspNetCore.Components.WebView;
