@@ -39,7 +39,7 @@ namespace StandardPure
                 return null;
             }
 
-            double pxPerMmVertical = (double)pxHeight / (double)mmHeight;
+            double pxPerMmVertical = (double)pxHeight / mmHeight;
             // The vertical scale must be from 2 to 8 px per mm. For example, a 1123 px preview of
             // a 297 mm page gives about 3.78.
             if (pxPerMmVertical < 2 || pxPerMmVertical > 8)

@@ -13,21 +13,21 @@ namespace StandardPure
         /// </summary>
         public static int? FirstMissing(this IEnumerable<int> numbers)
         {
-            int? missingBefore = null;
+            int? previous = null;
             foreach (int current in numbers.OrderBy(n => n))
             {
                 // The nullable arithmetic yields null on the first item, so there is no gap check
                 // for it.
-                int? countMissing = current - missingBefore;
-                if (countMissing != null && countMissing > 1)
+                int? difference = current - previous;
+                if (difference != null && difference > 1)
                 {
-                    return 1 + missingBefore;
+                    return 1 + previous;
                 }
-                missingBefore = current;
+                previous = current;
             }
-            if (missingBefore != null)
+            if (previous != null)
             {
-                return 1 + missingBefore;
+                return 1 + previous;
             }
             return null;
         }
@@ -187,8 +187,7 @@ namespace StandardPure
             // nulls are removed.
             if (!list.IsNOE() && list.Any(e => e == null))
             {
-                IList<T> result = list.Where(e => e != null).ToList();
-                return result;
+                return list.Where(e => e != null).ToList();
             }
             return list;
         }

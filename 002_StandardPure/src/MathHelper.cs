@@ -26,8 +26,7 @@ namespace StandardPure
         public static bool ContainsFraction(decimal value)
         {
             decimal t = decimal.Truncate(value);
-            decimal result = value - t;
-            return (result != 0);
+            return (value - t != 0);
         }
         public static decimal GetFraction(decimal value)
         {

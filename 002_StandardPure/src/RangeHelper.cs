@@ -86,7 +86,7 @@ namespace StandardPure
             if (runs.Count == 1 && runs[0].from == 0 && runs[0].to == MinutesPerDay) // whole day covered → two open-ended ranges meeting at the same instant
             {
                 DateTime day = values[0].from ?? values[0].to!.Value;
-                return new List<(DateTime? from, DateTime? to)> { ((DateTime?)day, (DateTime?)null), ((DateTime?)null, (DateTime?)day) };
+                return new List<(DateTime? from, DateTime? to)> { (day, null), (null, day) };
             }
             // A run starting at 00:00 and a run ending at 24:00 are one range across midnight, so
             // the first run's end becomes the end of the last run.
@@ -172,7 +172,7 @@ namespace StandardPure
                 // first bounded date in the input.
                 var anchor = dates.FirstOrDefault(b => b.Year > 1753 && b.Year < 9999);
                 if (anchor == default) anchor = dates[0];
-                return new List<(DateTime? from, DateTime? to)> { ((DateTime?)null, (DateTime?)anchor), ((DateTime?)anchor, (DateTime?)null) };
+                return new List<(DateTime? from, DateTime? to)> { (null, anchor), (anchor, null) };
             }
             return merged;
         }
