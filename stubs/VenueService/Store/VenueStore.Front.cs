@@ -168,7 +168,7 @@ public sealed partial class VenueStore
         {
             Id = r.Id,
             Status = status,
-            StatusText = status switch { 0 => "Pending", 1 => "Approved", 2 => "Rejected", 3 => "Cancelled", 4 => "Expired", _ => "Used" },
+            StatusText = status switch { AuthRequestStatus_Api.Pending => "Pending", AuthRequestStatus_Api.Approved => "Approved", AuthRequestStatus_Api.Denied => "Rejected", AuthRequestStatus_Api.Cancelled => "Cancelled", AuthRequestStatus_Api.Expired => "Expired", _ => "Used" },
             ActionDescr = r.Action,
             Detail = r.Detail,
             SecProfileName = ProfileOf(r.RightProfile)?.secprofile_name,

@@ -209,25 +209,25 @@ public sealed partial class VenueStore
         var goods = lines.Sum(l => Gross(o, l));
         var afterItem = lines.ToDictionary(l => l.Id, l => Gross(o, l) - LineDiscount(o, l));
         var itemDiscount = goods - afterItem.Values.Sum();
-        var base1 = afterItem.Values.Sum();
+        var discountBase = afterItem.Values.Sum();
         var checkDiscount = 0m;
         if (o.DiscountId is { } did && Table<Discount_Api>().Find(did) is Discount_Api d)
         {
             var value = o.DiscountValue ?? d.discount_value ?? 0;
-            checkDiscount = d.discount_type == 1 ? Money(base1 * value / 100m) : Math.Min(Math.Abs(base1), value) * Math.Sign(base1);
-            if (d.discount_maxvalue is { } max && Math.Abs(checkDiscount) > max) checkDiscount = max * Math.Sign(base1);
+            checkDiscount = d.discount_type == 1 ? Money(discountBase * value / 100m) : Math.Min(Math.Abs(discountBase), value) * Math.Sign(discountBase);
+            if (d.discount_maxvalue is { } max && Math.Abs(checkDiscount) > max) checkDiscount = max * Math.Sign(discountBase);
         }
         // The check discount is shared over the lines in proportion, so each line's tax follows it.
         var net = new Dictionary<Guid, decimal>();
         var left = checkDiscount;
         for (var i = 0; i < lines.Count; i++)
         {
-            var share = i == lines.Count - 1 ? left : base1 == 0 ? 0 : Money(checkDiscount * afterItem[lines[i].Id] / base1);
+            var share = i == lines.Count - 1 ? left : discountBase == 0 ? 0 : Money(checkDiscount * afterItem[lines[i].Id] / discountBase);
             left -= share;
             net[lines[i].Id] = afterItem[lines[i].Id] - share;
         }
         var tax = lines.Sum(l => Money(net[l.Id] - net[l.Id] / (1 + l.TaxRate / 100m)));
-        var subtotal = base1 - checkDiscount;
+        var subtotal = discountBase - checkDiscount;
         var charge = o.ChargeValue is { } c ? (o.ChargeIsPercent ? Money(subtotal * c / 100m) : c) : 0;
         var payments = o.LivePayments.ToList();
         return new Totals(goods, itemDiscount, checkDiscount, charge, o.TipValue ?? 0,
