@@ -35,7 +35,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
     // Hooks the layout installed in OnInitialized, remembered so Dispose can
     // tell whether they are still OURS on Api before clearing them.
     private (Func<string, Task<PinPromptResult?>>? Pin,
-             Func<Guid, int, Task<AuthRequestDto_Api?>>? Push,
+             Func<Guid, int, Task<AuthRequestDto_Api?>>? RemoteWait,
              Func<Guid?>? Provider) _ownHooks;
 
     protected override void OnInitialized()
@@ -275,7 +275,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
         // Only-if-mine: clear just the hooks THIS layout installed.
         if (Api.ManagerPinPrompt == _ownHooks.Pin)
             Api.ManagerPinPrompt = null;
-        if (Api.RemoteAuthWait == _ownHooks.Push)
+        if (Api.RemoteAuthWait == _ownHooks.RemoteWait)
             Api.RemoteAuthWait = null;
         if (Api.ActingCrIdProvider == _ownHooks.Provider)
             Api.ActingCrIdProvider = null;
