@@ -176,7 +176,7 @@ public partial class ArticleEditDialog
     private void LoadDevices() => _devGroupValues = (Article?.article_dev_group_ids ?? new()).ToHashSet();
 
     /// <summary>Drops links to printer groups the site no longer has, once its catalogue is known.</summary>
-    private void OnDevoicesChanged()
+    private void OnDevicesChanged()
     {
         if (_extendedLoaded) _devGroupValues.IntersectWith(_printerGroups.Select(p => p.printer_group_id));
     }

@@ -66,7 +66,7 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         _loadingLists = false;
         // Matching runs only now that the lists have loaded, so printer links are checked against
         // the catalogue as it stands at the end of setup rather than before it arrived.
-        OnDevoicesChanged();
+        OnDevicesChanged();
         // The baseline is taken last, after group defaults, modifiers, composite and prices are
         // seeded, so the values loading puts on the form never count as a change.
         _baseline = Snapshot();
