@@ -335,12 +335,12 @@ public partial class ArticleEditDialog
     /// <summary>What each tab holds, to tell what changed since loading and where.</summary>
     private string TabPrint(int tab) => tab switch
     {
-        0 => string.Join("|", _name, _receiptName, _displayName, _openText, _groupId, _departmentId, _plu, _barcode,
+        TabDetails => string.Join("|", _name, _receiptName, _displayName, _openText, _groupId, _departmentId, _plu, _barcode,
             _onlineCode, _loyaltyCode, _imageId, _isActive, _isScale),
-        1 => string.Join("|", _recommendedPrice, string.Join(";", _priceRows.Select(r => $"{r.LevelId},{r.Brutto},{r.TaxId},{r.IsOpen}"))),
-        2 => string.Join("|", _modifierTemplateId, _freeModifierMaxQty, _kitchenName, _tag, _tagPrint, _tagKitchenPrint,
+        TabPrices => string.Join("|", _recommendedPrice, string.Join(";", _priceRows.Select(r => $"{r.LevelId},{r.Brutto},{r.TaxId},{r.IsOpen}"))),
+        TabPrinting => string.Join("|", _modifierTemplateId, _freeModifierMaxQty, _kitchenName, _tag, _tagPrint, _tagKitchenPrint,
             _consolidate, _print, _kitchenPrint, _displayPrint, string.Join(",", _devGroupValues.OrderBy(x => x))),
-        3 => string.Join("|", _commEnabled, _commPriority, _commOverride, _commIsFixed, _commValue, _isStock, _stockNewQty),
+        TabCommStock => string.Join("|", _commEnabled, _commPriority, _commOverride, _commIsFixed, _commValue, _isStock, _stockNewQty),
         _ => string.Join("|", _restrictedOrderType, _alcohol, _blockDiscount, _isMaster, _recipeId, _displayDescr),
     };
 

@@ -43,7 +43,7 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         // The lists are independent of the article, so all three loads run at once.
         await Task.WhenAll(LoadGroups(), LoadTaxMap(), LoadArticleAsync());
         Prefill();
-        _tab = 0;
+        _tab = TabDetails;
         _recommendedPrice = Article?.article_recommended_price;
         _isActive = Article?.article_is_active ?? true;
         _imageId = Article?.article_image_id;
