@@ -126,7 +126,7 @@ public static class ArticleInlineEdit
             return new Result(Changed: false, Error: "Type a price, e.g. 45.00.");
 
         // Rounded to cents before comparing, so typing 45.004 over a stored 45.00 is no change.
-        var value = Math.Round((decimal)money, 2);
+        var value = Math.Round(money, 2);
         if (price?.brutto is { } was && Math.Round(was, 2) == value)
             return new Result(Changed: false);
         return new Result(Changed: true, Price: value);

@@ -58,5 +58,5 @@ public partial class OutPaymentDialog : ComponentBase
         await Dialog.ShowAsync<ReceiptDialog>("Receipt", parameters, options);
     }
 
-    private static string FmtUnix(ulong u) => VenueTime.Fmt((ulong?)u, "g", "—");
+    private static string FmtUnix(ulong u) => VenueTime.Fmt(u, "g", "—");
 }

@@ -61,7 +61,7 @@ public class RecentEodsPanel : DashboardPanelBase
     /// <summary>
     /// A dash is shown when VenueTime.Fmt cannot produce a value.
     /// </summary>
-    static string FormatUnix(ulong s) => VenueTime.Fmt((ulong?)s, "g", "—");
+    static string FormatUnix(ulong s) => VenueTime.Fmt(s, "g", "—");
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
