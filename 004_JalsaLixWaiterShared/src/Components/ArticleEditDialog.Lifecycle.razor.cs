@@ -43,7 +43,7 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         // The lists are independent of the article, so all three loads run at once.
         await Task.WhenAll(LoadGroups(), LoadTaxMap(), LoadArticleAsync());
         Prefill();
-        _tab = 0;
+        _tab = TabDetails;
         _recommendedPrice = Article?.article_recommended_price;
         _isActive = Article?.article_is_active ?? true;
         _imageId = Article?.article_image_id;
@@ -66,7 +66,7 @@ public partial class ArticleEditDialog : ComponentBase, IAsyncDisposable, IHardw
         _loadingLists = false;
         // Matching runs only now that the lists have loaded, so printer links are checked against
         // the catalogue as it stands at the end of setup rather than before it arrived.
-        OnDevoicesChanged();
+        OnDevicesChanged();
         // The baseline is taken last, after group defaults, modifiers, composite and prices are
         // seeded, so the values loading puts on the form never count as a change.
         _baseline = Snapshot();
