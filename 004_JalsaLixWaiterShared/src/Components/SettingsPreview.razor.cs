@@ -423,10 +423,10 @@ public class SettingsPreview : ComponentBase
         if (groupby) lines.Add(("-- Hot Drinks --", "", true, false));
         // When consolidated, the two identical cappuccinos print as one line with quantity 2.
         // Otherwise they print as two lines with quantity 1.
-        if (consolidate) Lfd(2, "Cappuccino", 32m, "Oat milk"); // two rung up separately, sent as one
-        else { Lfd(1, "Cappuccino", 32m, "Oat milk"); Lfd(1, "Cappuccino", 32m, "Oat milk"); }
+        if (consolidate) AddItem(2, "Cappuccino", 32m, "Oat milk"); // two rung up separately, sent as one
+        else { AddItem(1, "Cappuccino", 32m, "Oat milk"); AddItem(1, "Cappuccino", 32m, "Oat milk"); }
         if (groupby) lines.Add(("-- Breakfast --", "", true, false));
-        Lfd(1, "Eggs Benedict", 89.90m, "Salt");
+        AddItem(1, "Eggs Benedict", 89.90m, "Salt");
 
         var total = consolidate ? 153.90m : 153.90m; // a figure for the slip, not new data
 
@@ -488,7 +488,7 @@ public class SettingsPreview : ComponentBase
         builder.CloseElement();
         builder.CloseElement();
 
-        void Lfd(int q, string name, decimal each, string? mod = null)
+        void AddItem(int q, string name, decimal each, string? mod = null)
         {
             // The line amount is quantity times unit price, for example 2 × 32 = 64.00. Kitchen
             // slips print no amounts.
