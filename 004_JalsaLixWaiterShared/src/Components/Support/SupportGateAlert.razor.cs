@@ -36,11 +36,11 @@ public class SupportGateAlert : ComponentBase
                 __builder.OpenComponent<MudBlazor.MudAlert>(0);
                 // Severity follows how actionable the state is. LocalMode and SignIn use Info,
                 // NotOpen and NotAvailable use Normal, and only Unreachable uses Warning.
-                __builder.AddComponentParameter(1, "Severity", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>((MudBlazor.Severity)MudBlazor.Severity.Info));
-                __builder.AddComponentParameter(2, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>((MudBlazor.Variant)MudBlazor.Variant.Outlined));
+                __builder.AddComponentParameter(1, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>(MudBlazor.Severity.Info));
+                __builder.AddComponentParameter(2, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined));
                 // Every branch shares the "support-gate" class, so the alerts can be styled as a
                 // single family whichever state applies.
-                __builder.AddComponentParameter(3, "Class", (object)"support-gate");
+                __builder.AddComponentParameter(3, "Class", "support-gate");
                 __builder.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
                 {
                     __builder2.AddContent(5, "Get help works in the cloud app, not on the venue network - open help.example.");
@@ -49,14 +49,14 @@ public class SupportGateAlert : ComponentBase
                 break;
             case Services.SupportGateKind.SignIn:
                 __builder.OpenComponent<MudBlazor.MudAlert>(6);
-                __builder.AddComponentParameter(7, "Severity", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>((MudBlazor.Severity)MudBlazor.Severity.Info));
-                __builder.AddComponentParameter(8, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>((MudBlazor.Variant)MudBlazor.Variant.Outlined));
-                __builder.AddComponentParameter(9, "Class", (object)"support-gate");
+                __builder.AddComponentParameter(7, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>(MudBlazor.Severity.Info));
+                __builder.AddComponentParameter(8, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined));
+                __builder.AddComponentParameter(9, "Class", "support-gate");
                 __builder.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
                 {
                     __builder2.OpenElement(11, "div");
                     __builder2.AddAttribute(12, "class", "d-flex align-center flex-wrap");
-                    __builder2.AddAttribute(13, "style", (string?)"gap:8px;");
+                    __builder2.AddAttribute(13, "style", "gap:8px;");
                     __builder2.OpenElement(14, "span");
                     __builder2.AddAttribute(15, "class", "flex-grow-1");
                     __builder2.AddContent(16, "Sign in with your JalsaLix account to ask for help.");
@@ -65,12 +65,12 @@ public class SupportGateAlert : ComponentBase
                     // with the markup layout; the flex gap does the actual spacing.
                     __builder2.AddMarkupContent(17, "\r\n                ");
                     __builder2.OpenComponent<MudBlazor.MudButton>(18);
-                    __builder2.AddComponentParameter(19, "Size", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Size>((MudBlazor.Size)MudBlazor.Size.Small));
-                    __builder2.AddComponentParameter(20, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>((MudBlazor.Variant)MudBlazor.Variant.Filled));
-                    __builder2.AddComponentParameter(21, "Color", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>((MudBlazor.Color)MudBlazor.Color.Primary));
+                    __builder2.AddComponentParameter(19, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Size>(MudBlazor.Size.Small));
+                    __builder2.AddComponentParameter(20, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled));
+                    __builder2.AddComponentParameter(21, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Primary));
                     // The sign-in link carries Back so that the user returns to the calling screen
                     // after signing in; it defaults to "support".
-                    __builder2.AddComponentParameter(22, "Href", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string?>(Services.SupportRequests.SignInPath(Back)));
+                    __builder2.AddComponentParameter(22, "Href", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string?>(Services.SupportRequests.SignInPath(Back)));
                     __builder2.AddAttribute(23, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) =>
                     {
                         __builder3.AddContent(24, "Sign in");
@@ -84,9 +84,9 @@ public class SupportGateAlert : ComponentBase
             // alternative. Keep the two wordings distinct when editing either one.
             case Services.SupportGateKind.NotOpen:
                 __builder.OpenComponent<MudBlazor.MudAlert>(25);
-                __builder.AddComponentParameter(26, "Severity", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>((MudBlazor.Severity)MudBlazor.Severity.Normal));
-                __builder.AddComponentParameter(27, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>((MudBlazor.Variant)MudBlazor.Variant.Outlined));
-                __builder.AddComponentParameter(28, "Class", (object)"support-gate");
+                __builder.AddComponentParameter(26, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>(MudBlazor.Severity.Normal));
+                __builder.AddComponentParameter(27, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined));
+                __builder.AddComponentParameter(28, "Class", "support-gate");
                 __builder.AddAttribute(29, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
                 {
                     __builder2.AddContent(30, "Get help isn't open yet.");
@@ -96,9 +96,9 @@ public class SupportGateAlert : ComponentBase
                 break;
             case Services.SupportGateKind.NotAvailable:
                 __builder.OpenComponent<MudBlazor.MudAlert>(32);
-                __builder.AddComponentParameter(33, "Severity", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>((MudBlazor.Severity)MudBlazor.Severity.Normal));
-                __builder.AddComponentParameter(34, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>((MudBlazor.Variant)MudBlazor.Variant.Outlined));
-                __builder.AddComponentParameter(35, "Class", (object)"support-gate");
+                __builder.AddComponentParameter(33, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>(MudBlazor.Severity.Normal));
+                __builder.AddComponentParameter(34, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined));
+                __builder.AddComponentParameter(35, "Class", "support-gate");
                 __builder.AddAttribute(36, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
                 {
                     __builder2.AddContent(37, "Get help isn't available yet.");
@@ -107,26 +107,26 @@ public class SupportGateAlert : ComponentBase
                 break;
             case Services.SupportGateKind.Unreachable:
                 __builder.OpenComponent<MudBlazor.MudAlert>(38);
-                __builder.AddComponentParameter(39, "Severity", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>((MudBlazor.Severity)MudBlazor.Severity.Warning));
-                __builder.AddComponentParameter(40, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>((MudBlazor.Variant)MudBlazor.Variant.Outlined));
-                __builder.AddComponentParameter(41, "Class", (object)"support-gate");
+                __builder.AddComponentParameter(39, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Severity>(MudBlazor.Severity.Warning));
+                __builder.AddComponentParameter(40, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined));
+                __builder.AddComponentParameter(41, "Class", "support-gate");
                 __builder.AddAttribute(42, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
                 {
                     __builder2.OpenElement(43, "div");
                     __builder2.AddAttribute(44, "class", "d-flex align-center flex-wrap");
-                    __builder2.AddAttribute(45, "style", (string?)"gap:8px;");
+                    __builder2.AddAttribute(45, "style", "gap:8px;");
                     __builder2.OpenElement(46, "span");
                     __builder2.AddAttribute(47, "class", "flex-grow-1");
                     __builder2.AddContent(48, "Couldn't reach the Directory - check the connection and try again.");
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(49, "\r\n                ");
                     __builder2.OpenComponent<MudBlazor.MudButton>(50);
-                    __builder2.AddComponentParameter(51, "Size", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Size>((MudBlazor.Size)MudBlazor.Size.Small));
-                    __builder2.AddComponentParameter(52, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>((MudBlazor.Variant)MudBlazor.Variant.Outlined));
+                    __builder2.AddComponentParameter(51, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Size>(MudBlazor.Size.Small));
+                    __builder2.AddComponentParameter(52, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined));
                     // OnRetry is only wired here, because Unreachable is the one state where
                     // trying again can change the outcome. If the host left OnRetry unset, the
                     // button still shows, but a click does nothing.
-                    __builder2.AddComponentParameter(53, "OnClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object?)this, OnRetry)));
+                    __builder2.AddComponentParameter(53, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnRetry)));
                     __builder2.AddAttribute(54, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) =>
                     {
                         __builder3.AddContent(55, "Try again");
