@@ -162,7 +162,7 @@ public class SessionAuditDialog : ComponentBase
         {
             // The noun is built in two parts for the plural, e.g. 1 → "1 entry", 250 → "250
             // entries".
-            b.AddContent(31, (object)result.TotalCount);
+            b.AddContent(31, result.TotalCount);
             b.AddContent(32, " entr");
             b.AddContent(33, result.TotalCount == 1 ? "y" : "ies");
         }));
@@ -216,7 +216,7 @@ public class SessionAuditDialog : ComponentBase
             builder.CloseElement();
 
             builder.OpenElement(56, "td");
-            builder.AddContent(57, (object?)row.pos);
+            builder.AddContent(57, row.pos);
             builder.CloseElement();
 
             builder.OpenElement(59, "td");
@@ -228,7 +228,7 @@ public class SessionAuditDialog : ComponentBase
             builder.CloseElement();
 
             builder.OpenElement(65, "td");
-            builder.AddContent(66, (object?)row.eod_nr);
+            builder.AddContent(66, row.eod_nr);
             builder.CloseElement();
 
             builder.OpenElement(68, "td");
