@@ -330,8 +330,8 @@ public class SupportPhotoViewer : ComponentBase, IAsyncDisposable
         // Explicit pixel size applies only at actual size with known dimensions. At fit size the
         // style attribute is left out (null).
         builder.AddAttribute(58, "style", _actual && sized ? $"width:{photo.Width}px;height:{photo.Height}px" : null);
-        builder.AddAttribute(59, "data-w", (object?)(sized ? photo.Width : null));
-        builder.AddAttribute(60, "data-h", (object?)(sized ? photo.Height : null));
+        builder.AddAttribute(59, "data-w", sized ? photo.Width : null);
+        builder.AddAttribute(60, "data-h", sized ? photo.Height : null);
         builder.AddAttribute(61, "data-try", _imgTry);
         builder.AddAttribute(62, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleSize));
         builder.AddAttribute(63, "onerror", EventCallback.Factory.Create<ErrorEventArgs>(this, FailedAsync));
