@@ -48,14 +48,14 @@ public static class DevicePairing
         // a Windows Any code: a Tablet answer becomes a Tablet, everything else is kept.
         if (string.Equals(kind, KindAny, StringComparison.OrdinalIgnoreCase)
             && string.Equals(platform, PlatformWindows, StringComparison.OrdinalIgnoreCase))
-            return crType == 30 ? Route.Tablet : Route.Keep;
+            return crType == TabletHost.TabletCrType ? Route.Tablet : Route.Keep;
 
         // An Any code elsewhere: types 10 and 0 are kept, 30 becomes a Tablet, the rest is released.
         if (string.Equals(kind, KindAny, StringComparison.OrdinalIgnoreCase))
-            return crType switch { 10 or 0 => Route.Keep, 30 => Route.Tablet, _ => Route.Release };
+            return crType switch { 10 or 0 => Route.Keep, TabletHost.TabletCrType => Route.Tablet, _ => Route.Release };
 
         // Any other kind only accepts a Tablet answer.
-        return crType == 30 ? Route.Tablet : Route.Release;
+        return crType == TabletHost.TabletCrType ? Route.Tablet : Route.Release;
     }
 
     /// <summary>The words for a code spent on the wrong screen. <paramref name="released"/> is whether

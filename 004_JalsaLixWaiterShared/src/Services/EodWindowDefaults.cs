@@ -12,7 +12,7 @@ public static class EodWindowDefaults
             var stateResult = await api.GetEodStateAsync();
             var state = stateResult.Success ? stateResult.Value : null;
             if (state is null || !state.has_open_eod || state.eod_started is null) return null;
-            var local = VenueTime.FromUtc(DateTime.UnixEpoch.AddSeconds((double)state.eod_started.Value));
+            var local = VenueTime.FromUtc(DateTime.UnixEpoch.AddSeconds(state.eod_started.Value));
             return (local.Date, new TimeSpan(local.Hour, local.Minute, 0));
         }
         catch

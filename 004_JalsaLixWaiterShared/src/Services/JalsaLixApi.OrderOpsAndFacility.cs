@@ -49,7 +49,7 @@ public partial class JalsaLixApi
         if (tapRemote) req.RequestRemoteAuth = true;
         var res = await SendOrderOpRequestAsync(req, ct);
 
-        var _override_prompt = allowOverridePrompt ? ManagerPinPrompt : null;
+        var overridePrompt = allowOverridePrompt ? ManagerPinPrompt : null;
         var shown = false;
         var lowAnswers = 0;
         // A tapped PIN refused for PERMISSION counts toward the three-answer limit, same as a PIN
@@ -65,11 +65,11 @@ public partial class JalsaLixApi
             // Keep prompting only on OVERRIDE_DENIED, or on PERMISSION when no initial override
             // was typed and fewer than three such answers came back; transport failures and
             // successes exit.
-            if (_override_prompt is null || !res.Success
+            if (overridePrompt is null || !res.Success
                 || res.Value is not { } cur || !cur.IsError
                 || (cur.Code != "OVERRIDE_DENIED"
                     && !(cur.Code == "PERMISSION" && !hadInitialOverride && lowAnswers < 3))) break;
-            var decision = await _override_prompt(cur.Message);
+            var decision = await overridePrompt(cur.Message);
             if (decision is null) break; // cancelled — keep the verdict
             if (decision.RequestRemote)
             {

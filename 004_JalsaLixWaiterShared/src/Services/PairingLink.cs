@@ -104,7 +104,7 @@ namespace JalsaLix.Waiter.Shared.Services
             // 0 = the link carries no expiry.
             if (expiresUnix < 0 || expiresUnix > MaxExpiresUnix) expiresUnix = 0;
 
-            var port = apiPort > 0 && apiPort != 3928 && apiPort <= 65535 ? $":{apiPort}" : null;
+            var port = apiPort > 0 && apiPort != TillServiceAddress.DefaultPort && apiPort <= 65535 ? $":{apiPort}" : null;
             var lans = (lanIps ?? Array.Empty<string>())
                 .Select(ip => ip?.Trim() + port)
                 .Where(IsLanEntry)

@@ -18,7 +18,7 @@ public sealed record PairingRoute(
         get
         {
             return System.Uri.TryCreate(At, System.UriKind.Absolute, out var u)
-                ? u.IsDefaultPort || u.Port == 3928 ? u.Host : $"{u.Host}:{u.Port}"
+                ? u.IsDefaultPort || u.Port == TillServiceAddress.DefaultPort ? u.Host : $"{u.Host}:{u.Port}"
                 : At;
         }
     }

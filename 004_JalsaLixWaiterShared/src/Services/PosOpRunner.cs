@@ -348,7 +348,7 @@ public sealed class PosOpRunner
 
         // 499 is the status the send loop gives a cancel by the caller. It is kept apart from no
         // answer because no reconcile is run.
-        if (result.HttpStatus == 499)
+        if (result.HttpStatus == PosSendPolicy.CancelledStatus)
         {
             // The operator cancelled the wait: the POS may still have done the thing.
             p.Unknown = true;
@@ -513,7 +513,7 @@ public sealed class PosOpRunner
                 p.OpId) { EntryAge = age };
         }
 
-        if (result.HttpStatus == 499)
+        if (result.HttpStatus == PosSendPolicy.CancelledStatus)
         {
             // The operator cancelled the wait: the POS may still have done the thing.
             p.Unknown = true;
@@ -585,7 +585,7 @@ public sealed class PosOpRunner
                 p.OpId) { EntryAge = TimeSpan.FromMilliseconds(Math.Max(0, NowMs() - p.CreatedMs)) };
         }
 
-        if (result.HttpStatus == 499)
+        if (result.HttpStatus == PosSendPolicy.CancelledStatus)
         {
             // The operator cancelled the wait: the POS may still have done the thing.
             p.Unknown = true;
@@ -673,7 +673,7 @@ public sealed class PosOpRunner
             }
             catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
-                result = ApiResult<T>.Fail("Cancelled.", 499);
+                result = ApiResult<T>.Fail("Cancelled.", PosSendPolicy.CancelledStatus);
             }
             catch (Exception ex)
             {

@@ -66,7 +66,7 @@ public static class PosTypedCodes
         // CC is tested before C so that "CC12" is a lookup, not customer 12. In the lookup, Number
         // is set only when the text after CC is a whole integer.
         if (t.Length >= 2 && t[0] is 'C' or 'c' && t[1] is 'C' or 'c')
-            return new Code(Kind.CustomerLookup, t[2..], Number: int.TryParse(t[2..], out var qq) ? qq : null);
+            return new Code(Kind.CustomerLookup, t[2..], Number: int.TryParse(t[2..], out var nr) ? nr : null);
         // Digits allows no sign or space, so "C-5" and "C 5" fall through as Text.
         if (t.Length >= 2 && t[0] is 'C' or 'c' && Digits.IsMatch(t[1..]) && int.TryParse(t[1..], out var cn))
             return new Code(Kind.Customer, t[1..], cn);

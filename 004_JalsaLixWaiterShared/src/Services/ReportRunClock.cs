@@ -12,12 +12,12 @@ namespace JalsaLix.Waiter.Shared.Services
     {
         private readonly Stopwatch _watch = new Stopwatch();
         private bool _ran;
-        private int? _shared;
+        private int? _restored;
 
-        public void Begin()                     { _shared = null; _ran = true; _watch.Restart(); }
+        public void Begin()                     { _restored = null; _ran = true; _watch.Restart(); }
         public void Resume()                    => _watch.Start();
         public void End()                       => _watch.Stop();
-        public void Restore(int? tookMs)        { _watch.Reset(); _ran = false; _shared = tookMs; }
+        public void Restore(int? tookMs)        { _watch.Reset(); _ran = false; _restored = tookMs; }
 
         public int? TookMs
         {
@@ -25,7 +25,7 @@ namespace JalsaLix.Waiter.Shared.Services
             {
                 // A restored value wins over the stopwatch, even after Resume(), because only
                 // Begin() or Restore() clears it.
-                if (_shared is int fixedMs) return fixedMs;
+                if (_restored is int fixedMs) return fixedMs;
                 // Before any Begin(), or after Restore(null), the result is null, not zero.
                 if (!_ran) return null;
                 // ElapsedMilliseconds is a long, so it is clamped before the cast. Past

@@ -91,7 +91,7 @@ public sealed class TabletReconnect
     {
         var now = _clock.GetUtcNow();
         if (manual)
-            return _lastSearch is not { } manual_ || now - manual_ >= ManualSearchGap;
+            return _lastSearch is not { } lastSearch || now - lastSearch >= ManualSearchGap;
 
         // With MissesBeforeSearch = 2, one missed ping never triggers a broadcast.
         if (_misses < MissesBeforeSearch) return false;
