@@ -56,7 +56,7 @@ public static class PosFnRules
                 return c.SignedIn && BackOfficeFnRoutes.ByFnnr.TryGetValue(fn, out var l) && c.Can(l.Cap);
             case PosFnGroup.SignedInOrKitchen:
             // Control modes 20 and 30 keep these FNs live even while signed out.
-            default: return c.SignedIn || c.CtrlMode is 20 or 30;
+            default: return c.SignedIn || c.CtrlMode is PosCtrlMode.KDS or PosCtrlMode.ODS;
         }
     }
 

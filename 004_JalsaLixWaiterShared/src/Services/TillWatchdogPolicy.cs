@@ -69,9 +69,9 @@ public sealed class TillWatchdogPolicy
     
     public static TillWatchdogPolicy.Ended OnExit(int exitCode) => exitCode switch
     {
-        0 or 3 => Ended.Stop,
-        4      => Ended.WaitThenRestart,
-        _      => Ended.Restart,
+        TillExitCodes.Ok or TillExitCodes.NoRestart => Ended.Stop,
+        TillExitCodes.StillRunning                  => Ended.WaitThenRestart,
+        _                                           => Ended.Restart,
     };
 
     /// <summary>
@@ -142,11 +142,9 @@ public sealed class TillWatchdogPolicy
         // Doubles per extra start: 0 over gives 60s, 1 gives 120s, 2 gives 240s, 3 or more is
         // capped at 300s. The exponent is capped at 10 so the power stays small whatever the
         // count.
-        var wait = TimeSpan.FromSeconds(Math.Min(
+        return TimeSpan.FromSeconds(Math.Min(
             FirstBackoff.TotalSeconds * Math.Pow(2, Math.Min(overLimit, 10)),
             MaxBackoff.TotalSeconds));
-
-        return wait;
     }
 
     /// <summary>
