@@ -112,9 +112,9 @@ public class DirectorySession
     /// </summary>
     public event Action<string?>? AccountChanged;
 
-    /// <summary>Forget the directory sign in. <paramref name="pressed"/> decides whether
+    /// <summary>Forget the directory sign in. <paramref name="notify"/> decides whether
     /// <see cref="AccountChanged"/> is raised when an account was signed in.</summary>
-    public void Clear(bool pressed = true)
+    public void Clear(bool notify = true)
     {
         EnsureRestored();
         var was = !string.IsNullOrEmpty(_userName);
@@ -126,8 +126,8 @@ public class DirectorySession
         // Raised even when nobody was signed in, so any call in flight is treated as stale.
         Generation++;
         _storage.SetSessionString(Key, null);
-        // pressed false forgets the account quietly, without telling listeners.
-        if (was && pressed) AccountChanged?.Invoke(null);
+        // notify false forgets the account quietly, without telling listeners.
+        if (was && notify) AccountChanged?.Invoke(null);
     }
 
     /// <summary>Remember a completed directory sign in, with the service session to put back

@@ -188,9 +188,9 @@ public static class ReportCatalog
     {
         // Keywords registered for the route are appended after the catalog's own words; a route
         // with none keeps just its words, which may be empty.
-        var spoken = !BackOfficeFnRoutes.SearchKeywords.TryGetValue(page.Route, out var keywords)
+        var allWords = !BackOfficeFnRoutes.SearchKeywords.TryGetValue(page.Route, out var keywords)
             ? words
             : words + " " + keywords;
-        return new Entry(page.Title, page.Icon, hint, spoken, PageButton(page));
+        return new Entry(page.Title, page.Icon, hint, allWords, PageButton(page));
     }
 }
