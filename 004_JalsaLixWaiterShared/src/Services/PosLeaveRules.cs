@@ -23,7 +23,7 @@ public static class PosLeaveRules
         if (outcome is PosOpOutcome.NoOp or PosOpOutcome.Replayed) return false;
         // Only status 0 or a missing status (including a null snapshot) counts as still pending;
         // any other status returns false.
-        if (code == "RECEIPT_NOT_PENDING" || after?.order_status is not (0 or null)) return false;
+        if (code == "RECEIPT_NOT_PENDING" || after?.order_status is not (OrderStatus_Api.Open or null)) return false;
         // Non-moved outcomes always fall through. Moved falls through unless the items are known
         // and all sent or voided, so a null order or item list counts as owed.
         return outcome is not PosOpOutcome.Moved || after?.order_items?.Any(i => !i.item_is_voided && !i.item_is_sent) != false;

@@ -56,7 +56,7 @@ public static class PosSeats
         // The desk branch keeps only open legs (status 0) of the same desk. It orders them by the
         // seat in the desk tag, then by creation time.
         if (order.order_desk_id is { } desk && desk != Guid.Empty)
-            return list.Where(o => o.order_desk_id == desk && o.order_status == 0
+            return list.Where(o => o.order_desk_id == desk && o.order_status == OrderStatus_Api.Open
                                    && (o.order_can_open != false || o.order_id == order.order_id))
                        .OrderBy(o => SeatOf(o.order_desk)).ThenBy(o => o.order_created).ToList()
                        is var byDesk && byDesk.All(o => o.order_id != order.order_id)
@@ -68,7 +68,7 @@ public static class PosSeats
         legs[order.order_id] = order.order_guest_nr;
         // Legs flagged as not openable drop out, except this leg, which stays so the user always
         // has their own cheque in the list.
-        var checks = list.Where(o => legs.ContainsKey(o.order_id) && o.order_status == 0
+        var checks = list.Where(o => legs.ContainsKey(o.order_id) && o.order_status == OrderStatus_Api.Open
                                      && (o.order_can_open != false || o.order_id == order.order_id))
                          .OrderBy(o => legs[o.order_id]).ToList();
         if (checks.All(o => o.order_id != order.order_id))
