@@ -19,24 +19,24 @@ public static class DrawerPosFunctions
         // handler from this class.
         if (till.IsTill)
         {
-            fn.On(1102, _ => Show<PosDrawerAssignDialog>(t, "Assign Cash Drawer",
+            fn.On(PosFn.CashDrawer_Assign, _ => Show<PosDrawerAssignDialog>(t, "Assign Cash Drawer",
                 new DialogParameters<PosDrawerAssignDialog>()));
         }
         // Cashup and check-out open the same dialog and differ only in CountMode: true for cashup,
         // false for check-out.
-        fn.On(1111, _ => Show<PosDrawerCashupDialog>(t, "Cashup Drawer",
+        fn.On(PosFn.CashDrawer_Cashup, _ => Show<PosDrawerCashupDialog>(t, "Cashup Drawer",
             new DialogParameters<PosDrawerCashupDialog> { { x => x.CountMode, true } }));
-        fn.On(1112, _ => Show<PosDrawerCashupDialog>(t, "Check Out Drawer",
+        fn.On(PosFn.CashDrawer_Checkout, _ => Show<PosDrawerCashupDialog>(t, "Check Out Drawer",
             new DialogParameters<PosDrawerCashupDialog> { { x => x.CountMode, false } }));
         // Arg1 selects the log type, so " Paid In " becomes 10 and "7" becomes null, which shows
         // all types.
-        fn.On(649, c => Show<PosCashupLogsDialog>(t, "Paid In/Out Reprint",
+        fn.On(PosFn.PaidInOut_Reprint, c => Show<PosCashupLogsDialog>(t, "Paid In/Out Reprint",
             new DialogParameters<PosCashupLogsDialog>
             {
                 { x => x.Context, "reprint" },
                 { x => x.LogType, ParseLogType(c.Arg1) },
             }));
-        fn.On(1120, _ => Show<PosDrawerHistoryDialog>(t, "Drawer History",
+        fn.On(PosFn.CashDrawer_History, _ => Show<PosDrawerHistoryDialog>(t, "Drawer History",
             new DialogParameters<PosDrawerHistoryDialog>()));
     }
 
