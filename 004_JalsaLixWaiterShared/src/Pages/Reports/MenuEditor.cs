@@ -157,9 +157,8 @@ public class MenuEditor : ComponentBase
         b.OpenElement(0, "div");
         b.AddAttribute(1, "class", "d-flex flex-wrap mb-2");
         b.AddAttribute(2, "style", "gap:6px;");
-        foreach (var k in Tabs)
+        foreach (var tab in Tabs)
         {
-            var tab = k;
             b.OpenComponent<MudButton>(3);
             b.SetKey(tab.category_id);
             b.AddComponentParameter(4, "Variant", tab == cat ? Variant.Filled : Variant.Outlined);
@@ -255,9 +254,8 @@ public class MenuEditor : ComponentBase
                 b.CloseElement();
             }
         var fontDefault = _defaults?.menuitem_font_size;
-        foreach (var btn in onPage)
+        foreach (var button in onPage)
         {
-            var button = btn;
             var back = MenuGridShared.CssColor(button.button_backcolor) ?? "var(--mud-palette-primary)";
             var fore = MenuGridShared.CssColor(button.button_fontcolor)
                        ?? (button.button_backcolor is { } argb && MenuGridShared.ContrastText(argb) is var c && c != "inherit" ? c : "#fff");
@@ -439,9 +437,8 @@ public class MenuEditor : ComponentBase
             p.OpenElement(10, "div");
             p.AddAttribute(11, "class", "d-flex flex-wrap my-2");
             p.AddAttribute(12, "style", "gap:4px; max-height:260px; overflow:auto;");
-            foreach (var fb in screen.Buttons)
+            foreach (var f in screen.Buttons)
             {
-                var f = fb;
                 p.OpenElement(13, "button");
                 p.SetKey(f);
                 p.AddAttribute(14, "type", "button");

@@ -155,9 +155,8 @@ public class ModifierTemplateEditor : ComponentBase
         Button(this, b, 11, "Add step", Icons.Material.Filled.Add, AddStepAsync, Variant.Outlined);
         b.CloseElement();
 
-        foreach (var s in t.modifier_template_steps)
+        foreach (var step in t.modifier_template_steps)
         {
-            var step = s;
             b.OpenComponent<MudPaper>(12);
             b.SetKey(step);
             b.AddComponentParameter(13, "Class", "pa-3 mb-3 modifier-step");
@@ -196,9 +195,8 @@ public class ModifierTemplateEditor : ComponentBase
         // The step's grid as the till shows it, each button as the line it prints.
         p.OpenElement(16, "div");
         p.AddAttribute(17, "style", $"display:grid; grid-template-columns:repeat({Math.Max(1, step.step_columns)}, minmax(0, 1fr)); grid-auto-rows:48px; gap:4px;");
-        foreach (var mb in buttons.OrderBy(x => x.button_posy).ThenBy(x => x.button_posx))
+        foreach (var button in buttons.OrderBy(x => x.button_posy).ThenBy(x => x.button_posx))
         {
-            var button = mb;
             var price = button.button_brutto ?? button.button_resolved_brutto;
             p.OpenElement(18, "div");
             p.SetKey(button);
