@@ -36,7 +36,7 @@ public partial class EodList
             ? Math.Max(1, (int)Math.Ceiling(_result.TotalCount / (double)_result.PageSize))
             : 1;
 
-    static string FmtUnix(ulong u) => VenueTime.Fmt((ulong?)u, "g", "—");
+    static string FmtUnix(ulong u) => VenueTime.Fmt(u, "g", "—");
     /// <summary>
     /// A null end time means the EOD is still open.
     /// </summary>

@@ -332,7 +332,7 @@ public class ModifierTemplates : ComponentBase
         EntityColumn<ModifierTemplate_Api>.Custom("name", "Name",
             t => __builder2 => { __builder2.AddContent(171, string.IsNullOrWhiteSpace(t.modifier_template_name) ? "—" : t.modifier_template_name); }, sortField: "modifier_template_name", hideable: false),
 
-        EntityColumn<ModifierTemplate_Api>.Int("steps", "Steps", t => (int?)t.modifier_template_step_count, defaultVisible: true),
+        EntityColumn<ModifierTemplate_Api>.Int("steps", "Steps", t => t.modifier_template_step_count, defaultVisible: true),
         EntityColumn<ModifierTemplate_Api>.Custom("stepnames", "Step names",
             t => __builder2 => { __builder2.OpenElement(172, "span"); __builder2.AddAttribute(173, "class", "eg-lines"); __builder2.AddContent(174, t.modifier_template_steps_display); __builder2.CloseElement(); },
             null, null, false, false, true, true, true, true),

@@ -36,9 +36,9 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
         /// with no route always shows, and an entry with a route shows only if the session has its
         /// capability.
         /// </summary>
-        private bool Visible((HubEntry Item1, SettingsTile Item2) x) => x.Item2 != null
-            ? BackOfficeCaps.Can(Session, x.Item2.Cap)
-            : x.Item1.Route == null || BackOfficeCaps.Can(Session, x.Item1.Cap);
+        private bool Visible((HubEntry Look, SettingsTile Tile) x) => x.Tile != null
+            ? BackOfficeCaps.Can(Session, x.Tile.Cap)
+            : x.Look.Route == null || BackOfficeCaps.Can(Session, x.Look.Cap);
 
         /// <summary>
         /// Status is matched through the settings group that the route belongs to. A route with no
