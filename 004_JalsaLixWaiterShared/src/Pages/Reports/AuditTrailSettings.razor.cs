@@ -141,12 +141,11 @@ public class AuditTrailSettings : ComponentBase
     {
         // An empty list renders no checkboxes, but users with write rights still get the Save
         // button.
-        foreach (var entry in _items)
+        foreach (var item in _items)
         {
             // Each checkbox's ValueChanged callback captures this item and writes into it
             // directly, so ticking a box edits _items in place and Save sends exactly what is on
             // screen.
-            var item = entry;
             list.OpenComponent<MudCheckBox<bool>>(44);
             list.AddComponentParameter(45, "Value", item.audit_enabled);
             list.AddComponentParameter(46, "Label", item.audit_label);

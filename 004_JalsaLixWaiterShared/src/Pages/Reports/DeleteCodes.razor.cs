@@ -351,10 +351,10 @@ namespace JalsaLix.Waiter.Shared.Pages.Reports
         private void RebuildRowIndex()
         {
             _rowIndex.Clear();
-            var code = _result?.Items;
-            if (code is null) return;
+            var codes = _result?.Items;
+            if (codes is null) return;
             // If an id appeared twice, its last position would win.
-            for (int i = 0; i < code.Count; i++) _rowIndex[code[i].deletecode_id] = i;
+            for (int i = 0; i < codes.Count; i++) _rowIndex[codes[i].deletecode_id] = i;
         }
 
         // Rebuilds the columns that are actually rendered — every column that's

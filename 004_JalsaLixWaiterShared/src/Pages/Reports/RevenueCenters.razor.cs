@@ -502,10 +502,10 @@ public class RevenueCenters : ComponentBase
         // "Delete" (true) goes on to the API call.
         if (confirmed != true) return;
 
-        var r2 = await Api.DeleteRevenueCenterAsync(r.revcenter_id);
+        var res = await Api.DeleteRevenueCenterAsync(r.revcenter_id);
         // A delete counts only when the call itself succeeded and the returned body is present and
         // not flagged as an error. A null Value is treated as a failure.
-        if (r2.Success && r2.Value is { IsError: false })
+        if (res.Success && res.Value is { IsError: false })
         {
             Snackbar.Add("Revenue center deleted.", Severity.Success);
             if (_result is { PageIndex: > 0, Items: { Count: 1 } })
@@ -517,7 +517,7 @@ public class RevenueCenters : ComponentBase
         {
             // Message order is the server's own message from the body, then the transport error,
             // then a fixed fallback.
-            Snackbar.Add(r2.Value?.Message ?? r2.Error ?? "Couldn't delete the revenue center.", Severity.Error);
+            Snackbar.Add(res.Value?.Message ?? res.Error ?? "Couldn't delete the revenue center.", Severity.Error);
         }
     }
 }
