@@ -101,7 +101,7 @@ public partial class JalsaLixApi
         DateTime to,
         bool returnTimes = false,
         bool sameDayAsDates = false,
-        ReportJobOptions? Job = null,
+        ReportJobOptions? job = null,
         CancellationToken ct = default)
         => RunReportAsync("GetCustomReport", new CustomReportRequest
         {
@@ -123,7 +123,7 @@ public partial class JalsaLixApi
                     }
                 }
             }
-        }, Job, returnTimes, ct);
+        }, job, returnTimes, ct);
 
     /// <summary>
     /// A report by name (or by id, for a report a venue set up) over one or more spans of venue

@@ -148,9 +148,9 @@ public class SalesSummaryRange : ComponentBase
             if (_run is { } storedRun)
                 result = await Api.GetEodRangeReportAsync("Sales Summary", 20, storedRun.Oldest, storedRun.Newest, default, null, 0, true, null, null, job);
             else if (_times.Any)
-                result = await Api.GetSalesSummaryRangeAsync(_times.Start(_from!.Value), _times.End(_to!.Value), returnTimes: true, sameDayAsDates: true, Job: job);
+                result = await Api.GetSalesSummaryRangeAsync(_times.Start(_from!.Value), _times.End(_to!.Value), returnTimes: true, sameDayAsDates: true, job: job);
             else
-                result = await Api.GetSalesSummaryRangeAsync(_from!.Value, _to!.Value, returnTimes: true, sameDayAsDates: false, Job: job);
+                result = await Api.GetSalesSummaryRangeAsync(_from!.Value, _to!.Value, returnTimes: true, sameDayAsDates: false, job: job);
             // This is stamped before Accept, so GeneratedAt in a snapshot reflects when the answer
             // arrived, even if it was an error.
             _answeredUtc = DateTime.UtcNow;
