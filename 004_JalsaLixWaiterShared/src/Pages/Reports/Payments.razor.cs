@@ -42,9 +42,8 @@ public class Payments : ComponentBase
 
 	private bool _includeInactive = true;
 
-	// Filters that produced the rows in _result, which can differ from the unsearched inputs above.
-	private string? _loadedSearch;
-	private bool _loadedIncludeInactive;
+	// True when the loaded list was filtered by search text or the active-only choice.
+	private bool _loadedFiltered;
 
 	private bool _loading;
 	private bool _needsLogin;
@@ -337,8 +336,7 @@ public class Payments : ComponentBase
 	private bool CanReorder =>
 		Session.CanWrite
 		&& _result?.Items is not null
-		&& string.IsNullOrWhiteSpace(_loadedSearch)
-		&& _loadedIncludeInactive
+		&& !_loadedFiltered
 		&& _result.TotalCount == _result.Items.Count
 		&& _sort.Field == "payment_display_weight"
 		&& !_sort.Desc;
@@ -548,8 +546,7 @@ public class Payments : ComponentBase
 		if (r.Success && r.Value is not null)
 		{
 			_result = r.Value;
-			_loadedSearch = req.Search;
-			_loadedIncludeInactive = req.IncludeInactive;
+			_loadedFiltered = !string.IsNullOrWhiteSpace(req.Search) || !req.IncludeInactive;
 		}
 		else
 		{

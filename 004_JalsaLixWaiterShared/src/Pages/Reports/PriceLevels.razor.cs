@@ -35,8 +35,8 @@ public class PriceLevels : ComponentBase
     private string? _search;
     private int _pageSize = 100;
     private bool _includeInactive = true;
-    private string? _appliedSearch;
-    private bool _appliedIncludeInactive = true;
+    // True when the loaded list was filtered by search text or the active-only choice.
+    private bool _loadedFiltered;
     /// <summary>
     /// The default sort is weight ascending, which is one of CanReorder's conditions, so the page
     /// opens reorderable.
@@ -193,7 +193,7 @@ public class PriceLevels : ComponentBase
         panel.AddAttribute(7, "Style", "min-width:160px;");
         panel.AddAttribute(8, "Value", _search);
         // Typing only updates the field. The list is not reloaded until Search is pressed, so
-        // CanReorder reads the filters of the last successful load, not the typed text.
+        // CanReorder reads the filters of the last successful load.
         panel.AddAttribute(9, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _search = value));
         panel.CloseComponent();
 
@@ -336,7 +336,7 @@ public class PriceLevels : ComponentBase
     /// <summary>Orderable only with no active search/filter.</summary>
     private bool CanReorder =>
         Session.CanWrite && _result?.Items is not null
-        && string.IsNullOrWhiteSpace(_appliedSearch) && _appliedIncludeInactive
+        && !_loadedFiltered
         && _result.TotalCount == _result.Items.Count
         && _sort.Field == "pricelevel_display_weight" && !_sort.Desc;
 
@@ -520,17 +520,15 @@ public class PriceLevels : ComponentBase
         // disable during the request.
         _loading = true; _error = null;
         StateHasChanged();
-        var appliedSearch = _search;
-        var appliedIncludeInactive = _includeInactive;
 
         var request = new EntityListRequest_Api
         {
-            Search = appliedSearch,
+            Search = _search,
             SortBy = _sort.Field,
             SortDesc = _sort.Desc,
             PageIndex = pageIndex < 0 ? 0 : pageIndex,
             PageSize = _pageSize,
-            IncludeInactive = appliedIncludeInactive,
+            IncludeInactive = _includeInactive,
         };
         var r = await Api.GetPriceLevelsAsync(request);
         // On failure the previous _result is kept, but the error takes precedence in the render
@@ -538,8 +536,7 @@ public class PriceLevels : ComponentBase
         if (r.Success && r.Value is not null)
         {
             _result = r.Value;
-            _appliedSearch = appliedSearch;
-            _appliedIncludeInactive = appliedIncludeInactive;
+            _loadedFiltered = !string.IsNullOrWhiteSpace(request.Search) || !request.IncludeInactive;
         }
         else
             _error = r.Error ?? "Couldn't load price levels.";
